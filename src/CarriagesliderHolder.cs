@@ -1,0 +1,6 @@
+/// <summary>
+/// Scene holder for CarriageSliderContext. It has no members of its own.
+/// </summary>
+public class CarriagesliderHolder : BaseHolder<CarriageSliderContext>
+{
+}

@@ -1,0 +1,23 @@
+namespace Damage.ProjectileBlocks
+{
+    /// <summary>
+    /// Damage stage of a block projectile; ApplyModifiers takes init context before damage is
+    /// applied.
+    /// </summary>
+    public interface IDamageableBlock : IDamageableVisitor
+    {
+        float Damage { get; }
+        float WeaponCriticalDamageChance { get; }
+        float ProjectileCriticalDamageChance { get;  }
+
+        void ApplyModifiers(ProjectileInitContext context);
+        
+        void ApplyDamage(UnityEngine.Vector3 position, IDamageable[] damageables);
+        void SetDamageDealer(ExpReceiver receiver);
+
+        bool DamageComplete { get; }
+        bool AllowToDestroy { get; }
+
+        float Penetration { get; }
+    }
+}

@@ -1,0 +1,12 @@
+public enum ESliderPointType
+{
+    FarBack,
+    NearestBack,
+    Central,
+    NearestForward,
+    FarForward,
+    /// <summary>
+    /// NumberOf is a count of the points above, not a point itself.
+    /// </summary>
+    NumberOf,
+}

@@ -1,0 +1,9 @@
+public enum EStatQuestOperationType
+{
+    /// <summary>
+    /// Stages of a quest for stats.
+    /// </summary>
+    Activated,
+    Completed,
+    Failed,
+}

@@ -1,0 +1,10 @@
+public enum EStationMode
+{
+    /// <summary>
+    /// The tab or view active at a station.
+    /// </summary>
+    CarriageManager,
+    MarketManager,
+    CrewManager,
+    ZoomIn,
+}

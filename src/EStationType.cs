@@ -1,0 +1,12 @@
+public enum EStationType
+{
+    /// <summary>
+    /// Size and role of a station.
+    /// </summary>
+    BigStation,
+    MediumStation,
+    SmallStation,
+    NPCStation,
+    WashingtonStation,
+    Tutorial,
+}

@@ -1,0 +1,11 @@
+public enum ETotalStatKey
+{
+    /// <summary>
+    /// Totals counted for statistics.
+    /// </summary>
+    Carriages,
+    Locomotives,
+    ProductCompany,
+    MoneyCompany,
+    HiredMercs,
+}

@@ -1,0 +1,9 @@
+public enum ETownDistrict
+{
+    /// <summary>
+    /// Districts of a town.
+    /// </summary>
+    Station,
+    Market,
+    Depot,
+}

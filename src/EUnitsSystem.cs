@@ -1,0 +1,8 @@
+public enum EUnitsSystem
+{
+    /// <summary>
+    /// Units used for display.
+    /// </summary>
+    Metric,
+    American,
+}

@@ -1,0 +1,82 @@
+using System;
+using ArabicSupport;
+using Newtonsoft.Json;
+using UnityEngine;
+
+
+#region Economy 
+
+
+/// <summary>
+/// Контекст - структура для сериализации
+/// </summary>
+[Serializable]
+public class EconomyEntityContext : BaseContext
+{
+    [HideInInspector, JsonIgnore]
+    public string townName;
+
+    public EEconomyType economyType;
+    public bool isEnable = true;
+    public float priceModifier = 1f;
+
+    /// <summary>
+    /// One entry per goods type, with position equal to the type value.
+    /// </summary>
+    public EconomyGoodsContext[] GoodsList = new EconomyGoodsContext[Economy.GoodsKindQuantity];
+
+    public EconomyEntityContext()
+    {
+        GoodsList = new EconomyGoodsContext[Economy.GoodsKindQuantity];
+        for (var index = 0; index < GoodsList.Length; index++)
+        {
+            GoodsList[index] = new EconomyGoodsContext((EEconomyGoodsType) index);
+        }
+    }
+
+    public EconomyEntityContext(Economy economy)
+    {
+        GoodsList = new EconomyGoodsContext[Economy.GoodsKindQuantity];
+        for (int i = 0; i < GoodsList.Length; i++)
+        {
+            GoodsList[i] = new EconomyGoodsContext((EEconomyGoodsType)i);
+            GoodsList[i].Quantity = economy[i].Quantity;
+        }
+    }
+
+    public EconomyEntityContext(EconomyEntityContext reference)
+    {
+        isEnable = reference.isEnable;
+        priceModifier = reference.priceModifier;
+        townName = reference.townName;
+        GoodsList = new EconomyGoodsContext[reference.GoodsList.Length];
+        // Array.Copy copies references, so this and the source share the goods context objects;
+        // economyType is not copied.
+        Array.Copy(reference.GoodsList, GoodsList, GoodsList.Length);
+    }
+
+    /// <summary>
+    /// Индексер
+    /// </summary>
+    public EconomyGoodsContext this[EEconomyGoodsType i]
+    {
+        get { return GoodsList[(int)i]; }
+        set { GoodsList[(int)i] = value; }
+    }
+
+    /// <summary>
+    /// True only for the five NPC types listed; InitWithContext uses it to empty and freeze human
+    /// resources.
+    /// </summary>
+    public bool IsNpcEconomy
+    {
+        get
+        {
+            return economyType == EEconomyType.NPC_Civilian || economyType == EEconomyType.NPC_Natives ||
+                   economyType == EEconomyType.NPC_Bandit || economyType == EEconomyType.NPC_Union ||
+                   economyType == EEconomyType.NPC_Confederate;
+        }
+    }
+}
+
+#endregion

@@ -1,0 +1,8 @@
+public enum ExpectedPower
+{
+    /// <summary>
+    /// Direction of a power comparison.
+    /// </summary>
+    MoreThan,
+    LessThan,
+}

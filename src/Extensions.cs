@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Extensions
+{
+    public static Transform GetTransformInChildren(this Transform target, string name)
+    {
+        if (target.name == name)
+        {
+            return target;
+        }
+
+        for (var i = 0; i < target.childCount; i++)
+        {
+            var result = target.GetChild(i).GetTransformInChildren(name);
+            if (result != null)
+            {
+                return result;
+            }
+        }
+        return null;
+    }
+
+    public static Transform[] GetTransformsInChildren(this Transform inTarget, string inName)
+    {
+        var resultList = new List<Transform>();
+        GetChildsWithFuncRecursive(inTarget, ref resultList, comparable => { return comparable.name.StartsWith(inName); });
+        return resultList.Count > 0 ? resultList.ToArray() : null;
+    }
+
+
+    public static void SetParent(this Transform inTarget, Transform inParent)
+    {
+        inTarget.parent = inParent;
+        inTarget.localPosition = Vector3.zero;
+        inTarget.localRotation = Quaternion.identity;
+        inTarget.localScale = Vector3.one;
+    }
+
+
+    public static Transform[] GetChildsWithTag(this Transform transform, string tag)
+    {
+        var resultList = new List<Transform>();
+        GetChildsWithFuncRecursive(transform, ref resultList, comparable => { return string.CompareOrdinal(comparable.tag, tag) == 0; });
+        return resultList.Count > 0 ? resultList.ToArray() : null;
+    }
+
+    public static List<Transform> GetAllChilds(this Transform transform)
+    {
+        var resultList = new List<Transform>();
+        GetChildsWithFuncRecursive(transform, ref resultList, comparable => { return true; });
+        return resultList.Count > 0 ? resultList : null;
+    }
+
+    private static void GetChildsWithFuncRecursive(Transform transform, ref List<Transform> result, Func<Transform, bool> func)
+    {
+        if (func(transform))
+        {
+            result.Add(transform);
+        }
+
+        for (var i = 0; i < transform.childCount; i++)
+        {
+            GetChildsWithFuncRecursive(transform.GetChild(i), ref result, func);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using GOAP;
+
+public class ExtinguishButtonSelectionVisitor : BaseButtonSelectionVisitor {
+    public ExtinguishButtonSelectionVisitor() {
+    }
+    public override void Select( FireController fire ) {
+        if ( Actor != null ) {
+            int ownerInstanceID = Actor.Model.Id;
+            // The cursor and the order point at the carriage that owns the fire, with the fire's
+            // position as the marker.
+            Carriage carriage = Singleton<CarriageManager>.instance.GetById( fire.Model.ParentId );
+            ActionCursorManager.instance.SetCursor( carriage, ownerInstanceID, fire.Model.Position );
+            Planner.instance.ExtinguishFire(
+                actor: Actor.Model,
+                target: carriage,
+                targetFire: fire.Model,
+				onComplete: (o) => {
+                    HideCursor( ownerInstanceID );
+                },
+                showMessageForComplete: true
+			);
+        }
+
+        // The order is cleared whatever happened, even when there is no actor.
+        OnComplete();
+    }
+}

@@ -1,0 +1,7 @@
+public class FlockManager : EntityManager<Flock, FlockManager, FlockContext>
+{
+    
+    public FlockManager()
+    {
+    }
+}

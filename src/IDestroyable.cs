@@ -1,0 +1,7 @@
+public interface IDestroyable
+{
+	/// <summary>
+	/// Removes the object from the game.
+	/// </summary>
+	void Destroy();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public interface IExplorable
+{
+    /// <summary>
+    /// Settable direction.
+    /// </summary>
+    Vector3 Direction { get; set; }
+}

@@ -1,0 +1,69 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// World HP bar for an item, instantiated from a Resources prefab.
+/// </summary>
+public class ItemHpBar : MonoBehaviour
+{
+	private const string PrefabPath = "Database/System/DialogSystem/NewGUI/HPBars/ItemHpBar";
+
+	public Image hpBar;
+
+	private bool _visible = true;
+
+	/// <summary>
+	/// Returns null when the prefab cannot be loaded.
+	/// </summary>
+	public static ItemHpBar Create(Transform parent = null)
+	{
+		GameObject gameObject = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/ItemHpBar", string.Empty, true);
+		if (gameObject != null)
+		{
+			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
+			if (gameObject2 != null)
+			{
+				if (parent != null)
+				{
+					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
+				}
+				return gameObject2.GetComponent<ItemHpBar>();
+			}
+		}
+		return null;
+	}
+
+	public bool Visible
+	{
+		get
+		{
+			return _visible;
+		}
+		set
+		{
+			_visible = value;
+			base.gameObject.SetActive(value);
+		}
+	}
+
+	/// <summary>
+	/// Visibility is re-checked every frame, so the global HP-label toggle overrides Visible.
+	/// </summary>
+	private void Update()
+	{
+		bool flag = Visible && Game.showHPLabels;
+		if (base.gameObject.activeSelf != flag)
+		{
+			base.gameObject.SetActive(flag);
+		}
+	}
+
+	public void SetHP(float relativeHp)
+	{
+		if (hpBar != null)
+		{
+			hpBar.fillAmount = relativeHp;
+		}
+	}
+}

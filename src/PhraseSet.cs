@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class PhraseSet
+{
+	public string id;
+
+	public Phrase[] phrases;
+}

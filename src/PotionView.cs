@@ -1,0 +1,6 @@
+/// <summary>
+/// Item view for Potion. It adds nothing to ItemView.
+/// </summary>
+public class PotionView : ItemView<Potion, PotionContext>
+{
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Carries no data or members.
+/// </summary>
+public class QuestContext {
+}

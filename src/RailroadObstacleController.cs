@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Railroad obstacle controller with the base behaviour only.
+/// </summary>
+public class RailroadObstacleController : BaseController<RailroadObstacle, RailroadObstacleView, RailroadObstacleContext>
+{
+    public RailroadObstacleController()
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// A non-generic subclass so Unity can serialize it; it has no copy constructor.
+/// </summary>
+[Serializable]
+public class RandomPersonTownPlaceFList : FancyList<RandomPersonTownPlace>
+{
+	public RandomPersonTownPlaceFList()
+	{}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Typed holder for the revolver context; it adds nothing to its base.
+/// </summary>
+public class RevolverSkillContextHolder : BaseSkillContextHolder<RevolverSkillContext, RevolverSkillLevelModifier>
+{
+}

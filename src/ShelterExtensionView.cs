@@ -1,0 +1,23 @@
+using UnityEngine;
+
+    /// <summary>
+    /// Adds no visuals; the default hp-bar setting stays in force.
+    /// </summary>
+    public class ShelterExtensionView : TacticalPointBaseViewExtension
+    {
+        public ShelterExtensionView(ShelterExtensionContext context)
+        {
+        }
+
+        public override void UpdateView(TacticalPointView view)
+        {
+        }
+
+        public override void InnerInitViewWithTacticalPointView(TacticalPointView view)
+        {
+        }
+
+        public override void OnDestroy(TacticalPointView view)
+        {
+        }
+    }

@@ -1,0 +1,7 @@
+public class SpecialModifiersSound : BaseSpecialModifiers<SpecialModifiersSound, SpecialModifiersSoundHolder, SpecialModifiersSoundContext>
+{
+    protected override string DbPath
+    {
+        get { return "Database/System/SpecialModifiersSoundStorage"; }
+    }
+}

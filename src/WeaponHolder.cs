@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Item holder for the designer-set WeaponContext.
+/// </summary>
+public class WeaponHolder : ItemHolder<WeaponContext>
+{
+}

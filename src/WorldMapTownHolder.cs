@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holder for the designer-set WorldMapTownContext.
+/// </summary>
+public class WorldMapTownHolder : BaseHolder<WorldMapTownContext>
+{
+}

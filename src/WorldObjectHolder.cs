@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holder for the designer-set WorldObjectContext.
+/// </summary>
+public class WorldObjectHolder : BaseHolder<WorldObjectContext>
+{
+}
