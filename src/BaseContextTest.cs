@@ -1,7 +1,7 @@
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 class BaseContextTest : BaseTest
 {
 	[Test]

@@ -3,7 +3,7 @@ using NUnit.Framework;
 using UnityEngine;
 using Damage.ProjectileBlocks;
 
-[TestFixture(true)]
+[TestFixture]
 public class CharacterBehaviorTests : BaseTest
 {
 	private Train _train;

@@ -2,7 +2,7 @@ using GOAP;
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 internal class CharacterDeathTest : BaseTest
 {
 	private Character _character;

@@ -6,7 +6,7 @@ using NUnit.Framework;
 /// Tests for swapping carriages and locomotives through TrainDragVisitor, checking carriage count,
 /// slider contents and character parent ids.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class ConstructorChangeCarriageTests : BaseTest
 {
     private Train _train;

@@ -7,7 +7,7 @@ using Damage.ProjectileBlocks;
 /// Runs as a unit test with a stub physics backend, so hits are resolved from registered positions
 /// rather than real colliders.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class FireEffectTest : BaseTest
 {
     private BlockProjectile _projectile;

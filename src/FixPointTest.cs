@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.World;
 using Assets.World.Fire;
 
-[TestFixture(true)]
+[TestFixture]
 public class FixPointTest : BaseTest
 {
     public FixPointTest() : base()

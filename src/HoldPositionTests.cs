@@ -3,7 +3,7 @@ using NUnit.Framework;
 using UnityEngine;
 using GOAP;
 
-[TestFixture(true)]
+[TestFixture]
 public class HoldPositionTests : BaseTest
 {
 	private Train _train;

@@ -4,7 +4,7 @@ using NUnit.Framework;
 /// Each test gets a train and a station, and the station is destroyed afterwards so the next test
 /// starts clean.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class ItemTests: BaseTest {
 
 	[SetUp]

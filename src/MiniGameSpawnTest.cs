@@ -3,7 +3,7 @@ using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
 
-[TestFixture(true)]
+[TestFixture]
 public class MiniGameSpawnTest : BaseTest
 {
     private const string AmbushMiniGameUnitTestPath = "Database/System/Levels/UnitTest/AmbushMiniGameUnitTestContext";

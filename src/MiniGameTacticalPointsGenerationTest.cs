@@ -7,7 +7,7 @@ using UnityEngine;
 /// Контроль генерации точных, высчитанных количеств
 /// тактических точек мини-игры 
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class MiniGameTacticalPointsGenerationTest : BaseTest
 {
     /// <summary>

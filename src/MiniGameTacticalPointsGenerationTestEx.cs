@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Tests.Zallelia.DbTool.Tests;
 using NUnit.Framework;
 
-[TestFixture(true)]
+[TestFixture]
 public class MiniGameTacticalPointsGenerationTestEx : BaseTest
 {
 	private const string MiniGameRulesUnitTestPath = "Database/System/Levels/MiniGameGenerationRules/UnitTest/GenerationRulesUnitTestV02";

@@ -37,7 +37,7 @@ using NUnit.Framework;
 /// <summary>
 /// The fixture is built with a constructor argument of true; the base class decides what it means.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class MiniGameTacticalPointsLibraryTest : BaseTest
 {
     #region Static fields

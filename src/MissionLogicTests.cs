@@ -10,7 +10,7 @@ using jlib.Utils;
 /// The fixture runs with the argument true; each test gets a fresh shooter, train and scenario from
 /// SetupTest and loses them in FinalizeTest.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class MissionLogicTests : BaseTest
 {
     private RandomShooter _randomShooter;

@@ -6,7 +6,7 @@ using Assets.Extensions;
 /// <summary>
 /// Fixture setup only. It builds a short train and an enemy registered with CharacterManager.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class MoveAttackSectorPreconditionTests : BaseTest
 {
 	private Character _enemy;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using NUnit.Framework;
 
-[TestFixture( true )]
+[TestFixture]
 public class OwnershipHelperTest : BaseTest
 {
 	[SetUp]

@@ -1,7 +1,7 @@
 using GOAP;
 using NUnit.Framework;
 
-[TestFixture(true)]
+[TestFixture]
 public class PreconditionFactoryTests : BaseTest
 {
 	private const string PreconditionsChainPrefabUri = "Database/System/Characters/Behaviours/UnitTestContexts/UnitTestBehaviour";

@@ -9,7 +9,7 @@ using Rotorz.Games;
 
 
 
-[TestFixture(true)]
+[TestFixture]
 
 public class PrimaryWeaponAccuracyTest
 

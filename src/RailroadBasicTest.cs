@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The fixture argument is passed to the constructor of this class, or of BaseTest.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class RailroadBasicTest : BaseTest
 {
     private Railroad _railroad;

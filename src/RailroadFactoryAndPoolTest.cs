@@ -1,7 +1,7 @@
 using UnityEngine;
 using NUnit.Framework;
 
-[TestFixture(true)]
+[TestFixture]
 public class RailroadFactoryAndPoolTest : BaseTest
 {
 	public RailroadFactoryAndPoolTest() { }

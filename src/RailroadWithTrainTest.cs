@@ -2,7 +2,7 @@ using UnityEngine;
 using NUnit.Framework;
 using ProjectD.Editor;
 
-[TestFixture(true)]
+[TestFixture]
 public class RailroadWithTrainTest : BaseTest
 {
 	private const float FirstSegmentLength = 20.0f;

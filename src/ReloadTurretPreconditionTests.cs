@@ -2,7 +2,7 @@ using NUnit.Framework;
 using UnityEngine;
 using GOAP;
 
-[TestFixture(true)]
+[TestFixture]
 public class ReloadTurretPreconditionTests : BaseTest
 {
 	private Character _worker;

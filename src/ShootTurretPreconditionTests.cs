@@ -2,7 +2,7 @@ using NUnit.Framework;
 using UnityEngine;
 using GOAP;
 
-[TestFixture(true)]
+[TestFixture]
 public class ShootTurretPreconditionTests : BaseTest
 {
 	private Character _worker;

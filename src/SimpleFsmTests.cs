@@ -5,7 +5,7 @@ using NUnit.Framework;
 /// The true argument is passed to the fixture constructor; SimpleFsmTests declares none taking a
 /// bool.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class SimpleFsmTests
 {
     [Test]

@@ -9,7 +9,7 @@ using Pathfinding;
 /// <summary>
 /// Editor functions that are called from system context menu and tested independently
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class TacticalPointEditorTest : BaseTest
 {
     // mini-game context used for performance tests

@@ -5,7 +5,7 @@ using Object = System.Object;
 using System;
 using GOAP;
 
-[TestFixture(true)]
+[TestFixture]
 public class TacticalPointInMiniGameSearchTest : BaseTest
 {
 	private static NodesPathfinder _pathfinder;

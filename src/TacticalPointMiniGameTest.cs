@@ -7,7 +7,7 @@ using UnityEngine.TestTools;
 /// <summary>
 /// The fixture argument is passed to the BaseTest constructor.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class TacticalPointMiniGameTest : BaseTest
 {
     public const string BaseTacticalPointContextUri = "Database/System/TacticalPoints/Model/UnitTestContexts/BaseTacticalPointContextUnitTest";

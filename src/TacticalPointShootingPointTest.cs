@@ -2,7 +2,7 @@ using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
 
-[TestFixture(true)]
+[TestFixture]
 public class TacticalPointShootingPointTest : BaseTest
 {
     [SetUp]

@@ -4,7 +4,7 @@ using GOAP;
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 public class TacticalPointTurretTest : BaseTest
 {
 	[SetUp]

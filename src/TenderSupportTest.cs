@@ -2,7 +2,7 @@ using GOAP;
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 public class TenderSupportTest : BaseTest
 {
     private Character _characters;

@@ -1,7 +1,7 @@
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 public class TrainCharacterTest : BaseTest
 {
     public TrainCharacterTest()

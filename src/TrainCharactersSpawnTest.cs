@@ -1,7 +1,7 @@
 using NUnit.Framework;
 
 
-[TestFixture(true)]
+[TestFixture]
 internal class TrainCharactersSpawnTest : BaseTest
 {
     public TrainCharactersSpawnTest()

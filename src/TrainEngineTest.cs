@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 public class TrainEngineTest : BaseTest
 {
     private const float _dTime = 0.02f;

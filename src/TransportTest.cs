@@ -3,7 +3,7 @@ using MiniGames;
 using NUnit.Framework;
 using UnityEngine;
 
-[TestFixture(true)]
+[TestFixture]
 public class TransportTest : BaseTest
 {
     private Transport _horse;

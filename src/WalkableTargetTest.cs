@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// Each test builds fresh objects in SetupTest, so positions don't carry over between tests.
 /// </summary>
-[TestFixture(true)]
+[TestFixture]
 public class WalkableTargetTest : BaseTest
 {
     private WalkableTargetTest.DummyMovable _movable;
