@@ -1,0 +1,244 @@
+// Stands in for the Unity engine: GameObject (components, active state, tag, layer, Find, CreatePrimitive).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+
+    public sealed class GameObject : Object
+    {
+        // Every live GameObject (scene objects and loaded prefab templates), in creation order.
+        internal static readonly List<GameObject> Live = new List<GameObject>();
+
+        [NonSerialized] internal readonly List<Component> components = new List<Component>();
+        [NonSerialized] Transform transformComponent;
+        [NonSerialized] bool selfActive = true;
+        [NonSerialized] internal bool dontDestroyOnLoad;
+        // A prefab loaded by Resources: kept out of the loop and Find until instantiated.
+        [NonSerialized] internal bool template;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name) : this(name, true) { }
+
+        public GameObject(string name, params Type[] components) : this(name, true)
+        {
+            foreach (Type t in components) AddComponent(t);
+        }
+
+        internal GameObject(string name, bool register)
+        {
+            this.name = name;
+            tag = "Untagged";
+            transformComponent = new Transform();
+            Attach(transformComponent);
+            Live.Add(this);
+        }
+
+        public GameObject gameObject { get { return this; } }
+        public Transform transform { get { return transformComponent; } }
+        public int layer { get; set; }
+        public string tag { get; set; }
+        public bool CompareTag(string t) { return tag == t; }
+
+        public bool activeSelf { get { return selfActive; } }
+        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                for (Transform t = transformComponent; t != null; t = t.parentTransform)
+                    if (!t.gameObject.selfActive) return false;
+                return true;
+            }
+        }
+
+        internal bool IsTemplate { get { return transformComponent.root.gameObject.template; } }
+
+        // Active in the running scene: the loop sends messages only then.
+        internal bool Running { get { return !destroyed && activeInHierarchy && !IsTemplate; } }
+
+        internal void SetActiveRaw(bool value) { selfActive = value; }
+
+        public void SetActive(bool value)
+        {
+            if (destroyed || selfActive == value) return;
+            if (!value) EngineLoop.Deactivate(this);
+            selfActive = value;
+            if (value) EngineLoop.Activate(this);
+        }
+
+        // ---- components ----
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+        public Component AddComponent(Type componentType)
+        {
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                // A Transform of another kind (RectTransform) takes the place of the plain one.
+                if (componentType.IsInstanceOfType(transformComponent)) return transformComponent;
+                Transform t = (Transform)Activator.CreateInstance(componentType, true);
+                ReplaceTransform(t);
+                return t;
+            }
+            Component c = (Component)Activator.CreateInstance(componentType, true);
+            Attach(c);
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type need in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (need != null && GetComponent(need) == null) AddComponent(need);
+            EngineLoop.Added(c);
+            return c;
+        }
+
+        internal void Attach(Component c)
+        {
+            c.owner = this;
+            components.Add(c);
+        }
+
+        internal void ReplaceTransform(Transform t)
+        {
+            Transform old = transformComponent;
+            t.owner = this;
+            t.CopyFrom(old);
+            components[components.IndexOf(old)] = t;
+            transformComponent = t;
+            old.destroyed = true;
+        }
+
+        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (!c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
+            return null;
+        }
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
+        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+        public Component GetComponentInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).FirstOrDefault(); }
+
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
+        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).ToArray(); }
+
+        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
+        public Component GetComponentInParent(Type type) { return InParents(type, false).FirstOrDefault(); }
+        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return InParents(typeof(T), includeInactive).Cast<T>().ToArray(); }
+
+        // Depth first, this object first; inactive objects are skipped unless asked for.
+        IEnumerable<Component> InChildren(Type type, bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            foreach (Component c in GetComponents(type)) yield return c;
+            foreach (Transform child in transformComponent.children.ToList())
+                foreach (Component c in child.gameObject.InChildren(type, includeInactive))
+                    yield return c;
+        }
+
+        IEnumerable<Component> InParents(Type type, bool includeInactive)
+        {
+            for (Transform t = transformComponent; t != null; t = t.parentTransform)
+            {
+                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                foreach (Component c in t.gameObject.GetComponents(type)) yield return c;
+            }
+        }
+
+        // ---- messages ----
+        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToList())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if (mb == null || mb.destroyed) continue;
+                received |= Messages.Send(mb, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        // ---- find ----
+        public static GameObject Find(string name)
+        {
+            if (name == null) return null;
+            string[] parts = name.Trim('/').Split('/');
+            foreach (GameObject go in Live.ToList())
+            {
+                if (!go.Running || go.name != parts[parts.Length - 1]) continue;
+                Transform t = go.transform;
+                bool match = true;
+                for (int i = parts.Length - 2; i >= 0 && match; i--)
+                {
+                    t = t.parentTransform;
+                    match = t != null && t.name == parts[i];
+                }
+                if (match && (!name.StartsWith("/") || t.parentTransform == null)) return go;
+            }
+            return null;
+        }
+
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return Live.Where(go => go.Running && go.tag == tag).ToArray(); }
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            switch (type)
+            {
+                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
+                case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
+                case PrimitiveType.Plane: case PrimitiveType.Quad: go.AddComponent<MeshCollider>(); break;
+                default: go.AddComponent<BoxCollider>(); break;
+            }
+            return go;
+        }
+
+        // ---- destroy ----
+        internal void DestroyTree()
+        {
+            if (destroyed) return;
+            if (activeInHierarchy) EngineLoop.Deactivate(this);
+            foreach (Transform child in transformComponent.children.ToList()) child.gameObject.DestroyTree();
+            foreach (Component c in components.ToList()) c.DestroyComponent(true);
+            transformComponent.SetParentRaw(null);
+            destroyed = true;
+            Live.Remove(this);
+        }
+    }
+}
