@@ -5,9 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
-
-    public sealed class GameObject : Object
+    public sealed partial class GameObject : Object
     {
         // Every live GameObject (scene objects and loaded prefab templates), in creation order.
         internal static readonly List<GameObject> Live = new List<GameObject>();
@@ -212,22 +210,6 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Live.Where(go => go.Running && go.tag == tag).ToArray(); }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            GameObject go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            switch (type)
-            {
-                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
-                case PrimitiveType.Plane: case PrimitiveType.Quad: go.AddComponent<MeshCollider>(); break;
-                default: go.AddComponent<BoxCollider>(); break;
-            }
-            return go;
-        }
 
         // ---- destroy ----
         internal void DestroyTree()

@@ -19,6 +19,13 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
+        // For an object made without running its constructor.
+        internal void InitIdentity()
+        {
+            instanceId = System.Threading.Interlocked.Increment(ref nextId);
+            objectName = "";
+        }
+
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() { return instanceId; }

@@ -69,7 +69,9 @@ namespace UnityEngine
             if (t.IsValueType) return Activator.CreateInstance(t);
             if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 return Activator.CreateInstance(t, true);
-            return RuntimeHelpers.GetUninitializedObject(t);
+            object o = RuntimeHelpers.GetUninitializedObject(t);
+            if (o is Object) ((Object)o).InitIdentity();
+            return o;
         }
 
         // What Unity's serializer leaves in a field that held nothing: "" for a string, an empty list or array,
