@@ -1,0 +1,12 @@
+// Stands in for the Unity engine: UnityEngine.Resolution.
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+    }
+}
