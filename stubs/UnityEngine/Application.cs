@@ -47,7 +47,8 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
-        public static void Quit() { Debug.Log("Application.Quit"); }
+        // Sends OnApplicationQuit to the running behaviours; the start program stops when EngineLoop.QuitRequested.
+        public static void Quit() { EngineLoop.Quit(); }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

@@ -2,7 +2,8 @@
 // A start program or a test runs frames with UnityEngine.EngineLoop.RunFrame() (one frame; Time advances by
 // EngineLoop.FrameStep seconds, times Time.timeScale) or EngineLoop.RunFrames(n). A frame runs, in order: Start of new
 // behaviours, FixedUpdate (as often as Time.fixedDeltaTime fits), Update, coroutines, LateUpdate, WaitForEndOfFrame
-// coroutines, the Destroy calls that are due, and a scene load asked for during the frame.
+// coroutines, the Destroy calls that are due, and a scene load asked for during the frame. Application.Quit sends
+// OnApplicationQuit and sets EngineLoop.QuitRequested, for the start program to stop.
 // Awake and OnEnable run when a behaviour is added to an object active in the hierarchy or its object becomes so;
 // OnDisable when it is disabled or its object deactivated; OnDestroy when it is destroyed (if it had awoken).
 using System;
@@ -23,6 +24,17 @@ namespace UnityEngine
         static float fixedTime;
 
         internal static bool InFrame { get; private set; }
+
+        // Set by Application.Quit.
+        public static bool QuitRequested { get; private set; }
+
+        internal static void Quit()
+        {
+            if (QuitRequested) return;
+            QuitRequested = true;
+            foreach (MonoBehaviour mb in behaviours.ToList())
+                if (mb.awoken && !mb.destroyed && mb.owner.Running) Messages.Send(mb, "OnApplicationQuit", null);
+        }
 
         public static void RunFrames(int count)
         {

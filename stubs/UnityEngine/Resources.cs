@@ -266,6 +266,8 @@ namespace UnityEngine
                 foreach (JProperty p in fields.Properties().Where(p => !used.Contains(p.Name)))
                     Debug.LogWarning("Resources: " + type.Name + " has no serialized field " + p.Name + " (" + path + ")");
                 Serialized.FillEmpty(target, 0);
+                ISerializationCallbackReceiver receiver = target as ISerializationCallbackReceiver;
+                if (receiver != null) receiver.OnAfterDeserialize();
             }
 
             object Value(JToken token, Type type, int depth)

@@ -8,6 +8,12 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
     internal static class Serialized
     {
         const int MaxDepth = 10;
@@ -27,7 +33,7 @@ namespace UnityEngine
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                        if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         if (!IsEngineType(t))
                         {
                             if (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
@@ -59,7 +65,7 @@ namespace UnityEngine
         // A [Serializable] class or struct of the game, stored by value inside its owner.
         internal static bool IsPlainSerializable(Type t)
         {
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t)
+            return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t)
                 && !typeof(Delegate).IsAssignableFrom(t) && (t.IsValueType || t.IsClass) && !typeof(IDictionary).IsAssignableFrom(t)
                 && t != typeof(object) && !(t.IsGenericType && t.GetGenericTypeDefinition() != typeof(List<>) && t.Namespace == "System.Collections.Generic");
         }
@@ -101,8 +107,12 @@ namespace UnityEngine
         // ---- copy ----
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
+            ISerializationCallbackReceiver before = src as ISerializationCallbackReceiver;
+            if (before != null) before.OnBeforeSerialize();
             foreach (FieldInfo f in Fields(src.GetType()))
                 f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth));
+            ISerializationCallbackReceiver after = dst as ISerializationCallbackReceiver;
+            if (after != null) after.OnAfterDeserialize();
         }
 
         internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
