@@ -110,10 +110,16 @@ namespace UnityEngine
             ISerializationCallbackReceiver before = src as ISerializationCallbackReceiver;
             if (before != null) before.OnBeforeSerialize();
             foreach (FieldInfo f in Fields(src.GetType()))
-                f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth));
+            {
+                object value = Copy(f.GetValue(src), f.FieldType, map, depth);
+                if (value != Keep) f.SetValue(dst, value);
+            }
             ISerializationCallbackReceiver after = dst as ISerializationCallbackReceiver;
             if (after != null) after.OnAfterDeserialize();
         }
+
+        // A value Copy can't copy (a dictionary, a set in a stand-in's own state): the copy keeps its own.
+        internal static readonly object Keep = new object();
 
         internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
@@ -127,7 +133,7 @@ namespace UnityEngine
             if (value is Object) return null;
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return value;
-            if (typeof(Delegate).IsAssignableFrom(t)) return null;
+            if (typeof(Delegate).IsAssignableFrom(t)) return Keep;
             Type element = ElementType(t);
             if (element != null)
             {
@@ -135,16 +141,26 @@ namespace UnityEngine
                 if (t.IsArray)
                 {
                     Array arr = Array.CreateInstance(element, src.Count);
-                    for (int i = 0; i < src.Count; i++) arr.SetValue(Copy(src[i], element, map, depth), i);
+                    for (int i = 0; i < src.Count; i++)
+                    {
+                        object copied = Copy(src[i], element, map, depth);
+                        if (copied == Keep) return Keep;
+                        arr.SetValue(copied, i);
+                    }
                     return arr;
                 }
                 IList list = (IList)New(t);
                 if (typeof(Delegate).IsAssignableFrom(element)) return list;
-                foreach (object item in src) list.Add(Copy(item, element, map, depth));
+                foreach (object entry in src)
+                {
+                    object copied = Copy(entry, element, map, depth);
+                    if (copied == Keep) return Keep;
+                    list.Add(copied);
+                }
                 return list;
             }
             if (IsEngineType(t) && t.IsValueType) return value;
-            if (depth >= MaxDepth || !(IsEngineType(t) || IsPlainSerializable(t))) return IsEngineType(type) ? value : null;
+            if (depth >= MaxDepth || !(IsEngineType(t) || IsPlainSerializable(t))) return Keep;
             object copy = New(t);
             CopyFields(value, copy, map, depth + 1);
             return copy;
