@@ -300,15 +300,16 @@ namespace UnityEngine
             return found;
         }
 
-        // Calls the most derived method of that name taking no argument (or one that takes the value); false if none.
-        internal static bool Send(MonoBehaviour mb, string name, object value)
+        // Calls the most derived method of that name taking no argument (or, given a value, one that takes it);
+        // false if there is none. An exception in it is logged, as the engine does.
+        internal static bool Send(MonoBehaviour mb, string name, object value, bool withValue = false)
         {
             LastResult = null;
             foreach (MethodInfo m in Find(mb.GetType(), name))
             {
                 ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value)) continue;
-                if (ps.Length == 1 && value == null && ps[0].ParameterType.IsValueType) continue;
+                if (ps.Length == 1 && (!withValue || (value == null ? ps[0].ParameterType.IsValueType : !ps[0].ParameterType.IsInstanceOfType(value))))
+                    continue;
                 try
                 {
                     LastResult = m.Invoke(mb, ps.Length == 0 ? null : new[] { value });
@@ -324,7 +325,7 @@ namespace UnityEngine
 
         internal static object Call(MonoBehaviour mb, string name, object value)
         {
-            return Send(mb, name, value) ? LastResult : null;
+            return Send(mb, name, value, value != null) ? LastResult : null;
         }
     }
 }

@@ -19,14 +19,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, true) { }
-
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
-        internal GameObject(string name, bool register)
+        public GameObject(string name)
         {
             this.name = name;
             tag = "Untagged";
@@ -39,10 +32,8 @@ namespace UnityEngine
         public Transform transform { get { return transformComponent; } }
         public int layer { get; set; }
         public string tag { get; set; }
-        public bool CompareTag(string t) { return tag == t; }
 
         public bool activeSelf { get { return selfActive; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public bool activeInHierarchy
         {
@@ -123,32 +114,14 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+        internal Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().FirstOrDefault(); }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return InChildren(type, includeInactive).ToArray(); }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component GetComponentInParent(Type type) { return InParents(type, false).FirstOrDefault(); }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return InParents(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
         // Depth first, this object first; inactive objects are skipped unless asked for.
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
@@ -160,29 +133,18 @@ namespace UnityEngine
                     yield return c;
         }
 
-        IEnumerable<Component> InParents(Type type, bool includeInactive)
-        {
-            for (Transform t = transformComponent; t != null; t = t.parentTransform)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                foreach (Component c in t.gameObject.GetComponents(type)) yield return c;
-            }
-        }
-
         // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
-            foreach (Component c in components.ToList())
-            {
-                MonoBehaviour mb = c as MonoBehaviour;
-                if (mb == null || mb.destroyed) continue;
-                received |= Messages.Send(mb, methodName, value);
-            }
+            // Inactive objects get no messages.
+            if (activeInHierarchy)
+                foreach (Component c in components.ToList())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb == null || mb.destroyed) continue;
+                    received |= Messages.Send(mb, methodName, value, true);
+                }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
@@ -206,10 +168,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Live.Where(go => go.Running && go.tag == tag).ToArray(); }
 
         // ---- destroy ----
         internal void DestroyTree()

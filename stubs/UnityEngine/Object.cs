@@ -97,10 +97,7 @@ namespace UnityEngine
         }
 
         // ---- Find ----
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
-        public static Object FindObjectOfType(Type type) { return FindAll(type).FirstOrDefault(); }
-        public static Object[] FindObjectsOfType(Type type) { return FindAll(type).ToArray(); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return FindAll(typeof(T)).Cast<T>().ToArray(); }
 
         static IEnumerable<Object> FindAll(Type type)
         {

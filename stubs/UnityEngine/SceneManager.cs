@@ -24,7 +24,9 @@ namespace UnityEngine.SceneManagement
 
         public GameObject[] GetRootGameObjects()
         {
-            return GameObject.Live.Where(go => !go.destroyed && go.transform.parent == null && !go.template && !go.dontDestroyOnLoad).ToArray();
+            // Objects kept over loads (DontDestroyOnLoad, HideFlags.DontSave) and loaded prefabs are in no scene.
+            return GameObject.Live.Where(go => !go.destroyed && go.transform.parent == null && !go.template && !go.dontDestroyOnLoad
+                && (go.hideFlags & HideFlags.DontSave) != HideFlags.DontSave).ToArray();
         }
     }
 
