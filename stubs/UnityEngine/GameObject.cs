@@ -133,6 +133,17 @@ namespace UnityEngine
                     yield return c;
         }
 
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transformComponent; t != null; t = t.parentTransform)
+                if (t.gameObject.activeInHierarchy)
+                {
+                    T found = t.gameObject.GetComponent<T>();
+                    if (found != null) return found;
+                }
+            return default(T);
+        }
+
         // ---- messages ----
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
