@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine: UnityEngine.EventSystems event data and raycast result.
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
+    }
+}

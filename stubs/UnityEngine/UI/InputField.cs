@@ -1,0 +1,69 @@
+// Stand-in for the Unity engine: UnityEngine.UI InputField (text kept to its limit and validation; changes raise onValueChanged).
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class InputField : Selectable
+    {
+        public enum CharacterValidation { None, Integer }
+
+        [System.Serializable]
+        public class OnChangeEvent : UnityEvent<string> { }
+
+        [System.Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        [SerializeField] Text m_TextComponent;
+        [SerializeField] CharacterValidation m_CharacterValidation;
+        [SerializeField] int m_CharacterLimit;
+        [SerializeField] protected string m_Text = "";
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
+        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+        public bool isFocused { get; private set; }
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                string v = Validate(value ?? "");
+                if (m_Text == v)
+                    return;
+                m_Text = v;
+                if (m_TextComponent != null)
+                    m_TextComponent.text = v;
+                m_OnValueChanged.Invoke(v);
+            }
+        }
+
+        public void ActivateInputField() { isFocused = true; }
+
+        // Ends editing as the user leaving the field does.
+        public void DeactivateInputField()
+        {
+            if (!isFocused)
+                return;
+            isFocused = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
+
+        string Validate(string input)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in input)
+            {
+                if (m_CharacterValidation == CharacterValidation.Integer && !(char.IsDigit(c) || (c == '-' && sb.Length == 0)))
+                    continue;
+                if (m_CharacterLimit > 0 && sb.Length >= m_CharacterLimit)
+                    break;
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+    }
+}
