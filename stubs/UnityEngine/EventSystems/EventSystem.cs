@@ -8,13 +8,13 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
-        protected virtual void OnEnable()
+        void OnEnable()
         {
             if (current == null)
                 current = this;
         }
 
-        protected virtual void OnDisable()
+        void OnDisable()
         {
             if (current == this)
                 current = null;

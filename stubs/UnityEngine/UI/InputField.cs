@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.UI InputField (text kept to its limit and validation; changes raise onValueChanged).
+// Stand-in for the Unity engine: UnityEngine.UI InputField (text kept to its limit and validation; a change raises onValueChanged).
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -10,21 +10,15 @@ namespace UnityEngine.UI
         [System.Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
-        [System.Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
         [SerializeField] Text m_TextComponent;
         [SerializeField] CharacterValidation m_CharacterValidation;
         [SerializeField] int m_CharacterLimit;
-        [SerializeField] protected string m_Text = "";
+        [SerializeField] string m_Text = "";
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 
         public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public bool isFocused { get; private set; }
 
         public string text
         {
@@ -41,16 +35,8 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ActivateInputField() { isFocused = true; }
-
-        // Ends editing as the user leaving the field does.
-        public void DeactivateInputField()
-        {
-            if (!isFocused)
-                return;
-            isFocused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
+        // There is no keyboard here: a caller types by setting text.
+        public void ActivateInputField() { }
 
         string Validate(string input)
         {

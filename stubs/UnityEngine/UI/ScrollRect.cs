@@ -18,16 +18,15 @@ namespace UnityEngine.UI
 
         RectTransform View { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
 
-        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
         public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
 
-        protected virtual void OnEnable()
+        void OnEnable()
         {
             if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontal);
             if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.AddListener(SetVertical);
         }
 
-        protected virtual void OnDisable()
+        void OnDisable()
         {
             if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontal);
             if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVertical);
@@ -37,7 +36,7 @@ namespace UnityEngine.UI
         void SetVertical(float value) { SetNormalized(value, 1); }
 
         // Each frame the bars show how much of the content fits in the view and where the view is.
-        protected virtual void LateUpdate()
+        void LateUpdate()
         {
             UpdateBar(m_HorizontalScrollbar, 0);
             UpdateBar(m_VerticalScrollbar, 1);

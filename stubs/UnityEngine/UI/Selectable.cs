@@ -15,7 +15,7 @@ namespace UnityEngine.UI
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
 
         // Interactable by itself and by every canvas group above it.
-        public virtual bool IsInteractable()
+        internal bool IsInteractable()
         {
             return m_Interactable && CanvasGroup.Allows(this, false);
         }
@@ -31,7 +31,7 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
 
         // A click runs the listeners only on an active, enabled, interactable button.
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
             if (isActiveAndEnabled && IsInteractable())
                 m_OnClick.Invoke();
@@ -58,7 +58,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
             if (isActiveAndEnabled && IsInteractable())
                 isOn = !isOn;

@@ -14,16 +14,15 @@ namespace UnityEngine.UI
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] bool m_WholeNumbers;
-        [SerializeField] protected float m_Value;
+        [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        public virtual float value
+        public float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value); }
