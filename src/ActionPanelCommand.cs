@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ArabicSupport;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

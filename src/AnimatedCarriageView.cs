@@ -1,5 +1,4 @@
 using System;
-using Zallelia.Missions;
 using UnityEngine;
 
 public class AnimatedCarriageView : BaseStateVisitor

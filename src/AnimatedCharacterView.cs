@@ -1,5 +1,4 @@
 using System;
-using ActionContent;
 using UnityEngine;
 
 public class AnimatedCharacterView : BaseStateVisitor

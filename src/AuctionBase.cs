@@ -1,5 +1,4 @@
 using System;
-using MelbeLio.Common.Values;
 using UnityEngine;
 
 /// <summary>

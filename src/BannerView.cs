@@ -1,5 +1,4 @@
 using UnityEngine;
-using Galaxy;
 
 public class BannerView : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Runtime.InteropServices;
-using Database.Details;
 
 public abstract partial class BaseFactory<TModel, TView, TController, TContext, TContextHolder, TSelf>
     where TModel : TypedModel<TContext, TModel>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Assets.Scripts.Common;
 using System.Collections.Generic;
 
 public class Belt: Inventory

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Zallelia.ReportTool;
 
 /// <summary>
 /// Applies preset camera setups (CameraHolderContext) to the main camera, its parent holder's

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EnumeratedUpgrades;
 using UnityEngine;
 
 #region Carriage

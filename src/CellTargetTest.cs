@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.GOAP;
 using NUnit.Framework;
 using UnityEngine;
 using GOAP;

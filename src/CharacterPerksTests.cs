@@ -1,7 +1,3 @@
-using Device.Voodoo;
-using Device.Voodoo.Utils;
-using Device.Voodoo.Weapons;
-using Device.Voodoo.Weapons.Abilities;
 using NUnit.Framework;
 using UnityEngine;
 

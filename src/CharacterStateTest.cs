@@ -1,6 +1,5 @@
 using System;
 using GOAP;
-using GOAP.Actions;
 using UnityEngine;
 using UnityEngine.TestTools;
 using NUnit.Framework;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.World.Fire;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using Entities;
 using NUnit.Framework;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

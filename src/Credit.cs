@@ -1,4 +1,3 @@
-using Tooling;
 
 /// <summary>
 /// A loan: money is paid out when it opens and DealFinishPayment is paid back when it closes.

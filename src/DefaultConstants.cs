@@ -1,4 +1,3 @@
-using MelbeLio.Extensions;
 using UnityEngine;
 
 public static class DefaultConstants {

@@ -1,4 +1,3 @@
-using Tooling;
 
 public class Deposit : BankOperation
 {

@@ -1,5 +1,4 @@
 using System;
-using ArabicSupport;
 using Newtonsoft.Json;
 using UnityEngine;
 

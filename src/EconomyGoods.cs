@@ -1,8 +1,6 @@
-using ArabicSupport;
 using Newtonsoft.Json;
 using System;
 using System.Text;
-using UnityCommon;
 using UnityEngine;
 
 /// <summary>

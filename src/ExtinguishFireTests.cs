@@ -1,6 +1,5 @@
 using GOAP;
 using NUnit.Framework;
-using NUnityUtil;
 using System;
 using UnityEngine;
 using UnityEngine.TestTools;

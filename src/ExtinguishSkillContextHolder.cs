@@ -1,4 +1,3 @@
-using Disciples.ScriptableDataBase;
 /// <summary>
 /// Empty subclass that closes the generic base over the extinguish types.
 /// </summary>

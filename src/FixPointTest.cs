@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.World;
-using Assets.World.Fire;
 
 [TestFixture]
 public class FixPointTest : BaseTest

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Disciples.ScriptableDataBase;
 
 /// <summary>
 /// Repair skill: speed, repair cap and kit strength per level, with speed multiplied while the

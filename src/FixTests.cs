@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GOAP;
 using NUnit.Framework;
-using NUnityUtil;
 using UnityEngine;
 using UnityEngine.TestTools;
 

@@ -1,5 +1,4 @@
 using System;
-using BaseCommonLibrary;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Disciples.ScriptableDataBase;
 
 /// <summary>
 /// Healing skill: speed, heal cap and medkit strength per level; no ability changes these values.

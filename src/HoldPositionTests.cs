@@ -1,4 +1,3 @@
-using Assets.Extensions;
 using NUnit.Framework;
 using UnityEngine;
 using GOAP;

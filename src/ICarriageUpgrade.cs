@@ -1,6 +1,5 @@
 using System;
 
-using Zallelia.UI.Tooltip;
 
 public interface ICarriageUpgrade : ITradeable
 {

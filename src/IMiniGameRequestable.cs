@@ -1,5 +1,4 @@
 using UnityEngine;
-using Debug = Logger;
 
 public interface IMiniGameRequestable
 {

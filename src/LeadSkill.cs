@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Disciples.ScriptableDataBase;
 
 /// <summary>
 /// Leadership skill: feeds a morale boost coefficient and update time into its LeadEffect. Tooltips

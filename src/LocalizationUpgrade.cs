@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using Zallelia.Dbtool.Client;
 using I2.Loc;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using GuidUtility;
 using I2.Loc;
 using Newtonsoft.Json;
 using System;

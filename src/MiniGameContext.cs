@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 
 using System.Collections.Generic;
 
-using Zallelia.Tools.Data.XML;
 
 /// <summary>
 /// Represents the minigame context which should be saved and loaded.

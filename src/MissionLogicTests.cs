@@ -4,7 +4,6 @@ using NUnit.Framework;
 using UnityEngine;
 
 using GameLogic;
-using jlib.Utils;
 
 /// <summary>
 /// The fixture runs with the argument true; each test gets a fresh shooter, train and scenario from

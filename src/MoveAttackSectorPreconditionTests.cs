@@ -1,7 +1,6 @@
 using GOAP;
 using NUnit.Framework;
 using UnityEngine;
-using Assets.Extensions;
 
 /// <summary>
 /// Fixture setup only. It builds a short train and an enemy registered with CharacterManager.

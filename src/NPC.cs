@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MelbeLio.Common.Values;
-using MelbeLio.Extensions;
 using UnityEngine;
 
 /// <summary>

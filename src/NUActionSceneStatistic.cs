@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GameLogic;
-using SpecialEffects.CastSpell;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ArabicSupport;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,14 +1,11 @@
 using System;
-using Zallelia.Patterns;
 using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Globalization;
-using ArabicSupport;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using WeatherEffects;
 
 /// <summary>
 /// Hospital screen: one slot per hospital bed, a panel to price treatment for a new patient, and a

@@ -1,4 +1,3 @@
-using ZalleliaEntertainment.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Galaxy.Api;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zallelia.Json.Aot;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using ZalleliaEntertainment.XMLLocalization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZalleliaEntertainment.XMLLocalization;
 using UnityEngine.UI;
 
 /// <summary>

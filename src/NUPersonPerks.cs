@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZalleliaEntertainment.XMLLocalization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ZalleliaEntertainment.XMLLocalization;
 using UnityEngine.UI;
 
 /// <summary>

@@ -4,9 +4,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using InvestigatorScript;
-using InvestigatorScript.Steam;
-using ModificatorExtensions;
 
 /// <summary>
 /// Loading screen

@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 
-using InvestigatorScript.Automation;
 
 public class NUStationButtonsPanel : MonoBehaviour, IFeatureToggleObserver, ILocalized
 {

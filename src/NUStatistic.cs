@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ELCategory = Zallelia.Dbtool.Client.ELCategory;
 using pair = System.Collections.Generic.KeyValuePair<EPayment, PaymentRecord>;
 
 using UnityEngine;

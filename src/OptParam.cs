@@ -1,9 +1,6 @@
-using SharpTemplate;
 using System;
 using System.Collections.Generic;
-using Model;
 using Newtonsoft.Json;
-using UI;
 using UnityEngine;
 
 /// <summary>

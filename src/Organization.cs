@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using SharpTemplate;
 using UnityEngine;
-using Model;
 
 /// <summary>
 /// Link to another organisation by id, with the share of an attitude change passed on to it.

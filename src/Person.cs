@@ -4,8 +4,6 @@ using System.Text;
 using Newtonsoft.Json;
 using UnityEngine;
 
-using Logic;
-using Logic.Features;
 
 /// <summary>
 /// A persistent record of a person. The runtime Character and its controller are not serialized and

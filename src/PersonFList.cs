@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zallelia.Localization;
 using UnityEngine;
 
 #pragma warning disable 693

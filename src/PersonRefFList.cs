@@ -1,5 +1,4 @@
 using System;
-using Zallelia.Localization;
 using UnityEngine;
 
 #pragma warning disable 693

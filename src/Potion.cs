@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dboo.Data.Converters;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Dboo.Data.ValueTypes;
 
 /// <summary>
 /// Designer data for one potion type; which of these values are used depends on the flags in

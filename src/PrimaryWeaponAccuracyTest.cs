@@ -5,7 +5,6 @@ using System;
 
 using NUnit.Framework;
 
-using Rotorz.Games;
 
 
 

@@ -7,9 +7,7 @@ using NUnit.Framework;
 
 using Damage;
 using Damage.ProjectileBlocks;
-using Damage.ExplosionBlocks;
 
-using Game;
 
 using GOAP;
 using Tests;

@@ -1,4 +1,3 @@
-using Zallelia.I18n;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using StringTable = Zallelia.Dbtool.ClientAPI;
 
 /// <summary>
 /// Creates quests from one template, keeping the ids it spawned so it can cap how many stay alive.

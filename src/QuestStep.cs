@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using StringTable = Zallelia.Dbtool.ClientAPI;
 using UnityEngine.Serialization;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RailroadMovementUtil;
 
 /// <summary>
 /// Simulates a railroad-bound object for testing: it follows the test object's railroad position

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RailroadAssets;
 
 /// <summary>
 /// What OnRetain needs to place a pooled view: the segment, the new parent, and whether to show it.

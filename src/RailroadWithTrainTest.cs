@@ -1,6 +1,5 @@
 using UnityEngine;
 using NUnit.Framework;
-using ProjectD.Editor;
 
 [TestFixture]
 public class RailroadWithTrainTest : BaseTest

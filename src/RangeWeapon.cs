@@ -1,13 +1,6 @@
-using Common.Singals;
-using Core.Combat;
-using Core.Graphics;
-using Core.Graphics.Billboard;
 using Damage.ProjectileBlocks;
-using Scripts.Game.PlayerStates;
 using System.Collections.Generic;
 using System.Text;
-using Tutorials.Session;
-using UI.LookAt;
 using UnityEngine;
 
 public abstract class RangeWeapon : Weapon

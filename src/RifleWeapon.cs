@@ -1,4 +1,3 @@
-using Scripts.Game.AI.Behaviors;
 
 public class RifleWeapon : RangeWeapon
 {

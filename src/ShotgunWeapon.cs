@@ -1,4 +1,3 @@
-using Common.Singals;
 using Damage.ProjectileBlocks;
 using UnityEngine;
 

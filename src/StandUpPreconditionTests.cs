@@ -1,4 +1,3 @@
-using Assets.Scripts.GOAP;
 using NUnit.Framework;
 using UnityEngine;
 using GOAP;

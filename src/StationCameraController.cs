@@ -1,6 +1,4 @@
 using UnityEngine;
-using Zallelia.StationCamera;
-using Zallelia.ReportTool;
 using Object = UnityEngine.Object;
 
 /// <summary>

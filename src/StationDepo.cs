@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common;
-using NUContext;
-using NUNewspaper;
+using static NUNewspaper;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using NUnit.Framework;
 
-using Pathfinding;
 
 /// <summary>
 /// Editor functions that are called from system context menu and tested independently

@@ -1,4 +1,3 @@
-using Zallelia.Tacticatl.Battle;
 using NUnit.Framework;
 using UnityEngine;
 

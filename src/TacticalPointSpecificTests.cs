@@ -1,5 +1,3 @@
-using Common;
-using MechanicsIncapsulation;
 using NUnit.Framework;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CDTU.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MiniGames;
 using NUnit.Framework;
 using UnityEngine;
 

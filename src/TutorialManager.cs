@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using OneLine;
-using Valdavio;
 using UnityEngine;
 
 [Serializable]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json;
 using Object = UnityEngine.Object;
-using QuariTo;
 using System.Collections.Generic;
 using System;
 using System.Text;

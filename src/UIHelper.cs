@@ -1,5 +1,3 @@
-using Assets.Scripts.Common;
-using Assets.Scripts.Items;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

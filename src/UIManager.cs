@@ -1,9 +1,6 @@
 using Zallelia;
-using Zallelia.Settings;
-using M2DLocalization;
 using Newtonsoft.Json.Linq;
 using System;
-using Logic;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.UI._2D.WorldMap;
-using Assets.Scripts.UI.Tutorial;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Ixlavo.Serialization;
 using Newtonsoft.Json;
 
 /// <summary>

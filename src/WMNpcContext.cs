@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Ixlavo.Serialization;
 
 /// <summary>
 /// Editor data for one roaming character type, copied into a WMNpc by Init.

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using LanteRen.UI;
-using LanteRen.Utils;
 using UnityEngine;
 
 /// <summary>

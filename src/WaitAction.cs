@@ -1,5 +1,3 @@
-using Scenario.ActionManager;
-using Scenario.ActionManager.Common;
 using UnityEngine;
 
 public class WaitAction : GameAction

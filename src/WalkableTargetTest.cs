@@ -1,4 +1,3 @@
-using Zallelia.Unity;
 using GOAP;
 using NUnit.Framework;
 using System;

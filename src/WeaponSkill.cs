@@ -1,4 +1,3 @@
-using CDTU.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LanteRen.Serialization.Xml;
-using LanteRen.Utils;
 using UnityEngine;
 
 /// <summary>

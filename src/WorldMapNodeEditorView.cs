@@ -1,6 +1,4 @@
-using Chronos;
 using System.Collections.Generic;
-using ULib;
 using UnityEditor;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BaseCommonLibrary.GameLogic.Parser;
 using UnityEngine;
 
 namespace GameLogic

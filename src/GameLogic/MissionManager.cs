@@ -1,4 +1,3 @@
-using BaseCommonLibrary;
 
 namespace GameLogic
 {

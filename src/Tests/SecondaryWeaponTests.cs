@@ -1,7 +1,5 @@
 using UnityEngine;
-using Game;
 using Damage.ProjectileBlocks;
-using Damage.ExplosionBlocks;
 using Tests;
 using GOAP;
 using NUnit.Framework;

@@ -1,10 +1,7 @@
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
-using Map;
 using GOAP;
-using Factions;
-using Game;
 
 using Damage.ProjectileBlocks;
 
