@@ -1,10 +1,10 @@
 namespace GridEnum
 {
     /// <summary>
-    /// Fixed grid ids of the station (see Station.PlayerGridId): the player's platform grid.
+    /// Fixed grid ids of the station: Platform is the player's platform grid (Station.PlayerGridId).
     /// </summary>
     public enum EGridID
     {
-        Platform = Station.PlayerGridId
+        Platform = -11
     }
 }
