@@ -30,6 +30,11 @@ public static class Extensions
     }
 
 
+    public static float GetWidth(this RectTransform inTarget)
+    {
+        return inTarget.rect.width;
+    }
+
     public static void SetParent(this Transform inTarget, Transform inParent)
     {
         inTarget.parent = inParent;

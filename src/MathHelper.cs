@@ -198,14 +198,14 @@ public static class MathHelper
         return Mathf.RoundToInt(var / roundBase) * roundBase;
     }
 
-    public static bool IsFloatNull(float var)
+    public static bool IsFloatNull(this float var)
 	{
 		// Absolute tolerance of 1e-6, not relative, so large floats compare equal only when
 		// practically identical.
 		return -0.000001f < var && var < 0.000001f;
 	}
 
-	public static bool IsFloatNotNull(float var)
+	public static bool IsFloatNotNull(this float var)
 	{
 		return !IsFloatNull(var);
 	}
@@ -407,7 +407,7 @@ public static class MathHelper
 		return Vector3.Angle(direction, Vector3.forward) * sign;
 	}
 
-	public static bool AreFloatsNotEqual(float var1, float var2)
+	public static bool AreFloatsNotEqual(this float var1, float var2)
 	{
 		return !MathHelper.AreFloatsEqual(var1, var2);
 	}

@@ -348,6 +348,10 @@ public static class SystemClassExtension {
         return (Convert.ToInt32(input) & Convert.ToInt32(matchTo)) != 0;
     }
 
+    public static bool HasAll(this Enum input, Enum matchTo) {
+        return (Convert.ToInt32(input) & Convert.ToInt32(matchTo)) == Convert.ToInt32(matchTo);
+    }
+
     public static int TurnOffFlag(this Enum input, int val, int flag) {
         return val = val & ~flag;
     }

@@ -6,7 +6,7 @@ using System.Text;
 using UnityEngine;
 
 // ReSharper disable RedundantStringFormatCall
-public class UIHelper {
+public static class UIHelper {
 
 	public const int InspectorSpaceValue = 10;
 	public const int ItemHieght = 22;
@@ -718,11 +718,11 @@ public class UIHelper {
 		return "Time: x" + s;
 	}
 
-	public static string TimeToStringAdv( float sec, bool showDimension = true, Color unitsColor = default( Color ) ) {
+	public static string TimeToStringAdv( this float sec, bool showDimension = true, Color unitsColor = default( Color ) ) {
 		return TimeToString( sec, "##0.##", showDimension, unitsColor );
 	}
 
-	public static string TimeToString(float sec, bool showDimension = true, Color unitsColor = default(Color)) {
+	public static string TimeToString(this float sec, bool showDimension = true, Color unitsColor = default(Color)) {
 		return TimeToString(sec, "0", showDimension, unitsColor);
 	}
 
@@ -797,7 +797,7 @@ public class UIHelper {
 		return sb.ToString();
 	}
 
-	public static string DaysHoursToString( float days, int values = 2 ) {
+	public static string DaysHoursToString( this float days, int values = 2 ) {
 
 		int d = (int)(days);
 		// Fraction of a day turned into hours, then minutes. 1.75 gives d = 1, j = 18, h = 18, m =
@@ -849,7 +849,7 @@ public class UIHelper {
 		return res;
 	}
 
-	public static string DateToString(DateTime dateTime) {
+	public static string DateToString(this DateTime dateTime) {
 
 		string strDay = dateTime.ToString("dd");
 		string strMonth = LocalizationHelper.MonthToString(dateTime);
@@ -879,7 +879,7 @@ public class UIHelper {
 		return IsAmericanSystem ? String.Format( "{1} {0}, {2}", strDay, strMonth, strTime ) : String.Format( "{0} {1}, {2}", strDay, strMonth, strTime );
 	}
 
-	public static string MoneyToString( float val, bool showCurrencySign = true, bool showPlus = false, bool showCents = false ) {
+	public static string MoneyToString( this float val, bool showCurrencySign = true, bool showPlus = false, bool showCents = false ) {
 		System.Globalization.CultureInfo culture;
 		ELLanguage lang = LocalizationHelper.Language();
 		bool preSign = false;
@@ -926,7 +926,7 @@ public class UIHelper {
 		return MoneyToString( Mathf.Abs( val ), showCurrencySign, false, true );
 	}
 
-	public static string MoneyToStringWithSign( float val, bool showCurrencySign = true ) {
+	public static string MoneyToStringWithSign( this float val, bool showCurrencySign = true ) {
 		return MoneyToString( val, showCurrencySign, true );
 	}
 
@@ -968,7 +968,7 @@ public class UIHelper {
 		return str.SetColor( unitsColor );
 	}
 
-	public static string DistanceToString(float distMeter, bool showDimension = true, Color unitsColor = default(Color)) {
+	public static string DistanceToString(this float distMeter, bool showDimension = true, Color unitsColor = default(Color)) {
 		float val = IsAmericanSystem ? distMeter * 3.28084f : distMeter;
 		// "#" drops a leading zero, so 0.5 gives ".5" and 0 gives an empty string. No Space is put
 		// before the unit.
@@ -1066,7 +1066,7 @@ public class UIHelper {
 		return value + Space + PowerUnits(unitsColor);
 	}
 
-	public static string PercentToString(float val, bool showDimension = true) {
+	public static string PercentToString(this float val, bool showDimension = true) {
 		string value = (val*100f).ToString("0");
 		if (showDimension == false)
 			return value;
@@ -1077,7 +1077,7 @@ public class UIHelper {
 		return val + "%";
 	}
 
-	public static string PercentToStringFormat( float val, string format = "F", bool showDimension = true ) {
+	public static string PercentToStringFormat( this float val, string format = "F", bool showDimension = true ) {
 		string value = ( val * 100f ).ToString( format );
 		if ( showDimension == false )
 			return value;
