@@ -25,7 +25,7 @@ public class EventMarkersTest : BaseTest
 
         // The main graph is loaded first, and InitiRailroad then builds a separate two-segment
         // railroad.
-        Landscape.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadContextHolder, Railroad.Factory>.Instance.CreateModelFromUri("Database/System/RailroadCurves/MainRailroadGraph_use");
+        Landscape.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadHolder, Railroad.Factory>.Instance.CreateModelFromUri("Database/System/RailroadCurves/MainRailroadGraph_use");
         InitiRailroad(FirstSegmentLength, SecondSegmentLength);
     }
 

@@ -1,14 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum EMouseState {
-    LeftButtonClick,
-    RightButtonClick,
-    StartDrag,
-    OnDrag,
-    EndDrag
-};
-
 public enum EMouseButton {
     LeftButton,
     RightButton

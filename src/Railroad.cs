@@ -527,7 +527,7 @@ public class Railroad : TypedModel<RailroadContext, Railroad>
     /// <summary>
     /// The Railroad's factory.
     /// </summary>
-    public class Factory : BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadContextHolder, Factory>
+    public class Factory : BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadHolder, Factory>
     {
        protected override Railroad InternalCreateModel(RailroadContext context)
        {

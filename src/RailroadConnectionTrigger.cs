@@ -15,7 +15,7 @@ public class RailroadConnectionTrigger : MonoBehaviour
     public int PathIndex { get; set; }
     public int RailroadSegmentContextIndex { get; set; }
     public RailroadSegmentContext RailroadSegmentContext { get; set; }
-    public RailroadContextHolder RailroadHolder { get; set; }
+    public RailroadHolder RailroadHolder { get; set; }
     public bool Disabled { get; set; }
     public bool Acceptor { get; set; }
     public bool StartTrigger { get; set; }

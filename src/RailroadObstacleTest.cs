@@ -30,7 +30,7 @@ public class RailroadObstacleTest : BaseTest
     public void ObstacleCollision()
     {
         // Создание направления поезда.
-        Landscape.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadContextHolder, Railroad.Factory>.Instance.CreateModelFromUri("Database/System/RailroadCurves/MainRailroadGraph_use");
+        Landscape.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadHolder, Railroad.Factory>.Instance.CreateModelFromUri("Database/System/RailroadCurves/MainRailroadGraph_use");
 
         TestHelper.CreateTrain(500, 2, 7, 3, 1);
         Train train = Train.userTrain;

@@ -17,7 +17,7 @@ public class RailroadTriggersManager : MonoBehaviour, ISavable {
     private Quaternion _previousRotation;
     private GameObject _triggerTemplate;
     private int _groupId = -1;
-    private RailroadContextHolder _holder;
+    private RailroadHolder _holder;
     [SerializeField]
     private bool _acceptor;
     [SerializeField]
@@ -67,7 +67,7 @@ public class RailroadTriggersManager : MonoBehaviour, ISavable {
         Init();
     }
     private void Init() {
-		_holder = GetComponent<RailroadContextHolder>();
+		_holder = GetComponent<RailroadHolder>();
         _transform = transform;
         _previousPosition = _transform.position;
         _previousRotation = _transform.rotation;
@@ -141,7 +141,7 @@ public class RailroadTriggersManager : MonoBehaviour, ISavable {
             trigger.Acceptor = _acceptor;
             trigger.Disabled = _disabled;
             trigger.StartTrigger = startTrigger;
-            trigger.RailroadHolder = GetComponent<RailroadContextHolder>();
+            trigger.RailroadHolder = GetComponent<RailroadHolder>();
             int segmentContextIndex = segment.OriginId;
             trigger.RailroadSegmentContextIndex = segmentContextIndex;
             trigger.RailroadSegmentContext = _holder.Context.railroadSegments[segmentContextIndex];

@@ -20,7 +20,7 @@ public class WorldObjectsTest : BaseTest
 
         // The landscape needs a railroad graph loaded before the test railroad below is built over
         // it.
-        Singleton<Landscape>.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadContextHolder, Railroad.Factory>.Instance.CreateModelFromUri(
+        Singleton<Landscape>.instance.Railroad = BaseFactory<Railroad, RailroadView, RailroadController, RailroadContext, RailroadHolder, Railroad.Factory>.Instance.CreateModelFromUri(
             "Database/System/RailroadCurves/MainRailroadGraph_use");
 
         InitiRailroad(FirstSegmentLength, SecondSegmentLength);

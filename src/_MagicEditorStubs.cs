@@ -362,13 +362,6 @@ public enum ECheatType
     Shares = 1 << 2
 }
 
-public enum EClickVisitorState
-{
-    StationClickVisitor,
-    GameClickVisitor,
-    WorldMapClickVisitor,
-}
-
 public enum EFixPointType
 {
     Carriage,
@@ -550,12 +543,6 @@ public enum EAccidentType
     GoodsSeller,
     Courier,
     NPCAction
-}
-
-public enum EMouseButton
-{
-    LeftButton = 0,
-    RightButton = 1,
 }
 
 /// <summary>

@@ -1,0 +1,6 @@
+/// <summary>
+/// Item holder for the designer-set BigItemContext.
+/// </summary>
+public class BigItemContextHolder : ItemHolder<BigItemContext>
+{
+}

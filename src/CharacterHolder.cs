@@ -1,0 +1,6 @@
+/// <summary>
+/// Scene holder for the designer-set CharacterContext.
+/// </summary>
+public class CharacterHolder : BaseHolder<CharacterContext>
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Item holder for the designer-set ChestContext.
+/// </summary>
+public class ChestHolder : ItemHolder<ChestContext>
+{
+}

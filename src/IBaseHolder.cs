@@ -1,0 +1,7 @@
+/// <summary>
+/// A component that holds a designer-set context, whatever its type.
+/// </summary>
+public interface IBaseHolder
+{
+    BaseContext GetContext();
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// An object with a position and a course (the direction it faces or moves in).
+/// </summary>
+public interface ICoursable
+{
+	Vector3 Position { get; }
+	Vector3 Direction { get; }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Item holder for the designer-set QuestItemContext.
+/// </summary>
+public class QuestItemHolder : ItemHolder<QuestItemContext>
+{
+}
