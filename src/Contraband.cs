@@ -81,7 +81,7 @@ public class Contraband
 			{
 				IItemable itemable = Game.itemManager.ItemById(item2);
 				// Non-cargo items are skipped and count toward neither share.
-				if (itemable.Type != EItemable.Cargo)
+				if (itemable.Type != EItemType.EconomyItem)
 				{
 					continue;
 				}

@@ -545,7 +545,7 @@ public class EconomyManager : ITimeDayUpdateable
 		return quantity;
 	}
 	// Tender automatically fills with coal
-	public bool BuyCoalFullTender(WorldMapTown town, Action callback)
+	public bool BuyCoalFullTender(WorldMapTown town, Action callback = null)
 	{
 		var tender = Train.userTrain != null ? Train.userTrain.Tender : null;
 		if (tender == null) return false;

@@ -64,7 +64,7 @@ public class ItemManager
 		get {
 			if ( _defaultSecondaryWeapon == null ) {
 				ItemSaveData data 		 = new ItemSaveData(ItemDataBase.Instance.defaultSecondaryWeapon);
-				data.id 				 = GameConfig.DEFAULT_SECONDARY_WEAPON_ID;
+				data.id 				 = DefaultConstants.DefaultSecondaryWeaponId;
 
 				_defaultSecondaryWeapon  = CreateItem( data );
 			}
@@ -92,7 +92,7 @@ public class ItemManager
 	#region public methods
 	public void RegisterItem( IItemable item )
 	{
-		if ( item.Id == GameConfig.UNDEFINED_ITEM_ID ) {
+		if ( item.Id == DefaultConstants.InvalidItemId ) {
 			item.SetId( NextFreeId );
 		}
 
@@ -258,7 +258,7 @@ public class ItemManager
 			IContainerItem parent = ItemById( item.ParentId ) as IContainerItem;
 
 			if (parent != null) {
-				((IItemHoldable)parent).RemoveItem( item, GameConfig.UNDEFINED_ITEM_ID, false );
+				((IItemHoldable)parent).RemoveItem( item, DefaultConstants.InvalidItemId, false );
 
 				// Removing a container's last child also removes the container, when it is flagged
 				// to be destroyed once empty.
@@ -278,7 +278,7 @@ public class ItemManager
 				List<int> copy = new List<int>( containerItem.Items );
 				for (int i = 0; i < copy.Count; i++) {
 					int itemID = copy[i];
-					if ( itemID == GameConfig.UNDEFINED_ITEM_ID ) {
+					if ( itemID == DefaultConstants.InvalidItemId ) {
 						continue;
 					}
 
@@ -287,7 +287,7 @@ public class ItemManager
 			}
 
 			IGridableItem gridableItem = item as IGridableItem;
-			if ( gridableItem != null && gridableItem.GridId != GameConfig.UNDEFINED_ITEM_ID ) {
+			if ( gridableItem != null && gridableItem.GridId != DefaultConstants.InvalidItemId ) {
 				Grid itemGrid = GridById( gridableItem.GridId );
 				if ( itemGrid != null ) {
 					if (gridableItem.CellPosition == null) {
@@ -333,7 +333,7 @@ public class ItemManager
 		// The default secondary weapon is built lazily on first request under a fixed id. It is
 		// created through CreateItem and never passed to Add, so it is not in _itemMap and
 		// ItemExists returns false for it.
-		if( id == GameConfig.DEFAULT_SECONDARY_WEAPON_ID ) {
+		if( id == DefaultConstants.DefaultSecondaryWeaponId ) {
 			return DefaultSecondaryWeapon;
 		}
 		
@@ -429,7 +429,7 @@ public class ItemManager
 			}
 		}
 
-		return GameConfig.UNDEFINED_ITEM_ID;
+		return DefaultConstants.InvalidItemId;
 	}
 
 	//@Deprecated sometime
@@ -632,11 +632,11 @@ public class ItemManager
 	{
 		// No-op when the player already has a chest id, or when the database defines no player
 		// chest.
-		if (Game.player.chestItemId != GameConfig.UNDEFINED_ITEM_ID) {
+		if (Game.player.chestItemId != DefaultConstants.InvalidItemId) {
 			return;
 		}
 		
-		if ( ItemDataBase.Instance.playerChest.itemID != GameConfig.UNDEFINED_ITEM_ID  ) {
+		if ( ItemDataBase.Instance.playerChest.itemID != DefaultConstants.InvalidItemId  ) {
 			ChestHolder chestHolder = ItemDataBase.GetItem<ChestHolder, ChestContext>( ItemDataBase.Instance.playerChest.itemID );
 			if (chestHolder != null) {
 				ItemSaveData data = new ItemSaveData();
@@ -783,9 +783,9 @@ public class ItemManager
 		return null;
 	}
 
-	public EconomyPile CreateEconomyPileForGrid( EEconomyGoodsType goodsType, int gridId, int creationId = GameConfig.UNDEFINED_ITEM_ID )
+	public EconomyPile CreateEconomyPileForGrid( EEconomyGoodsType goodsType, int gridId, int creationId = DefaultConstants.InvalidItemId )
 	{
-		if (creationId == GameConfig.UNDEFINED_ITEM_ID) {
+		if (creationId == DefaultConstants.InvalidItemId) {
 			return null;
 		}
 		
@@ -933,7 +933,7 @@ public class ItemManager
 	}
 
 	/// <summary>
-	/// Fills the train, then the warehouse, or the other way round. UNDEFINED_ITEM_ID as the
+	/// Fills the train, then the warehouse, or the other way round. InvalidItemId as the
 	/// warehouse id skips the warehouse step.
 	/// </summary>
 	public List<int> AddEconomyItems( EEconomyGoodsType type, int quantity, int warehouseGridId, bool toTrainFirst = true, bool createViews = true )
@@ -942,11 +942,11 @@ public class ItemManager
 
 		if( toTrainFirst ) {
 			ids.AddRange( AddEconomyItemsToTrain( type, ref quantity, createViews ) );
-			if ( quantity > 0 && warehouseGridId != GameConfig.UNDEFINED_ITEM_ID) {
+			if ( quantity > 0 && warehouseGridId != DefaultConstants.InvalidItemId) {
 				ids.AddRange( AddEconomyItemsToGrid( type, ref quantity, warehouseGridId, createViews ) );
 			}
 		} else {
-			if (warehouseGridId != GameConfig.UNDEFINED_ITEM_ID) {
+			if (warehouseGridId != DefaultConstants.InvalidItemId) {
 				ids.AddRange( AddEconomyItemsToGrid( type, ref quantity, warehouseGridId, createViews ) );
 			}
 
@@ -1396,8 +1396,8 @@ public class ItemManager
 		int prevGridId = item.GridId;
 
 		Grid oldGrid = GridById( prevGridId );
-		// UNDEFINED_ITEM_ID doubles as the marker for an unset row and column.
-		if ( item.CellPosition != null && item.CellPosition.col != GameConfig.UNDEFINED_ITEM_ID && item.CellPosition.row != GameConfig.UNDEFINED_ITEM_ID) {
+		// InvalidItemId doubles as the marker for an unset row and column.
+		if ( item.CellPosition != null && item.CellPosition.col != DefaultConstants.InvalidItemId && item.CellPosition.row != DefaultConstants.InvalidItemId) {
 			Cell cell = oldGrid[item.CellPosition.col, item.CellPosition.row];
 			cell.Release( item );
 		}
@@ -1569,7 +1569,7 @@ public class ItemManager
 		if ( item.IsInContainer ) {
 			IContainerItem container = ItemById( item.ParentId ) as IContainerItem;
 			if ( container != null ) {
-				((IItemHoldable)container).RemoveItem( item, GameConfig.UNDEFINED_ITEM_ID, false );
+				((IItemHoldable)container).RemoveItem( item, DefaultConstants.InvalidItemId, false );
 			}
 		}
 
@@ -1626,8 +1626,8 @@ public class ItemManager
 					}
 
 					// Coal burned into the tender is no longer registered and is reported as
-					// UNDEFINED_ITEM_ID.
-					ids.Add( ItemExists( itemId ) ? itemId : GameConfig.UNDEFINED_ITEM_ID );
+					// InvalidItemId.
+					ids.Add( ItemExists( itemId ) ? itemId : DefaultConstants.InvalidItemId );
 					
 					putted++;
 				}

@@ -8,7 +8,48 @@ using UnityEngine.UI;
 /// </summary>
 public abstract class NUDialog<T> : NUDialogBase where T : NUDialog<T>
 {
-   
+    private const string PrefabFolder = "Database/System/DialogSystem/NewGUI/";
+
+    /// <summary>
+    /// Instantiates the prefab named after the dialog type under the UI root, applies the type's
+    /// Customize settings and leaves the dialog hidden until Show. Null when there is no prefab.
+    /// </summary>
+    public static T Create()
+    {
+        GameObject prefab = Preloader.LoadGameObject(PrefabFolder + typeof(T).Name);
+        if (prefab == null)
+        {
+            Debug.LogError("Can't create " + typeof(T).Name + " from prefab: " + PrefabFolder + typeof(T).Name);
+            return null;
+        }
+
+        GameObject go = Instantiate(prefab);
+        go.transform.SetParent(UIManager.instance.NURoot, false);
+        T dialog = go.GetComponent<T>();
+
+        DialogCustomize customize = dialog.Customize();
+        dialog._modal = customize.modal;
+        dialog._showPanel = customize.showBG;
+        if (customize.showBG)
+        {
+            dialog._caption = go.transform.FindChild("Panel/TU/TopLabel").GetComponent<Text>();
+            dialog.SetDialogLocalizedCaption(customize.caption);
+            dialog.CloseButtonShown = customize.closeButton;
+        }
+
+        // A dialog that sets no close handler of its own is hidden by its close button.
+        if (dialog.OnClose == null)
+        {
+            dialog.OnClose = dialog.OnCloseAction;
+        }
+        if (dialog.OnCreate != null)
+        {
+            dialog.OnCreate();
+        }
+
+        go.SetActive(false);
+        return dialog;
+    }
 }
 
 /// <summary>

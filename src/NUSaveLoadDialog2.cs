@@ -101,11 +101,11 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 		switch(s.type)
 		{
 		case ESaveType.Victory:
-			if(_mode != EMode.ContinueFromVictory || BaseSpecialModifiers.Context.enableDLC1 == false)
+			if(_mode != EMode.ContinueFromVictory || SpecialModifiers.Context.enableDLC1 == false)
 				return null;
 			break;
 		case ESaveType.DLC1Victory:
-			if(_mode != EMode.ContinueFromVictory || BaseSpecialModifiers.Context.enableDLC2 == false)
+			if(_mode != EMode.ContinueFromVictory || SpecialModifiers.Context.enableDLC2 == false)
 				return null;
 			break;
 		case ESaveType.Current:
@@ -749,7 +749,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
             if (string.IsNullOrEmpty(sceneName))
             {
                 // Saves that record no scene name load into the world map scene.
-                sceneName = BaseSpecialModifiers.Context.WorldMapSceneName;
+                sceneName = SpecialModifiers.Context.WorldMapSceneName;
             }
 
             NUScreenLoader.LoadScene(sceneName, _current.slot);

@@ -36,6 +36,6 @@ public class SetNPCFocus : SetFocusAction
     protected override void UpdateInternal(float dt)
     {
         if (_node != null)
-            focusComponent.Set(_node.npcPos + new UnityEngine.Vector3(0, 0.1f, 0), radius, radius * 1.25f);
+            focusComponent.Set(_node.npcPos + new UnityEngine.Vector3(0, 0.1f, 0), radius, radius * 1.25f, 1f);
     }
 }

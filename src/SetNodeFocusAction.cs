@@ -35,7 +35,7 @@ public class SetNodeFocusAction : SetFocusAction
     {
         if (_node != null)
         {
-            focusComponent.Set(_node.Position + offset, width, height);
+            focusComponent.Set(_node.Position + offset, width, height, 1f);
         }
     }
 }
