@@ -107,8 +107,8 @@ public class NUNewGameDialog3 : NUDialog<NUNewGameDialog3>, ILocalized
 		typeDescText.text = gameTypeDesc.Localize();
 		mainButtonText.text  = (_sandBox ? "NG_Start_FreeGame" : "NG_Start_Campaign").Localize();
 
-		storylineTint.ForEach(o => o.enabled = _sandBox);
-		sandboxTint.ForEach(o => o.enabled = !_sandBox);
+		Array.ForEach(storylineTint, o => o.enabled = _sandBox);
+		Array.ForEach(sandboxTint, o => o.enabled = !_sandBox);
 		
 		foreach (var option in _options)
 		{
