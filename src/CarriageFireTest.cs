@@ -1,3 +1,4 @@
+using NUnit.Framework;
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.World;

@@ -4,6 +4,7 @@ using Device.Voodoo.Weapons;
 using Device.Voodoo.Weapons.Abilities;
 using NUnit.Framework;
 using UnityEngine;
+using Damage.ProjectileBlocks;
 
 [TestFixture]
 public class CharacterPerksTests : BaseTest

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class PlannerHelper
 {
-    public static bool InWeaponRange(IAttackable ally, IAttackable enemy, Weapon weapon)
+    public static bool InWeaponRange(this IAttackable ally, IAttackable enemy, Weapon weapon)
     {
         var allyCell = Singleton<CarriageManager>.instance.FindCurrentCell(ally);
             

@@ -18,6 +18,11 @@ public static class TestHelper
 			Railroad.Factory.Instance.CreateModel(new RailroadContext());
 	}
 
+	public static Train CreateTrain(float carriageHP, int carriageCount, int cols, int rows, Train.ECarriageAlignType alignType)
+	{
+		return CreateTrain(carriageHP, carriageCount, cols, rows);
+	}
+
 	public static Train CreateTrain(float carriageHP = 100, int carriageCount = 5, int cols = 3, int rows = 3, int tendersCount = 1)
 	{
 		var train = Train.Factory.Instance.CreateModel(new TrainContext { name = "TestTrain" });
@@ -43,18 +48,26 @@ public static class TestHelper
 	/// <param name="dTime">game update step</param>
 	/// <param name="carriage">the expected carriage</param>
 	/// <returns>Returns true, if the character is moved to the certain position</returns>
-	public static bool MoveCharacterTo(Character character, Cell cell, float dTime, int carriage)
+	public static bool MoveCharacterTo(Character character, Cell cell, float dTime, int carriage = -1)
 	{
-		return MoveCharacterTo(character, cell.column, cell.row, dTime, carriage);
+		// Without a carriage index the cell's own carriage is used.
+		var c = carriage < 0 ? CarriageManager.instance.GetById(cell.ParentId) : Train.userTrain.GetCarriage(carriage);
+		return MoveCharacterTo(character, c, cell.column, cell.row, dTime, 0);
 	}
 
 	/// <summary>
 	/// The default maxDeltaTime of 0 makes Update run a single planner-only step of dTime, so dTime
 	/// must be long enough for the whole walk.
 	/// </summary>
-	public static bool MoveCharacterTo(Character character, int col, int row, float dTime, int carriage, float maxDeltaTime = 0)
+	public static bool MoveCharacterTo(Character character, int col, int row, float speedTime = 0, int carriage = -1, float maxDeltaTime = 0)
 	{
-		var c = Train.userTrain.GetCarriage(carriage);
+		// Without a carriage index the character's current carriage is used.
+		var c = carriage < 0 ? CarriageManager.instance.GetById(character.ParentId) : Train.userTrain.GetCarriage(carriage);
+		return MoveCharacterTo(character, c, col, row, speedTime, maxDeltaTime);
+	}
+
+	static bool MoveCharacterTo(Character character, Carriage c, int col, int row, float dTime, float maxDeltaTime)
+	{
 		Planner.instance.MoveToCell(character, c, c.Grid[col, row]);
 		Update(dTime, false, maxDeltaTime, true);
 		var cell = CarriageManager.instance.FindCurrentCell(character);
@@ -65,7 +78,7 @@ public static class TestHelper
 			&& Vector3.Distance(character.Position, cell.Position) < 0.0001f;
 	}
 
-	public static Character CreateAllyCharacter(string name, int _willpower = 30, int _strength = 15, int _agility = 15, int _intellect = 10, bool isHero = false)
+	public static Character CreateAllyCharacter(string name = "", int _willpower = 30, int _strength = 15, int _agility = 15, int _intellect = 10, bool isHero = false)
 	{
 		var ctx = new CharacterContext
 		{
@@ -191,16 +204,16 @@ public static class TestHelper
 		};
 	}
 
-	public static Character CreateEnemyCharacter(string name, int _willpower = 15, int _strength = 10, int _agility = 10, int _intellect = 10)
+	public static Character CreateEnemyCharacter(string name = "", int _willpower = 15, int enemyContact = 10, int enemyDist = 10, int enemyAction = 10, float hp = -1)
 	{
 		var ctx = new CharacterContext
 		{
 			viewUri = new[] { "Database/System/Characters/Enemy_zombie" }, //default test system model
 			name = "enemy_" + name,
-			strength = _strength,
+			strength = enemyContact,
 			will = _willpower,
-			agility = _agility,
-			intellect = _intellect,
+			agility = enemyDist,
+			intellect = enemyAction,
 			isAIControlled = true,
 			meleeWeaponItem = new ItemSelector(EItemType.MeleeWeapon, FistsItemBaseUID),
 			rangeWeaponItem = new ItemSelector(EItemType.RangeWeapon, RevolverItemBaseUID),
@@ -218,6 +231,9 @@ public static class TestHelper
 		// The enemy flag is set after creation; the context only marks the character as
 		// AI-controlled.
 		character.IsEnemy = true;
+		// A given hp is what the enemy has left after creation.
+		if (hp >= 0)
+			character.AcceptDamage((character.Hp - hp) / character.SurviveSkill.AcceptDamageCoefficient, false);
 		return character;
 	}
 
@@ -261,7 +277,7 @@ public static class TestHelper
 		return character;
 	}
 
-	public static Carriage CreateCarriage(string name, float carriageHp, int cols, int rows, bool isLocomotive = false, bool hasTender = false, CarriageContext context = null)
+	public static Carriage CreateCarriage(string name, float carriageHp = 100, int cols = 3, int rows = 3, bool isLocomotive = false, bool hasTender = false, CarriageContext context = null)
 	{
 		// The fixed layout below uses rows 0 to 2 and columns 0, cols/2 and cols-1, so both sizes
 		// are clamped to at least 3. Values above 100 are cut to 100.
@@ -346,12 +362,13 @@ public static class TestHelper
 		return FixPoint.Factory.Instance.CreateModel(ctx);
 	}
 	#region TacticalPointContext methods
-	public static TacticalPointContext GetDefaultTacticalPointContext(float hp = 100, float wallThickness = 50, float wallDensity = 0.5f, float wallEvasion = 0f,
-		float structureDamageCoeff = 1f, float wallDurability = 1f, float angle = 0f, Vector3[] slotsPosition = null, ESide side = ESide.Enemy,
+	public static TacticalPointContext GetDefaultTacticalPointContext(float maxHp = 100, float damageOnDestroy = 50, float chanceToFortify = 0.5f, float distance = 0f,
+		float strafeLeft = 1f, float strafeRight = 1f, float backward = 0f, Vector3[] positions = null, ESide side = ESide.Enemy,
 		TacticalPointBaseExtensionContext extensionContext = null, ETacticalPointSlotKind[] slotsKind = null)
 	{
 		// A null or empty array falls back to two fixed slot positions, so the context always has
 		// at least one slot.
+		var slotsPosition = positions;
 		if (slotsPosition == null || slotsPosition.Length == 0)
 		{
 			slotsPosition = new[]
@@ -361,13 +378,13 @@ public static class TestHelper
 		var ctx = new TacticalPointContext
 		{
 			side = side,
-			angle = angle,
-			hp = hp,
-			wallThickness = wallThickness,
-			wallDensity = wallDensity,
-			wallEvasion = wallEvasion,
-			wallDurability = wallDurability,
-			structureDamageCoeff = structureDamageCoeff,
+			angle = backward,
+			hp = maxHp,
+			wallThickness = damageOnDestroy,
+			wallDensity = chanceToFortify,
+			wallEvasion = distance,
+			wallDurability = strafeRight,
+			structureDamageCoeff = strafeLeft,
 			enabled = true,
 			destructible = true,
 			fixable = true,
@@ -396,11 +413,11 @@ public static class TestHelper
 		return ctx;
 	}
 
-	public static TacticalPoint CreateDefaultTacticalPoint(out TacticalPointContext context, float hp = 100, float wallThickness = 50, float wallDensity = 0.5f,
-		float wallEvasion = 0f, float structureDamageCoeff = 1f, float wallDurability = 1f, float angle = 0f, Vector3[] slotsPosition = null, ESide side = ESide.Enemy,
+	public static TacticalPoint CreateDefaultTacticalPoint(out TacticalPointContext context, float maxHp = 100, float damageOnDestroy = 50, float chanceToFortify = 0.5f,
+		float distance = 0f, float strafeLeft = 1f, float strafeRight = 1f, float backward = 0f, Vector3[] positions = null, ESide side = ESide.Enemy,
 		TacticalPointBaseExtensionContext extensionContext = null, ETacticalPointSlotKind[] slotsKind = null)
 	{
-		context = GetDefaultTacticalPointContext(hp, wallThickness, wallDensity, wallEvasion, structureDamageCoeff, wallDurability, angle, slotsPosition, side,
+		context = GetDefaultTacticalPointContext(maxHp, damageOnDestroy, chanceToFortify, distance, strafeLeft, strafeRight, backward, positions, side,
 			extensionContext, slotsKind);
 		return TacticalPoint.Factory.Instance.CreateModel(context);
 	}
@@ -458,7 +475,8 @@ public static class TestHelper
 		SpecialModifiers.Context.maxWallAbsorbtion = 0.9f;
 	}
 
-	public static void Update(float dTime, bool idle, float maxDeltaTime = 1, bool plannerOnly = false)
+	public static void Update(float dTime = 0.01f, bool idle = true, float maxDeltaTime = 1, bool plannerOnly = false, bool isStayCharacters = false,
+		bool skipDetachAndMove = false)
 	{
 		//fake time for proper distances calculation
 		GameTime.time.Time += dTime;
@@ -471,8 +489,11 @@ public static class TestHelper
 		if (count <= 1) maxDeltaTime = dTime;
 		for (int i = 0; i < count; i++)
 		{
-			Planner.instance.Update(maxDeltaTime, idle);
-			Train.userTrain.Update(maxDeltaTime);
+			// Staying characters get no new idle action once their current one ends.
+			Planner.instance.Update(maxDeltaTime, idle && !isStayCharacters);
+			// The train's update moves it and its detached carriages.
+			if (!skipDetachAndMove)
+				Train.userTrain.Update(maxDeltaTime);
 			// In planner-only mode each step updates just the planner and the user train. The
 			// managers below and the per-step time increment are skipped.
 			if (plannerOnly)
@@ -669,7 +690,7 @@ public static class TestHelper
 		return carriage;
 	}
 
-	public static Carriage CreateCarriageWithTurret(int slotsNumber = 2, int magazineSize = 1, float minSector = -180, float maxSector = 180)
+	public static Carriage CreateCarriageWithTurret(int slotsNumber = 2, int magazineSize = 1, float min = -180, float max = 180)
 	{
 		var turretCtx = new[] { CreateTurretContext(slotsNumber, magazineSize) };
 		var ctx = new CarriageContext
@@ -704,7 +725,7 @@ public static class TestHelper
 		cells[Index(4, 2, 9)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		cells[Index(4, 0, 9)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		cells[Index(4, 2, 9)].attackSectors = new[] { new AttackSector(-15, 15, 1, 1) };
-		cells[Index(4, 1, 9)].attackSectors = new[] { new AttackSector(minSector, maxSector, 1, 1) };
+		cells[Index(4, 1, 9)].attackSectors = new[] { new AttackSector(min, max, 1, 1) };
 		cells[Index(4, 0, 9)].attackSectors = new[] { new AttackSector(165, 195, 1, 1) };
 
 		ctx.Cells = cells.ToArray();

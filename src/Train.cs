@@ -6,6 +6,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 
 	#region members
 	public const int InvalidCarriage = -1;
+	public enum ECarriageAlignType { Fixed }
 
     private readonly List<Carriage> _carriages = new List<Carriage>();
 	private readonly List<CarriageJoint> _joints = new List<CarriageJoint>();

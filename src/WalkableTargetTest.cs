@@ -110,7 +110,7 @@ public class WalkableTargetTest : BaseTest
             walkablesList.Add((IWalkable)miniGame.GetWaypointNode(tacticalPointPath[index]));
         IWalkable[] walkablesArray = walkablesList.ToArray();
         WalkableTarget target = CreateAndCheckTarget(walkablesArray, (IMovable)character, waypointNode.GetPathDistanceToTacticalPoint(pathsCount - 1), (IMiniGameDataHoldable)character);
-        Singleton<Planner>.instance.MoveToTarget((ISmart)character, (ITarget)target, (ISmart)null);
+        Singleton<Planner>.instance.MoveToTarget(character, (ITarget)target);
         WalkableTargetTest.CheckAdvance(target, (IMovable)character, walkablesArray, (IMiniGameDataHoldable)character, 1f, 100, true, miniGame);
     }
 
@@ -144,7 +144,7 @@ public class WalkableTargetTest : BaseTest
         Character enemy = TestHelper.CreateEnemyCharacter("olli", 15, 10, 10, 10);
         MiniGame miniGame = TacticalPointInMiniGameSearchTest.CreateStandardMiniGameWithGraph(enemy, new WalkableNodeTest.DummyPositionProvider(), new NodesPathfinder(), false);
         NodeSearchProperties searchProperties = new NodeSearchProperties();
-        searchProperties.searcher = (ICharacter)enemy;
+        searchProperties.searcher = enemy;
         miniGame.FindTacticalPointPathFillData(searchProperties, true);
         enemy.SetPosition(miniGame.GetWaypointNode(enemy.MiniGameData.CurrentNodeId).GetWorldPosition());
         WalkableTargetTest.CheckMiniGameDataCharacterMovement(enemy, miniGame);
@@ -156,7 +156,7 @@ public class WalkableTargetTest : BaseTest
         Character enemy = TestHelper.CreateEnemyCharacter("olli", 15, 10, 10, 10);
         MiniGame miniGame = TacticalPointInMiniGameSearchTest.CreateStandardMiniGameWithGraph(enemy, new WalkableNodeTest.DummyPositionProvider(), new NodesPathfinder(), false);
         NodeSearchProperties searchProperties = new NodeSearchProperties();
-        searchProperties.searcher = (ICharacter)enemy;
+        searchProperties.searcher = enemy;
         searchProperties.kindMask = 2;
         // The destination center is left out of the path, so the walk ends at the node before it.
         searchProperties.excludeDestinationCenterFromPath = true;
@@ -249,7 +249,7 @@ public class WalkableTargetTest : BaseTest
             character = TestHelper.CreateEnemyCharacter("joker", 15, 10, 10, 10);
         IWalkable[] path = WalkableTargetTest.CreateRandomPath(pathLength, -10f, 10f);
         WalkableTarget target = WalkableTargetTest.CreateAndCheckTarget(path, (IMovable)character);
-        Singleton<Planner>.instance.MoveToTarget((ISmart)character, (ITarget)target, (ISmart)null);
+        Singleton<Planner>.instance.MoveToTarget(character, (ITarget)target);
         WalkableTargetTest.CheckAdvance(target, (IMovable)character, path, (IMiniGameDataHoldable)null, 1.3f, 100, true);
     }
 

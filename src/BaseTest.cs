@@ -1,0 +1,82 @@
+using Damage.ProjectileBlocks;
+using GameLogic;
+using GOAP;
+using NUnit.Framework;
+
+/// <summary>
+/// Base of the unit test fixtures: a settable clock, unit-test mode, the test game (unless
+/// IsInitGame is cleared before SetupTest), the managers the tests use and the test tuning values.
+/// SetupTest may run twice in one test; each run starts from fresh managers.
+/// </summary>
+public class BaseTest
+{
+    public bool IsInitGame { get; set; }
+
+    public BaseTest()
+    {
+        IsInitGame = true;
+    }
+
+    [SetUp]
+    public virtual void SetupTest()
+    {
+        GameTime.time = new DummyTime();
+        Game.IsUnitTestRunning = true;
+        BaseSkill<FixSkillContext, FixSkillLevelModifier, FixSkillContextHolder, FixAbility>.IsUnitTest = true;
+        BaseSkill<HealSkillContext, HealSkillLevelModifier, HealSkillContextHolder, HealAbility>.IsUnitTest = true;
+        BaseSkill<SurviveSkillContext, SurviveSkillLevelModifier, SurviveSkillContextHolder, SurviveAbility>.IsUnitTest = true;
+
+        FiniManagers();
+        if (IsInitGame)
+        {
+            Game.InitForTests();
+        }
+
+        // The test game already starts these three.
+        GeneralHelper.InitIfFull(CarriageManager.instance);
+        GeneralHelper.InitIfFull(SlotManager.instance);
+        GeneralHelper.InitIfFull(FixManager.instance);
+        Singleton<Planner>.Init();
+        Singleton<CharacterManager>.Init();
+        Singleton<TacticalPointManager>.Init();
+        Singleton<FireManager>.Init();
+        Singleton<BlockProjectileManager>.Init();
+        Singleton<WorldObjectManager>.Init();
+        Singleton<Landscape>.Init();
+        Singleton<EffectsManager>.Init();
+        Singleton<MissionManager>.Init();
+        Singleton<TransportManager>.Init();
+        Singleton<RailroadObstacleManager>.Init();
+
+        TestHelper.LoadTestGlobalVariables();
+    }
+
+    [TearDown]
+    public virtual void FinalizeTest()
+    {
+        FiniManagers();
+    }
+
+    private static void FiniManagers()
+    {
+        if (Game.Instance != null)
+        {
+            Game.DestroyFromTests();
+        }
+
+        GeneralHelper.FiniIfNotFull(RailroadObstacleManager.instance);
+        GeneralHelper.FiniIfNotFull(TransportManager.instance);
+        GeneralHelper.FiniIfNotFull(MissionManager.instance);
+        GeneralHelper.FiniIfNotFull(EffectsManager.instance);
+        GeneralHelper.FiniIfNotFull(Landscape.instance);
+        GeneralHelper.FiniIfNotFull(WorldObjectManager.instance);
+        GeneralHelper.FiniIfNotFull(BlockProjectileManager.instance);
+        GeneralHelper.FiniIfNotFull(FireManager.instance);
+        GeneralHelper.FiniIfNotFull(TacticalPointManager.instance);
+        GeneralHelper.FiniIfNotFull(CharacterManager.instance);
+        GeneralHelper.FiniIfNotFull(Planner.instance);
+        GeneralHelper.FiniIfNotFull(FixManager.instance);
+        GeneralHelper.FiniIfNotFull(SlotManager.instance);
+        GeneralHelper.FiniIfNotFull(CarriageManager.instance);
+    }
+}
