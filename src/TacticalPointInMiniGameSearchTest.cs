@@ -64,8 +64,8 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 
 	private static void CheckNodeSearchPropertiesDefaultValues(NodeSearchProperties searchProperties)
 	{
-		// Base is the default kind mask; tests that leave the mask alone search bases only.
-		Assert.AreEqual(searchProperties.kindMask, (int)ETacticalPointKind.Base);
+		// None (a plain point) is the default kind mask; tests that leave the mask alone search plain points only.
+		Assert.AreEqual(searchProperties.kindMask, (int)ETacticalPointKind.None);
 		Assert.IsNotTrue(searchProperties.excludeDestinationCenterFromPath);
 		Assert.IsTrue(searchProperties.searcher == null);
 		Assert.IsTrue(searchProperties.inSlotAttachable == null);
@@ -463,11 +463,11 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		NodeSearchProperties searchProps = new NodeSearchProperties();
 		_enemy01.Position = new Vector3(1f, 0f, 0f);
 		searchProps.searcher = _enemy01;
-		searchProps.kindMask = (int)ETacticalPointKind.Base;
+		searchProps.kindMask = (int)ETacticalPointKind.None;
 
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[0]);
-		// No Uplink point exists in this graph, so the search returns null.
-		searchProps.kindMask = (int)ETacticalPointKind.Uplink;
+		// No turret point exists in this graph, so the search returns null.
+		searchProps.kindMask = (int)ETacticalPointKind.Turret;
 		CheckTacticalPointSearch(searchProps, minigame, null);
 		// OR-ing in Shelter makes the nearer shelter on node 1 the result.
 		searchProps.kindMask |= (int)ETacticalPointKind.Shelter;
@@ -508,7 +508,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		NodeSearchProperties searchProps = new NodeSearchProperties();
 		_enemy01.Position = allNodes[1].GetWorldPosition();
 		searchProps.searcher = _enemy01;
-		searchProps.kindMask = (int)ETacticalPointKind.Base;
+		searchProps.kindMask = (int)ETacticalPointKind.None;
 
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[0]);
 
@@ -531,7 +531,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 
         CheckTacticalPointSearch(searchProps, minigame, allNodes[0]);
 
-		searchProps.kindMask = (int)ETacticalPointKind.Base + (int)ETacticalPointKind.Shelter;
+		searchProps.kindMask = (int)ETacticalPointKind.None + (int)ETacticalPointKind.Shelter;
 		writtenPriorities[allNodes[0].TacticalPoint.KindIndex] = 10;
 		writtenPriorities[allNodes[1].TacticalPoint.KindIndex] = 15;
 
@@ -558,7 +558,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		// From node 4, the shelter there wins with Shelter 15 over Base 10.
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[4]);
 
-		searchProps.kindMask = (int)ETacticalPointKind.Base + (int)ETacticalPointKind.Shelter;
+		searchProps.kindMask = (int)ETacticalPointKind.None + (int)ETacticalPointKind.Shelter;
         _enemy01.Position = allNodes[0].GetWorldPosition();
         _enemy01.MiniGameData.SetCurrentNode(allNodes[0]);
 		searchProps.pointsKindsPriorities = null;
@@ -668,7 +668,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
         NodeSearchProperties searchProps = new NodeSearchProperties();
         _enemy01.Position = new Vector3(1f, 0f, 0f);
         searchProps.searcher = _enemy01;
-        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.Base;
+        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.None;
 		searchProps.sideMaks = (int)ESide.Enemy;
 
 		// With an Enemy-only side mask nothing matches until a point's Side is set to Enemy.
@@ -707,7 +707,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
         NodeSearchProperties searchProps = new NodeSearchProperties();
         _enemy01.MiniGameData.SetCurrentNode(allNodes[1]);
         searchProps.searcher = _enemy01;
-        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.Base;
+        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.None;
 
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[1]);
 		searchProps.searchPredicate = (TacticalPointItem x, NodeSearchProperties y) => x.node.Id == 0;
@@ -788,7 +788,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		_enemy01.MiniGameData.SetCurrentNode(allNodes[0]);
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[1]);
 
-		searchProps.kindMask |= (int)ETacticalPointKind.Base;
+		searchProps.kindMask |= (int)ETacticalPointKind.None;
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[0]);
 
 		// searching from 2
@@ -877,12 +877,12 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[4]); // ищем ближайшее к врагу
 
 		searchProps.searchKind = ENodeSearchKind.ClosestToTrain;
-		searchProps.kindMask = (int)ETacticalPointKind.Base;
+		searchProps.kindMask = (int)ETacticalPointKind.None;
 
 		_enemy01.MiniGameData.SetCurrentNode(allNodes[2]);
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[1]);
         searchProps.searchKind = ENodeSearchKind.Closest;
-        searchProps.kindMask = (int)ETacticalPointKind.Base;
+        searchProps.kindMask = (int)ETacticalPointKind.None;
 
         _enemy01.MiniGameData.SetCurrentNode(allNodes[2]);
         CheckTacticalPointSearch(searchProps, minigame, allNodes[3]);
@@ -930,7 +930,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		// The last node holds the shelter furthest from the train.
 		CheckTacticalPointSearch(searchProps, minigame, allNodes[nodesCount - 1]);
         searchProps.searchKind = ENodeSearchKind.FurthestFromTrain;
-        searchProps.kindMask = (int)ETacticalPointKind.Base;
+        searchProps.kindMask = (int)ETacticalPointKind.None;
 
         searchProps.searcher = _enemy01;
         // The last base is the second-to-last node.
@@ -1019,7 +1019,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 		WaypointNode[] allNodes = minigame.AllNodes;
 		NodeSearchProperties searchProps = new NodeSearchProperties();
 		searchProps.searchKind = ENodeSearchKind.ClosestToPoint;
-		searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.Base;
+		searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.None;
 		_enemy01.MiniGameData.SetCurrentNode(allNodes[3]);
 		searchProps.searcher = _enemy01;
 		searchProps.point = minigame.WorldPos(new Vector2(350f, 10f));
@@ -1060,7 +1060,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
         searchProps.searchKind = ENodeSearchKind.PointIsInRange;
         searchProps.searcher = _enemy01;
         searchProps.searchKind = ENodeSearchKind.ClosestToPoint;
-        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.Base;
+        searchProps.kindMask = (int)ETacticalPointKind.Shelter + (int)ETacticalPointKind.None;
         searchProps.searchPredicate = (TacticalPointItem item, NodeSearchProperties props) =>
         {
             Vector3 diff = props.point - (item.node.GetWorldPosition() + item.offset);
@@ -1229,7 +1229,7 @@ public class TacticalPointInMiniGameSearchTest : BaseTest
 
 		_enemy01.MiniGameData.SetCurrentNode(allNodes[2]);
 		_enemy01.SetPosition(allNodes[2].GetWorldPosition());
-        searchProps.kindMask |= (int)ETacticalPointKind.Base;
+        searchProps.kindMask |= (int)ETacticalPointKind.None;
 		searchProps.slotKindMask = (int)ETacticalPointSlotKind.Primary;
         TacticalPointSlot baseFirstSlot = allNodes[0].TacticalPoint.GetSlot(0);
         baseFirstSlot.Kind = ETacticalPointSlotKind.Primary;
