@@ -1,9 +1,6 @@
-using Device.Voodoo;
-using Device.Voodoo.Utils;
-using Device.Voodoo.Weapons;
-using Device.Voodoo.Weapons.Abilities;
 using NUnit.Framework;
 using UnityEngine;
+using Damage.ProjectileBlocks;
 
 [TestFixture]
 public class CharacterPerksTests : BaseTest
