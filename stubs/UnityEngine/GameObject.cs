@@ -114,6 +114,7 @@ namespace UnityEngine
             return null;
         }
 
+        public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
         internal Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
