@@ -265,7 +265,7 @@ namespace UnityEngine
                     }
                 foreach (JProperty p in fields.Properties().Where(p => !used.Contains(p.Name)))
                     Debug.LogWarning("Resources: " + type.Name + " has no serialized field " + p.Name + " (" + path + ")");
-                Serialized.FillEmpty(target, 0);
+                Serialized.FillEmpty(target);
                 ISerializationCallbackReceiver receiver = target as ISerializationCallbackReceiver;
                 if (receiver != null) receiver.OnAfterDeserialize();
             }

@@ -81,27 +81,34 @@ namespace UnityEngine
         }
 
         // What Unity's serializer leaves in a field that held nothing: "" for a string, an empty list or array,
-        // a new instance of a [Serializable] class.
-        internal static object Empty(Type t, int depth)
+        // a new instance of a [Serializable] class (not inside an instance of the same class, which would never end).
+        internal static object Empty(Type t) { return Empty(t, new List<Type>()); }
+
+        static object Empty(Type t, List<Type> path)
         {
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (ElementType(t) != null) return New(t);
-            if (!t.IsValueType && !IsEngineType(t) && IsPlainSerializable(t) && depth < MaxDepth)
+            if (!t.IsValueType && !IsEngineType(t) && IsPlainSerializable(t) && !path.Contains(t) && path.Count < MaxDepth)
             {
                 object o = New(t);
-                FillEmpty(o, depth + 1);
+                FillEmpty(o, path);
                 return o;
             }
             return null;
         }
 
-        internal static void FillEmpty(object target, int depth)
+        internal static void FillEmpty(object target) { FillEmpty(target, new List<Type>()); }
+
+        static void FillEmpty(object target, List<Type> path)
         {
-            if (IsEngineType(target.GetType())) return;
-            foreach (FieldInfo f in Fields(target.GetType()))
+            Type type = target.GetType();
+            if (IsEngineType(type)) return;
+            path.Add(type);
+            foreach (FieldInfo f in Fields(type))
                 if (f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType))
-                    f.SetValue(target, Empty(f.FieldType, depth));
+                    f.SetValue(target, Empty(f.FieldType, path));
+            path.RemoveAt(path.Count - 1);
         }
 
         // ---- copy ----
@@ -123,7 +130,7 @@ namespace UnityEngine
 
         internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
-            if (value == null) return IsEngineType(type) ? null : Empty(type, depth);
+            if (value == null) return IsEngineType(type) ? null : Empty(type);
             Object obj = value as Object;
             if (obj != null)
             {
