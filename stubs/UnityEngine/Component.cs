@@ -42,8 +42,8 @@ namespace UnityEngine
             MonoBehaviour mb = this as MonoBehaviour;
             if (mb != null) EngineLoop.Removed(mb);
             OnObjectDestroyed();
-            destroyed = true;
             if (!withObject && owner != null) owner.components.Remove(this);
+            destroyed = true;
         }
     }
 

@@ -189,8 +189,8 @@ namespace UnityEngine
             foreach (Transform child in transformComponent.children.ToList()) child.gameObject.DestroyTree();
             foreach (Component c in components.ToList()) c.DestroyComponent(true);
             transformComponent.SetParentRaw(null);
-            destroyed = true;
             Live.Remove(this);
+            destroyed = true;
         }
     }
 }
