@@ -89,7 +89,7 @@ namespace UnityEngine
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (ElementType(t) != null) return New(t);
-            if (!t.IsValueType && !IsEngineType(t) && IsPlainSerializable(t) && !path.Contains(t) && path.Count < MaxDepth)
+            if (!t.IsValueType && IsPlainSerializable(t) && !path.Contains(t) && path.Count < MaxDepth)
             {
                 object o = New(t);
                 FillEmpty(o, path);
@@ -106,7 +106,7 @@ namespace UnityEngine
             if (IsEngineType(type)) return;
             path.Add(type);
             foreach (FieldInfo f in Fields(type))
-                if (f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType))
+                if (!IsEngineType(f.DeclaringType) && f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType))
                     f.SetValue(target, Empty(f.FieldType, path));
             path.RemoveAt(path.Count - 1);
         }
@@ -118,7 +118,9 @@ namespace UnityEngine
             if (before != null) before.OnBeforeSerialize();
             foreach (FieldInfo f in Fields(src.GetType()))
             {
-                object value = Copy(f.GetValue(src), f.FieldType, map, depth);
+                object value = f.GetValue(src);
+                // A stand-in's own empty field stays empty.
+                value = value == null && IsEngineType(f.DeclaringType) ? null : Copy(value, f.FieldType, map, depth);
                 if (value != Keep) f.SetValue(dst, value);
             }
             ISerializationCallbackReceiver after = dst as ISerializationCallbackReceiver;
@@ -130,7 +132,7 @@ namespace UnityEngine
 
         internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
-            if (value == null) return IsEngineType(type) ? null : Empty(type);
+            if (value == null) return Empty(type);
             Object obj = value as Object;
             if (obj != null)
             {
