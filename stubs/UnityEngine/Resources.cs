@@ -117,7 +117,7 @@ namespace UnityEngine
 
         static Object Placeholder(string path, Type type)
         {
-            string key = "art:" + type.FullName + ":" + path;
+            string key = "art:" + type.FullName + ":" + path.ToLowerInvariant();
             Object art;
             if (cache.TryGetValue(key, out art) && art) return art;
             art = (Object)Serialized.New(type);
@@ -128,25 +128,40 @@ namespace UnityEngine
 
         static Object LoadFile(string path, bool asText)
         {
-            string key = (asText ? "text:" : "file:") + path;
+            string key = (asText ? "text:" : "file:") + path.ToLowerInvariant();
             Object cached;
             if (cache.TryGetValue(key, out cached) && cached) return cached;
-            string file = Path.Combine(Root, path);
-            if (!asText && File.Exists(file + ".json"))
+            if (!asText)
             {
-                JObject json = JObject.Parse(File.ReadAllText(file + ".json"));
-                return new Reader(path, key).Read(json);
+                string json = Locate(path + ".json");
+                if (json != null) return new Reader(path, key).Read(JObject.Parse(File.ReadAllText(json)));
             }
             foreach (string ext in textExtensions)
-                if (File.Exists(file + ext))
-                {
-                    if (ext == ".json" && !asText) continue;
-                    TextAsset text = new TextAsset(File.ReadAllBytes(file + ext));
-                    text.name = Path.GetFileName(path);
-                    cache[key] = text;
-                    return text;
-                }
+            {
+                string file = Locate(path + ext);
+                if (file == null || (ext == ".json" && !asText)) continue;
+                TextAsset text = new TextAsset(File.ReadAllBytes(file));
+                text.name = Path.GetFileName(path);
+                cache[key] = text;
+                return text;
+            }
             return null;
+        }
+
+        // The file at the path under the data root; names match without regard to case, as in Unity.
+        static string Locate(string relative)
+        {
+            string exact = Path.Combine(Root, relative);
+            if (File.Exists(exact)) return exact;
+            string dir = Root;
+            string[] parts = relative.Split('/');
+            for (int i = 0; i < parts.Length && dir != null; i++)
+            {
+                string[] entries = i < parts.Length - 1 ? (Directory.Exists(dir) ? Directory.GetDirectories(dir) : new string[0])
+                    : (Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0]);
+                dir = entries.FirstOrDefault(e => string.Equals(Path.GetFileName(e), parts[i], StringComparison.OrdinalIgnoreCase));
+            }
+            return dir;
         }
 
         internal static Type FindType(string name)
