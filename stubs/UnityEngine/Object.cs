@@ -34,9 +34,8 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            Object o = other as Object;
-            if (other != null && o == null) return false;
-            return Same(this, o);
+            if (other != null && !(other is Object)) return false;
+            return Same(this, (Object)other);
         }
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
