@@ -207,7 +207,7 @@ namespace UnityEngine
                 t.position = position.Value;
                 t.rotation = rotation.Value;
             }
-            else if (parent != null && worldSpace)
+            else if (parent == null || worldSpace)
             {
                 t.position = srcT.position;
                 t.rotation = srcT.rotation;
