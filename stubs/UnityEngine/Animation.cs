@@ -24,7 +24,6 @@ namespace UnityEngine
         public int shortNameHash { get { return m_ShortNameHash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
 
-        public bool IsName(string name) { return Animator.StringToHash(name) == m_ShortNameHash; }
     }
 
     public class Animator : Behaviour

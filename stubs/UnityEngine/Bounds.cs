@@ -51,14 +51,6 @@ namespace UnityEngine
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 mn = min, mx = max;
-            return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-        }
-
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
-
         // Slab test; distance is 0 when the origin is inside.
         public bool IntersectRay(Ray ray, out float distance)
         {

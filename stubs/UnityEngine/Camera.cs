@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public RenderTexture targetTexture { get; set; }
@@ -52,8 +51,6 @@ namespace UnityEngine
         {
             get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera"); }
         }
-
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         public void Render() { }
 

@@ -54,7 +54,6 @@ namespace UnityEngine
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -65,67 +64,6 @@ namespace UnityEngine
         public static Color LerpUnclamped(Color a, Color b, float t)
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Mathf.Max(rgbColor.r, Mathf.Max(rgbColor.g, rgbColor.b));
-            float min = Mathf.Min(rgbColor.r, Mathf.Min(rgbColor.g, rgbColor.b));
-            float delta = max - min;
-            V = max;
-            S = max > 0f ? delta / max : 0f;
-            if (delta <= 0f)
-            {
-                H = 0f;
-                return;
-            }
-            float h;
-            if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / delta;
-            else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / delta;
-            else h = 4f + (rgbColor.r - rgbColor.g) / delta;
-            h /= 6f;
-            if (h < 0f) h += 1f;
-            H = h;
-        }
-
-        public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color c = white;
-            if (S == 0f)
-            {
-                c.r = c.g = c.b = V;
-            }
-            else if (V == 0f)
-            {
-                c.r = c.g = c.b = 0f;
-            }
-            else
-            {
-                float h = H * 6f;
-                int i = (int)Math.Floor(h);
-                float f = h - i;
-                float p = V * (1f - S);
-                float q = V * (1f - S * f);
-                float t = V * (1f - S * (1f - f));
-                switch (((i % 6) + 6) % 6)
-                {
-                    case 0: c.r = V; c.g = t; c.b = p; break;
-                    case 1: c.r = q; c.g = V; c.b = p; break;
-                    case 2: c.r = p; c.g = V; c.b = t; break;
-                    case 3: c.r = p; c.g = q; c.b = V; break;
-                    case 4: c.r = t; c.g = p; c.b = V; break;
-                    default: c.r = V; c.g = p; c.b = q; break;
-                }
-                if (!hdr)
-                {
-                    c.r = Mathf.Clamp01(c.r);
-                    c.g = Mathf.Clamp01(c.g);
-                    c.b = Mathf.Clamp01(c.b);
-                }
-            }
-            return c;
         }
 
         public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }

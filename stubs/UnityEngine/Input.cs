@@ -48,7 +48,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return IsCurrent(s_Pressed, key); }
-        public static bool GetKeyUp(KeyCode key) { return IsCurrent(s_Released, key); }
 
         public static bool GetMouseButton(int button) { return s_Buttons.Contains(button); }
         public static bool GetMouseButtonDown(int button) { return IsCurrent(s_ButtonPressed, button); }

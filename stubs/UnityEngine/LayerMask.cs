@@ -27,27 +27,11 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= s_Names.Length) return "";
-            return s_Names[layer];
-        }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(s_Names, layerName);
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

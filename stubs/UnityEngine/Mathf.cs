@@ -58,7 +58,6 @@ namespace UnityEngine
         public static float Exp(float power) { return (float)Math.Exp(power); }
         public static float Log(float f, float p) { return (float)Math.Log(f, p); }
         public static float Log(float f) { return (float)Math.Log(f); }
-        public static float Log10(float f) { return (float)Math.Log10(f); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Round(float f) { return (float)Math.Round(f); }
@@ -91,32 +90,10 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
-
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta) return target;
-            target = current + delta;
-            return MoveTowards(current, target, maxDelta);
-        }
-
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
         }
 
         public static bool Approximately(float a, float b)
@@ -127,80 +104,6 @@ namespace UnityEngine
         public static float Repeat(float t, float length)
         {
             return Clamp(t - Floor(t / length) * length, 0f, length);
-        }
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a != b) return Clamp01((value - a) / (b - a));
-            return 0f;
-        }
-
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f) delta -= 360f;
-            return delta;
-        }
-
-        public static int NextPowerOfTwo(int value)
-        {
-            int p = 1;
-            while (p < value) p <<= 1;
-            return p;
-        }
-
-        public static bool IsPowerOfTwo(int value) { return value > 0 && (value & (value - 1)) == 0; }
-
-        public static int ClosestPowerOfTwo(int value)
-        {
-            int next = NextPowerOfTwo(value);
-            int prev = next >> 1;
-            return (prev > 0 && value - prev < next - value) ? prev : next;
-        }
-
-        // Classic gradient noise on the unit lattice, in [0, 1].
-        public static float PerlinNoise(float x, float y)
-        {
-            int xi = FloorToInt(x) & 255, yi = FloorToInt(y) & 255;
-            float xf = x - Floor(x), yf = y - Floor(y);
-            float u = Fade(xf), v = Fade(yf);
-            int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1];
-            int ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
-            float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
-            float x2 = LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
-            return Clamp01((LerpUnclamped(x1, x2, v) + 1f) * 0.5f);
-        }
-
-        private static float Fade(float t) { return t * t * t * (t * (t * 6f - 15f) + 10f); }
-
-        private static float Grad(int hash, float x, float y)
-        {
-            switch (hash & 3)
-            {
-                case 0: return x + y;
-                case 1: return -x + y;
-                case 2: return x - y;
-                default: return -x - y;
-            }
-        }
-
-        private static readonly int[] Perm = MakePerm();
-
-        private static int[] MakePerm()
-        {
-            var p = new int[512];
-            var rnd = new System.Random(0);
-            var src = new int[256];
-            for (int i = 0; i < 256; i++) src[i] = i;
-            for (int i = 255; i > 0; i--) { int j = rnd.Next(i + 1); int t = src[i]; src[i] = src[j]; src[j] = t; }
-            for (int i = 0; i < 512; i++) p[i] = src[i & 255];
-            return p;
         }
     }
 }

@@ -69,18 +69,6 @@ namespace UnityEngine
             return m;
         }
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++)
-                        r[i, j] = this[j, i];
-                return r;
-            }
-        }
-
         // Gauss-Jordan with partial pivoting; a singular matrix gives zero.
         public Matrix4x4 inverse
         {
@@ -114,23 +102,6 @@ namespace UnityEngine
                         inv[i, j] = a[i, 4 + j];
                 return inv;
             }
-        }
-
-        public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-        public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            Vector3 r;
-            r.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            r.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            r.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            r.x *= w;
-            r.y *= w;
-            r.z *= w;
-            return r;
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 point)

@@ -48,6 +48,7 @@ namespace UnityEngine
         public float maxEnergy { get; set; }
         public float minSize { get; set; }
         public float maxSize { get; set; }
+        public Vector3 localVelocity { get; set; }
     }
 
     public class EllipsoidParticleEmitter : ParticleEmitter

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
-
         public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial
         {
@@ -140,10 +139,8 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
 
         public void SetWidth(float start, float end)
         {
@@ -190,7 +187,6 @@ namespace UnityEngine
         public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = Copy(value); } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = Copy(value); } }
         public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = Copy(value); } }
-        public int vertexCount { get { return m_Vertices.Length; } }
 
         private static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
 
@@ -206,6 +202,10 @@ namespace UnityEngine
             m.bounds = bounds;
             return m;
         }
+
+        // Hints for the graphics card; the data stays as it is.
+        public void MarkDynamic() { }
+        public void Optimize() { }
 
         public void Clear()
         {
@@ -249,7 +249,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
 
         // Any named shader is known; each name gives one shader object.
         public static Shader Find(string name)
@@ -263,17 +262,6 @@ namespace UnityEngine
                 s_Shaders[name] = s;
             }
             return s;
-        }
-
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!s_Ids.TryGetValue(name, out id))
-            {
-                id = s_Ids.Count + 1;
-                s_Ids[name] = id;
-            }
-            return id;
         }
     }
 
@@ -308,6 +296,18 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+
+        public void CopyPropertiesFromMaterial(Material source)
+        {
+            foreach (var p in source.m_Colors) m_Colors[p.Key] = p.Value;
+            foreach (var p in source.m_Floats) m_Floats[p.Key] = p.Value;
+            foreach (var p in source.m_Textures) m_Textures[p.Key] = p.Value;
+            foreach (var p in source.m_Offsets) m_Offsets[p.Key] = p.Value;
+            foreach (var p in source.m_Scales) m_Scales[p.Key] = p.Value;
+        }
+
+        // Readies the material for drawing: possible when it has a shader.
+        public bool SetPass(int pass) { return shader != null && pass >= 0; }
 
         // A property is known once something has set it.
         public bool HasProperty(string name)
@@ -392,11 +392,8 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static int GetQualityLevel() { return s_Level; }
-
-        public static void SetQualityLevel(int index) { s_Level = index; }
-
-        private static int s_Level;
+        // There is no graphics quality to change here.
+        public static void SetQualityLevel(int index) { }
     }
 
     public static class Graphics

@@ -1,7 +1,5 @@
-// Stands in for the Unity engine: Texture, Texture2D (pixels kept in memory, PNG/JPG encoding), RenderTexture and Sprite.
+// Stands in for the Unity engine: Texture, Texture2D (pixels kept in memory, JPG encoding), RenderTexture and Sprite.
 using System;
-using System.IO;
-using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -33,20 +31,11 @@ namespace UnityEngine
 
         public TextureFormat format { get { return m_Format; } }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return m_Pixels[y * width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             m_Pixels[y * width + x] = Stored(color);
         }
-
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
 
         public void SetPixels(Color[] colors)
         {
@@ -92,69 +81,6 @@ namespace UnityEngine
             Color stored = c32;
             if (m_Format == TextureFormat.RGB24) stored.a = 1f;
             return stored;
-        }
-
-        public byte[] EncodeToPNG()
-        {
-            bool alpha = m_Format != TextureFormat.RGB24;
-            int channels = alpha ? 4 : 3;
-            byte[] raw = new byte[(width * channels + 1) * height];
-            int p = 0;
-            for (int y = height - 1; y >= 0; y--)
-            {
-                raw[p++] = 0;
-                for (int x = 0; x < width; x++)
-                {
-                    Color32 c = m_Pixels[y * width + x];
-                    raw[p++] = c.r;
-                    raw[p++] = c.g;
-                    raw[p++] = c.b;
-                    if (alpha) raw[p++] = c.a;
-                }
-            }
-            MemoryStream png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-            byte[] header = new byte[13];
-            WriteBE(header, 0, width);
-            WriteBE(header, 4, height);
-            header[8] = 8;
-            header[9] = (byte)(alpha ? 6 : 2);
-            WriteChunk(png, "IHDR", header);
-            MemoryStream z = new MemoryStream();
-            using (ZLibStream zs = new ZLibStream(z, CompressionLevel.Optimal, true)) zs.Write(raw, 0, raw.Length);
-            WriteChunk(png, "IDAT", z.ToArray());
-            WriteChunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        private static void WriteBE(byte[] b, int at, int v)
-        {
-            b[at] = (byte)(v >> 24);
-            b[at + 1] = (byte)(v >> 16);
-            b[at + 2] = (byte)(v >> 8);
-            b[at + 3] = (byte)v;
-        }
-
-        private static void WriteChunk(Stream s, string type, byte[] data)
-        {
-            byte[] head = new byte[8];
-            WriteBE(head, 0, data.Length);
-            for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
-            s.Write(head, 0, 8);
-            s.Write(data, 0, data.Length);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < 8; i++) crc = Crc(crc, head[i]);
-            foreach (byte d in data) crc = Crc(crc, d);
-            byte[] tail = new byte[4];
-            WriteBE(tail, 0, (int)(crc ^ 0xFFFFFFFF));
-            s.Write(tail, 0, 4);
-        }
-
-        private static uint Crc(uint crc, byte b)
-        {
-            crc ^= b;
-            for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            return crc;
         }
 
         // Baseline JPEG, one 8x8 block per component (no subsampling), standard tables scaled by quality.
