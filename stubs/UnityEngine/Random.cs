@@ -25,10 +25,12 @@ namespace UnityEngine
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
 
+        // From min up to, not including, max (or from max, not included, up to min when min > max).
         public static int Range(int min, int max)
         {
-            if (min >= max) return min;
-            return s_Rng.Next(min, max);
+            if (min == max) return min;
+            if (min < max) return s_Rng.Next(min, max);
+            return s_Rng.Next(max, min) + 1;
         }
 
         // Uniform over all rotations.
