@@ -26,6 +26,12 @@ namespace UnityEngine
 
     }
 
+    // A script on an animator state; no state machine runs here to call it.
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
