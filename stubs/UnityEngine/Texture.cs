@@ -56,6 +56,39 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = Stored(colors[i]);
         }
 
+        // The pixels in the texture's format, bottom row first: RGB24 r,g,b; RGBA32 r,g,b,a; ARGB32 a,r,g,b.
+        public byte[] GetRawTextureData()
+        {
+            int size = m_Format == TextureFormat.RGB24 ? 3 : 4;
+            byte[] raw = new byte[m_Pixels.Length * size];
+            for (int i = 0; i < m_Pixels.Length; i++)
+            {
+                Color32 c = m_Pixels[i];
+                int at = i * size;
+                if (m_Format == TextureFormat.ARGB32) raw[at++] = c.a;
+                raw[at++] = c.r;
+                raw[at++] = c.g;
+                raw[at++] = c.b;
+                if (m_Format == TextureFormat.RGBA32) raw[at] = c.a;
+            }
+            return raw;
+        }
+
+        public void LoadRawTextureData(byte[] data)
+        {
+            int size = m_Format == TextureFormat.RGB24 ? 3 : 4;
+            if (data == null || data.Length < m_Pixels.Length * size) throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
+            for (int i = 0; i < m_Pixels.Length; i++)
+            {
+                int at = i * size;
+                byte a = 255;
+                if (m_Format == TextureFormat.ARGB32) a = data[at++];
+                byte r = data[at++], g = data[at++], b = data[at++];
+                if (m_Format == TextureFormat.RGBA32) a = data[at];
+                m_Pixels[i] = new Color32(r, g, b, a);
+            }
+        }
+
         // Pixels are already where they are read from.
         public void Apply() { }
 
