@@ -88,7 +88,6 @@ namespace UnityEngine
         }
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
