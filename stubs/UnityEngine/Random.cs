@@ -25,33 +25,12 @@ namespace UnityEngine
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
 
+        // From min up to, not including, max (or from max, not included, up to min when min > max).
         public static int Range(int min, int max)
         {
-            if (min >= max) return min;
-            return s_Rng.Next(min, max);
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float a = Range(0f, 2f * Mathf.PI);
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, 2f * Mathf.PI);
-                float r = Mathf.Sqrt(value);
-                return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
-            }
+            if (min == max) return min;
+            if (min < max) return s_Rng.Next(min, max);
+            return s_Rng.Next(max, min) + 1;
         }
 
         // Uniform over all rotations.
