@@ -26,7 +26,7 @@ namespace UnityEngine
         {
             for (var t = c.transform; t != null; t = t.parent)
             {
-                foreach (var g in t.GetComponents<CanvasGroup>())
+                foreach (CanvasGroup g in t.gameObject.GetComponents(typeof(CanvasGroup)))
                 {
                     if (g.enabled && !(forRaycast ? g.blocksRaycasts : g.interactable))
                         return false;

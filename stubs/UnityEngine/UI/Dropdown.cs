@@ -14,7 +14,7 @@ namespace UnityEngine.UI
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
 
-            public string text { get { return m_Text; } set { m_Text = value; } }
+            internal string Text { get { return m_Text; } }
         }
 
         [System.Serializable]
@@ -59,7 +59,7 @@ namespace UnityEngine.UI
         public void RefreshShownValue()
         {
             if (m_CaptionText != null)
-                m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text : "";
+                m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].Text : "";
         }
     }
 }

@@ -22,12 +22,11 @@ namespace UnityEngine
 
     public class GUIContent
     {
-        public GUIContent() { }
+        internal readonly string text;
+        readonly Texture image;
+
         public GUIContent(string text) { this.text = text; }
         public GUIContent(Texture image) { this.image = image; }
-
-        public string text { get; set; }
-        public Texture image { get; set; }
     }
 
     [System.Serializable]
@@ -97,18 +96,13 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
 
         public static void Box(Rect position, string text) { }
         public static void Box(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, GUIContent content) { }
-        public static void Box(Rect position, GUIContent content, GUIStyle style) { }
 
         public static bool Button(Rect position, string text) { return false; }
         public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-        public static bool Button(Rect position, GUIContent content) { return false; }
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
 
         public static bool Toggle(Rect position, bool value, string text) { return value; }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
@@ -134,12 +128,8 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static void Label(GUIContent content, params GUILayoutOption[] options) { }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
-        public static void Box(string text, params GUILayoutOption[] options) { }
         public static void Box(GUIContent content, params GUILayoutOption[] options) { }
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
         public static bool Button(string text, params GUILayoutOption[] options) { return false; }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         public Color color { get { return m_Color; } set { m_Color = value; } }
         public Material material { get { return m_Material; } set { m_Material = value; } }
 
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        RectTransform rectTransform { get { return transform as RectTransform; } }
 
         void OnEnable() { if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
         void OnDisable() { s_Enabled.Remove(this); }

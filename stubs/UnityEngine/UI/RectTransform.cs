@@ -1,12 +1,16 @@
 // Stand-in for the Unity engine: RectTransform (a Transform with a rectangle laid out against its parent's).
+using System.Collections.Generic;
+
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
-        Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
-        Vector2 _pivot = new Vector2(0.5f, 0.5f);
-        Vector2 _sizeDelta = new Vector2(100f, 100f);
+        [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_SizeDelta = new Vector2(100f, 100f);
 
         // The parent's rectangle in its own local space (a plain Transform parent counts as an empty one).
         Rect ParentRect
@@ -24,16 +28,16 @@ namespace UnityEngine
             get
             {
                 var pr = ParentRect;
-                var min = new Vector2(pr.x + _anchorMin.x * pr.width, pr.y + _anchorMin.y * pr.height);
-                var max = new Vector2(pr.x + _anchorMax.x * pr.width, pr.y + _anchorMax.y * pr.height);
-                return new Vector2(min.x + (max.x - min.x) * _pivot.x, min.y + (max.y - min.y) * _pivot.y);
+                var min = new Vector2(pr.x + m_AnchorMin.x * pr.width, pr.y + m_AnchorMin.y * pr.height);
+                var max = new Vector2(pr.x + m_AnchorMax.x * pr.width, pr.y + m_AnchorMax.y * pr.height);
+                return new Vector2(min.x + (max.x - min.x) * m_Pivot.x, min.y + (max.y - min.y) * m_Pivot.y);
             }
         }
 
-        public Vector2 anchorMin { get { return _anchorMin; } set { KeepPosition(() => _anchorMin = value); } }
-        public Vector2 anchorMax { get { return _anchorMax; } set { KeepPosition(() => _anchorMax = value); } }
-        public Vector2 pivot { get { return _pivot; } set { KeepPosition(() => _pivot = value); } }
-        public Vector2 sizeDelta { get { return _sizeDelta; } set { _sizeDelta = value; } }
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { ChangeRect(() => m_AnchorMin = value); } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { ChangeRect(() => m_AnchorMax = value); } }
+        public Vector2 pivot { get { return m_Pivot; } set { ChangeRect(() => m_Pivot = value); } }
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { ChangeRect(() => m_SizeDelta = value); } }
 
         public Vector2 anchoredPosition
         {
@@ -52,23 +56,23 @@ namespace UnityEngine
 
         public Vector2 offsetMin
         {
-            get { return anchoredPosition - new Vector2(_sizeDelta.x * _pivot.x, _sizeDelta.y * _pivot.y); }
+            get { return anchoredPosition - new Vector2(m_SizeDelta.x * m_Pivot.x, m_SizeDelta.y * m_Pivot.y); }
             set
             {
                 var d = value - offsetMin;
-                _sizeDelta -= d;
-                anchoredPosition += new Vector2(d.x * (1f - _pivot.x), d.y * (1f - _pivot.y));
+                sizeDelta -= d;
+                anchoredPosition += new Vector2(d.x * (1f - m_Pivot.x), d.y * (1f - m_Pivot.y));
             }
         }
 
         public Vector2 offsetMax
         {
-            get { return anchoredPosition + new Vector2(_sizeDelta.x * (1f - _pivot.x), _sizeDelta.y * (1f - _pivot.y)); }
+            get { return anchoredPosition + new Vector2(m_SizeDelta.x * (1f - m_Pivot.x), m_SizeDelta.y * (1f - m_Pivot.y)); }
             set
             {
                 var d = value - offsetMax;
-                _sizeDelta += d;
-                anchoredPosition += new Vector2(d.x * _pivot.x, d.y * _pivot.y);
+                sizeDelta += d;
+                anchoredPosition += new Vector2(d.x * m_Pivot.x, d.y * m_Pivot.y);
             }
         }
 
@@ -78,9 +82,9 @@ namespace UnityEngine
             get
             {
                 var pr = ParentRect;
-                float w = _sizeDelta.x + (_anchorMax.x - _anchorMin.x) * pr.width;
-                float h = _sizeDelta.y + (_anchorMax.y - _anchorMin.y) * pr.height;
-                return new Rect(-_pivot.x * w, -_pivot.y * h, w, h);
+                float w = m_SizeDelta.x + (m_AnchorMax.x - m_AnchorMin.x) * pr.width;
+                float h = m_SizeDelta.y + (m_AnchorMax.y - m_AnchorMin.y) * pr.height;
+                return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
             }
         }
 
@@ -94,11 +98,33 @@ namespace UnityEngine
             fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
 
-        void KeepPosition(System.Action change)
+        // As in Unity, a change of the rectangle keeps the anchored positions of this transform and of every one below it,
+        // and an active object whose size changed hears OnRectTransformDimensionsChange.
+        void ChangeRect(System.Action change)
         {
-            var ap = anchoredPosition;
+            var keep = new List<KeyValuePair<RectTransform, Vector2>>();
+            var sizes = new List<Vector2>();
+            Collect(this, keep, sizes);
             change();
-            anchoredPosition = ap;
+            for (int i = 0; i < keep.Count; i++)
+            {
+                var t = keep[i].Key;
+                t.anchoredPosition = keep[i].Value;
+                if (t.rect.size != sizes[i] && t.gameObject.activeInHierarchy)
+                    t.gameObject.SendMessage("OnRectTransformDimensionsChange", null, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        static void Collect(RectTransform t, List<KeyValuePair<RectTransform, Vector2>> keep, List<Vector2> sizes)
+        {
+            keep.Add(new KeyValuePair<RectTransform, Vector2>(t, t.anchoredPosition));
+            sizes.Add(t.rect.size);
+            for (int i = 0; i < t.childCount; i++)
+            {
+                var c = t.GetChild(i) as RectTransform;
+                if (c != null)
+                    Collect(c, keep, sizes);
+            }
         }
     }
 

@@ -49,7 +49,8 @@ namespace UnityEngine.UI
         [SerializeField] float m_Size = 0.2f;
         [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        // The scroll view it belongs to listens here.
+        internal ScrollEvent onValueChanged { get { return m_OnValueChanged; } }
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 
         public float value
