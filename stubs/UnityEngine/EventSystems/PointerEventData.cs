@@ -1,14 +1,9 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems event data and raycast result.
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
