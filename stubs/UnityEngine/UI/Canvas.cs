@@ -1,14 +1,34 @@
-// Stand-in for the Unity engine: Canvas and CanvasGroup (nothing is drawn; the group's flags gate clicks and raycasts).
+// Stand-in for the Unity engine: Canvas and CanvasGroup (nothing is drawn; a root screen-space canvas covers the screen,
+// and the group's flags gate clicks and raycasts). A data file marks a world-space canvas with "m_RenderMode": 2.
 namespace UnityEngine
 {
-    public class Canvas : Behaviour
+    enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    // A MonoBehaviour here, where Unity keeps it a Behaviour, so that the loop lays it out each frame.
+    public class Canvas : MonoBehaviour
     {
+        [SerializeField] RenderMode m_RenderMode;
         [SerializeField] float m_ScaleFactor = 1f;
 
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; Fit(); } }
 
         // Layout is not computed lazily here, so there is nothing to bring up to date.
         public static void ForceUpdateCanvases() { }
+
+        void OnEnable() { Fit(); }
+        void LateUpdate() { Fit(); }
+
+        // A root canvas on the screen is as large as the screen in its own units, centred on it and scaled by scaleFactor.
+        void Fit()
+        {
+            var rt = transform as RectTransform;
+            if (rt == null || m_RenderMode == RenderMode.WorldSpace || (rt.parent != null && rt.parent.GetComponentInParent<Canvas>() != null))
+                return;
+            float scale = m_ScaleFactor > 0f ? m_ScaleFactor : 1f;
+            rt.localScale = new Vector3(scale, scale, scale);
+            rt.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
+            rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+        }
     }
 
     public class CanvasGroup : Behaviour

@@ -33,6 +33,8 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
+                if (m_Options.Count == 0)
+                    return;
                 int v = Mathf.Clamp(value, 0, m_Options.Count - 1);
                 if (m_Value == v)
                     return;
