@@ -8,6 +8,12 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
     internal static class Serialized
     {
         const int MaxDepth = 10;
@@ -27,7 +33,7 @@ namespace UnityEngine
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                        if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                         if (!IsEngineType(t))
                         {
                             if (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
@@ -59,7 +65,7 @@ namespace UnityEngine
         // A [Serializable] class or struct of the game, stored by value inside its owner.
         internal static bool IsPlainSerializable(Type t)
         {
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t)
+            return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t)
                 && !typeof(Delegate).IsAssignableFrom(t) && (t.IsValueType || t.IsClass) && !typeof(IDictionary).IsAssignableFrom(t)
                 && t != typeof(object) && !(t.IsGenericType && t.GetGenericTypeDefinition() != typeof(List<>) && t.Namespace == "System.Collections.Generic");
         }
@@ -101,9 +107,19 @@ namespace UnityEngine
         // ---- copy ----
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
+            ISerializationCallbackReceiver before = src as ISerializationCallbackReceiver;
+            if (before != null) before.OnBeforeSerialize();
             foreach (FieldInfo f in Fields(src.GetType()))
-                f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth));
+            {
+                object value = Copy(f.GetValue(src), f.FieldType, map, depth);
+                if (value != Keep) f.SetValue(dst, value);
+            }
+            ISerializationCallbackReceiver after = dst as ISerializationCallbackReceiver;
+            if (after != null) after.OnAfterDeserialize();
         }
+
+        // A value Copy can't copy (a dictionary, a set in a stand-in's own state): the copy keeps its own.
+        internal static readonly object Keep = new object();
 
         internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
@@ -117,7 +133,7 @@ namespace UnityEngine
             if (value is Object) return null;
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return value;
-            if (typeof(Delegate).IsAssignableFrom(t)) return null;
+            if (typeof(Delegate).IsAssignableFrom(t)) return Keep;
             Type element = ElementType(t);
             if (element != null)
             {
@@ -125,16 +141,26 @@ namespace UnityEngine
                 if (t.IsArray)
                 {
                     Array arr = Array.CreateInstance(element, src.Count);
-                    for (int i = 0; i < src.Count; i++) arr.SetValue(Copy(src[i], element, map, depth), i);
+                    for (int i = 0; i < src.Count; i++)
+                    {
+                        object copied = Copy(src[i], element, map, depth);
+                        if (copied == Keep) return Keep;
+                        arr.SetValue(copied, i);
+                    }
                     return arr;
                 }
                 IList list = (IList)New(t);
                 if (typeof(Delegate).IsAssignableFrom(element)) return list;
-                foreach (object item in src) list.Add(Copy(item, element, map, depth));
+                foreach (object entry in src)
+                {
+                    object copied = Copy(entry, element, map, depth);
+                    if (copied == Keep) return Keep;
+                    list.Add(copied);
+                }
                 return list;
             }
             if (IsEngineType(t) && t.IsValueType) return value;
-            if (depth >= MaxDepth || !(IsEngineType(t) || IsPlainSerializable(t))) return IsEngineType(type) ? value : null;
+            if (depth >= MaxDepth || !(IsEngineType(t) || IsPlainSerializable(t))) return Keep;
             object copy = New(t);
             CopyFields(value, copy, map, depth + 1);
             return copy;
