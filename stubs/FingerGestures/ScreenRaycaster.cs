@@ -28,6 +28,7 @@ public class ScreenRaycaster : MonoBehaviour
             return false;
         }
 
-        return Physics.Raycast(_camera.ScreenPointToRay(screenPos), out hit);
+        Ray ray = _camera.ScreenPointToRay(screenPos);
+        return Physics.Raycast(ray.origin, ray.direction, out hit);
     }
 }
