@@ -1,5 +1,6 @@
 using NUnit.Framework;
 using UnityEngine;
+using Damage.ProjectileBlocks;
 
 [TestFixture]
 public class CharacterPerksTests : BaseTest
