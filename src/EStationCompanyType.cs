@@ -20,4 +20,6 @@ public enum EStationCompanyType
     Bakery,
     Restaurant,
     Brickworks,
+    __PRODUCTION__END__ = Drugstore,
+    __SERVICE__END__ = Restaurant,
 }

@@ -9,4 +9,5 @@ public enum EStationType
     NPCStation,
     WashingtonStation,
     Tutorial,
+    TradingPost,
 }

@@ -11,4 +11,7 @@ public enum ETacticalPointSlotKind
     /// </summary>
     PrimaryOrSecondary = 3,
     Any = 7,
+    Free = Primary,
+    OnWall = Secondary,
+    Visiting = PrimaryOrSecondary,
 }

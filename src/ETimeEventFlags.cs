@@ -14,4 +14,6 @@ public enum ETimeEventFlags
     QuestChanged = 32,
     EventStarted = 64,
     OfficeOpenedOrClosed = 128,
+    None = 0,
+    GameOverEvent = 256,
 }

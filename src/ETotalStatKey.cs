@@ -8,4 +8,6 @@ public enum ETotalStatKey
     ProductCompany,
     MoneyCompany,
     HiredMercs,
+    CompanyProductsOwned = ProductCompany,
+    CompanyServicesOwned = MoneyCompany,
 }

@@ -19,4 +19,7 @@ public enum ETownBuilding
     Market = 1024,
     Station = 2048,
     Warehouse = 4096,
+    None = 0,
+    Nothing = None,
+    Unknown = None,
 }

@@ -10,4 +10,5 @@ public enum ETurretCharacterRole
     HardWorker = 2,
     Cannoneer = 4,
     All = 6,
+    Rotator = HardWorker,
 }

@@ -6,4 +6,6 @@ public enum EWeaponHand
     /// NumberOf is a count of hands, not a hand itself.
     /// </summary>
     NumberOf,
+    RightHand = Right,
+    LeftHand = Left,
 }

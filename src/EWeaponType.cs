@@ -25,4 +25,6 @@ public enum EWeaponType
     /// Total counts the types and is not a weapon.
     /// </summary>
     Total = 15,
+    Cannon = CannonTurret,
+    Machinegun = GatlingTurret,
 }

@@ -6,4 +6,5 @@ public enum FireType
     NoFire,
     Small,
     Big,
+    None = NoFire,
 }

@@ -9,4 +9,5 @@ public enum MarkerType
 	Tender,
 	Turret,
 	Device,
+	Coal = Tender,
 }

@@ -21,7 +21,7 @@ public class NUPersonAbilityPanel : NUBaseComponent
             return;
 
         // An empty skill slot shows placeholders, and the panel's active state is left unchanged.
-        if (character.MainAbilitySkillHolder != null && character.MainAbilitySkillHolder.SkillKind == ESkillKind.Empty)
+        if (character.MainAbilitySkillHolder != null && character.MainAbilitySkillHolder.SkillKind == ESkillKind.None)
         {
             this.abilityName.text = "None".Localize(ELCategory.Person);
             this.abilityCoolDown.text = "-";

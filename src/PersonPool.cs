@@ -1208,7 +1208,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
             // With no fixed skill from the set, the strongest skill in the context becomes the
             // main skill and keeps its level. With a fixed skill, every skill is reset to 0 and
             // the chosen one is set to level 1 below.
-            if (personSkill == ESkillKind.Unknown)
+            if (personSkill == ESkillKind.None)
             {
 
                 while (true)
@@ -1238,7 +1238,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
                 }
             }
 
-            if (personSkill == ESkillKind.Unknown && ctx.allowedSkills != null && ctx.allowedSkills.Count > 0)
+            if (personSkill == ESkillKind.None && ctx.allowedSkills != null && ctx.allowedSkills.Count > 0)
             {
                 float pSum = 0;
                 ctx.allowedSkills.ForEach(x => pSum += x.possibility);
@@ -1255,7 +1255,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
             }
 
             // Revolver is the final fallback when neither the set nor the context yields a skill.
-            if (personSkill == ESkillKind.Unknown)
+            if (personSkill == ESkillKind.None)
             {
                 personSkill = ESkillKind.Revolver;
             }

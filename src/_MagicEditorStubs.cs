@@ -38,6 +38,9 @@ public enum ESaveType : int
     User, // Ручной сохраняемый через меню сейвов
     Victory,
     DLC1Victory,
+    Auto,
+    SaveExclusive,
+    Unknown,
 }
 
 #region - LL
@@ -163,6 +166,7 @@ public enum ECursorType
     Sniper2,
     Sniper3,
     Disabled,
+    Water,
     NumOf,
 }
 
@@ -182,6 +186,8 @@ public enum EGameContentFlags
     Base = 1 << 0,
     TrainiumEdition = 1 << 1,
     Dlc1 = 1 << 2,
+    None = 0,
+    DLC1 = Dlc1,
 }
 
 /// <summary>
@@ -209,6 +215,10 @@ public enum EGameProgress
     CampaignWon,
     PlayingDLC1,
     DLC1Won,
+    NotStarted = Unknown,
+    PlayingStoryline = PlayingCampaign,
+    Sanbox = PlayingSandbox,
+    Coupon = PlayingCampaign,
 }
 
 /// <summary>
@@ -263,7 +273,8 @@ public enum EItemHolderType
 {
     PlayerChest,
     Slot,
-    MarketChest
+    MarketChest,
+    EnemyInventory,
 }
 
 public enum EItemQualityType
@@ -291,6 +302,7 @@ public enum EItemType
     ThrowableItem,
     Carriage,
     Tool,
+    Gun,
 }
 
 /// <summary>
@@ -395,7 +407,9 @@ public enum ECaptionState
     PlayerPresent,
     WayEnable,
     WayDisable,
-    NoWay
+    NoWay,
+    Near = WayEnable,
+    Far = WayDisable,
 }
 
 public enum ECentralPlaceInfo
@@ -429,6 +443,7 @@ public enum ESide
     Neutral = 1 << 0,
     Ally = 1 << 1,
     Enemy = 1 << 2,
+    Allied = Ally,
 }
 
 [Flags]
@@ -441,7 +456,9 @@ public enum EArmyFlags
     KKK = 1 << 4,
     Enemy = 1 << 5,
     Friendly = 1 << 6,
-    Modern = 1 << 7
+    Modern = 1 << 7,
+    None = 0,
+    Any = Bandit | Indian | Union | Confederate | KKK | Enemy | Friendly | Modern,
 }
 
 /// <summary>
@@ -485,7 +502,8 @@ public enum EAbilityType
 {
     ActiveAbility = 0,
     PassiveAbility = 1,
-    BoostAbility = 2
+    BoostAbility = 2,
+    TargetAbility = 3,
 }
 
 /// <summary>
@@ -518,6 +536,8 @@ public enum EEconomyGoodsType : int
     Tools = 11,
     Medicines = 12,
     Bricks = 13,
+    HumanResource = 14,
+    StationGoods = 15,
 }
 
 [Flags]
@@ -567,7 +587,18 @@ public enum ECellType
     /// <summary>
     /// A cell can combine types, e.g. DoorPoint | Disabled = 512 + 256 = 768.
     /// </summary>
-    AllTypes = int.MaxValue
+    AllTypes = int.MaxValue,
+    None = 0,
+    Free = Empty,
+    LinkHead = CarriageLinkHead,
+    LinkBack = CarriageLinkTail,
+    Engine = FireBoxPoint,
+    Tender = TenderPoint,
+    Living = 1 << 13,
+    Passenger = Free | Living,
+    BarrierLeft = 1 << 14,
+    BarrierRight = 1 << 15,
+    OuterDrop = 1 << 16,
 }
 
 public enum EMiniGameZoneKind
@@ -576,6 +607,7 @@ public enum EMiniGameZoneKind
     Close = 1,
     Middle = 2,
     Distant = 3,
+    Invalid = 4,
 }
 
 /// <summary>
@@ -613,7 +645,8 @@ public enum EHintType
     Info,
     RequireAction,
     Scenario,
-    InfoRequired
+    InfoRequired,
+    No,
 }
 
 public enum EHistoryEventType
@@ -657,7 +690,8 @@ public enum ENodeSearchKind
     PointIsInRange,
     FurthestFromTrain,
     FurthestFromPoint,
-    NumberOf
+    NumberOf,
+    Max = NumberOf,
 };
 
 public enum EAuctionType
@@ -691,7 +725,8 @@ public enum ERailroadSegmentCurveType
     Point,
     Line,
     Arc,
-    Composite
+    Composite,
+    Invalid = None,
 };
 
 /// <summary>
@@ -833,7 +868,7 @@ public enum EEconomyType
     NPC_Confederate
 }
 
-public enum EFraction { Civilian, Natives, Bandit, Union, Confederate };
+public enum EFraction { Civilian, Natives, Bandit, Union, Confederate, Civil = Civilian, Bandits = Bandit, UnionArmy = Union, ConfedericatArmy = Confederate };
 
 public enum ESkillItemType
 {

@@ -18,6 +18,10 @@ namespace MiniMap
 		SwitchUpSign,
 
         Trap,
-        Restriction
+        Restriction,
+		IndianHorse = Indian,
+		AfroHorse = Cowboy,
+		TopDouble = MidTop,
+		BotDouble = MidBot,
 	}
 }
