@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Tooling;
 using UnityEngine;
 
 /// <summary>
@@ -81,7 +80,7 @@ public class Contraband
 			{
 				IItemable itemable = Game.itemManager.ItemById(item2);
 				// Non-cargo items are skipped and count toward neither share.
-				if (itemable.Type != EItemable.Cargo)
+				if (itemable.Type != EItemType.EconomyItem)
 				{
 					continue;
 				}
