@@ -12,6 +12,15 @@ public abstract partial class BaseFactory<TModel, TView, TController, TContext, 
         new()
 {    
     protected abstract TModel InternalCreateModel(TContext context);
+
+    /// <summary>
+    /// Item factories build their models from a context and the item's saved data; other models
+    /// have no item data.
+    /// </summary>
+    protected virtual TModel InternalCreateModel(TContext context, ItemSaveData saveData)
+    {
+        throw new NotSupportedException(typeof(TModel) + " is not created from item save data");
+    }
     
     private static TSelf _instance;
     /// <summary>
