@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A texture kept in a save: its size, format and raw pixel data in that format.
+/// A texture kept in a save: its size and its pixels as raw bytes, four a pixel (r, g, b, a), row
+/// by row from the bottom; format names that layout (RGBA32).
 /// </summary>
 [Serializable]
 public class Texture2DSerialized
@@ -30,8 +31,16 @@ public class Texture2DSerialized
         name = texture.name;
         width = texture.width;
         height = texture.height;
-        format = (int)texture.format;
-        raw = texture.GetRawTextureData();
+        format = (int)TextureFormat.RGBA32;
+        Color32[] pixels = texture.GetPixels32();
+        raw = new byte[pixels.Length * 4];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            raw[i * 4] = pixels[i].r;
+            raw[i * 4 + 1] = pixels[i].g;
+            raw[i * 4 + 2] = pixels[i].b;
+            raw[i * 4 + 3] = pixels[i].a;
+        }
     }
 
     public Texture2DSerialized(Texture2DSerialized other)
@@ -48,14 +57,20 @@ public class Texture2DSerialized
     /// </summary>
     public Texture2D GetTexture()
     {
-        if (raw == null || raw.Length == 0 || width <= 0 || height <= 0)
+        if (raw == null || width <= 0 || height <= 0 || raw.Length != width * height * 4)
         {
             return null;
         }
 
+        var pixels = new Color32[width * height];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            pixels[i] = new Color32(raw[i * 4], raw[i * 4 + 1], raw[i * 4 + 2], raw[i * 4 + 3]);
+        }
+
         var texture = new Texture2D(width, height, (TextureFormat)format, false);
         texture.name = name;
-        texture.LoadRawTextureData(raw);
+        texture.SetPixels32(pixels);
         return texture;
     }
 }
