@@ -97,4 +97,12 @@ public class AttackHoverVisitor : BaseHoverVisitor
 		DrawHitPanel();
 		OnHoverEnd( tacticalPoint.View.gameObject );
 	}
+
+	/// <summary>
+	/// The action scene's hit chance panel; with no arguments it is hidden.
+	/// </summary>
+	private static void DrawHitPanel( Character actor = null, ICollideProvider target = null )
+	{
+		ActionSceneHoverVisitor.DrawHitPanel( actor, target );
+	}
 }

@@ -10,8 +10,8 @@ public abstract class BaseAbilitySelectionVisitor : BaseSelectionVisitor {
     protected void StopAction() {
         PersonController actor = Actor;
         if ( actor != null ) {
-            Person model = actor.Model;
-            AbilityController mainAbility = model.MainAbility;
+            Character model = actor.Model;
+            IAbility mainAbility = model.MainAbility;
             mainAbility.IsAbilityEnabled = false;
             UIManager.instance.ActionPanelView.SetActionCommand( actor, null );
         }

@@ -76,7 +76,7 @@ public class CarriageController : BaseController<Carriage, CarriageView, Carriag
 
         Tender tender = model.Tender;
         if (tender != null) {
-            var bone = TransformHelper.FindFirst(view.transform.parent, "CoalBone");
+            var bone = view.transform.parent.GetTransformInChildren("CoalBone");
             if (bone != null) {
                 TenderController tenderController = new TenderController();
                 TenderView tenderView = bone.gameObject.AddComponent<TenderView>();
@@ -90,7 +90,7 @@ public class CarriageController : BaseController<Carriage, CarriageView, Carriag
 
         TrainEngine engine = model.Engine;
         if (engine != null){
-            Transform bone = TransformHelper.FindFirst(view.transform.parent, "EngineBone");
+            Transform bone = view.transform.parent.GetTransformInChildren("EngineBone");
             if (bone != null){
                 TrainEngineController engineController = new TrainEngineController();
                 TrainEngineView engineView = bone.gameObject.AddComponent<TrainEngineView>();
@@ -103,7 +103,7 @@ public class CarriageController : BaseController<Carriage, CarriageView, Carriag
 
         HealZone healZone = model.HealZone;
         if (healZone != null) {
-            Transform healBone = TransformHelper.FindFirst(view.transform.parent, "healingRoom");
+            Transform healBone = view.transform.parent.GetTransformInChildren("healingRoom");
             if (healBone != null) {
                 HealZoneController healController;
                 HealZoneView healView;

@@ -7,7 +7,7 @@ public class CarriageManager : EntityManager<Carriage, CarriageManager, Carriage
 {
     public CarriageManager()
     {
-        InitId(0);
+        TypedModel<CarriageContext, Carriage>.InitId(0);
     }
 
     public Cell FindCurrentCell(IAttackable character)

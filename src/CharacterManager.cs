@@ -22,7 +22,7 @@ public class CharacterManager : EntityManager<Character, CharacterManager, Chara
 
 	public CharacterManager()
 	{
-		InitId(0);
+		TypedModel<CharacterContext, Character>.InitId(0);
 		CanSelectCharacters = true;
 	}
 

@@ -1086,7 +1086,7 @@ public class Dialog
 				var itemData = ItemDataBase.GetItem(itemId);
 				if (itemData == null)
 					Debug.LogError("No item type with id " + itemId);
-				else if (itemData.itemType == ItemType.GOOD) {
+				else if (itemData.itemType == EItemType.EconomyItem) {
 					var goodContext = ItemDataBase.GetItemContext(itemId) as EconomyItemContext;
 					Game.player.AddGoods(goodContext.goodsType, itemCount);
 				} else {
@@ -1099,7 +1099,7 @@ public class Dialog
 				var itemData = ItemDataBase.GetItem(itemId);
 				if (itemData == null)
 					Debug.LogError("No item type with id " + itemId);
-				else if (itemData.itemType == ItemType.GOOD) {
+				else if (itemData.itemType == EItemType.EconomyItem) {
 					var goodContext = ItemDataBase.GetItemContext(itemId) as EconomyItemContext;
 					Game.player.DeleteGoods(goodContext.goodsType, itemCount);
 				} else {
@@ -1127,7 +1127,7 @@ public class Dialog
 					var itemAvailHave = 0;
 					var itemData = ItemDataBase.GetItem(itemRef.itemTypeUID);
 					var goodsType = EEconomyGoodsType.Coal;
-					if (itemData.itemType == ItemType.GOOD) {
+					if (itemData.itemType == EItemType.EconomyItem) {
 						var goodsInTown = Game.itemManager.PlayerGoodsInTown(Game.player.CurrentNodeId, false);
 						foreach (var goods in goodsInTown) {
 							foreach (var goodId in goods.Value) {
@@ -1151,7 +1151,7 @@ public class Dialog
 					UIManager.instance.ItemsCountDialog.Show(itemRef.itemTypeUID, 0, itemLeft, result: (result, value) => {
 						if (result) {
 							w.ByIndex<VValueInt>(1).value += value;
-							if (itemData.itemType == ItemType.GOOD) {
+							if (itemData.itemType == EItemType.EconomyItem) {
 								Game.player.DeleteGoods(goodsType, value);
 							} else {
 								Game.itemManager.RemoveQuestItem(itemRef.itemTypeUID, value, true, false, Game.player.CurrentNodeId);
@@ -1183,7 +1183,7 @@ public class Dialog
 				var itemAvailHave = 0;
 				var itemData = ItemDataBase.GetItem(itemTypeUID);
 				var goodsType = EEconomyGoodsType.Coal;
-				if (itemData.itemType == ItemType.GOOD) {
+				if (itemData.itemType == EItemType.EconomyItem) {
 					var goodsInTown = Game.itemManager.PlayerGoodsInTown(Game.player.CurrentNodeId, false);
 					foreach (var goods in goodsInTown) {
 						foreach (var goodId in goods.Value) {
@@ -1211,7 +1211,7 @@ public class Dialog
 					_inModalSubdialog = true;
 					UIManager.instance.ItemsCountDialog.Show(itemTypeUID, 0, itemLeft, result: (result, value) => {
 						if (result) {
-							if (itemData.itemType == ItemType.GOOD) {
+							if (itemData.itemType == EItemType.EconomyItem) {
 								Game.player.DeleteGoods(goodsType, value);
 							} else {
 								Game.itemManager.RemoveQuestItem(itemTypeUID, value, true, false, Game.player.CurrentNodeId);
@@ -1828,7 +1828,7 @@ public class Dialog
 			// defaults to 1.
 			var itemCount = chunks.Length > 2 && char.IsDigit(chunks[2][0]) ? Convert.ToInt32(chunks[2]) : 1;
 			var itemHave = 0;
-			if (itemData.itemType == ItemType.GOOD) {
+			if (itemData.itemType == EItemType.EconomyItem) {
 				var itemAvailHave = 0;
 				var goodsInTown = Game.itemManager.PlayerGoodsInTown(Game.player.CurrentNodeId, false);
 				foreach (var goods in goodsInTown) {

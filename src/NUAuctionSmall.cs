@@ -26,7 +26,7 @@ public class NUAuctionSmall : NUBaseComponent {
 
     public void Init(AuctionBase auction) {
         // Every type other than Company is shown as a share lot.
-        if (auction.Type == AuctionType.Company) {
+        if (auction.Type == EAuctionType.Company) {
             FillAuctionCompanyInfo(auction);
         } else {
             FillAuctionShareInfo(auction);
@@ -38,7 +38,7 @@ public class NUAuctionSmall : NUBaseComponent {
 
         // Inside this method the type is always Company, so the share caption branch is never
         // taken here.
-        txtLotInformation.text = auction.Type == AuctionType.Company ? "Company lot".Localize() : "Shares lot".Localize();
+        txtLotInformation.text = auction.Type == EAuctionType.Company ? "Company lot".Localize() : "Shares lot".Localize();
         txtButtonClose.text = "OK".Localize();
 
         imgLotIcon.sprite = station.Icon;
@@ -87,7 +87,7 @@ public class NUAuctionSmall : NUBaseComponent {
     }
 
     private void FillAuctionShareInfo(AuctionBase auction) {
-        txtLotInformation.text = auction.Type == AuctionType.Company ? "Company lot".Localize() : "Shares lot".Localize();
+        txtLotInformation.text = auction.Type == EAuctionType.Company ? "Company lot".Localize() : "Shares lot".Localize();
         txtButtonClose.text = "OK".Localize();
 
         // Share lots have no product, so the goods icon panel is hidden.

@@ -40,7 +40,7 @@ public class NUBankOps : NUBaseComponent
             _bankOperation  = op;
 
             // Credits take the credit colour; every other operation type takes the deposit colour.
-            _panel.color    = ( op.Type == EBankOperation.Credit ) ? ops.creditColor : ops.depositColor;
+            _panel.color    = ( op.Type == EBankOperationType.Credit ) ? ops.creditColor : ops.depositColor;
 
             _bankName.text  = op.BankName.Localize( ELCategory.Name );
             string text     = "{type} {sum}, income {profit}".Localize();
@@ -80,7 +80,7 @@ public class NUBankOps : NUBaseComponent
             // A fresh click event drops listeners left from an earlier fill, so a reused row never
             // closes two operations.
             _buttonAction.onClick = new Button.ButtonClickedEvent();
-            _buttonText.text = ( op.Type == EBankOperation.Credit ) ? "ReturnCredit".Localize() : "CloseDeposit".Localize();
+            _buttonText.text = ( op.Type == EBankOperationType.Credit ) ? "ReturnCredit".Localize() : "CloseDeposit".Localize();
             if( op.CanClose )
             {
                 _buttonAction.interactable = true;

@@ -70,8 +70,8 @@ public class NUBankPanel : NUBaseComponent
         sliderDuration.maxValue = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.BankOpMaxDurationDays;
         sliderDuration.value    = valueDuration;
 
-        captionText.text         = ( operation.Type == EBankOperation.Credit ) ? "CREDIT".Localize( ELCategory.UGUI ) : "DEPOSIT".Localize( ELCategory.UGUI ); 
-        buttonText.text         = ( operation.Type == EBankOperation.Credit ) ? "Loan".Localize( ELCategory.UGUI ) : "Deposit".Localize( ELCategory.UGUI ); 
+        captionText.text         = ( operation.Type == EBankOperationType.Credit ) ? "CREDIT".Localize( ELCategory.UGUI ) : "DEPOSIT".Localize( ELCategory.UGUI ); 
+        buttonText.text         = ( operation.Type == EBankOperationType.Credit ) ? "Loan".Localize( ELCategory.UGUI ) : "Deposit".Localize( ELCategory.UGUI ); 
         UpdateOperation();
     }
 

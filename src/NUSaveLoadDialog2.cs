@@ -54,7 +54,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 
 	public void Awake()
 	{
-		if (BaseSpecialModifiersDebugFlags.Context.visibleGameSessions)
+		if (SpecialModifiersDebugFlags.Context.visibleGameSessions)
 		{
 			gameNameObj.SetActive(true);
 		}
@@ -118,7 +118,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 				return null;
 			break;
 		case ESaveType.MenuAndCrash:
-			if(BaseSpecialModifiersDebugFlags.Context.visibleGameSessions == false)
+			if(SpecialModifiersDebugFlags.Context.visibleGameSessions == false)
                 return null;
 			break;
 		}
@@ -201,7 +201,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 	{
 		// Index 0 is the "All Games" entry, which shows saves grouped into one section per game.
 		// Any other index shows a flat list of that game's saves.
-		if (BaseSpecialModifiersDebugFlags.Context.visibleGameSessions && _currentGameIdx == 0)
+		if (SpecialModifiersDebugFlags.Context.visibleGameSessions && _currentGameIdx == 0)
 		{
 			_updateSlotsWithGames();
 		}
@@ -236,7 +236,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
         foreach (var kvGame in SaveGameProvider.Slots())
         {
 			// Index 0 and -1 skip this filter, so every game's saves are listed.
-			if(BaseSpecialModifiersDebugFlags.Context.visibleGameSessions && _currentGameIdx > 0 && kvGame.Key != _gameIds[_currentGameIdx])
+			if(SpecialModifiersDebugFlags.Context.visibleGameSessions && _currentGameIdx > 0 && kvGame.Key != _gameIds[_currentGameIdx])
 				continue;
 
 			foreach(var s in kvGame.Value)
@@ -586,7 +586,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 
         deleteButton.interactable = (_current != null && _current.slot != null);
 
-		if(BaseSpecialModifiersDebugFlags.Context.visibleGameSessions)
+		if(SpecialModifiersDebugFlags.Context.visibleGameSessions)
 		{
 			// build list of options
 			_gameIds.Clear();
@@ -669,7 +669,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
 
         Game.player.SaveProgress(slot, true, userInfo);
 
-        if (BaseSpecialModifiersDebugFlags.Context.CopyPathSaveFileToClipboard)
+        if (SpecialModifiersDebugFlags.Context.CopyPathSaveFileToClipboard)
         {
             SavePathToClipBoard();
         }
@@ -770,7 +770,7 @@ public class NUSaveLoadDialog2 : NUDialog<NUSaveLoadDialog2>
     {
         GUIUtility.systemCopyBuffer = SaveGameProvider.LastSavePath;
 
-        if (UIManager.IsAlive == false || !BaseSpecialModifiersDebugFlags.Context.ShowMessageCopyToClipboard)
+        if (UIManager.IsAlive == false || !SpecialModifiersDebugFlags.Context.ShowMessageCopyToClipboard)
             return;
 
         var sb = new StringBuilder();

@@ -507,7 +507,7 @@ public class Player
 
         foreach (int id in retVal)
         {
-            IEconomyItem item = Game.itemManager.ItemById(id) as IEconomyItem;
+            EconomyItem item = Game.itemManager.ItemById(id) as EconomyItem;
             if (item != null)
             {
                 item.boughtPrice = boughtPrice;

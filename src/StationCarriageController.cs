@@ -234,7 +234,7 @@ public class StationCarriageController : BaseController<Carriage, StationCarriag
         var healZone = carriage.HealZone;
         if (healZone != null)
         {
-            var healBon = TransformHelper.FindFirst(view.transform, "healingRoom");
+            var healBon = view.transform.GetTransformInChildren("healingRoom");
             if (healBon != null)
             {
                 HealZoneController healZoneController;

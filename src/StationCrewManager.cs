@@ -384,7 +384,7 @@ public class StationCrewManager : Singleton<StationCrewManager>, IDragVisitorPro
     /// </summary>
     public void MoveCharacterFromTrainToStation(Character character, Cell destinationCell, bool saveAfter = true)
     {
-        (Train.userTrain as BaseTrain).ReleaseOccupiedCell(character);
+        Train.userTrain.ReleaseOccupiedCell(character);
 
         Vector3 fromPosition = character.Position;
         Vector3 fromDirection = character.Direction;

@@ -64,6 +64,6 @@ public class TransportManager : EntityManager<Transport, TransportManager, Trans
     public TransportManager()
     {
         // Ids for transports start from zero.
-        InitId(0);
+        TypedModel<TransportContext, Transport>.InitId(0);
     }
 }

@@ -53,7 +53,7 @@ public class ViewObjectManager : Singleton<ViewObjectManager>
                 for (int i = 0; i < _toRemove.Count; i++)
                 {
                     _pool.Remove(_toRemove[i]);
-                    Destroy(_toRemove[i]);
+                    Object.Destroy(_toRemove[i]);
                 }
             }
 
@@ -76,7 +76,7 @@ public class ViewObjectManager : Singleton<ViewObjectManager>
 
     protected override void DestroyInstance()
     {
-        Destroy(_viewObjectsRoot);
+        Object.Destroy(_viewObjectsRoot);
         base.DestroyInstance();
     }
 }

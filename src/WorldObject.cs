@@ -21,7 +21,7 @@ public class WorldObject : TypedModel<WorldObjectContext, WorldObject>
 
 			if (rootObject != null)
 			{
-				GameObject go = Instantiate( Resources.Load( context.GetViewURI(0) ) ) as GameObject;
+				GameObject go = UnityEngine.Object.Instantiate( Resources.Load( context.GetViewURI(0) ) ) as GameObject;
 				if (go == null)
 				{
 					Debug.LogWarning("Can't instantiate " + context.GetViewURI(0));
