@@ -1,8 +1,6 @@
 using NUnit.Framework;
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.World;
-using Assets.World.Fire;
 
 [TestFixture]
 public class CarriageFireTest : BaseTest
