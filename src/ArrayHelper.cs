@@ -54,15 +54,15 @@ public static class ArrayHelper
 		return array;
 	}
 	
-	public static T[] FillByIndexMod<T>(this T[] array, T value, int mod, int modResult = 0, int length = 0) where T : struct
+	public static T[] FillByIndexMod<T>(this T[] array, T value, int stepOffset, int stepFrom = 0, int length = 0) where T : struct
 	{
 		int arraylength = array.Length;
 		int size = length == 0 || length > arraylength ? arraylength : length;
 		for (int i = 0; i < size; i++)
 		{
-			// With mod 2 and modResult 0, only even indices are set; mod 0 throws a division
+			// With stepOffset 2 and stepFrom 0, only even indices are set; mod 0 throws a division
 			// error.
-			if (i % mod == modResult)
+			if (i % stepOffset == stepFrom)
 			{
 				array[i] = value;
 			}

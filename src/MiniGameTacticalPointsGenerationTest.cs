@@ -757,7 +757,7 @@ public class MiniGameTacticalPointsGenerationTest : BaseTest
         // выбирает уровень меньше - 7 - 2
         // в этой ситуации если не найдены соот-щие узлы ТТ не будет сгенерирована
 
-        uri = generator.GenerateURIWithCustomLevelMatching(level: 7, kind: ELevelSelectionKind.ToLower, useDefaultIfFailed: false);
+        uri = generator.GenerateURIWithCustomLevelMatching(level: 7, kind: ELevelSelectionKind.ToLower, provideDefaultUriIfNull: false);
         // Without the default fallback a failed ToLower selection gives null rather than a URI.
         Assert.IsTrue(uri == null);
 

@@ -80,9 +80,9 @@ public class TacticalPointInteractionWithCharacterTest : BaseTest {
 		Assert.IsNotNull(slot);
 		slot.Attach(_enemyCharacter1);
 		Assert.IsTrue(_basicTacticalPoint.FindSlotForCharacter(_enemyCharacter2, 3) == null);
-		// The excludedSlot flag lets the search return a slot that is already occupied. Without it
+		// The occupied flag lets the search return a slot that is already occupied. Without it
 		// the same call returns null, as the asserts on either side of this line show.
-		Assert.AreEqual(_basicTacticalPoint.FindSlotForCharacter(_enemyCharacter2, 3, excludedSlot:true), slot);
+		Assert.AreEqual(_basicTacticalPoint.FindSlotForCharacter(_enemyCharacter2, 3, occupied:true), slot);
 		Assert.IsTrue(_basicTacticalPoint.FindSlotForCharacter(_enemyCharacter2, 3) == null);
 	}
 
