@@ -60,7 +60,7 @@ public static class ArrayHelper
 		int size = length == 0 || length > arraylength ? arraylength : length;
 		for (int i = 0; i < size; i++)
 		{
-			// With stepOffset 2 and stepFrom 0, only even indices are set; mod 0 throws a division
+			// With stepOffset 2 and stepFrom 0, only even indices are set; stepOffset 0 throws a division
 			// error.
 			if (i % stepOffset == stepFrom)
 			{
