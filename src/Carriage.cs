@@ -2048,7 +2048,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 		return retval;
 	}
 
-	public void AcceptDamage(float damage, bool isCritical, Vector3 contactPoint = default(Vector3), ExpReceiver expReceiver = null)
+	public void AcceptDamage(float damage, bool isCritical = false, Vector3 contactPoint = default(Vector3), ExpReceiver expReceiver = null)
 	{
 		// Carriages built as a tender without an engine never take damage; see CanAcceptDamage in
 		// InitWithContext.

@@ -4,7 +4,7 @@ using UnityEngine;
 using GOAP;
 
 public class Character : TypedModel<CharacterContext, Character>, 
-	IWeaponSkillProvider, ICharacterProperteable, IDamageable, IFixable, IAttackable, IFlammable, IRepairKitProvider, ITargeted, IInteractableVisitor, IMiniGameDataHoldable, ICoursable, IDirectionProvider, IPositionProvider, IExperienceReceiver, IAttachable
+	IWeaponSkillProvider, ICharacterProperteable, IDamageable, IFixable, IAttackable, IFlammable, IRepairKitProvider, ITargeted, IInteractableVisitor, IMiniGameDataHoldable, ICoursable, IDirectionProvider, IPositionProvider, IMovable, IExperienceReceiver, IAttachable
 {
     public const int InvalidTarget = -1;
 
@@ -1989,7 +1989,7 @@ public class Character : TypedModel<CharacterContext, Character>,
     /// at both BaseHp and the HP left, so the experience and morale effects use the damage actually
     /// taken.
     /// </summary>
-    public void AcceptDamage(float damage, bool isCritical, Vector3 contactPoint = default(Vector3), ExpReceiver receiver = null)
+    public void AcceptDamage(float damage, bool isCritical = false, Vector3 contactPoint = default(Vector3), ExpReceiver receiver = null)
     {
         if (Game.AllowAcceptDamage) {
             IsCriticalDamage = isCritical;

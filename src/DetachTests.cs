@@ -276,7 +276,7 @@ using Debug = UnityEngine.Debug;
             train.SpawnCharacter(enemy_1, 0, 1, 1);
 
             Character enemy_2 = TestHelper.CreateEnemyCharacter("enemy_2", 15, 10, 10, 10);
-            train.SpawnCharacter(enemy_2, 0);
+            train.SpawnCharacter(enemy_2, null, 0);
 
             // Stopping one second early keeps the joint from finishing, so states can be compared
             // while it is underway.

@@ -33,7 +33,7 @@ public class EnemyAttackAndMovePreconditionTests : BaseTest
     public void InCarriageTest()
     {
         var carriage = _train.GetCarriage(0);
-        var cell = carriage.Grid.GetRandomEmtpyCell(alsoCheckTheseFlags: ECellType.Passenger);
+        var cell = carriage.Grid.GetRandomEmtpyCell(alsoCheckTheseFlags: ECellType.Empty);
 
         // Placed 30 units behind the cell so it starts off the train.
         _enemy.Position = cell.Position - new Vector3(0, 0, 30);

@@ -44,7 +44,7 @@ public class EntityManager<T, TManager, TContext> : Singleton<TManager>
         return item != null && !item.IsRemoved;
     }
 
-    public virtual void Update(float dt, bool checkOutOfWorld = true)
+    public virtual void Update(float dt = 0, bool checkOutOfWorld = true)
     {
         // Pending removals run before additions, so an Id that is both removed and re-queued ends
         // up present.

@@ -43,13 +43,13 @@ public class FixTests : BaseTest
 		// equals exactly that amount.
 		carriage.AcceptDamage(carriage.BaseHp * 0.49f, false, Vector3.zero);
 
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		var fixPoint = fixPoints[0];
 
 		Assert.IsTrue(Math.Abs(carriage.BaseHp - carriage.Hp - carriage.BaseHp * 0.49f) < 0.001f);
 
-		GOAP.Singleton<Planner>.instance.Fix(fixAllyCharacter, carriage, fixPoint, u => { isComplete = true; }, null);
-		GOAP.Singleton<Planner>.instance.Update(1000.0f);
+		Singleton<Planner>.instance.Fix(fixAllyCharacter, carriage, fixPoint, u => { isComplete = true; }, null);
+		Singleton<Planner>.instance.Update(1000.0f);
 
 		Assert.IsTrue(isComplete);
 		Assert.IsTrue(Math.Abs(carriage.BaseHp - carriage.Hp) < 0.001f);
@@ -57,9 +57,9 @@ public class FixTests : BaseTest
 		// One more update removes the finished fix point and takes the unit out of its Fix state.
 		TestHelper.Update(1, true);
 
-		var fixPoints2 = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints2 = Singleton<FixManager>.instance.Entities(carriage.Id);
 		Assert.IsTrue(fixPoints2.Count == 0);
-		Assert.IsTrue(!GOAP.Singleton<Planner>.instance.UnitHasAction(fixAllyCharacter, typeof(GOAP.Fix)));
+		Assert.IsTrue(!Singleton<Planner>.instance.UnitHasAction(fixAllyCharacter, typeof(GOAP.Fix)));
 		Assert.AreNotEqual(fixAllyCharacter.PrimaryState, BaseState.Factory.Fix);
 	}
 
@@ -105,7 +105,7 @@ public class FixTests : BaseTest
 
 		carriage.AcceptDamage(carriage.BaseHp * 0.35f, false, Vector3.zero);
 
-		Assert.IsTrue(GOAP.Singleton<FixManager>.instance.Entities().Count == 0);
+		Assert.IsTrue(Singleton<FixManager>.instance.Entities().Count == 0);
 		Assert.IsTrue(!carriage.HasFireAround(carriage.Grid[6, 0], 10));
 
 		// A fix point cannot be spawned on disabled cells, so the call returns null.
@@ -126,7 +126,7 @@ public class FixTests : BaseTest
 		carriage.SpawnFire(cell.Position, FireType.Small);
 		carriage.AcceptDamage(carriage.BaseHp * 0.35f, false, cell.Position);
 
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		var fixPoint = fixPoints[0];
 		fixPoint.Position = cell.Position;
 
@@ -137,8 +137,8 @@ public class FixTests : BaseTest
 		// Inside the fire zone the point is not repaired: it keeps hp and no Fix action is
 		// planned.
 		Assert.IsTrue(fixPoint.Hp > 0.0f);
-		Assert.IsTrue(!GOAP.Singleton<Planner>.instance.UnitHasAction(fixAllyCharacter, typeof(GOAP.Fix)));
-		Assert.IsTrue(GOAP.Singleton<CharacterManager>.instance.GetCountForParent(carriage.Id) == 1);
+		Assert.IsTrue(!Singleton<Planner>.instance.UnitHasAction(fixAllyCharacter, typeof(GOAP.Fix)));
+		Assert.IsTrue(Singleton<CharacterManager>.instance.GetCountForParent(carriage.Id) == 1);
 	}
 
 	[Test]
@@ -167,7 +167,7 @@ public class FixTests : BaseTest
 		var cell00 = carriage.Grid[0, 0];
 
 		carriage.AcceptDamage(carriage.BaseHp * 0.35f, false, cell00.Position);
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		var fixPoint = fixPoints[0];
 		fixPoint.Position = cell00.Position;
 
@@ -179,10 +179,10 @@ public class FixTests : BaseTest
 		Assert.IsTrue(cell01.IsOccupied(character10));
 		Assert.IsTrue(cell11.IsOccupied(character01));
 
-		GOAP.Singleton<Planner>.instance.Fix(characterForFix, carriage, fixPoint, null, null);
+		Singleton<Planner>.instance.Fix(characterForFix, carriage, fixPoint, null, null);
 
 		// The fixer must not end up in any of the occupied neighbour cells.
-		GOAP.Singleton<Planner>.instance.Update(1000.0f, false);
+		Singleton<Planner>.instance.Update(1000.0f, false);
 
 		var cell = carriage.GetCellForPos(characterForFix.Position);
 		Assert.AreNotEqual(cell, cell10);
@@ -206,26 +206,26 @@ public class FixTests : BaseTest
 
 		var cell = carriage.Grid[0, 0];
 		carriage.AcceptDamage(carriage.BaseHp * 0.35f, false, cell.Position);
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		var fixPoint = fixPoints[0];
 		// The fix point is placed under the character and occupies that cell, so the character has
 		// to move off it.
 		fixPoint.Position = character.Position;
 		cell.Occupy(fixPoint);
 		Assert.IsTrue(Vector3.Distance(character.Position, fixPoint.Position) <= 0.0001f);
-		Assert.IsTrue(GOAP.Singleton<FixManager>.instance.Entities(carriage.Id).Count == 1);
+		Assert.IsTrue(Singleton<FixManager>.instance.Entities(carriage.Id).Count == 1);
 
 		TestHelper.Update(3.0f, true);
 
 		//should be moved from point position
-		Assert.AreNotEqual(GOAP.Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell.Position);
+		Assert.AreNotEqual(Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell.Position);
 
 
-		var carrCell = GOAP.Singleton<CarriageManager>.instance.FindCurrentCell(character);
+		var carrCell = Singleton<CarriageManager>.instance.FindCurrentCell(character);
 		carriage.AcceptDamage(carriage.BaseHp * 0.35f, false, carrCell.Position);
-		fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		// The second hit adds a second fix point. Index 1 is taken as the new one.
-		Assert.IsTrue(GOAP.Singleton<FixManager>.instance.Entities(carriage.Id).Count == 2);
+		Assert.IsTrue(Singleton<FixManager>.instance.Entities(carriage.Id).Count == 2);
 		var fixPoint2 = fixPoints[1];
 		fixPoint2.Position = carrCell.Position;
 
@@ -236,11 +236,11 @@ public class FixTests : BaseTest
 
 		// Both points keep hp after the long update, so HoldHosition stops the character from
 		// repairing. It still ends up in the second point's cell.
-		Assert.AreEqual(GOAP.Singleton<FixManager>.instance.GetCountForParent(carriage.Id), 2);
+		Assert.AreEqual(Singleton<FixManager>.instance.GetCountForParent(carriage.Id), 2);
 		Assert.IsTrue(fixPoint2.Hp > 0.0f);
 		Assert.IsTrue(fixPoint.Hp > 0.0f);
-		Assert.AreNotEqual(GOAP.Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell.Position);
-		Assert.AreEqual(GOAP.Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell2.Position);
+		Assert.AreNotEqual(Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell.Position);
+		Assert.AreEqual(Singleton<CarriageManager>.instance.FindCurrentCell(character).Position, cell2.Position);
 	}
 
 
@@ -255,7 +255,7 @@ public class FixTests : BaseTest
 		Assert.IsTrue(FixManager.instance.Entities().Count == 0);
 
 		carriage.AcceptDamage(carriage.BaseHp * 0.27f, false, carriage.Grid[1, 1].Position);
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		Assert.IsTrue(fixPoints.Count == 1);
 		
 		var fixPoint = fixPoints[0];
@@ -278,8 +278,8 @@ public class FixTests : BaseTest
 		var character = TestHelper.CreateHiLevelFixAllyCharacter("Ally_1", 10, 6, 6, 15);
 		Train.userTrain.SpawnCharacter(character, carriage.Grid[1, 0], 0);
 		
-		GOAP.Singleton<Planner>.instance.Fix(character, carriage, fixPoint, null, null, true);
-		GOAP.Singleton<Planner>.instance.Update(0.5f, false);
+		Singleton<Planner>.instance.Fix(character, carriage, fixPoint, null, null, true);
+		Singleton<Planner>.instance.Update(0.5f, false);
 		
 		// not healing on disabled point
 		Assert.AreEqual(fixPoint.Hp, oldFixHp);
@@ -315,7 +315,7 @@ public class FixTests : BaseTest
 		Assert.AreEqual(isenabled, 1);
 		Assert.AreEqual(isfixed, 0);
 
-		GOAP.Singleton<Planner>.instance.Fix(character, carriage, fixPoint, null, null, true);
+		Singleton<Planner>.instance.Fix(character, carriage, fixPoint, null, null, true);
 		// The second Fix order moves the point to UnderRepair exactly once and does not enable it
 		// again.
 		TestHelper.Update(10.5f);
@@ -334,7 +334,7 @@ public class FixTests : BaseTest
 		var carriage = Train.userTrain.GetCarriage(0);
 		var cell = carriage.Grid[0, 0];
 		carriage.AcceptDamage(carriage.BaseHp * 0.27f, false, cell.Position);
-		var fixPoints = GOAP.Singleton<FixManager>.instance.Entities(carriage.Id);
+		var fixPoints = Singleton<FixManager>.instance.Entities(carriage.Id);
 		Assert.IsTrue(fixPoints.Count == 1);
 		var fixPoint = fixPoints[0];
 		fixPoint.Position = cell.Position;

@@ -3,8 +3,6 @@ using UnityEngine;
 /// <summary>
 /// An object with a position and a course (the direction it faces or moves in).
 /// </summary>
-public interface ICoursable
+public interface ICoursable : IPositionProvider, IDirectionProvider
 {
-	Vector3 Position { get; }
-	Vector3 Direction { get; }
 }

@@ -312,7 +312,7 @@ public class MiniGameTacticalPointsLibraryTest : BaseTest
 
         // The index goes into the pair only to be dropped; the result is just the sorted
         // difficulties.
-        return indices.Select(index => new fn<int, int>(index, TacticalPoint.Factory.Instance.GetContextFromUri(uris[index]).difficulty)).OrderBy(a => a.difficulty).Select(a => a.difficulty).ToArray();
+        return indices.Select(index => new { index, difficulty = TacticalPoint.Factory.Instance.GetContextFromUri(uris[index]).difficulty }).OrderBy(a => a.difficulty).Select(a => a.difficulty).ToArray();
     }
 
     [Test]

@@ -57,7 +57,7 @@ public class PrimaryWeaponAccuracyTest
 
         sphere.center = Vector3.zero;
 
-        float mathHit = MathHelper.GetHitChance(7f, 0.04f, 22f);
+        float mathHit = MathHelper.GetHitChance(7f, 0.04f, 22f, sphere.radius);
 
         for (int i = 0; i < 10000; i++)
 

@@ -36,7 +36,7 @@ public class ProjectileDamageTest : BaseTest
         base.SetupTest();
         // Each test starts from a fresh train that is set as Train.userTrain, so state does not
         // carry over between tests.
-        _train = Train.BaseFactory.Instance.CreateModel(new TrainContext {name = "FireTestTrain"});
+        _train = Train.Factory.Instance.CreateModel(new TrainContext {name = "FireTestTrain"});
         _carriage = TestHelper.CreateCarriage("carriage", 200, 7, 3);
         var carriageContext = new CarriageContext()
         {
@@ -89,7 +89,7 @@ public class ProjectileDamageTest : BaseTest
                , new EffectContext {effectType = EEffectType.LocalEffect, damageBlockContext = damageBlockContext}
                , new DestructionBlockContext()
         );
-        _projectile = BlockProjectile.BaseFactory.Instance.CreateModel(projectileContext);
+        _projectile = BlockProjectile.Factory.Instance.CreateModel(projectileContext);
         // Movement is started before any Visit call, giving the projectile a position and a
         // forward direction.
         _projectile.MoveBlock.InitMovement(Vector3.zero, Vector3.forward);
@@ -199,7 +199,7 @@ public class ProjectileDamageTest : BaseTest
                , new EffectContext { effectType = EEffectType.LocalEffect, damageBlockContext = damageBlockContext }
                , new DestructionBlockContext()
         );
-        var projectile = BlockProjectile.BaseFactory.Instance.CreateModel(projectileContext);
+        var projectile = BlockProjectile.Factory.Instance.CreateModel(projectileContext);
         projectile.MoveBlock.InitMovement(Vector3.zero, Vector3.forward);
 
         float baseDamage = (1 - structure.Wall.Absorbtion) * projectile.DamageBlock.Damage;
@@ -268,7 +268,7 @@ public class ProjectileDamageTest : BaseTest
                , new EffectContext { effectType = EEffectType.LocalEffect, damageBlockContext = damageBlockContext }
                , new DestructionBlockContext()
         );
-        var projectile = BlockProjectile.BaseFactory.Instance.CreateModel(projectileContext);
+        var projectile = BlockProjectile.Factory.Instance.CreateModel(projectileContext);
         var carriageContext = new CarriageContext()
         {
             viewUri = null,

@@ -98,7 +98,7 @@ public class Railroad : TypedModel<RailroadContext, Railroad>
     /// <param name="previous">Предыдущий сегмент</param>
     /// <param name="pathIndex"></param>
     /// <returns></returns>
-    public int AddSegment(RailroadSegment segment, RailroadSegment previous, int pathIndex = 0)
+    public int AddSegment(RailroadSegment segment, RailroadSegment previous = null, int pathIndex = 0)
     {
         if (previous == null)
         {

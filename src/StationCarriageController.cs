@@ -62,7 +62,7 @@ public class StationCarriageController : BaseController<Carriage, StationCarriag
     /// fix-point views, then starts with interaction off. The whole setup is skipped when there is
     /// no view.
     /// </summary>
-    public override void InitWithModel(Carriage carriage, StationCarriageView view, GameObject go)
+    public override void InitWithModel(Carriage carriage, StationCarriageView view = null, GameObject go = null)
     {
         base.InitWithModel(carriage, view, go);
 

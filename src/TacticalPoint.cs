@@ -515,7 +515,7 @@ public class TacticalPoint : TypedModel<TacticalPointContext, TacticalPoint>, ID
     /// checked. The point must be active, and on the character's side or neutral.
     /// </summary>
     public TacticalPointSlot FindSlotForCharacter(IAttachable character,
-                                                  int         slotKindMask         = DefaultSlotKindsMask,
+                                                  int         kindMask             = DefaultSlotKindsMask,
                                                   bool        occupied             = false,
                                                   bool        canBeAlreadyAttached = false)
     {
@@ -527,7 +527,7 @@ public class TacticalPoint : TypedModel<TacticalPointContext, TacticalPoint>, ID
                 {
                     TacticalPointSlot slot = _slots[i];
 
-                    if (((int) slot.Kind & slotKindMask) != 0)
+                    if (((int) slot.Kind & kindMask) != 0)
                     {
                         if (occupied || slot.IsAvailableFor(character, canBeAlreadyAttached))
                         {
@@ -666,7 +666,7 @@ public class TacticalPoint : TypedModel<TacticalPointContext, TacticalPoint>, ID
         return null;
     }
 
-    public void AcceptDamage(float damage, bool isCritical, Vector3 contactPoint = default(Vector3), ExpReceiver expReceiver = null)
+    public void AcceptDamage(float damage, bool isCritical = false, Vector3 contactPoint = default(Vector3), ExpReceiver expReceiver = null)
     {
         // The experience holder gets the full damage even when it overshoots the remaining HP. It
         // hands out experience once the damage would take HP below zero, which a hit that lands

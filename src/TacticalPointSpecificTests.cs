@@ -182,8 +182,8 @@ public class TacticalPointSkillsPrioritiesTest : BaseTest
     {
         SkillTacticalPointPriorities[] skillPriorities = new SkillTacticalPointPriorities[1] { new SkillTacticalPointPriorities() };
         {
-            ESkillKind skillKind = skillPriorities[0].skillKind = ESkillKind.Shooting;
-            ENodeSearchKind searchKind = skillPriorities[0].searchKind = ENodeSearchKind.Nearest;
+            ESkillKind skillKind = skillPriorities[0].skillKind = ESkillKind.Revolver;
+            ENodeSearchKind searchKind = skillPriorities[0].searchKind = ENodeSearchKind.Closest;
             ETacticalPointSlotKind slotKind = skillPriorities[0].slotKind = ETacticalPointSlotKind.Secondary;
 
             TacticalPointKindPriorityPair[] priorities = skillPriorities[0].priorities = new TacticalPointKindPriorityPair[1] {
@@ -210,8 +210,8 @@ public class TacticalPointSkillsPrioritiesTest : BaseTest
         skillPriorities = new SkillTacticalPointPriorities[4];
         {
             skillPriorities[0] = new SkillTacticalPointPriorities();
-            ESkillKind skillKind = skillPriorities[0].skillKind = ESkillKind.FullHealing;
-            ENodeSearchKind searchKind = skillPriorities[0].searchKind = ENodeSearchKind.FurthestWithDirectAccess;
+            ESkillKind skillKind = skillPriorities[0].skillKind = ESkillKind.Heal;
+            ENodeSearchKind searchKind = skillPriorities[0].searchKind = ENodeSearchKind.FurthestFromPoint;
             ETacticalPointSlotKind slotKind = skillPriorities[0].slotKind = ETacticalPointSlotKind.Primary;
 
             TacticalPointKindPriorityPair[] priorities = skillPriorities[0].priorities = new TacticalPointKindPriorityPair[2] {
@@ -230,8 +230,8 @@ public class TacticalPointSkillsPrioritiesTest : BaseTest
             }
 
             skillPriorities[1] = new SkillTacticalPointPriorities();
-            skillKind = skillPriorities[1].skillKind = ESkillKind.Trap;
-            searchKind = skillPriorities[1].searchKind = ENodeSearchKind.Random;
+            skillKind = skillPriorities[1].skillKind = ESkillKind.Tnt;
+            searchKind = skillPriorities[1].searchKind = ENodeSearchKind.ClosestToPoint;
             slotKind = skillPriorities[1].slotKind = ETacticalPointSlotKind.Primary;
 
             priorities = skillPriorities[1].priorities = new TacticalPointKindPriorityPair[3] {
@@ -250,9 +250,9 @@ public class TacticalPointSkillsPrioritiesTest : BaseTest
             }
 
             skillPriorities[2] = new SkillTacticalPointPriorities();
-            skillKind = skillPriorities[2].skillKind = ESkillKind.Range;
-            searchKind = skillPriorities[2].searchKind = ENodeSearchKind.RandomFurthest;
-            slotKind = skillPriorities[2].slotKind = ETacticalPointSlotKind.Stumble;
+            skillKind = skillPriorities[2].skillKind = ESkillKind.Rifle;
+            searchKind = skillPriorities[2].searchKind = ENodeSearchKind.FurthestFromTrain;
+            slotKind = skillPriorities[2].slotKind = ETacticalPointSlotKind.Fix;
 
             // This set includes None and a negative priority, so the generated properties are
             // checked against PrioritiesGeneration for the same unusual input, whatever the helper

@@ -317,16 +317,16 @@ public static class TestHelper
 		{
 			for (var j = 0; j < cols; j++)
 			{
-				cells.Add(new CellContext {column = j, row = i, cellType = ECellType.Free});
+				cells.Add(new CellContext {column = j, row = i, cellType = ECellType.Empty});
 			}
 		}
 
 		cells[Index(0, 1, cols)].cellType = ECellType.CarriageLinkTail;
-		cells[Index(cols - 1, 1, cols)].cellType = isLocomotive ? ECellType.CarriageLinkHead : ECellType.Living;
+		cells[Index(cols - 1, 1, cols)].cellType = isLocomotive ? ECellType.CarriageLinkHead : ECellType.Empty;
 		cells[Index(0, 0, cols)].cellType = ECellType.DoorPoint;
 		cells[Index(0, 2, cols)].cellType = ECellType.DoorPoint;
 		// The middle column is cols/2, so 3 columns give column 1 and 5 columns give column 2.
-		cells[Index(cols/2, 1, cols)].cellType = hasTender ? ECellType.Engine | ECellType.Tender : ECellType.Engine;
+		cells[Index(cols/2, 1, cols)].cellType = hasTender ? ECellType.FireBoxPoint | ECellType.TenderPoint : ECellType.FireBoxPoint;
 		cells[Index(cols/2, 2, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		cells[Index(cols/2, 0, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		// The two window cells face opposite ways: the row 2 sector covers -15 to 15 degrees and
@@ -405,7 +405,7 @@ public static class TestHelper
 				angle = Game.random.Range(-360, 360f), //personal angle within tactical point
 				kind =
 					slotsKind == null || slotsKind.Length <= i
-						? ((Game.random.Range(0, 1) == 1) ? ETacticalPointSlotKind.OnWall : ETacticalPointSlotKind.Free)
+						? ((Game.random.Range(0, 1) == 1) ? ETacticalPointSlotKind.Primary : ETacticalPointSlotKind.Secondary)
 						: slotsKind[i],
 			};
 		}
@@ -500,14 +500,14 @@ public static class TestHelper
 			{
 				continue;
 			}
-			FireManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			FixManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			CharacterManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			CarriageManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			TransportManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			WorldObjectManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			TacticalPointManager.instance.Update(maxDeltaTime, raiseEvents: true);
-			RailroadObstacleManager.instance.Update(maxDeltaTime, raiseEvents: true);
+			FireManager.instance.Update(maxDeltaTime);
+			FixManager.instance.Update(maxDeltaTime);
+			CharacterManager.instance.Update(maxDeltaTime);
+			CarriageManager.instance.Update(maxDeltaTime);
+			TransportManager.instance.Update(maxDeltaTime);
+			WorldObjectManager.instance.Update(maxDeltaTime);
+			TacticalPointManager.instance.Update(maxDeltaTime);
+			RailroadObstacleManager.instance.Update(maxDeltaTime);
 			EffectsManager.instance.Update(maxDeltaTime);
 			// This manager can be absent in a test setup, so it is updated only when an instance
 			// exists.
@@ -576,7 +576,7 @@ public static class TestHelper
 			shotTime = 1,
 			shotDelay = 1,
 			magazineSize = magazineSize,
-			weaponType = slotsNumber > 1 ? EWeaponType.Machinegun : EWeaponType.Cannon,
+			weaponType = slotsNumber > 1 ? EWeaponType.GatlingTurret : EWeaponType.CannonTurret,
 			ProjectileContext = new BlockProjectileContext(
 				new MoveBlockContext
 				{
@@ -611,7 +611,7 @@ public static class TestHelper
 		var turretCtx = new TurretContext()
 		{
 			rotationSpeed = 180,
-			turretType = slotsNumber > 1 ? EItemType.Turret : EItemType.Gun,
+			turretType = slotsNumber > 1 ? EItemType.Turret : EItemType.BigTurret,
 			enabled = true,
 			WeaponContext = weaponCtx,
 			lockPattern = new Vector3[] { },
@@ -667,7 +667,7 @@ public static class TestHelper
 		{
 			for (var j = 0; j < 9; j++)
 			{
-				cells.Add(new CellContext { column = j, row = i, cellType = ECellType.Free });
+				cells.Add(new CellContext { column = j, row = i, cellType = ECellType.Empty });
 			}
 		}
 
@@ -713,7 +713,7 @@ public static class TestHelper
 		{
 			for (var j = 0; j < 9; j++)
 			{
-				cells.Add(new CellContext { column = j, row = i, cellType = ECellType.Free });
+				cells.Add(new CellContext { column = j, row = i, cellType = ECellType.Empty });
 			}
 		}
 

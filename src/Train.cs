@@ -740,7 +740,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 	/// <param name="col">Carriage column</param>
 	/// <param name="row">Carriage row</param>
 	/// <param name="carriageIndex">Target Carriage spawn</param>
-	public bool SpawnCharacter(Character character, int col, int row, int carriageIndex) {
+	public bool SpawnCharacter(Character character, int col, int row, int carriageIndex = 0) {
 		var carriage = GetCarriage(carriageIndex);
 		var cell = carriage.Grid[col, row];
 		return (cell) != null ? SpawnCharacter(character, cell, carriageIndex) : false;

@@ -145,7 +145,7 @@ public class TrainDragVisitor : BaseStationDragVisitor
 	/// Shared insertion routine; only one caboose and one locomotive are kept, any existing one
 	/// being returned to the owned list at index 0.
 	/// </summary>
-	public static void InsertCarriageInTrain( Train train, ICallbackProvider destinationProvider, ICallbackProvider ownershipProvider, StationCarriageController carriage, Vector3 position, AfterInsertDelegate onFinish )
+	public static void InsertCarriageInTrain( Train train, ICallbackProvider destinationProvider, ICallbackProvider ownershipProvider, StationCarriageController carriage, Vector3 position, AfterInsertDelegate onFinish = null )
 	{
 		// CarriageType is a flag set, so a bitwise test is used rather than equality.
 		if ( ( carriage.Model.CarriageType & ECarriageType.Caboose ) > 0 )

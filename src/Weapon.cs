@@ -337,7 +337,7 @@ public abstract class Weapon : Item<WeaponContext, Weapon>
         return diff < 0 ? 0 : diff;
     }
 
-    public float Shoot(float dt, Vector3 position, Vector3 direction, int attackMask, WeaponBooster booster = null)
+    public float Shoot(float dt, Vector3 position, Vector3 direction, int attackMask = 0, WeaponBooster booster = null)
     {
         Damage.ProjectileBlocks.BlockProjectile projectile;
         return Shoot(dt, position, direction, out projectile, attackMask, booster);

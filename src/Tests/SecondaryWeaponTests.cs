@@ -65,7 +65,7 @@ namespace Tests
                     )
             };
 
-            _secondaryWeapon = Weapon.BaseFactory.Instance.CreateModel(secondaryWeaponContext);          
+            _secondaryWeapon = Weapon.Factory.Instance.CreateModel(secondaryWeaponContext);          
         }
 
         [Test]

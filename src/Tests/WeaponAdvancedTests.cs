@@ -83,8 +83,8 @@ namespace Tests
                     )
             };
             
-            _meleeWeapon = Weapon.BaseFactory.Instance.CreateModel(_meleeWeaponContext);
-            _rangeWeapon = Weapon.BaseFactory.Instance.CreateModel(_rangeWeaponContext);
+            _meleeWeapon = Weapon.Factory.Instance.CreateModel(_meleeWeaponContext);
+            _rangeWeapon = Weapon.Factory.Instance.CreateModel(_rangeWeaponContext);
 
             _abstractCharacter = TestHelper.CreateAllyCharacter("shooter", 30, 15, 15, 10, false);
             // Both weapons share one skills holder, as Shoot and Reload depend on it.
@@ -175,7 +175,7 @@ namespace Tests
             };
             context.ProjectileContext = _rangeProjContext;
 
-            var weapon = Weapon.BaseFactory.Instance.CreateModel(context);
+            var weapon = Weapon.Factory.Instance.CreateModel(context);
             weapon.SkillsProvider = attacker;
 
             Assert.IsTrue(weapon.TotalBullets == 5);

@@ -19,5 +19,11 @@ namespace Damage.ProjectileBlocks
         bool AllowToDestroy { get; }
 
         float Penetration { get; }
+
+        float DamageNonliveCoeff { get; }
+        float DamageLiveCoeff { get; }
+        float CriticalDamageMult { get; }
+        float DamageDispersion { get; }
+        float DamagePerDistCoefficient { get; }
     }
 }
