@@ -24,7 +24,12 @@ namespace UnityEngine
         public int shortNameHash { get { return m_ShortNameHash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
 
-        public bool IsName(string name) { return Animator.StringToHash(name) == m_ShortNameHash; }
+    }
+
+    // A script on an animator state; no state machine runs here to call it.
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     public class Animator : Behaviour
