@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// An object with a position and a course (the direction it faces or moves in).
 /// </summary>
