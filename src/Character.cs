@@ -321,11 +321,11 @@ public class Character : TypedModel<CharacterContext, Character>,
     public float ResponseRange { get; set; }
 
     /// <summary>
-    /// Without a person pool, enemies count as AI controlled. Setting it needs a UID and a person
-    /// pool.
+    /// Without a person pool or its loaded data (the test game with no save), enemies count as AI
+    /// controlled. Setting it needs a UID and a person pool.
     /// </summary>
     public bool IsAIControlled {
-        get { return Game.personPool != null ? !Game.personPool.data.controlled.Contains(UID) : _isEnemy; }
+        get { return Game.personPool != null && Game.personPool.data != null ? !Game.personPool.data.controlled.Contains(UID) : _isEnemy; }
         set {
             if (UID == -1) return;
             Person p = Game.personPool.PersonById(UID);
