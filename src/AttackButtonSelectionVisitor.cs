@@ -12,8 +12,8 @@ public class AttackButtonSelectionVisitor : BaseButtonSelectionVisitor {
         if ( person.Model.IsEnemy ) {
             if ( person.Model.IsConnectedToCarriage || Actor.Model.RangedWeapon != null ) {
                 Planner.instance.AttackRange(
-                    actor: Actor.Model,
-                    target: person.Model
+                    character: Actor.Model,
+                    enemy: person.Model
                 );
                 OnComplete();
             } else {
@@ -28,8 +28,8 @@ public class AttackButtonSelectionVisitor : BaseButtonSelectionVisitor {
         // A tactical point with no hp left is skipped, but the order is still cleared.
         if ( Actor != null && tacticalPoint.Model.Hp > 0f ) {
             Planner.instance.AttackRange(
-                actor: Actor.Model,
-                target: tacticalPoint.Model
+                character: Actor.Model,
+                enemy: tacticalPoint.Model
 			);
         }
 
@@ -43,8 +43,8 @@ public class AttackButtonSelectionVisitor : BaseButtonSelectionVisitor {
             List<Character> riders = Singleton<CharacterManager>.instance.Entities( transport.Model.Id );
             if ( riders.Count > 0 ) {
                 Planner.instance.AttackRange(
-                    actor: Actor.Model,
-                    target: riders[0]
+                    character: Actor.Model,
+                    enemy: riders[0]
 				);
                 OnComplete();
             }

@@ -36,7 +36,7 @@ public class Credit : BankOperation
 				Close();
 				UIManager.instance.Bank.UpdateInfo();
 				UIManager.instance.PersonDialog.OnUpdateBankOperations();
-				UIManager.instance.UpdateEventPanel(anyTown: false);
+				UIManager.instance.UpdateEventPanel(false);
 			}
 		});
 	}

@@ -34,7 +34,7 @@ public class Deposit : BankOperation
 			{
 				Close();
 				UIManager.instance.PersonDialog.OnUpdateBankOperations();
-				UIManager.instance.UpdateEventPanel(anyTown: false);
+				UIManager.instance.UpdateEventPanel(false);
 			}
 		});
 	}

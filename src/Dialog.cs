@@ -1073,7 +1073,7 @@ public class Dialog
 						}
 					}
 				}
-				Game.player.ChangeMoney(montant, destinator:destinator);
+				Game.player.ChangeMoney(montant, destinator);
 			}
 			else if (command == "addhours" && rawArgs.Length == 2) {
 				var d = Convert.ToInt32(rawArgs[1]);

@@ -414,7 +414,7 @@ public class FeatureManager : ITimeHourUpdateable
         // need immediate update for the UI
         if (CheckConditions())
         {
-            UIManager.instance.UpdateEventPanel(immediate: true);
+            UIManager.instance.UpdateEventPanel(forceRebuild: true);
         }
     }
     
@@ -425,7 +425,7 @@ public class FeatureManager : ITimeHourUpdateable
     {
         if (CheckConditions())
         {
-            UIManager.instance.UpdateEventPanel(immediate: true);
+            UIManager.instance.UpdateEventPanel(forceRebuild: true);
         }
     }
     #endregion

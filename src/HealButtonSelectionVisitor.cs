@@ -15,8 +15,8 @@ public class HealButtonSelectionVisitor : BaseButtonSelectionVisitor {
                     int ownerInstanceID = Actor.Model.Id;
                     ActionCursorManager.instance.SetCursor( person.Model, ownerInstanceID );
                     Planner.instance.Heal(
-                        actor: Actor.Model,
-                        target: person.Model,
+                        character: Actor.Model,
+                        patient: person.Model,
                         onComplete: (onComplete) => {
                             HideCursor( ownerInstanceID );
                         },

@@ -84,7 +84,7 @@ public class ItemInfoShort
 /// <summary>
 /// Статический helper для работы с предметами: вью-заглушки, описание, генерация и использование предметов
 /// </summary>
-public class ItemHelper
+public static class ItemHelper
 {
     #region For ItemsPool (for garbage collection)
     private static List<ItemUIController> _itemsUIControllerPool = null;
@@ -223,7 +223,7 @@ public class ItemHelper
     /// <summary>
     /// Отменяет вью-заглушку для предмета и сохраняет её для повторного использования
     /// </summary>
-    public static void Retain(ItemUIController itemController)
+    public static void Retain(this ItemUIController itemController)
     {
         if (allowItemPool)
         {
@@ -269,7 +269,7 @@ public class ItemHelper
         return ItemInfoToString(item.GetItemInfo(), separator, secondSeparator);        
     }
 
-    public static string ItemInfoToString(List<ItemInfo> infoList, string separator = ": ", string secondSeparator = " ")
+    public static string ItemInfoToString(this List<ItemInfo> infoList, string separator = ": ", string secondSeparator = " ")
     {
         System.Text.StringBuilder result = new System.Text.StringBuilder();
 

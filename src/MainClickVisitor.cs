@@ -249,15 +249,15 @@ public class MainClickVisitor : BaseClickVisitor
                     var actorId = Actor.Model.Id;
                     ActionCursorManager.instance.SetCursor(carriage, actorId, fixPoint.Model.Position);
                     Singleton<GOAP.Planner>.instance.Fix(
-                        actor: Actor.Model,
-                        target: carriage,
+                        character: Actor.Model,
+                        carriage: carriage,
                         fixPoint: fixPoint.Model,
                         onComplete: onComplete =>
                         {
                             ActionCursorManager.instance.HideCursor(actorId);
                         },
-                        onRepair: null,
-                        visualizeResource: true);
+                        onCancel: null,
+                        userDefined: true);
                 }
             }
             else

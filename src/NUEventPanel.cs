@@ -697,7 +697,7 @@ public class NUEventPanel : NUBaseComponent
                     }
                     // In a linear phase, one unmet step marks all later steps as unmet. In other
                     // phases each step is coloured on its own.
-                    if (phase.type == QuestPhase.EType.Linear) // first failed steps is important
+                    if (phase.type == QuestPhase.EType.Consecutive) // first failed steps is important
                     {
                         ok = SetStepColor(ok, quest, phase.steps[i], item.stepObjs[j], phase);
                     }
@@ -782,7 +782,7 @@ public class NUEventPanel : NUBaseComponent
                     }
                     // In a linear phase, only steps up to and including the first unmet one have
                     // their text refreshed.
-                    if (phase.type == QuestPhase.EType.Linear)
+                    if (phase.type == QuestPhase.EType.Consecutive)
                         break; // show only first failed step in linear layout
                 }
             }

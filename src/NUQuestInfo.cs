@@ -117,7 +117,7 @@ public class NUQuestInfo : NUBaseComponent
 				    // later step in that phase also shows as incomplete. For other phase types
 				    // each step is judged on its own. A completed phase marks all of its steps
 				    // done.
-				    if (phase.type==QuestPhase.EType.All) {
+				    if (phase.type==QuestPhase.EType.Consecutive) {
 					    allStepsOk &= phase.completed || qs.IsOk;
 				    } else {
 					    allStepsOk = phase.completed || qs.IsOk;

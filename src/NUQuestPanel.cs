@@ -851,7 +851,7 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
                     // In a Sequence phase, ok carries forward from one step to the next, so once
                     // one step is unfinished, every later step shows as off. Steps in other phase
                     // types are coloured independently.
-                    if (phase.type == QuestPhase.EType.Sequence)
+                    if (phase.type == QuestPhase.EType.Consecutive)
                         ok = SetStepColor(ok, quest, phase.steps[i], info.stepObjs[phaseIndexBase], phase);
                     else
                         SetStepColor(true, quest, phase.steps[i], info.stepObjs[phaseIndexBase], phase);
@@ -936,7 +936,7 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
                     
                     // Only the first unfinished step of a Sequence phase gets its waiting text
                     // refreshed. The steps after it are not yet running.
-                    if (phase.type == QuestPhase.EType.Sequence)
+                    if (phase.type == QuestPhase.EType.Consecutive)
                         break;
                 }
             }

@@ -16,6 +16,7 @@ public class Person : ICloneable, IPriceProvider, ITradeable
     [Flags]
     public enum EGroup
     {
+        None        = 0,
         Hero        = 1 << 0,
         Teammate    = 1 << 1,
         Mercenary   = 1 << 2,
@@ -31,6 +32,7 @@ public class Person : ICloneable, IPriceProvider, ITradeable
         Target      = 1 << 12,
         Shareholder = 1 << 13,
         Oligarch    = 1 << 14,
+        Enemy       = 1 << 15,
     }
 
     public enum EStatus

@@ -277,7 +277,7 @@ public class Player
     /// <summary>
     /// Zero amounts are ignored. Only gains count toward total money, score and the earnings stat.
     /// </summary>
-    public void ChangeMoney(float amount, EPayment type = EPayment.None, bool changeStatistic = true, bool notify = false)
+    public void ChangeMoney(float amount, EPayment type = EPayment.None, bool changeStatistic = true, bool notify = false, bool playSFX = false, bool updatePanels = false)
     {
         if (MathHelper.IsZero(amount))
             return;
@@ -311,6 +311,12 @@ public class Player
             msg = msg.Replace("{money}", UIHelper.MoneyToString(amount, true).SetColor(UIHelper.ClrHighlight));
             UIManager.instance.InfoPanel.AddText(msg, false);
         }
+
+        if (playSFX && Game.soundManager != null)
+            Game.soundManager.Play(ESoundUI.Purchase);
+
+        if (updatePanels && UIManager.IsAlive)
+            UIManager.instance.PanelTop.UpdateInfo();
 
         if (amount > 0)
             SALManager.IncrementStat(EStat.EARN_X_MONEY, (int)amount);

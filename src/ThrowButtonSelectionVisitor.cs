@@ -67,7 +67,7 @@ public class ThrowButtonSelectionVisitor : BaseSelectionVisitor {
             // its holder and the item manager; a cancelled one unlocks it.
             throwable.Lock(true);
             Planner.instance.Throw(
-                actor: Actor.Model,
+                character: Actor.Model,
                 throwable: throwable,
                 target: target,
                 onComplete: (onComplete) =>

@@ -10,6 +10,7 @@ public static class UIHelper {
 
 	public const int InspectorSpaceValue = 10;
 	public const int ItemHieght = 22;
+	public const int DebugColumnWidth = 100;
 	public const float DoubleClickInterval = 0.5f;
 	public const string PathFontDejavuSansMono = "UI/Fonts/DejaVuSans/DejaVuSansMono";
 
@@ -463,6 +464,10 @@ public static class UIHelper {
 		}
 
 		return v > 0 ? "+" + s : "-" + s;
+	}
+
+	public static SystemLocalizeConverter FindConverterForSystemLocalize(ELCategory category, UnityEngine.UI.Text text) {
+		return text != null ? new SystemLocalizeConverter(category, text) : null;
 	}
 
 	public static void AlignmentLeft(int width = default(int)) {
