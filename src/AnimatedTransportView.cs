@@ -66,7 +66,7 @@ public class AnimatedTransportView : BaseStateVisitor
     /// </summary>
     private Sound[] _sounds = new Sound[(int) ESound.NumOfSounds];
 
-    public AnimatedTransportView(Transform parent, Transport model)
+    public AnimatedTransportView(Transform parent, Transport model = null)
     {
         _transform = parent;
         _model = model;

@@ -2557,7 +2557,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 	}
 	public OnSetInteractionDelegate OnEnableInteraction { get; set; }
 
-	public void EnableInteraction(bool value, bool carryMode)
+	public void EnableInteraction(bool value, bool carryMode = false)
 	{
 		if (OnEnableInteraction != null)
 		{

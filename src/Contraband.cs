@@ -435,7 +435,7 @@ public class Contraband
 			if (!WantedDetected && !GoodsDetected)
 			{
 				string message = "You are lucky! No one saw there was something prohibited in your train.".Localize(ELCategory.GameLogic);
-				UIManager.instance.InfoPanel.AddText(message, sendToLog: false);
+				UIManager.instance.InfoPanel.AddText(message, false);
 				Invalidate();
 				return false;
 			}

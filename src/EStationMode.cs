@@ -15,4 +15,5 @@ public enum EStationMode
     SmallStanion,
     QuasiCrewManager,
     ArtifactGeneration,
+    Defense,
 }

@@ -95,13 +95,13 @@ public class EventMarker : TypedModel<EventMarkerContext, EventMarker>
 
         Vector3 position, direction;
         // Spawn point is the marker's obstacle distance plus its horizontal bound offset along the
-        // track, raised 5 units; mini-game and obstacle share it.
+        // track; mini-game and obstacle share it.
         RailroadHelper.GetRailroadTransform(
-            distance: RoadObstacleDistance + BoundHorOffset,
+            offset: RoadObstacleDistance + BoundHorOffset,
             position: out position,
             direction: out direction,
-            asInstruction: true,
-            height: 5.0f);
+            locomotiveRelative: true,
+            length: 5.0f);
         MiniGame miniGame = null;
         if (this.MiniGameKeeper != null)
         {
@@ -211,11 +211,11 @@ public class EventMarker : TypedModel<EventMarkerContext, EventMarker>
                     {
                         Vector3 position, direction;
                         RailroadHelper.GetRailroadTransform(
-                            distance: RoadObstacleDistance + BoundHorOffset,
+                            offset: RoadObstacleDistance + BoundHorOffset,
                             position: out position,
                             direction: out direction,
-                            asInstruction: true,
-                            height: 5.0f);
+                            locomotiveRelative: true,
+                            length: 5.0f);
                         miniGameManager.FreeSpacePosition = Position;
                         miniGameManager.FreeSpaceDirection = direction;
                     }

@@ -30,6 +30,12 @@ public static class Extensions
     }
 
 
+    public static void SetWidth(this RectTransform inTarget, float width)
+    {
+        // Keeps the anchors: only the part of the width that the anchors don't span changes.
+        inTarget.sizeDelta = new Vector2(width - (inTarget.rect.width - inTarget.sizeDelta.x), inTarget.sizeDelta.y);
+    }
+
     public static float GetWidth(this RectTransform inTarget)
     {
         return inTarget.rect.width;

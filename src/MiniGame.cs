@@ -383,7 +383,7 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
     {
         if (generator != null && tp.isGenerated && tp.fromLevel <= difficultyLevel && !tp.isTrainExit)
         {
-            return generator.GenerateURIWithCustomLevelMatchingEx(difficultyLevel, tp.levelMatching, withNewTPAdding: true, overrideProbabilities: tp.overrideRulesProbabilities ? tp.newProbabilities : null, restOfPorbabilities: tp.restOfPorbabilities);
+            return generator.GenerateURIWithCustomLevelMatchingEx(difficultyLevel, tp.levelMatching, provideDefaultUriIfNull: true, newPorbabilities: tp.overrideRulesProbabilities ? tp.newProbabilities : null, probabilityRest: tp.restOfPorbabilities);
         }
         return tp.isTrainExit ? "Database/System/TacticalPoints/Model/TrainExitContext" : tp.tacticalPointUri;
     }

@@ -1419,7 +1419,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		/// </summary>
 		public void OnClick(bool hookDoubleClick = true)
 		{
-			if (Game.IsStation && Station.Instance.StationMode == StationMode.Defense)
+			if (Game.IsStation && Station.Instance.StationMode == EStationMode.Defense)
 			{
 				return;
 			}
@@ -1479,7 +1479,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		{
 			if (_panel.CanOpenPersonDialog)
 			{
-				if (Game.IsStation && Station.Instance.StationMode == StationMode.Defense)
+				if (Game.IsStation && Station.Instance.StationMode == EStationMode.Defense)
 				{
 					return;
 				}

@@ -73,7 +73,7 @@ public class NUMailLog : NUBaseComponent
         time.text = GameTimeLine.startDate.AddDays(mail.creationDay).ToString();
 
         // Stored by row object so that UpdateItemInfo can resolve a clicked row back to its mail.
-        _itemMap[item] = (MailRef)mail.data.guid.strGuid;
+        _itemMap[item] = new MailRef(mail.data.guid.strGuid);
         return item;
     }
 

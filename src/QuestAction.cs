@@ -258,7 +258,7 @@ public class QuestAction : ICloneable
         _substs.Add(v.name, txt);
     }
 
-    public string Text(Quest quest, bool past = false, bool colored = false)
+    public string Text(Quest quest = null, bool past = false, bool colored = false)
     {
         string result = text;
         // An empty template is treated as missing, so each case can supply its own default text.

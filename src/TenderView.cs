@@ -15,7 +15,7 @@ public class TenderView : BaseView<Tender, TenderContext>
     bool                                        _adjusted;
     List<Transform>                             _slotMarkers;
 
-    public override void InitView(Tender tender, TenderContext context)
+    public override void InitView(Tender tender, TenderContext context = null)
     {
         base.InitView(tender, context);
         

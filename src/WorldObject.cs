@@ -159,7 +159,7 @@ public class WorldObject : TypedModel<WorldObjectContext, WorldObject>
 
                 BoxCollider boxCollider = go.GetComponent<BoxCollider>();
                 if (boxCollider)
-                    Destroy(boxCollider);
+                    UnityEngine.Object.Destroy(boxCollider);
 
                 worldObject.IsShowing = true;
             }

@@ -100,7 +100,7 @@ public struct OutdoorMovementProperties
     /// calling an instance method; Reset then restores defaults, and the arguments are applied last
     /// so they win.
     /// </summary>
-    public OutdoorMovementProperties(bool includeOccupied, bool reserveSlot, int kindMask, int slotKindMask = 3)
+    public OutdoorMovementProperties(bool includeOccupied, bool reserveSlot, int kindMask = 0xff, int slotKindMask = 3)
     {
         inSlot = null;
         includeSelfOccupied = false;

@@ -29,7 +29,7 @@ namespace GameLogic
 			MiniGame miniGame = Singleton<MiniGameManager>.instance.GetById(context.miniGameID);
 			if(miniGame != null)
 			{
-				List<WaypointNode> allNodes = miniGame.AllNodes;
+				WaypointNode[] allNodes = miniGame.AllNodes;
 				foreach(WaypointNode node in allNodes)
 				{
 					// Total is fixed at init; enemies added later are not counted.
