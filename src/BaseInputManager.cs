@@ -203,7 +203,7 @@ public class BaseInputManager : MonoBehaviour, IInputListener
 	/// </summary>
 	public void OnMouseClick(MouseEvent eventData)
 	{
-		if (BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.handleCrashes && Debug.isDebugBuild)
+		if (BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.handleCrashes && UnityEngine.Debug.isDebugBuild)
 		{
 			try
 			{
@@ -226,7 +226,7 @@ public class BaseInputManager : MonoBehaviour, IInputListener
 
 	public void OnMouseDrag(MouseEvent eventData)
 	{
-		if (BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.handleCrashes && Debug.isDebugBuild)
+		if (BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.handleCrashes && UnityEngine.Debug.isDebugBuild)
 		{
 			try
 			{

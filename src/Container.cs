@@ -119,7 +119,7 @@ public abstract class Container<TContainerContext, TContainer> : Item<TContainer
     /// Nothing happens if the item is not listed here. The force argument is not read in this
     /// class.
     /// </summary>
-    public virtual void RemoveItem(IItemable item, int newParent, bool force = false)
+    public virtual void RemoveItem(IItemable item, int newParent = DefaultConstants.InvalidItemId, bool force = false)
     {
         if (Items.Contains(item.Id))
         {

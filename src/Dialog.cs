@@ -731,7 +731,7 @@ public class Dialog
 					// The pickable check runs only for answers whose condition passed. When it
 					// fails, the answer is still shown, but cannot be picked, together with its
 					// explanations.
-					var sayType = !node.enablePickable || ConditionIsOk(node.nodeID, TranslateText(node.pickable, false), posExplains, negExplains) ? NUChat.Say.Type.UserSayPickable : NUChat.Say.Type.UserSayUnpickable;
+					var sayType = !node.enablePickable || ConditionIsOk(node.nodeID, TranslateText(node.pickable, false), posExplains, negExplains) ? NUChat.Say.Type.Button : NUChat.Say.Type.DisabledButton;
 					_chat.AddSay(sayType, answersCount, str, node.nodeID, null, posExplains, negExplains);
 					++answersCount;
 				}

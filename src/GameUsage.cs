@@ -37,7 +37,7 @@ public class GameUsage : QuestCheckList
 
         foreach (var check in checkList)
         {
-            if (check.type != QuestCheck.Type.GameLevel)
+            if (check.type != QuestCheck.Type.GameLevelReached)
                 continue;
 
             var vv = check.walue.ByIndex<VValueInt>(0);

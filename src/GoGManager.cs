@@ -62,7 +62,7 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
         catch (Exception ex)
         {
             var innerE = ex.InnerException == null ? string.Empty : ex.InnerException.Message;
-            Debug.LogErrorFormat("Failed to initialize Galaxy, error={0}\nInnerE: {1}\n", ex.Message, innerE);
+            UnityEngine.Debug.LogErrorFormat("Failed to initialize Galaxy, error={0}\nInnerE: {1}\n", ex.Message, innerE);
         }
 
         // Listeners and sign-in are attempted only after a successful Init. Each has its own try,
@@ -78,7 +78,7 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
             }
             catch (Exception ex)
             {
-                Debug.LogErrorFormat("Failed to register linsteners for Galaxy, error={0}", ex.Message);
+                UnityEngine.Debug.LogErrorFormat("Failed to register linsteners for Galaxy, error={0}", ex.Message);
             }
 
             try
@@ -90,7 +90,7 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
             }
             catch (Exception ex)
             {
-                Debug.LogErrorFormat("Failed to sing in to Galaxy, error={0}", ex.Message);
+                UnityEngine.Debug.LogErrorFormat("Failed to sing in to Galaxy, error={0}", ex.Message);
             }
         }
 
@@ -156,22 +156,22 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
                 // A false result here means the user is signed in, but in offline mode.
                 bool isOnOffline = GalaxyInstance.User().IsLoggedOn();
                 if (isOnOffline)
-                    Debug.LogFormat("Successfully signed in as {0}", username);
+                    UnityEngine.Debug.LogFormat("Successfully signed in as {0}", username);
                 else
-                    Debug.LogFormat("Successfully signed in as {0}, but in the offline mode", username);
+                    UnityEngine.Debug.LogFormat("Successfully signed in as {0}, but in the offline mode", username);
 
                 // This is set last. If an earlier call throws, UserID keeps its previous value.
                 _dataHolder.UserID = GalaxyInstance.User().GetGalaxyID();
             }
             catch (Exception ex)
             {
-                Debug.LogErrorFormat("Error occurred during OnAuthSuccess execution, error={0}", ex.Message);
+                UnityEngine.Debug.LogErrorFormat("Error occurred during OnAuthSuccess execution, error={0}", ex.Message);
             }
         }
 
         public override void OnAuthFailure(IAuthListener.FailureReason reason)
         {
-            Debug.LogErrorFormat("Failed to sign in: reason {0}", reason);
+            UnityEngine.Debug.LogErrorFormat("Failed to sign in: reason {0}", reason);
         }
 
         public override void OnAuthLost()
@@ -195,7 +195,7 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
 
         public override void OnOperationalStateChanged(uint operationalState)
         {
-            Debug.LogFormat(
+            UnityEngine.Debug.LogFormat(
                 "Received notification for the event of a change of the operational state, operationalState={0}",
                 operationalState);
             var isSignedIn = (operationalState & SignedInFlag) != 0;
@@ -221,7 +221,7 @@ public class GoGManager : MonoBehaviour, IStoreDataHolder
     {
         public override void OnPersonaDataChanged(GalaxyID userID, uint personaStateChange)
         {
-            Debug.LogFormat(
+            UnityEngine.Debug.LogFormat(
                 "Received notification for the event of changing persona data: userID={0}, personaStateChange={1}",
                 userID.ToUint64(), personaStateChange);
         }

@@ -99,7 +99,7 @@ public class InitialFeature
                 QuestCheck qc = toggleConditions.checkList[i];
                 if (i > 0)
                 {
-                    name += qc.operation == QuestCheck.EOperation.Or ? " | " : " & ";
+                    name += qc.operation == QuestCheck.BoolOperation.Or ? " | " : " & ";
                 }
                 name += qc.InspectorText();
             }

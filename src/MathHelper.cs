@@ -157,7 +157,7 @@ public static class MathHelper
 	/// Rounds the magnitude to a multiple of foldNumber and keeps the sign. Example with 10: 23
 	/// gives 30, or 20 when isCeil is false, and -23 gives -30.
 	/// </summary>
-	public static float RoundIntegerPart(float number, float foldNumber, bool isCeil = true)
+	public static float RoundIntegerPart(float number, float foldNumber = 1f, bool isCeil = true)
 	{
 		bool isMinus = number < 0;		
 		number = Mathf.Abs(number);
@@ -407,7 +407,7 @@ public static class MathHelper
 		return Vector3.Angle(direction, Vector3.forward) * sign;
 	}
 
-	public static bool AreFloatsNotEqual(this float var1, float var2)
+	public static bool AreFloatsNotEqual(this float var1, float var2 = 0f)
 	{
 		return !MathHelper.AreFloatsEqual(var1, var2);
 	}
@@ -767,7 +767,7 @@ public static class MathHelper
 	/// <summary>
 	/// Does Count random pair swaps in place. Lists of 0 or 1 element are left unchanged.
 	/// </summary>
-	public static void RndPermutation(IList dataList)
+	public static void RndPermutation(this IList dataList)
     {        
         for (int i = 0, count = dataList.Count; i < count; i++)
         {

@@ -11,8 +11,8 @@ public class MeleeAbilitySelectionVisitor : BaseAbilitySelectionVisitor {
                 int ownerInstanceID = Actor.Model.Id;
                 ActionCursorManager.instance.SetCursor( character.Model, ownerInstanceID );
                 Planner.instance.AbilityMeleeAttack(
-                    actor: Actor.Model,
-                    target: character.Model,
+                    character: Actor.Model,
+                    enemy: character.Model,
                     onComplete: (o) => {
                         HideCursor( ownerInstanceID );
                     }

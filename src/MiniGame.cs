@@ -795,7 +795,7 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
         {
             TacticalPoint tp = list[i].point;
             
-            if (tp.FindSlotForCharacter(character, ETacticalPointSlotKind.Visiting) == null || !IsAccessible(character, tp))
+            if (tp.FindSlotForCharacter(character, (int)ETacticalPointSlotKind.Visiting) == null || !IsAccessible(character, tp))
             {
                 continue;
             }

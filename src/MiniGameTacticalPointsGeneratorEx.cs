@@ -76,7 +76,7 @@ public class MiniGameTacticalPointsGeneratorEx
         _selectedLevel = GetValidLevel(level, _levelSelectionKind);
         if (_selectedLevel < 0)
         {
-            Debug.LogErrorFormat("Have not found appropriate level for user level {0} and selection kind {1}", level, _levelSelectionKind);
+            UnityEngine.Debug.LogErrorFormat("Have not found appropriate level for user level {0} and selection kind {1}", level, _levelSelectionKind);
         }
     }
 

@@ -46,7 +46,7 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 	/// never leaves Rebuild attached to an old chest. Setting _rowCount to -1 forces UpdateGrid to
 	/// redo the layout.
 	/// </summary>
-	public void Init(IContainerItem chest, bool showPriceTags, int colCount = 5, int rowCount = 4)
+	public void Init(IContainerItem chest, bool showPriceTags = true, int colCount = 5, int rowCount = 4)
 	{
 		_showPriceTags = showPriceTags;
 		_colCount = colCount;

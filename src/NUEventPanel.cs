@@ -483,7 +483,7 @@ public class NUEventPanel : NUBaseComponent
             storyline = quest.storyLine
         };
 
-        const string star = UIHelper.unicodeStar;
+        string star = UIHelper.unicodeStar;
 
         var caption = t.FindChild("Caption/Text").GetComponent<Text>();
         var shrCaption = t.FindChild("Caption/ShrText").GetComponent<Text>();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using System.Linq;
 using I2.Loc;
+using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using Exception = System.Exception;

@@ -1467,7 +1467,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
 					PersonTownPlace townPlace = new PersonTownPlace(character);
 					Grid g = character.IsAIControlled ? station.StationGrid : station.PlayerGrid;
 					townPlace.cellPosition = new CellPositionContext(character, g);
-					exLocation.AddPlace(townPlace, isFree: false);	
+					exLocation.AddPlace(townPlace, setHomeless: true);	
 				}
 			}
 			else
@@ -1905,12 +1905,12 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
     
     public Character SpawnPersonViewOnPlatform(PersonTownPlace townPlace)
     {
-		Grid grid = townPlace.type == EStationType.TradingPost ? ItemManager.MarketGrid : ItemManager.WarehouseGrid;
+		Grid grid = townPlace.type == PersonTownPlace.EType.TownPlatform ? ItemManager.MarketGrid : ItemManager.WarehouseGrid;
         return SpawnPersonViewOnPlatform(grid, townPlace.cellPosition, townPlace.personUID);
     }
     public Character SpawnRandomPersonViewOnPlatform(RandomPersonTownPlace townPlace)
     {
-        Grid grid = townPlace.type == EStationType.TradingPost ? ItemManager.MarketGrid : ItemManager.WarehouseGrid;
+        Grid grid = townPlace.type == RandomPersonTownPlace.EType.TownPlatform ? ItemManager.MarketGrid : ItemManager.WarehouseGrid;
         return SpawnPersonViewOnPlatform(grid, townPlace.cellPosition, townPlace.personUID);
     }
 

@@ -376,11 +376,11 @@ public class Quest: ICloneable
         {
             int r = 0;
             foreach (Reward reward in reward.rewardList) {
-                if (reward.type == Reward.Type.Quest)
+                if (reward.type == Reward.EType.Money)
                     r += (int)reward.action.walue.ByIndex<VValueFloat>(0).value;
             }
             // phases[0] must exist. An empty phase list throws here. Money paid at the start of
-            // the first phase counts toward the reward along with Quest-type rewards, truncated to
+            // the first phase counts toward the reward along with Money rewards, truncated to
             // int per entry.
             foreach (QuestAction action in phases[0].beginActions) {
                 if (action.type == QuestAction.EType.ProvideMoney)

@@ -49,7 +49,7 @@ public class QuestCheckList {
                     OK = itemOk;
                 } else
                     switch ( item.operation ) {
-                        case QuestCheck.Operation.Or:
+                        case QuestCheck.BoolOperation.Or:
                             OK |= itemOk;
                             break;
                         // Any operation other than Or is treated as And.

@@ -13,7 +13,7 @@ public class TargetInfo : ICoursable, IDirectionProvider, IMovable, IPositionPro
         IMovable parentMovable,
         Vector3 direction,
         float distance,
-        float targetAimingAngle,
+        float targetAimingAngle = 0f,
         ETurretTragetKind targetKind = ETurretTragetKind.Default)
     {
         SetTargetData(parentMovable, direction, distance, targetAimingAngle);

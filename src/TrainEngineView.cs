@@ -9,7 +9,7 @@ public class TrainEngineView : BaseView<TrainEngine, TrainEngineContext>
     private TrainEngineStateView _trainEngineStateView;
     private bool _adjusted;
 
-    public override void InitView(TrainEngine engine, TrainEngineContext context)
+    public override void InitView(TrainEngine engine, TrainEngineContext context = null)
     {
         base.InitView(engine, context);
         _slotMarkers = new List<Transform>();

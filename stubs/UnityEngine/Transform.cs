@@ -171,6 +171,7 @@ namespace UnityEngine
         }
 
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
 
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
