@@ -62,7 +62,7 @@ public class AuctionBase {
     /// Only a player bid counts as a win; any other state is a loss.
     /// </summary>
     public virtual void Finish(NUAuction.EState state, float lotPrice) {
-        if (state == NUAuction.EState.NpcBid) {
+        if (state == NUAuction.EState.EnemyBid) {
             Game.statisticManager.SendEvent(EStatKey.Auction, EStatVal.AuctionLose);
             actions.DoFailActions();
         }

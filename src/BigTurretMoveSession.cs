@@ -65,7 +65,7 @@ public class BigTurretMoveSession : MoveItemSession
 		case ITransactionType.Buy:
 			// A Buy or Sell waits on a dialog, so installing or rolling back happens later in the
 			// callback.
-			UIManager.instance.MoveGoodsDialog.Show(_turret, 1, grid.Id >= 0 ? NUMoveGoodsDialog.Type.PlayerBuysOnTrain : NUMoveGoodsDialog.Type.PlayerBuysOnStation, Game.economyManager.TownEconomy, (result, value) =>
+			UIManager.instance.MoveGoodsDialog.Show(_turret, 1, grid.Id >= 0 ? NUMoveGoodsDialog.Type.PlayerBuysToTrain : NUMoveGoodsDialog.Type.PlayerBuysToPlatform, Game.economyManager.TownEconomy, (result, value) =>
 				{
 					// Affordability is checked again after confirmation, because funds may have
 					// changed while the dialog was open.

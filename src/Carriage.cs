@@ -2004,7 +2004,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 		}
 	}
 
-	public float AcceptFix(float hp, IExperienceReceiver dealer)
+	public float AcceptFix(float hp, IExperienceReceiver dealer = null)
 	{
 		float maxHp = BaseHp;
 		// Healing is capped at BaseHp and the excess is returned, so the caller can tell how much

@@ -200,7 +200,7 @@ public class CarriageSlider : TypedModel<CarriageSliderContext, CarriageSlider>
         _sliderBounds = new Bounds(_colliderCenter + Position, new Vector3(_colliderSize.x, 10, _colliderSize.z));
         // Carriages and their contained carriages are registered with the manager before views are
         // built; Destroy removes them in the same pairs.
-        if (CarriageManager.instance)
+        if (CarriageManager.instance != null)
         {
             foreach (var carriage in values)
             {
@@ -484,20 +484,20 @@ public class CarriageSlider : TypedModel<CarriageSliderContext, CarriageSlider>
         {
             if (carriage.ContainableCarriage != null)
             {
-                if (CarriageManager.instance)
+                if (CarriageManager.instance != null)
                 {
                     CarriageManager.instance.Remove(carriage.ContainableCarriage);
                 }
                 carriage.ContainableCarriage.Destroy();
             }
 
-            if(CarriageManager.instance)
+            if (CarriageManager.instance != null)
             {
                 CarriageManager.instance.Remove(carriage);
             }
             carriage.Destroy();
         }
-        if (CarriageManager.instance)
+        if (CarriageManager.instance != null)
         {
             // The manager is refreshed once after all removals.
             CarriageManager.instance.Update(0, false);

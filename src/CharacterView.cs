@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// View for one Character. It follows the model's position each frame and owns the HP bar, markers,
@@ -276,7 +275,7 @@ public class CharacterView : BaseView<Character, CharacterContext>
     {
         if (Model == null)
         {
-            Debug.Log("model of CharacterView " + this.name + " is null");
+            UnityEngine.Debug.Log("model of CharacterView " + this.name + " is null");
             return;
         }
 

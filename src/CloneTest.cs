@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using NUnit.Framework;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Timing fixture comparing iteration styles and two deep-copy strategies; results are only logged,
@@ -42,7 +41,7 @@ public class CloneTest : BaseTest
 		// name suggests a value type.
 		list.ForEach(s=> s.floatValue = s.intValue);
 		watch.Stop();
-		Debug.Log("List.ForEach Estimated " + watch.ElapsedMilliseconds);
+		UnityEngine.Debug.Log("List.ForEach Estimated " + watch.ElapsedMilliseconds);
 		
 		watch = new Stopwatch();
 		watch.Start();
@@ -53,7 +52,7 @@ public class CloneTest : BaseTest
 			list[i].floatValue2 = list[i].intValue;
 		}
 		watch.Stop();
-		Debug.Log("For Estimated " + watch.ElapsedMilliseconds);
+		UnityEngine.Debug.Log("For Estimated " + watch.ElapsedMilliseconds);
 		
 		watch = new Stopwatch();
 		watch.Start();
@@ -62,7 +61,7 @@ public class CloneTest : BaseTest
 			s.floatValue2 = s.intValue;
 		}
 		watch.Stop();
-		Debug.Log("For each Estimated " + watch.ElapsedMilliseconds);
+		UnityEngine.Debug.Log("For each Estimated " + watch.ElapsedMilliseconds);
 	}	
 	
 	[Test]

@@ -314,7 +314,7 @@ public class Contraband
 		{
 			string labelOrCaption = "Town Authority".Localize(ELCategory.GameLogic);
 			string message = "The following persons were busted".Localize(ELCategory.GameLogic);
-			UIManager.instance.DisplayPersonDialog.Show(list, labelOrCaption, message, done: true);
+			UIManager.instance.DisplayPersonDialog.Show(list, labelOrCaption, message, isPrisoners: true);
 		}
 		foreach (Person item in list)
 		{

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using NUnit.Framework;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Fixture for small standalone checks; setup and teardown are overridden empty, so no base setup
@@ -231,6 +230,6 @@ public class CustomTests : BaseTest
 		stopwatch.Stop();
 		txt += " Cycle: " + stopwatch.ElapsedMilliseconds;
 
-		Debug.Log(txt);
+		UnityEngine.Debug.Log(txt);
 	}
 }

@@ -1148,7 +1148,7 @@ public class Dialog
 					}
 					// The callback runs later, after the player confirms, so updateEventPanel set
 					// inside it does not reach the panel update at the end of this call.
-					UIManager.instance.ItemsCountDialog.Show(itemRef.itemTypeUID, 0, itemLeft, result: (result, value) => {
+					UIManager.instance.ItemsCountDialog.Show(itemRef.itemTypeUID, 0, itemLeft, callBackResult: (result, value) => {
 						if (result) {
 							w.ByIndex<VValueInt>(1).value += value;
 							if (itemData.itemType == EItemType.EconomyItem) {
@@ -1209,7 +1209,7 @@ public class Dialog
 					// it and resumes the conversation itself, and "giveitemdone" reads the stored
 					// result.
 					_inModalSubdialog = true;
-					UIManager.instance.ItemsCountDialog.Show(itemTypeUID, 0, itemLeft, result: (result, value) => {
+					UIManager.instance.ItemsCountDialog.Show(itemTypeUID, 0, itemLeft, callBackResult: (result, value) => {
 						if (result) {
 							if (itemData.itemType == EItemType.EconomyItem) {
 								Game.player.DeleteGoods(goodsType, value);

@@ -122,6 +122,28 @@ public partial class Inventory : Container<InventoryContext, Inventory>
         return true;
     }
 
+    protected override Inventory InitWithContext(InventoryContext context)
+    {
+        InitItem(context);
+        Items = new List<int>(context.Items);
+        MaxItems = context.maxItems;
+        return this;
+    }
+
+    public override List<int> AddContainer(Inventory anotherContainer, int quantity)
+    {
+        List<int> changedItemIds = anotherContainer.Items.GetRange(0, quantity);
+        Items.AddRange(changedItemIds);
+        foreach (int itemId in changedItemIds)
+        {
+            Game.itemManager.ItemById(itemId).SetParentId(Id);
+        }
+        anotherContainer.Items.RemoveRange(0, quantity);
+        anotherContainer.UpdateContainer();
+        UpdateContainer();
+        return changedItemIds;
+    }
+
     public void SetName(string name)
     {
         Name = name;

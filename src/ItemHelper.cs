@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-public delegate void OnItemInfoButtonClick(ItemInfo sender);
 
 /// <summary>
 /// описание элемента информации, из которого будет строится вывод о предмете

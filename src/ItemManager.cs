@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 public delegate void OnItemRemove(IItemable item);
 public delegate void OnItemAdd(IItemable item);
-public delegate void OnItemChangeParent(IItemable item, int oldParentId, int newParentId);
 
 public class ItemManager
 {

@@ -471,7 +471,7 @@ public static class MathHelper
 	/// <param name="point">point to be rotated</param>
 	/// <param name="pivot">pivot to be rotated around</param>
 	/// <param name="angles">rotation angle</param>
-	public static Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 angles)
+	public static Vector3 RotatePointAroundPivot(this Vector3 point, Vector3 pivot, Vector3 angles)
 	{
 		Vector3 dir = point - pivot; // get pivotPosition
 		dir = Quaternion.Euler(angles) * dir; // rotate it 

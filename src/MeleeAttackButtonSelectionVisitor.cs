@@ -9,8 +9,8 @@ public class MeleeAttackButtonSelectionVisitor : BaseButtonSelectionVisitor {
             if ( person.Model.IsConnectedToCarriage ) {
                 if ( Actor.Model.MeleeWeapon != null ) {
                     Planner.instance.MeleeAttack(
-                        actor: Actor.Model,
-                        target: person.Model
+                        character: Actor.Model,
+                        enemy: person.Model
 						);
                     OnComplete();
                 } else {

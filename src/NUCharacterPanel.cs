@@ -1393,7 +1393,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 
 			// The dead tooltip depends only on status, while the visuals above depend on HP, so
 			// the two can differ briefly.
-			_toolTip.text = person.status == Person.EStatus.Dead ? ((person.gender == Person.Gender.Male) ? "DEAD".Localize(ELCategory.Person) : "FEMALE_DEAD".Localize(ELCategory.Person)) : person.LocalizedToolTipText;
+			_toolTip.text = person.status == Person.EStatus.Dead ? ((person.gender == Person.EGender.Male) ? "DEAD".Localize(ELCategory.Person) : "FEMALE_DEAD".Localize(ELCategory.Person)) : person.LocalizedToolTipText;
 			_toolTip.isLocalized = true;
 		}
 

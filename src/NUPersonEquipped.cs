@@ -80,7 +80,7 @@ public class NUPersonEquipped : NUBaseComponent
         txtBelt.text = "Belt".Localize(ELCategory.UGUI) + " " + UIHelper.unicodeQuestion;
     }
 
-    public void SetCharacter(Character character, bool showPriceTags)
+    public void SetCharacter(Character character, bool showPriceTags = false)
     {
         // Unsubscribes from the previous character first, otherwise its holders would keep calling
         // this panel after the character changes.

@@ -48,7 +48,7 @@ public class NUPersonInventory : NUBaseComponent
     /// <summary>
     /// The default grid is 3 rows by 7 columns; note that Init takes the columns before the rows.
     /// </summary>
-    public void SetContainer(IContainerItem container, bool showPriceTags, bool showFilters, int rows = 3, int cols = 7)
+    public void SetContainer(IContainerItem container, bool showPriceTags, bool showFilters = false, int rows = 3, int cols = 7)
     {
         // While this flag is set, OnChangeFilters ignores the toggle events that setting isOn
         // raises.

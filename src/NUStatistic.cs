@@ -132,7 +132,7 @@ public class NUStatistic : NUBaseComponent
 
 				// A skipped record adds nothing to the sums, so hiding empty lines never changes
 				// the totals.
-				if ((record.debet.IsZero() && record.credit.IsZero()) && !SpecialModifiersDebugFlagsHolder.Context.showEmptyLinesInStatistic)
+				if ((record.debet.IsZero() && record.credit.IsZero()) && !SpecialModifiersDebugFlags.Context.showEmptyLinesInStatistic)
 				{
 					continue;
 				}
@@ -528,7 +528,7 @@ public class NUStatistic : NUBaseComponent
         foreach (var contentItem in _currentMonthReport.ContentItemList)
         {
             // Categories whose records were all filtered out get no header at all.
-            if (contentItem.contentItemList.Count > 0 || SpecialModifiersDebugFlagsHolder.Context.showEmptyLinesInStatistic)
+            if (contentItem.contentItemList.Count > 0 || SpecialModifiersDebugFlags.Context.showEmptyLinesInStatistic)
             {
                 AddHeaderItem(contentItem);
             }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Runtime state of every person: the map of instances plus the sets and locations that say where
@@ -88,7 +87,7 @@ public class PersonPoolData
         {
             if (randomTownNameCache.ContainsKey(rt.id))
             {
-                Debug.LogError("PP: Initialization failed - random town id duplicated: " + rt.id);
+                UnityEngine.Debug.LogError("PP: Initialization failed - random town id duplicated: " + rt.id);
                 continue;
             }
             randomTownNameCache.Add(rt.id, rt.TownName);
@@ -97,7 +96,7 @@ public class PersonPoolData
         {
             if (randomAreaNameCache.ContainsKey(ra.id))
             {
-                Debug.LogError("PP: Initialization failed - random area id duplicated: " + ra.id);
+                UnityEngine.Debug.LogError("PP: Initialization failed - random area id duplicated: " + ra.id);
                 continue;
             }
             randomAreaNameCache.Add(ra.id, ra.AreaName);
@@ -106,7 +105,7 @@ public class PersonPoolData
         {
             if (randomPersonUIDCache.ContainsKey(rp.id))
             {
-                Debug.LogError("PP: Initialization failed - random person id duplicated: " + rp.id);
+                UnityEngine.Debug.LogError("PP: Initialization failed - random person id duplicated: " + rp.id);
                 continue;
             }
             randomPersonUIDCache.Add(rp.id, rp.personUID);
@@ -140,7 +139,7 @@ public class PersonPoolData
                 string cacheKey = townName.Substring(1);
                 if (!randomTownNameCache.ContainsKey(cacheKey))
                 {
-                    Debug.LogError("PP: Initialization failed - unknown random town id " + townName);
+                    UnityEngine.Debug.LogError("PP: Initialization failed - unknown random town id " + townName);
                     continue;
                 }
                 townName = randomTownNameCache[cacheKey];
@@ -155,7 +154,7 @@ public class PersonPoolData
                 {
                     if (!randomPersonUIDCache2.ContainsKey(personUid))
                     {
-                        Debug.LogError("PP: Initialization failed - unknown random person group id " + personUid);
+                        UnityEngine.Debug.LogError("PP: Initialization failed - unknown random person group id " + personUid);
                         continue;
                     }
                     personUid = randomPersonUIDCache2[personUid];
@@ -174,12 +173,12 @@ public class PersonPoolData
         {
             if (!InstantiatePerson(ppidh, personUID))
             {
-                Debug.LogError("PP: Person with UID " + personUID + " not found in initial data prefab");
+                UnityEngine.Debug.LogError("PP: Person with UID " + personUID + " not found in initial data prefab");
             }
         }
-        Debug.Log("PP: " + globalPersonUids.Count + " persons instantiated");
-        Debug.Log("PP: " + randomTownNameCache.Count + " random towns mapped");
-        Debug.Log("PP: " + randomPersonUIDCache2.Count + " random persons mapped");
+        UnityEngine.Debug.Log("PP: " + globalPersonUids.Count + " persons instantiated");
+        UnityEngine.Debug.Log("PP: " + randomTownNameCache.Count + " random towns mapped");
+        UnityEngine.Debug.Log("PP: " + randomPersonUIDCache2.Count + " random persons mapped");
     }
 
     private void _init()

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 public static class Serializer<T> where T : class
 {
@@ -30,14 +29,14 @@ public static class Serializer<T> where T : class
                     string header = reader.ReadString();
                     if (header != "Ishikari")
                     {
-                        Debug.LogWarning("Error in save file. Header = " + header);
+                        UnityEngine.Debug.LogWarning("Error in save file. Header = " + header);
                         return null;
                     }
 
                     result = (T) formatter.Deserialize(fs);
 
                     watch.Stop();
-                    Debug.Log("BINARY DESERIALIZATION time "+watch.ElapsedMilliseconds+"ms. Path : "+path);
+                    UnityEngine.Debug.Log("BINARY DESERIALIZATION time "+watch.ElapsedMilliseconds+"ms. Path : "+path);
                 }
             }
             finally
@@ -71,7 +70,7 @@ public static class Serializer<T> where T : class
                     var directoryName = Path.GetDirectoryName(path);
                     if (directoryName == null)
                     {
-                        Debug.LogError("Can't get directory name for path '"+path+"'");
+                        UnityEngine.Debug.LogError("Can't get directory name for path '"+path+"'");
                         result = false;
                     }
 
@@ -83,11 +82,11 @@ public static class Serializer<T> where T : class
                     result = true;
 
                     watch.Stop();
-                    Debug.Log("BINARY SERIALIZATION time: " + watch.ElapsedMilliseconds +"ms. Path: " + path);
+                    UnityEngine.Debug.Log("BINARY SERIALIZATION time: " + watch.ElapsedMilliseconds +"ms. Path: " + path);
                 }
                 catch (Exception e)
                 {
-                    Debug.LogError("Can't save entity to path '" + path + "'" + "\n Exception: " + e);
+                    UnityEngine.Debug.LogError("Can't save entity to path '" + path + "'" + "\n Exception: " + e);
                 }
                 finally
                 {

@@ -292,13 +292,13 @@ public class StationClickVisitor : BaseClickVisitor
                 List<int> list = Game.itemManager.ItemsInTrain(goodsType);
                 // Goods on the market grid are offered for purchase; anything else is offered for
                 // sale.
-                NUMoveGoodsDialog.Type type = (!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsToPlatform : NUMoveGoodsDialog.Type.PlayerBuysToPlatform;
+                NUMoveGoodsDialog.Type type = (!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsFromTrain : NUMoveGoodsDialog.Type.PlayerBuysToPlatform;
                 Economy economy = Game.wmNodeManager.CurrentTown.Economy;
                 UIManager.instance.MoveGoodsDialog.Show(list, type, economy, delegate (bool dialogResult, int quantityResult)
                 {
                     if (dialogResult)
                     {
-                        // The dialog type here is only ever PlayerSellsToPlatform or
+                        // The dialog type here is only ever PlayerSellsFromTrain or
                         // PlayerBuysToPlatform, so this branch never runs and every confirmed deal
                         // goes to SellFromPlayerToTown.
                         if (type == NUMoveGoodsDialog.Type.PlayerBuysToTrain)
@@ -330,7 +330,7 @@ public class StationClickVisitor : BaseClickVisitor
                 bool isMarketGrid = ItemManager.IsMarketGrid(item.GridId);
                 var goodsType = item.goodsType;
                 List<int> items = item.Items;
-                NUMoveGoodsDialog.Type type = (!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsToTrainPile : NUMoveGoodsDialog.Type.PlayerBuysToPlatform;
+                NUMoveGoodsDialog.Type type = (!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsFromPlatform : NUMoveGoodsDialog.Type.PlayerBuysToPlatform;
                 Economy economy = Game.wmNodeManager.CurrentTown.Economy;
                 UIManager.instance.MoveGoodsDialog.Show(items, type, economy, delegate (bool dialogResult, int quantityResult)
                 {

@@ -170,7 +170,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 			// position is set.
 			if (person.character == null)
 			{
-				person.SpawnCharacter(createInvisibility: false);
+				person.SpawnCharacter(isEnemy: false);
 			}
 			person.character.Position = building.transform.position + component.data.zoomOffset;
 			// Building dialog data is applied only when the person has no dialog yet, so it is not
@@ -255,7 +255,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 						// Selling exactly 1 unit sells this specific item by Id. Any other
 						// quantity passes -1 and is not tied to this item.
 						bool exact = quantityResult == 1;
-						Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, includeCustom: true, exact ? model.Id : (-1));
+						Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: true, exact ? model.Id : (-1));
 					}
 				}
 			});
@@ -290,7 +290,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 				}
 				else
 				{
-					Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, includeCustom: false, -1);
+					Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: false, -1);
 				}
 			}
 		});

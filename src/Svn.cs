@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Match = System.Text.RegularExpressions.Match;
 using Process = System.Diagnostics.Process;
 
@@ -72,7 +71,7 @@ public static class Svn
 			}
 			catch
 			{
-				Debug.LogError( "Failed to create svn process" );
+				UnityEngine.Debug.LogError( "Failed to create svn process" );
 			}
 		}
 		

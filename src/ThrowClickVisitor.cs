@@ -63,7 +63,7 @@ public class ThrowClickVisitor : BaseClickVisitor
             // gone by then.
             if (Actor != null && Actor.Model != null)
             {
-                Actor.Model.Belt.RemoveItem((IItemable)ThrowableItem);
+                ThrowableItem.Holder.RemoveItem(ThrowableItem, -1);
             }
             if (Game.itemManager != null)
             {

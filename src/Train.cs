@@ -40,9 +40,9 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 	public CarriageBreakageManager BreakageManager { get; private set; }
 	public List<Carriage> Carriages { get { return _carriages; } }
 	public float DistanceFromStart { get; private set; }
-	public float MilesFromStart { get { return DistanceFromStart * MathHelper.CnvMetersToMiles; } }
+	public float MilesFromStart { get { return DistanceFromStart * MathHelper.CnvMeterToMile; } }
 	public float MileageMeters { get; private set; }
-	public float MileageMiles { get { return MileageMeters * MathHelper.CnvMetersToMiles; } }
+	public float MileageMiles { get { return MileageMeters * MathHelper.CnvMeterToMile; } }
 
 	public IRailroadMovable this[int i] { get { return _carriages[i]; } }
 	public int Count { get { return _carriages.Count; } }
@@ -886,7 +886,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 
 		    if (Singleton<Landscape>.instance != null && Singleton<Landscape>.instance.Railroad != null && Locomotive.Data != null && Locomotive.Data.SegmentId >= 0) {
 			    RailroadSegment segment = Singleton<Landscape>.instance.Railroad[Locomotive.Data.SegmentId];
-			    float segmentSpeed = segment.SpeedLimit * MathHelper.CnvMilesHourToMetersSecond;
+			    float segmentSpeed = segment.SpeedLimit * MathHelper.CnvMilePerHourToMeterPerSec;
 			    float excessSpeed = Speed - segmentSpeed;
 			    // Damage applies only at or above the segment limit. A limit of zero disables the
 			    // check so nothing is divided by zero.
@@ -1121,8 +1121,8 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 
 	public static float GetDaysInTheWay(float distance, float maxSpeed) {
 		if (MathHelper.IsZero(maxSpeed)) return 0.0f;
-        float distanceMile = distance * MathHelper.CnvMetersToMiles;
-		float speedMilesPerSec = maxSpeed * MathHelper.CnvMetersSecondToMilesHour;
+        float distanceMile = distance * MathHelper.CnvMeterToMile;
+		float speedMilesPerSec = maxSpeed * MathHelper.CnvMeterPerSecToMilePerHour;
         float timeSec = distanceMile / (speedMilesPerSec * SpecialModifiersTrain.Context.maxSpeedTrainRatioOnWorldMap);
 		float timeHours = timeSec / MathHelper.CnvDaysToHours;
 		// A lower world-map coal rate lengthens the trip. A rate of 1 leaves the time unchanged,

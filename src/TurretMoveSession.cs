@@ -31,7 +31,7 @@ public class TurretMoveSession : MoveItemSession {
 				UIManager.instance.MoveGoodsDialog.Show(
 					_turret,
 					1,
-					grid.Id >=0 ? NUMoveGoodsDialog.Type.PlayerBuysIntoTrain : NUMoveGoodsDialog.Type.PlayerBuys,
+					grid.Id >=0 ? NUMoveGoodsDialog.Type.PlayerBuysToTrain : NUMoveGoodsDialog.Type.PlayerBuysToPlatform,
 					Game.economyManager.TownEconomy,
 					delegate (bool result, int value) {
 						if (result && Game.player.CanBuy(Game.economyManager.TownEconomy, _turret)) {

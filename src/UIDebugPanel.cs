@@ -696,7 +696,9 @@ public class UIDebugPanel : MonoBehaviour
                 Game.economyManager.DrawDebugInfo(_centralPanelPos);
                 break;
             case ECentralPlaceInfo.JailInfo:
+#if CREATOR || DEVELOPMENT_BUILD
                 Game.jailManager.DrawDebugInfo(_centralPanelPos);
+#endif
                 break;
             case ECentralPlaceInfo.PersonPool:
                 Game.personPool.DrawDebugInfo(_centralPanelPos);
@@ -1136,7 +1138,9 @@ public class UIDebugPanel : MonoBehaviour
 
     static private void DrawShareHoldersInfo(Rect pos)
     {
+#if CREATOR || DEVELOPMENT_BUILD
         Game.economyManager.shareManager.DrawDebugInfo(pos);
+#endif
     }
 
     /// <summary>
