@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public delegate void OnItemRemove(IItemable item);
-public delegate void OnItemAdd(IItemable item);
 
 public class ItemManager
 {
