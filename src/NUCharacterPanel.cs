@@ -1393,7 +1393,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 
 			// The dead tooltip depends only on status, while the visuals above depend on HP, so
 			// the two can differ briefly.
-			_toolTip.text = person.status == Person.EStatus.Dead ? ((person.gender == Person.Gender.Male) ? "DEAD".Localize(ELCategory.Person) : "FEMALE_DEAD".Localize(ELCategory.Person)) : person.LocalizedToolTipText;
+			_toolTip.text = person.status == Person.EStatus.Dead ? ((person.gender == Person.EGender.Male) ? "DEAD".Localize(ELCategory.Person) : "FEMALE_DEAD".Localize(ELCategory.Person)) : person.LocalizedToolTipText;
 			_toolTip.isLocalized = true;
 		}
 
@@ -1419,7 +1419,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		/// </summary>
 		public void OnClick(bool hookDoubleClick = true)
 		{
-			if (Game.IsStation && Station.Instance.StationMode == StationMode.Defense)
+			if (Game.IsStation && Station.Instance.StationMode == EStationMode.Defense)
 			{
 				return;
 			}
@@ -1479,7 +1479,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		{
 			if (_panel.CanOpenPersonDialog)
 			{
-				if (Game.IsStation && Station.Instance.StationMode == StationMode.Defense)
+				if (Game.IsStation && Station.Instance.StationMode == EStationMode.Defense)
 				{
 					return;
 				}
