@@ -57,7 +57,7 @@ public class CharacterContext : BaseContext
 
 	public List<PossibleSprite> allowedPortraits;
 	
-	public List<UsagePhrase> usagePhrases;
+	public List<UsagePhrase> usagePhrases = new List<UsagePhrase>();
 
 	public float walkSpeed = 3f;
 	

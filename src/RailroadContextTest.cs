@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.TestTools;
 using NUnit.Framework;
 
-[TestFixture (true)]
+[TestFixture]
 public class RailroadContextTest : BaseTest
 {
     public RailroadContextTest() { }

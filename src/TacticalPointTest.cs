@@ -7,7 +7,7 @@ using NUnit.Framework;
 /// <summary>
 /// Interaction with character test.
 /// </summary>
-[TestFixtureAttribute(true)]
+[TestFixtureAttribute]
 public class TacticalPointInteractionWithCharacterTest : BaseTest {
 	/// <summary>
 	/// The _enemy character1.
@@ -591,7 +591,7 @@ public class TacticalPointInteractionWithCharacterTest : BaseTest {
 /// <summary>
 /// Tactical point manager test.
 /// </summary>
-[TestFixtureAttribute(true)]
+[TestFixtureAttribute]
 public class TacticalPointManagerTest : BaseTest {
 
 	private const float Delta = 0.0001F;
