@@ -38,6 +38,7 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
+        Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();
@@ -50,6 +51,8 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // Path searches take their nodes from this pool, sized as the action scene sizes it.
+        WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
     }
 
@@ -75,6 +78,7 @@ public class BaseTest
         GeneralHelper.FiniIfNotFull(BlockProjectileManager.instance);
         GeneralHelper.FiniIfNotFull(FireManager.instance);
         GeneralHelper.FiniIfNotFull(TacticalPointManager.instance);
+        GeneralHelper.FiniIfNotFull(MiniGameManager.instance);
         GeneralHelper.FiniIfNotFull(CharacterManager.instance);
         GeneralHelper.FiniIfNotFull(Planner.instance);
         GeneralHelper.FiniIfNotFull(FixManager.instance);

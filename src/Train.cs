@@ -498,7 +498,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 				if (ClickVisitorHolder.CurrentClickVisitor != null) {
 					ClickVisitorHolder.CurrentClickVisitor.Reset(true);
 				};
-				if (SelectionVisitorHolder.CurrentSelectionVisitor.Actor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor.Model.ParentId == last.Id) {
+				if (SelectionVisitorHolder.CurrentSelectionVisitor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor.Model.ParentId == last.Id) {
 					SelectionVisitorHolder.CurrentSelectionVisitor.Deselect(false);
 				}
 			}

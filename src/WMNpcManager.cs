@@ -166,9 +166,9 @@ public class WMNpcManager : ITimeDayUpdateable
     /// </summary>
     public WMNpcArea GetAreaHoldedNode(int nodeId)
     {
-        // The first area on the node wins; returns null when no area holds it. Throws if called
-        // before Load or with no area list.
-        for (int i = 0, n = _areaList.Count; i < n; i++)
+        // The first area on the node wins; returns null when no area holds it, also before Load
+        // (the test game without a save has no area list).
+        for (int i = 0, n = _areaList == null ? 0 : _areaList.Count; i < n; i++)
             if	(_areaList[i].takedNodeId == nodeId)
 				return _areaList[i];
         return null;
