@@ -53,6 +53,8 @@ public class BaseTest
 
         // Path searches take their nodes from this pool, sized as the action scene sizes it.
         WalkableNodesPool.Init(300);
+        // Curve keys restart for each test, as the scene's rendering setup restarts them.
+        RailroadSegmentCurveFactory.Init();
         TestHelper.LoadTestGlobalVariables();
     }
 

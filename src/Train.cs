@@ -427,6 +427,8 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		if (Singleton<CarriageManager>.instance != null) {
 			Singleton<CarriageManager>.instance.Add(carriage);
 		}
+		// Every added carriage is coupled to the one before it.
+		UpdateJoints();
 	}
 
 	public void UpdateJoints() {
