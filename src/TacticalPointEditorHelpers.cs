@@ -68,8 +68,8 @@ public static class TacticalPointEditorHelpers
                 WalkableNode destinationWpWalkableNode = WalkableNodesPool.Retain(nodes[i], OwnerId, tacticalPointWpWalkableNode);
                 destinationWpWalkableNode.GraphKind = graphKind;
 
-                // The path runs from each waypoint to the tactical point.
-                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId);
+                // The path runs from each waypoint, itself included, to the tactical point.
+                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId, includeStartPoint: true);
 
                 if (path != null)
                 {
