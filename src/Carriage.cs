@@ -524,33 +524,33 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 		TrainEngineContext engineContext = null;
 		if (context.enginePrefab)
 		{
-			engineContext = TrainEngine.Instance.GetContextFromPrefab(context.enginePrefab);
+			engineContext = TrainEngine.Factory.Instance.GetContextFromPrefab(context.enginePrefab);
 		}
 		else
 		{
-			engineContext = TrainEngine.Instance.GetContextFromUri(context.engineUri);
+			engineContext = TrainEngine.Factory.Instance.GetContextFromUri(context.engineUri);
 		}
 
 		// tender context
 		TenderContext tenderContext = null;
 		if (context.tenderPrefab)
 		{
-			tenderContext = Tender.Instance.GetContextFromPrefab(context.tenderPrefab);
+			tenderContext = Tender.Factory.Instance.GetContextFromPrefab(context.tenderPrefab);
 		}
 		else
 		{
-			tenderContext = Tender.Instance.GetContextFromUri(context.tenderUri);
+			tenderContext = Tender.Factory.Instance.GetContextFromUri(context.tenderUri);
 		}
 
 		// heal zone context
 		HealZoneContext healZoneContext = null;
 		if (context.healingRoomPrefab)
 		{
-			healZoneContext = HealZone.Instance.GetContextFromPrefab(context.healingRoomPrefab);
+			healZoneContext = HealZone.Factory.Instance.GetContextFromPrefab(context.healingRoomPrefab);
 		}
 		else
 		{
-			healZoneContext = HealZone.Instance.GetContextFromUri(context.healingRoomUri);
+			healZoneContext = HealZone.Factory.Instance.GetContextFromUri(context.healingRoomUri);
 		}
 
 		// turret zone context
@@ -640,13 +640,13 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 		//Initing engine
 		if (engineContext != null)
 		{
-			Engine = TrainEngine.Instance.CreateModel(engineContext, this);
+			Engine = TrainEngine.Factory.Instance.CreateModel(engineContext, this);
 		}
 
 		//initing tender
 		if (tenderContext != null)
 		{
-			Tender = Tender.Instance.CreateModel(tenderContext, this);
+			Tender = Tender.Factory.Instance.CreateModel(tenderContext, this);
 		}
 
 		IsLocomotive = Tender != null || Engine != null;
@@ -655,7 +655,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 
 		if (healZoneContext != null)
 		{
-			HealZone = HealZone.Instance.CreateModel(healZoneContext);
+			HealZone = HealZone.Factory.Instance.CreateModel(healZoneContext);
 			HealZone.ParentId = Id;
 		}
 
@@ -668,7 +668,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 
 				if (turretContext != null)
 				{
-					Turret turret = Turret.Instance.CreateModel(turretContext);
+					Turret turret = Turret.Factory.Instance.CreateModel(turretContext);
 					Cell cell = Grid[TurretSlots[i].CellPosition.col, TurretSlots[i].CellPosition.row];
 
 					TurretSlots[i].AddItem(turret);
@@ -1283,13 +1283,13 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 
 	private FixPoint SpawnFixPointInternal(Cell cell)
 	{
-		FixPointContext fixPointContext = FixPoint.Instance.GetContextFromUri("Database/System/InteractiveObj/FixPoints/Model/FixPoint_model");
+		FixPointContext fixPointContext = FixPoint.Factory.Instance.GetContextFromUri("Database/System/InteractiveObj/FixPoints/Model/FixPoint_model");
 		// Each fix point carries an equal share of the carriage's base hp over
 		// MaxFixPointCountInCarriage + 1 slots. This matches the slot count used by
 		// FixPointCountForHP.
 		fixPointContext.baseHp = BaseHp / (MaxFixPointCountInCarriage + 1);
 
-		FixPoint fixPoint = FixPoint.Instance.CreateModel(fixPointContext);
+		FixPoint fixPoint = FixPoint.Factory.Instance.CreateModel(fixPointContext);
 		fixPoint.Fixable = this;
 		fixPoint.Hp = 1f;
 
@@ -1416,7 +1416,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 
 	private Fire SpawnFireInternal(Cell cell, FireType fireType)
 	{
-		Fire fire = Fire.Instance.CreateModelFromUri("Database/System/InteractiveObj/Test/DefaultFire");
+		Fire fire = Fire.Factory.Instance.CreateModelFromUri("Database/System/InteractiveObj/Test/DefaultFire");
 		fire.Flammable = this;
 		fire.SetState(fireType);
 		fire.Position = cell.Position;
@@ -1572,7 +1572,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 					TurretContextHolder context = ItemDataBase.GetItem<TurretContextHolder, TurretContext>(turretSaveData.itemTypeUID);
 					if (context != null)
 					{
-						Turret turret = Turret.Instance.CreateModel(context.Context, turretSaveData);
+						Turret turret = Turret.Factory.Instance.CreateModel(context.Context, turretSaveData);
 						turret.Weapon.ApplyModifiers(turretSaveData.weaponModifiers);
 
 						TurretSlots[i].AddItem(turret);

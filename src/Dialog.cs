@@ -1324,7 +1324,7 @@ public class Dialog
 				var str = rawArgs[1];
 				str = str.Localize(ELCategory.Quest);
 				str = _replacements.ApplyToText(str, false);
-				str = _args.ApplyToText(str, false, bracketHighlightColor:"#113311", shortcutHighlightColor:"#551111");
+				str = _args.ApplyToText(str, false, good:"#113311", bad:"#551111");
 				UIManager.instance.InfoPanel.AddText(str, false);
 			} else if (command == "sendmail" && rawArgs.Length == 2) {
 				var mailResId = rawArgs[1];
@@ -1542,7 +1542,7 @@ public class Dialog
 		if (!string.IsNullOrEmpty(arg)) {
 			if (arg.StartsWith("{")) {
 				arg = _replacements.ApplyToText(arg, false, false);
-				arg = _args.ApplyToText(arg, false, false, bracketHighlightColor:"#113311", shortcutHighlightColor:"#551111");
+				arg = _args.ApplyToText(arg, false, false, good:"#113311", bad:"#551111");
 				if (arg.StartsWith("\"") && arg.EndsWith("\"")) {
 					arg = arg.Substring(1, arg.Length - 2);
 				}
@@ -2006,7 +2006,7 @@ public class Dialog
 			str = coloredActionBracketsPattern.Replace(str, _coloredActionBracketsMatchFound);
 		}
 		str = randomTownBracketsPattern.Replace(str, _rndTownBracketsMatchFound);
-		str = _args.ApplyToText(str, recolor, recolor, bracketHighlightColor:deepOrange, shortcutHighlightColor:"#551111");
+		str = _args.ApplyToText(str, recolor, recolor, good:deepOrange, bad:"#551111");
 		return str;
 	}
 

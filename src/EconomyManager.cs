@@ -429,7 +429,7 @@ public class EconomyManager : ITimeDayUpdateable
 	/// what actually moved. Returns the moved count; consumed counts items that had no item id
 	/// (-1).
 	/// </summary>
-	public int BuyFromTownToPlayer(EEconomyGoodsType goodsType, int quantity, out int consumed, bool toTrainFirst, Grid targetGrid, Cell targetCell, bool forceTargetCell = false)
+	public int BuyFromTownToPlayer(EEconomyGoodsType goodsType, int quantity, out int consumed, bool toTrainFirst = true, Grid targetGrid = null, Cell targetCell = null, bool forceTargetCell = false)
 	{
 		var type = (int)goodsType;
 		var goods = this.TownEconomy[type];

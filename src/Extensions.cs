@@ -43,6 +43,11 @@ public static class Extensions
         inTarget.localScale = Vector3.one;
     }
 
+    public static void SetHeight(this RectTransform inTarget, float height)
+    {
+        inTarget.sizeDelta = new Vector2(inTarget.sizeDelta.x, inTarget.sizeDelta.y + height - inTarget.rect.height);
+    }
+
 
     public static Transform[] GetChildsWithTag(this Transform transform, string tag)
     {

@@ -11,13 +11,13 @@ public class ExtinguishButtonSelectionVisitor : BaseButtonSelectionVisitor {
             Carriage carriage = Singleton<CarriageManager>.instance.GetById( fire.Model.ParentId );
             ActionCursorManager.instance.SetCursor( carriage, ownerInstanceID, fire.Model.Position );
             Planner.instance.ExtinguishFire(
-                actor: Actor.Model,
-                target: carriage,
-                targetFire: fire.Model,
+                character: Actor.Model,
+                carriage: carriage,
+                fire: fire.Model,
 				onComplete: (o) => {
                     HideCursor( ownerInstanceID );
                 },
-                showMessageForComplete: true
+                userDefined: true
 			);
         }
 

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 
 
-public delegate void OnGameCreate(Game game);
 
 /// <summary>
 /// One live game session. The managers are static and shared, so only one session's data is loaded

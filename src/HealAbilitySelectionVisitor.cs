@@ -21,8 +21,8 @@ public class HealAbilitySelectionVisitor : BaseAbilitySelectionVisitor
 					int ownerInstanceID = Actor.Model.Id;
 					ActionCursorManager.instance.SetCursor(patient.Model, ownerInstanceID);
 					Planner.instance.AbilityInstantHeal(
-						actor: Actor.Model,
-						targetPatient: patient.Model,
+						character: Actor.Model,
+						patient: patient.Model,
 						onComplete: (Character o) =>
 						{
 							HideCursor(ownerInstanceID);

@@ -13,7 +13,7 @@ public interface IItemHoldable
     /// <summary>
     /// force bypasses the removal checks.
     /// </summary>
-    void RemoveItem(IItemable item, int parentId, bool force = false);
+    void RemoveItem(IItemable item, int parentId = DefaultConstants.InvalidItemId, bool force = false);
     /// <summary>
     /// Refreshes the container after a change.
     /// </summary>

@@ -20,7 +20,7 @@ public interface IVisitor
 	PersonController GetActor();
 	void Init(PersonController actor);
 	void Deselect(bool onlyDead = false);
-	void Reset(bool onlyDead);
+	void Reset(bool onlyDead = false);
 
 	void Visit(PersonController person);
 

@@ -209,8 +209,8 @@ public class ItemHelper
         }
         // Контроллер не найден - создаём новый и добавляем в список существующих
         GameObject itemControllerPrefab = Preloader.LoadGameObject(SlotItemPrefabPath);
-        GameObject itemController = MonoBehaviour.Instantiate(itemControllerPrefab) as GameObject;
-        ItemUIController result = itemController.GetComponent<ItemUIController>();
+        GameObject itemControllerObject = MonoBehaviour.Instantiate(itemControllerPrefab) as GameObject;
+        ItemUIController result = itemControllerObject.GetComponent<ItemUIController>();
         result.isActive = true;
         // A new controller joins the pool only if the list exists. If it does not, the controller
         // will be destroyed when it is retained.

@@ -67,7 +67,7 @@ public class ItemSlotHolder : IItemHoldable {
     /// Nothing happens unless the item is the current one or force is set; with force and an empty
     /// slot _item is null and the Holder assignment throws.
     /// </summary>
-    public virtual void RemoveItem(IItemable item, int parentId, bool force = false) {
+    public virtual void RemoveItem(IItemable item, int parentId = DefaultConstants.InvalidItemId, bool force = false) {
         if(_item == item || force) {
             if(OnRemoveItem != null) {
                 OnRemoveItem(_item);

@@ -27,7 +27,7 @@ using System.Collections.Generic;public class NUGroup
 		_uiObjectList.Remove(baseObject);
 	}
 
-	public void Show(bool showState)
+	public void Show(bool showState = true)
 	{
 		foreach (KeyValuePair<NUBaseObject, EShowPriority> uiObject in _uiObjectList)
 		{

@@ -249,7 +249,7 @@ public class NUPersonDialog : NUDialog<NUPersonDialog>
         if (this.CallBackResult != null)
         {
             // The first argument is always false; the chat's return value goes second.
-            this.CallBackResult((object) false, (object) this._chat.retValue);
+            this.CallBackResult(false, this._chat.retValue);
             this.CallBackResult = null;
         }
         // Quests and dead persons are refreshed after the conversation, because the talk may have

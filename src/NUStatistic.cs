@@ -481,7 +481,7 @@ public class NUStatistic : NUBaseComponent
         var tr = Instantiate(itemGo).transform;
         tr.SetParent(rootTr, false);
 
-        SpecialModifiersEconomyContext context = SpecialModifiersEconomyHolder.Context;
+        SpecialModifiersEconomyContext context = SpecialModifiersEconomy.Context;
         PaymentStatisticContext ctx = context.GetPaymentContext(item.Payment.type);
         // A payment type with no economy context leaves a row instance with its prefab texts
         // unchanged.

@@ -532,7 +532,7 @@ public class Player
             if (warnCounter > 0)
             {
                 // warn user about
-                EconomyItemContext context = SpecialModifiers.Context.GetEconomyItemContext(goodsType);
+                EconomyItemContext context = SpecialModifiersEconomy.Context.GetEconomyItemContext(goodsType);
 
                 string mess = "There is not enough space in the train.".Localize(ELCategory.GameLogic);
                 mess += "\n" + "{goodsQuantity} {goodsName} {goodsPieces} moved to station platform.".Localize(ELCategory.GameLogic);

@@ -26,6 +26,7 @@ public class QuestPhase
 	[Flags]
 	public enum EFlags
 	{
+		None		= 0,
 		/// <summary>
 		/// Began and Ended stop repeated action runs; Failed blocks completion and countdown until
 		/// Reset clears the flags.

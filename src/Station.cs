@@ -320,7 +320,7 @@ public class Station : TypedModel<StationContext, Station>
     /// </summary>
     public void RefillCharactersConsumableItems()
     {
-        List<int> controlledIds = Game.personPool.data.controlled;
+        HashSet<int> controlledIds = Game.personPool.data.controlled;
         foreach (int pid in controlledIds)
         {
             Person person = Game.personPool.PersonById(pid);

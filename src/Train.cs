@@ -880,7 +880,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		    if (speed > 0 && Driver != null) {
 			    float skillExp = SpecialModifiersSkills.Context.driveSkillExperiencePerMeter * speed;
 			    if (skillExp > 0) {
-				    Driver.GainExperience(skillExp, ESkillKind.Driving, natural: true);
+				    Driver.GainExperience(skillExp, ESkillKind.Driving, includeModifier: true);
 			    }
 		    }
 
@@ -1234,7 +1234,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		return isRemoved;
 	}
 
-	public void EnableInteraction(bool enableInteraction, bool carryMode) {
+	public void EnableInteraction(bool enableInteraction, bool carryMode = false) {
 		foreach (var carriage in _carriages) {
             // The tender can never be dragged on its own unless it is also the locomotive.
             if (carriage == TenderCarriage && carriage != Locomotive) {

@@ -347,7 +347,7 @@ public static class UIHelper {
 		return text.Substring(0, lenght - 3) + "...";
 	}
 
-	public static string GetShortPersonName(string name)
+	public static string GetShortPersonName(this string name)
 	{
 		string[] arr = name.Split(' ');
 		if (arr.Length == 1)

@@ -45,7 +45,7 @@ public class WorldMapSceneSelectionVisitor : BaseSelectionVisitor
 				Route route2 = WorldMapHelper.GetRoute(node, node2, EGraphKind.Bidriectional);
 				if (route2 != null)
 				{
-					instance.Route = new WorldMapRoute(route2, decolorRailRoad: true);
+					instance.Route = new WorldMapRoute(route2, drawPath: true);
 				}
 			}
 			else
@@ -64,7 +64,7 @@ public class WorldMapSceneSelectionVisitor : BaseSelectionVisitor
 			// destination are both that node. The dialog is then shown in its hidden state.
 			Route route3 = new Route();
 			route3.startNodeId = (route3.destinationNodeId = wmTownController.Model.ParentId);
-			instance.Route = new WorldMapRoute(route3, decolorRailRoad: true);
+			instance.Route = new WorldMapRoute(route3, drawPath: true);
 		}
 		if (instance.Route != null)
 		{

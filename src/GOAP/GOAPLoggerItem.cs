@@ -19,7 +19,7 @@ namespace GOAP
         private readonly List<GOAPLoggerTimeItem> times = new List<GOAPLoggerTimeItem>();
         private readonly List<string> contextStrings = new List<string>();
 
-        public void AddContextMessage(string message, bool preProcessMessage)
+        public void AddContextMessage(string message, bool preProcessMessage = false)
         {
             if (preProcessMessage)
             {

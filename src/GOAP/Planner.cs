@@ -815,13 +815,13 @@ namespace GOAP
 			this.AddAction(character, idle);
 		}
 
-		public void AbilityRangeAttack(Character character, IAttackable enemy, OnActionCompleteDelegate onComplete = null)
+		public void AbilityRangeAttack(Character actor, IAttackable targetAttackable, OnActionCompleteDelegate onComplete = null)
 		{
-			AbilityRangeAttack abilityRangeAttack = GOAP.AbilityRangeAttack.Instantiate(character, enemy, onComplete);
-			abilityRangeAttack.AddCondition(EnemyOutOfAttackRangeCondition.Instantiate(character, enemy, character.RangedWeapon));
-			abilityRangeAttack.EnqueuePrecondition(StandUpPrecondition.Instantiate(character, enemy));
-			abilityRangeAttack.EnqueuePrecondition(RotatePrecondition.Instantiate(character, enemy));
-			this.AddAction(character, abilityRangeAttack);
+			AbilityRangeAttack abilityRangeAttack = GOAP.AbilityRangeAttack.Instantiate(actor, targetAttackable, onComplete);
+			abilityRangeAttack.AddCondition(EnemyOutOfAttackRangeCondition.Instantiate(actor, targetAttackable, actor.RangedWeapon));
+			abilityRangeAttack.EnqueuePrecondition(StandUpPrecondition.Instantiate(actor, targetAttackable));
+			abilityRangeAttack.EnqueuePrecondition(RotatePrecondition.Instantiate(actor, targetAttackable));
+			this.AddAction(actor, abilityRangeAttack);
 		}
 
 		public void AbilityMeleeAttack(Character character, IAttackable enemy, OnActionCompleteDelegate onComplete = null)
