@@ -5,6 +5,7 @@ namespace UnityEngine
     enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     // A MonoBehaviour here, where Unity keeps it a Behaviour, so that the loop lays it out each frame.
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : MonoBehaviour
     {
         [SerializeField] RenderMode m_RenderMode;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
         static readonly List<Graphic> s_Enabled = new List<Graphic>();
