@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: SceneManagement (scenes by name or build index; the start program fills them).
 // Loading a scene destroys every object not marked DontDestroyOnLoad, makes the scene active and calls
 // SceneManager.SceneLoader(name, buildIndex), set by the start program to build the scene's objects.
-// A load asked for during a frame runs at that frame's end; LoadSceneAsync always completes at the end of a frame.
+// A load asked for during a frame or a load runs at the end of the (next) frame; so does LoadSceneAsync.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +38,7 @@ namespace UnityEngine.SceneManagement
 
         static Scene active = new Scene("", -1);
         static string pendingScene;
+        static bool loading;
         static AsyncOperation pendingOperation;
 
         public static Scene GetActiveScene() { return active; }
@@ -54,7 +55,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName)
         {
-            if (EngineLoop.InFrame) pendingScene = sceneName;
+            if (EngineLoop.InFrame || loading) pendingScene = sceneName;
             else Load(sceneName);
         }
 
@@ -78,10 +79,18 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string sceneName)
         {
-            foreach (GameObject go in active.GetRootGameObjects().ToList())
-                Object.DestroyNow(go);
-            active = new Scene(sceneName, Array.IndexOf(ScenesInBuild, sceneName));
-            if (SceneLoader != null) SceneLoader(sceneName, active.buildIndex);
+            loading = true;
+            try
+            {
+                foreach (GameObject go in active.GetRootGameObjects().ToList())
+                    Object.DestroyNow(go);
+                active = new Scene(sceneName, Array.IndexOf(ScenesInBuild, sceneName));
+                if (SceneLoader != null) SceneLoader(sceneName, active.buildIndex);
+            }
+            finally
+            {
+                loading = false;
+            }
         }
     }
 }
