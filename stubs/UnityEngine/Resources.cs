@@ -311,6 +311,22 @@ namespace UnityEngine
                     foreach (JToken item in items) list.Add(Value(item, element, depth));
                     return list;
                 }
+                if (obj == null && token is JValue && type.Assembly == typeof(Object).Assembly)
+                {
+                    // A stand-in value written as a plain number or text (a LayerMask as its mask).
+                    object plain = ((JValue)token).Value;
+                    foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                    {
+                        if (plain == null || m.Name != "op_Implicit" || m.ReturnType != type) continue;
+                        Type from = m.GetParameters()[0].ParameterType;
+                        if (!from.IsPrimitive && from != typeof(string)) continue;
+                        try
+                        {
+                            return m.Invoke(null, new[] { Convert.ChangeType(plain, from, System.Globalization.CultureInfo.InvariantCulture) });
+                        }
+                        catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException) { }
+                    }
+                }
                 if (obj == null || typeof(Object).IsAssignableFrom(type))
                 {
                     Debug.LogWarning("Resources: can't read " + token + " as " + type.Name + " (" + path + ")");
