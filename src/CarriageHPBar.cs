@@ -26,7 +26,7 @@ public class CarriageHPBar : MonoBehaviour
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, worldPositionStays: false);
+					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
 				return gameObject2.GetComponent<CarriageHPBar>();
 			}

@@ -62,7 +62,7 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, worldPositionStays: false);
+					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
 				return gameObject2.GetComponent<CharacterHpBar>();
 			}

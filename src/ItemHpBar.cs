@@ -26,7 +26,7 @@ public class ItemHpBar : MonoBehaviour
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, worldPositionStays: false);
+					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
 				return gameObject2.GetComponent<ItemHpBar>();
 			}

@@ -31,7 +31,7 @@ public class JointProgressBar : MonoBehaviour
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, worldPositionStays: false);
+					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
 				return gameObject2.GetComponent<JointProgressBar>();
 			}
