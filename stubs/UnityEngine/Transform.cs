@@ -55,7 +55,8 @@ namespace UnityEngine
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
-        public virtual void SetParent(Transform p, bool worldPositionStays)
+        // The flag keeps the world position, rotation and scale; named as the game's callers name it.
+        public virtual void SetParent(Transform p, bool instantiateInWorldSpace)
         {
             if (p == this) return;
             for (Transform t = p; t != null; t = t.parentTransform)
@@ -66,7 +67,7 @@ namespace UnityEngine
             bool wasActive = gameObject.activeInHierarchy;
             if (wasActive && p != null && !p.gameObject.activeInHierarchy) EngineLoop.Deactivate(gameObject);
             SetParentRaw(p);
-            if (worldPositionStays)
+            if (instantiateInWorldSpace)
             {
                 position = pos;
                 rotation = rot;
