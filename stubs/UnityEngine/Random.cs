@@ -1,27 +1,31 @@
-// Stands in for the Unity engine: UnityEngine.Random (seedable, on System.Random).
+// Stands in for the Unity engine: UnityEngine.Random. Its whole state is the int "seed": each draw moves it on, so
+// reading seed after draws and setting it back later continues the same sequence (as the game's Rnd does).
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        private static int s_Seed = Environment.TickCount;
-        private static System.Random s_Rng = new System.Random(s_Seed);
+        private static int s_State = Environment.TickCount;
 
         public static int seed
         {
-            get { return s_Seed; }
-            set { InitState(value); }
+            get { return s_State; }
+            set { s_State = value; }
         }
 
-        public static void InitState(int seed)
+        // Steps the state by a fixed odd constant (every state is reached) and mixes it into 32 random bits.
+        private static uint Next()
         {
-            s_Seed = seed;
-            s_Rng = new System.Random(seed);
+            s_State = unchecked(s_State + (int)0x9E3779B9);
+            uint z = (uint)s_State;
+            z = (z ^ (z >> 16)) * 0x7FEB352Du;
+            z = (z ^ (z >> 15)) * 0x846CA68Bu;
+            return z ^ (z >> 16);
         }
 
         // In [0, 1], both ends included.
-        public static float value { get { return (float)(s_Rng.Next(0, 0x1000001) / (double)0x1000000); } }
+        public static float value { get { return (float)((Next() >> 8) / (double)0xFFFFFF); } }
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
 
@@ -29,8 +33,9 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             if (min == max) return min;
-            if (min < max) return s_Rng.Next(min, max);
-            return s_Rng.Next(max, min) + 1;
+            long low = Math.Min(min, max), span = Math.Abs((long)max - min);
+            long r = low + (long)(((ulong)Next() * (ulong)span) >> 32);
+            return (int)(min < max ? r : r + 1);
         }
 
         // Uniform over all rotations.
