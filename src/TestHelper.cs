@@ -467,7 +467,8 @@ public static class TestHelper
 		SpecialModifiersCharacter.SetUnitTestContext(characterContext);
 		var trainContext = new SpecialModifiersTrainContext
 		{
-			minPercentCoalToLoad = 0.9f
+			minPercentCoalToLoad = 0.9f,
+			coalToPowerCurve = SpecialModifiersTrain.Context.coalToPowerCurve
 		};
 		SpecialModifiersTrain.SetUnitTestContext(trainContext);
 
