@@ -51,6 +51,8 @@ public class BaseTest
         Singleton<RailroadObstacleManager>.Init();
 
         TestHelper.LoadTestGlobalVariables();
+        // No scene sets the selection visitor in a test, so it is set as a scene sets it.
+        SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 
     [TearDown]

@@ -322,7 +322,7 @@ public static class TestHelper
 		}
 
 		cells[Index(0, 1, cols)].cellType = ECellType.CarriageLinkTail;
-		cells[Index(cols - 1, 1, cols)].cellType = isLocomotive ? ECellType.CarriageLinkHead : ECellType.Empty;
+		cells[Index(cols - 1, 1, cols)].cellType = ECellType.CarriageLinkHead;
 		cells[Index(0, 0, cols)].cellType = ECellType.DoorPoint;
 		cells[Index(0, 2, cols)].cellType = ECellType.DoorPoint;
 		// The middle column is cols/2, so 3 columns give column 1 and 5 columns give column 2.

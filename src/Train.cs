@@ -427,6 +427,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		if (Singleton<CarriageManager>.instance != null) {
 			Singleton<CarriageManager>.instance.Add(carriage);
 		}
+		UpdateJoints();
 	}
 
 	public void UpdateJoints() {
