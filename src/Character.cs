@@ -564,6 +564,8 @@ public class Character : TypedModel<CharacterContext, Character>,
 
     public bool HasSuitablePointsToEnterTrain()
     {
+        if (MiniGameData == null)
+            return false;
         MiniGame game = Singleton<MiniGameManager>.instance.GetById(MiniGameData.MiniGameId);
         if (game == null)
             return false;
