@@ -166,8 +166,9 @@ public class WMNpcManager : ITimeDayUpdateable
     /// </summary>
     public WMNpcArea GetAreaHoldedNode(int nodeId)
     {
-        // The first area on the node wins; returns null when no area holds it. Throws if called
-        // before Load or with no area list.
+        // The first area on the node wins; returns null when no area holds it or before Load.
+        if (_areaList == null)
+            return null;
         for (int i = 0, n = _areaList.Count; i < n; i++)
             if	(_areaList[i].takedNodeId == nodeId)
 				return _areaList[i];
