@@ -38,6 +38,8 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
+        // The pathfinding pool is sized as a battle scene sizes it.
+        WalkableNodesPool.Init(300);
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();

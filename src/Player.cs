@@ -21,7 +21,7 @@ public class Player
     private float _difficulty = 1;
     private float _minDifficulty;
     private float _maxDifficulty;
-    private List<Difficulty> _difficulties;
+    private List<Difficulty> _difficulties = new List<Difficulty>();
 
     private List<ScoreBoard> _scoreRecords;
 

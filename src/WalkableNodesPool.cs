@@ -56,7 +56,7 @@ public static class WalkableNodesPool
     /// Hands out the next free slot, or the node already held for this walkable and owner. When
     /// every slot is used and no match exists, it returns null.
     /// </summary>
-    public static WalkableNode Retain(IWalkable walkable, int ownerId, WalkableNode destination, bool selfDestination = false)
+    public static WalkableNode Retain(IWalkable walkable, int ownerId, WalkableNode destination, bool selfDestination = true)
     {
         // Slots below _size - _availableItemsCount are in use. With size 8 and 3 free, pos is 5.
         int pos = _size - _availableItemsCount;
