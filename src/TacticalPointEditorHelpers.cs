@@ -69,7 +69,7 @@ public static class TacticalPointEditorHelpers
                 destinationWpWalkableNode.GraphKind = graphKind;
 
                 // The path runs from each waypoint to the tactical point.
-                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId);
+                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId, true, true);
 
                 if (path != null)
                 {
@@ -104,7 +104,7 @@ public static class TacticalPointEditorHelpers
                 tpNode.tacticalPointEditorContext.id = id++;
                 WalkableNode questgiverWpWalkableNode = WalkableNodesPool.Retain(node, OwnerId, null, true);
                 WalkableNode tpWpWalkableNode = WalkableNodesPool.Retain(tpNode, OwnerId, questgiverWpWalkableNode);
-                IWalkable[] path = pathfinder.EstimatePath(tpWpWalkableNode, questgiverWpWalkableNode, OwnerId);
+                IWalkable[] path = pathfinder.EstimatePath(tpWpWalkableNode, questgiverWpWalkableNode, OwnerId, true, true);
 
                 int[] shortPath = null;
                 if (path != null)
