@@ -9,7 +9,7 @@ public class NodeSearchProperties
     public delegate bool DoesNodeFit(TacticalPointItem node, NodeSearchProperties properties);
 
     public int kindMask = 1;
-    public int sideMaks = 5;
+    public int sideMaks = 6;
     public int slotKindMask = 3;
     public ENodeSearchKind searchKind = ENodeSearchKind.Closest;
 
@@ -44,7 +44,7 @@ public class NodeSearchProperties
         includeSelfOccupied = false;
 
         kindMask = 1;
-        sideMaks = 5;
+        sideMaks = 6;
         slotKindMask = 3;
         searchKind = ENodeSearchKind.Closest;
     }
