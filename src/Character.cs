@@ -3732,7 +3732,7 @@ public class Character : TypedModel<CharacterContext, Character>,
     private void DistributeSWAIPoints(int levelsCount)
     {
         if (levelsCount <= 0) return;
-        int multiplyer = SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level + levelsCount) - SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level);
+        int multiplyer = SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level) - SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level - levelsCount);
 
         int[] wipAccumulatedExperience = new int[_accumulatedExperience.Length];
         int apValue = 0;
