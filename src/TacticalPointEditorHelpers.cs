@@ -68,8 +68,8 @@ public static class TacticalPointEditorHelpers
                 WalkableNode destinationWpWalkableNode = WalkableNodesPool.Retain(nodes[i], OwnerId, tacticalPointWpWalkableNode);
                 destinationWpWalkableNode.GraphKind = graphKind;
 
-                // The path runs from each waypoint, itself included, to the tactical point.
-                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId, includeStartPoint: true);
+                // The path runs from each waypoint to the tactical point.
+                IWalkable[] path = pathfinder.EstimatePath(destinationWpWalkableNode, tacticalPointWpWalkableNode, OwnerId, true, true);
 
                 if (path != null)
                 {
@@ -104,7 +104,7 @@ public static class TacticalPointEditorHelpers
                 tpNode.tacticalPointEditorContext.id = id++;
                 WalkableNode questgiverWpWalkableNode = WalkableNodesPool.Retain(node, OwnerId, null, true);
                 WalkableNode tpWpWalkableNode = WalkableNodesPool.Retain(tpNode, OwnerId, questgiverWpWalkableNode);
-                IWalkable[] path = pathfinder.EstimatePath(tpWpWalkableNode, questgiverWpWalkableNode, OwnerId);
+                IWalkable[] path = pathfinder.EstimatePath(tpWpWalkableNode, questgiverWpWalkableNode, OwnerId, true, true);
 
                 int[] shortPath = null;
                 if (path != null)

@@ -427,7 +427,6 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		if (Singleton<CarriageManager>.instance != null) {
 			Singleton<CarriageManager>.instance.Add(carriage);
 		}
-		// Every added carriage is coupled to the one before it.
 		UpdateJoints();
 	}
 
@@ -500,7 +499,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 				if (ClickVisitorHolder.CurrentClickVisitor != null) {
 					ClickVisitorHolder.CurrentClickVisitor.Reset(true);
 				};
-				if (SelectionVisitorHolder.CurrentSelectionVisitor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor.Model.ParentId == last.Id) {
+				if (SelectionVisitorHolder.CurrentSelectionVisitor.Actor != null && SelectionVisitorHolder.CurrentSelectionVisitor.Actor.Model.ParentId == last.Id) {
 					SelectionVisitorHolder.CurrentSelectionVisitor.Deselect(false);
 				}
 			}
@@ -882,7 +881,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		    if (speed > 0 && Driver != null) {
 			    float skillExp = SpecialModifiersSkills.Context.driveSkillExperiencePerMeter * speed;
 			    if (skillExp > 0) {
-				    Driver.GainExperience(skillExp, ESkillKind.Driving, natural: true);
+				    Driver.GainExperience(skillExp, ESkillKind.Driving, includeModifier: true);
 			    }
 		    }
 
@@ -1236,7 +1235,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 		return isRemoved;
 	}
 
-	public void EnableInteraction(bool enableInteraction, bool carryMode) {
+	public void EnableInteraction(bool enableInteraction, bool carryMode = false) {
 		foreach (var carriage in _carriages) {
             // The tender can never be dragged on its own unless it is also the locomotive.
             if (carriage == TenderCarriage && carriage != Locomotive) {
