@@ -59,11 +59,9 @@ public static class TestHelper
 	/// The default maxDeltaTime of 0 makes Update run a single planner-only step of dTime, so dTime
 	/// must be long enough for the whole walk.
 	/// </summary>
-	public static bool MoveCharacterTo(Character character, int col, int row, float speedTime = 0, int carriage = -1, float maxDeltaTime = 0)
+	public static bool MoveCharacterTo(Character character, int col, int row, float speedTime = 0, int carriage = 0, float maxDeltaTime = 0)
 	{
-		// Without a carriage index the character's current carriage is used.
-		var c = carriage < 0 ? CarriageManager.instance.GetById(character.ParentId) : Train.userTrain.GetCarriage(carriage);
-		return MoveCharacterTo(character, c, col, row, speedTime, maxDeltaTime);
+		return MoveCharacterTo(character, Train.userTrain.GetCarriage(carriage), col, row, speedTime, maxDeltaTime);
 	}
 
 	static bool MoveCharacterTo(Character character, Carriage c, int col, int row, float dTime, float maxDeltaTime)
@@ -74,7 +72,7 @@ public static class TestHelper
 		// Success needs the expected cell, the expected carriage as parent, and a position within
 		// 0.0001 of the cell centre. A character still moving toward the cell counts as not
 		// arrived.
-		return cell.row == row && cell.column == col && c.Id == character.ParentId
+		return cell != null && cell.row == row && cell.column == col && c.Id == character.ParentId
 			&& Vector3.Distance(character.Position, cell.Position) < 0.0001f;
 	}
 
