@@ -672,6 +672,8 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 					Cell cell = Grid[TurretSlots[i].CellPosition.col, TurretSlots[i].CellPosition.row];
 
 					TurretSlots[i].AddItem(turret);
+					Game.itemManager.RegisterItem(turret);
+					cell.Occupy(turret);
 					turret.Init(cell.Position, cell.ActionDirection, Grid, UID);
 				}
 			}

@@ -71,7 +71,7 @@ public static class RailroadHelper {
     }
 
     public static void GetCurveMarkupLinesDirection(RailroadSegmentContext segmentContext, int curveIndex, out Vector3 start, out Vector3 end) {
-        RailroadSegmentBaseCurve curve = RailroadSegmentCurveFactory.Create(segmentContext.RailroadCurveContext);
+        RailroadSegmentBaseCurve curve = RailroadSegmentCurveFactory.Create(segmentContext.RailroadCurveContext, -1, true);
         bool flipped = segmentContext.flipped;
         // Stores a newly built segment on the context as a side effect.
         RailroadSegment segment = segmentContext.segment = new RailroadSegment(segmentContext.connectionAngle, curve, segmentContext.flipped, Color.clear);
