@@ -53,7 +53,9 @@ public class BaseTest
         Singleton<RailroadObstacleManager>.Init();
 
         TestHelper.LoadTestGlobalVariables();
-        // No scene sets the selection visitor in a test, so it is set as a scene sets it.
+        // No scene runs in a test, so what a scene starts is started here: the model interpolator
+        // (as the station scene starts it) and the default selection visitor.
+        ModelInterpolator.Init();
         SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 

@@ -45,9 +45,11 @@ public class SaveGameData {
 
 
     /// <summary>
-    /// Starts a new game's data with an empty train and a carriage UID counter beginning at 1000.
+    /// Starts a new game's data with empty player data, an empty train and a carriage UID counter
+    /// beginning at 1000.
     /// </summary>
     public void Init() {
+        playerData = new Player.Data();
         train = new TrainContext();
 
         lastCarriageUID = 1000;
