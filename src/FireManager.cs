@@ -9,11 +9,23 @@ public class FireManager : EntityManager<Fire, FireManager, FireContext>
         TypedModel<FireContext, Fire>.InitId(0);
     }
 
+    private bool _updating;
+
     public void AddFire(Fire fire)
     {
-        // Goes into the pending list instead of the live set, so the fire is not returned by
-        // Entities() until the manager processes _toAdd.
-        _toAdd.Add(fire);
+        // A fire spread while the manager walks its fires goes into the pending list, taken in on
+        // the next update; any other fire is in the live set at once.
+        if (_updating)
+            _toAdd.Add(fire);
+        else
+            Add(fire);
+    }
+
+    public override void Update(float dt = 0, bool checkOutOfWorld = true)
+    {
+        _updating = true;
+        base.Update(dt, checkOutOfWorld);
+        _updating = false;
     }
 
     /// <summary>
