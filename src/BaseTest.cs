@@ -52,6 +52,8 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // Curve keys restart for each test, as the scene's rendering setup restarts them.
+        RailroadSegmentCurveFactory.Init();
         TestHelper.LoadTestGlobalVariables();
         // No scene runs in a test, so what a scene starts is started here: the model interpolator
         // (as the station scene starts it) and the default selection visitor.
