@@ -564,9 +564,7 @@ public class Character : TypedModel<CharacterContext, Character>,
 
     public bool HasSuitablePointsToEnterTrain()
     {
-        if (MiniGameData == null)
-            return false;
-        MiniGame game = Singleton<MiniGameManager>.instance.GetById(MiniGameData.MiniGameId);
+        MiniGame game = MiniGameData != null ? Singleton<MiniGameManager>.instance.GetById(MiniGameData.MiniGameId) : null;
         if (game == null)
             return false;
         return game.IsAnyAvailableTpByKind(ETacticalPointKind.TrainExit, this);
