@@ -326,7 +326,7 @@ public static class TestHelper
 		cells[Index(0, 0, cols)].cellType = ECellType.DoorPoint;
 		cells[Index(0, 2, cols)].cellType = ECellType.DoorPoint;
 		// The middle column is cols/2, so 3 columns give column 1 and 5 columns give column 2.
-		cells[Index(cols/2, 1, cols)].cellType = hasTender ? ECellType.FireBoxPoint | ECellType.TenderPoint : ECellType.FireBoxPoint;
+		cells[Index(cols/2, 1, cols)].cellType = ECellType.AllySpawnPoint | (hasTender ? ECellType.FireBoxPoint | ECellType.TenderPoint : ECellType.FireBoxPoint);
 		cells[Index(cols/2, 2, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		cells[Index(cols/2, 0, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		// The two window cells face opposite ways: the row 2 sector covers -15 to 15 degrees and
