@@ -54,6 +54,8 @@ public class BaseTest
         // Path searches take their nodes from this pool, sized as the action scene sizes it.
         WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
+        // No scene sets the selection visitor in a test, so it is set as a scene sets it.
+        SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 
     [TearDown]
