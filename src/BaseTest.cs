@@ -40,6 +40,7 @@ public class BaseTest
         Singleton<CharacterManager>.Init();
         // The pathfinding pool is sized as a battle scene sizes it.
         WalkableNodesPool.Init(300);
+        Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();
