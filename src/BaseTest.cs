@@ -38,8 +38,7 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
-        // The pathfinding pool is sized as a battle scene sizes it.
-        WalkableNodesPool.Init(300);
+        Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();
@@ -52,6 +51,8 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // Path searches take their nodes from this pool, sized as the action scene sizes it.
+        WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
         // No scene sets the selection visitor in a test, so it is set as a scene sets it.
         SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
@@ -79,6 +80,7 @@ public class BaseTest
         GeneralHelper.FiniIfNotFull(BlockProjectileManager.instance);
         GeneralHelper.FiniIfNotFull(FireManager.instance);
         GeneralHelper.FiniIfNotFull(TacticalPointManager.instance);
+        GeneralHelper.FiniIfNotFull(MiniGameManager.instance);
         GeneralHelper.FiniIfNotFull(CharacterManager.instance);
         GeneralHelper.FiniIfNotFull(Planner.instance);
         GeneralHelper.FiniIfNotFull(FixManager.instance);
