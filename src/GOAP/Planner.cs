@@ -105,7 +105,7 @@ namespace GOAP
 		/// state is returned without being stored, so changes to it are lost. With cancelState
 		/// true, any running chain is cancelled first.
 		/// </summary>
-		public Planner.ActionState ActionsByCharacter(Character character, bool cancelState = true, bool forceAddAction = true)
+		public Planner.ActionState ActionsByCharacter(Character character, bool cancelState = false, bool forceAddAction = true)
 		{
 			Planner.ActionState actionState;
 			if (!this._actionsMap.TryGetValue(character, out actionState))
