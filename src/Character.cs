@@ -3821,7 +3821,16 @@ public class Character : TypedModel<CharacterContext, Character>,
 
     public ESkillKind GetHighestSkillKind()
     {
-        return PrimarySkillKind;
+        // The skill with the highest level; on a tie the first one, with none above 0 the primary.
+        ESkillKind kind = PrimarySkillKind;
+        int level = 0;
+        for (int i = 0; i < _enumeratedSkills.Count; i++) {
+            if (_enumeratedSkills[i].SkillLevel > level) {
+                level = _enumeratedSkills[i].SkillLevel;
+                kind = _enumeratedSkills[i].SkillKind;
+            }
+        }
+        return kind;
     }
 
     public int GetSkillsCount()
