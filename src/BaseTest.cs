@@ -38,8 +38,6 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
-        // The pathfinding pool is sized as a battle scene sizes it.
-        WalkableNodesPool.Init(300);
         Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
@@ -55,6 +53,8 @@ public class BaseTest
 
         // Curve keys restart for each test, as the scene's rendering setup restarts them.
         RailroadSegmentCurveFactory.Init();
+        // Path searches take their nodes from this pool, sized as the action scene sizes it.
+        WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
         // No scene runs in a test, so what a scene starts is started here: the model interpolator
         // (as the station scene starts it) and the default selection visitor.
