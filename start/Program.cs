@@ -1,0 +1,171 @@
+// The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
+// with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
+// "click PATH" (the Button or Toggle of that object), "look" (the active texts), "run N" (N frames), "quit".
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+static class Program
+{
+    static readonly Assembly game = Assembly.Load("Game");
+
+    static int Main()
+    {
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR")))
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_DIR", FindResources());
+
+        SceneManager.ScenesInBuild = new[] { "Start", "MainMenu", "WorldMap", "MainActionScene" };
+        SceneManager.SceneLoader = FillScene;
+        SceneManager.LoadScene(0);
+
+        string line;
+        while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 2);
+            string arg = words.Length > 1 ? words[1].Trim() : "";
+            switch (words[0])
+            {
+                case "": break;
+                case "run": EngineLoop.RunFrames(arg == "" ? 1 : int.Parse(arg)); break;
+                case "click": Click(arg); break;
+                case "look": Look(); break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine("> unknown command: " + line); break;
+            }
+        }
+        return 0;
+    }
+
+    // src/Resources of the checkout the program runs from.
+    static string FindResources()
+    {
+        for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            string path = Path.Combine(dir.FullName, "src", "Resources");
+            if (Directory.Exists(path)) return path;
+        }
+        return Path.Combine(AppContext.BaseDirectory, "Resources");
+    }
+
+    // ---- scenes: each scene's own classes ----
+
+    static void FillScene(string name, int buildIndex)
+    {
+        Console.WriteLine("> scene " + name);
+        switch (name)
+        {
+            case "Start": Build(new[] { "SteamManager" }); break;
+            case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
+            case "WorldMap": Build(new[] { "WorldMapScene" }); break;
+            case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
+            default: Build(new[] { "StationSceneController" }); break;
+        }
+    }
+
+    // "Object:Class" or "Class" (an object named after its class). The objects wake in the order given, once all
+    // their references are filled, as a loaded scene does.
+    static void Build(string[] entries)
+    {
+        List<GameObject> objects = new List<GameObject>();
+        List<Component> components = new List<Component>();
+        foreach (string entry in entries)
+        {
+            string[] parts = entry.Split(':');
+            GameObject go = new GameObject(parts[0]);
+            go.SetActive(false);
+            components.Add(go.AddComponent(game.GetType(parts[parts.Length - 1], true)));
+            objects.Add(go);
+        }
+        foreach (Component c in components) Fill(c, components, 0);
+        foreach (GameObject go in objects) go.SetActive(true);
+    }
+
+    // What loading the scene leaves in the serialized fields that hold nothing: "" for text, empty lists, new
+    // [Serializable] values, and for a reference to an object of the scene, that object or a blank one of the type.
+    static void Fill(object target, List<Component> scene, int depth)
+    {
+        for (Type t = target.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+                if (f.GetValue(target) != null && !(f.GetValue(target) is Object && !(Object)f.GetValue(target))) continue;
+                object value = Empty(f.FieldType, scene, depth, f.Name);
+                if (value != null) f.SetValue(target, value);
+            }
+    }
+
+    static object Empty(Type type, List<Component> scene, int depth, string name)
+    {
+        if (type == typeof(string)) return "";
+        if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+        if (type == typeof(GameObject)) return Blank(name, null, scene, depth);
+        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+        {
+            Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c));
+            return own != null ? own : Blank(name, type, scene, depth).GetComponent(type);
+        }
+        if (type.IsClass && type.Assembly == game && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
+            && type.GetConstructor(Type.EmptyTypes) != null && depth < 3)
+        {
+            object value = Activator.CreateInstance(type);
+            Fill(value, scene, depth + 1);
+            return value;
+        }
+        return null;
+    }
+
+    // A blank object holding the component, in a frame of its own (as a scene object has a parent), inactive while
+    // its own references are filled.
+    static GameObject Blank(string name, Type type, List<Component> scene, int depth)
+    {
+        GameObject frame = new GameObject(name + " frame");
+        GameObject go = new GameObject(name);
+        bool ui = type != null && type.Namespace != "UnityEngine";
+        if (ui)
+        {
+            frame.AddComponent<RectTransform>();
+            go.AddComponent<RectTransform>();
+        }
+        go.transform.SetParent(frame.transform, false);
+        if (type == null) return go;
+        go.SetActive(false);
+        Component c = go.AddComponent(type);
+        if (type.Assembly == game && depth < 2) Fill(c, scene, depth + 1);
+        go.SetActive(true);
+        return go;
+    }
+
+    // ---- input ----
+
+    static void Click(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+        if (target == null)
+        {
+            Console.WriteLine("> no active Button or Toggle at " + path);
+            return;
+        }
+        Console.WriteLine("> click " + path);
+        target.OnPointerClick(new PointerEventData(EventSystem.current));
+    }
+
+    static void Look()
+    {
+        foreach (Text text in Object.FindObjectsOfType<Text>())
+            Console.WriteLine("> " + PathOf(text.transform) + ": " + text.text);
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+}
