@@ -314,7 +314,7 @@ public class Contraband
 		{
 			string labelOrCaption = "Town Authority".Localize(ELCategory.GameLogic);
 			string message = "The following persons were busted".Localize(ELCategory.GameLogic);
-			UIManager.instance.DisplayPersonDialog.Show(list, labelOrCaption, message, done: true);
+			UIManager.instance.DisplayPersonDialog.Show(list, labelOrCaption, message, isPrisoners: true);
 		}
 		foreach (Person item in list)
 		{
@@ -435,7 +435,7 @@ public class Contraband
 			if (!WantedDetected && !GoodsDetected)
 			{
 				string message = "You are lucky! No one saw there was something prohibited in your train.".Localize(ELCategory.GameLogic);
-				UIManager.instance.InfoPanel.AddText(message, sendToLog: false);
+				UIManager.instance.InfoPanel.AddText(message, false);
 				Invalidate();
 				return false;
 			}

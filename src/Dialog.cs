@@ -731,7 +731,7 @@ public class Dialog
 					// The pickable check runs only for answers whose condition passed. When it
 					// fails, the answer is still shown, but cannot be picked, together with its
 					// explanations.
-					var sayType = !node.enablePickable || ConditionIsOk(node.nodeID, TranslateText(node.pickable, false), posExplains, negExplains) ? NUChat.Say.Type.UserSayPickable : NUChat.Say.Type.UserSayUnpickable;
+					var sayType = !node.enablePickable || ConditionIsOk(node.nodeID, TranslateText(node.pickable, false), posExplains, negExplains) ? NUChat.Say.Type.Button : NUChat.Say.Type.DisabledButton;
 					_chat.AddSay(sayType, answersCount, str, node.nodeID, null, posExplains, negExplains);
 					++answersCount;
 				}
@@ -1073,7 +1073,7 @@ public class Dialog
 						}
 					}
 				}
-				Game.player.ChangeMoney(montant, destinator:destinator);
+				Game.player.ChangeMoney(montant, destinator);
 			}
 			else if (command == "addhours" && rawArgs.Length == 2) {
 				var d = Convert.ToInt32(rawArgs[1]);
@@ -1148,7 +1148,7 @@ public class Dialog
 					}
 					// The callback runs later, after the player confirms, so updateEventPanel set
 					// inside it does not reach the panel update at the end of this call.
-					UIManager.instance.ItemsCountDialog.Show(itemRef.itemTypeUID, 0, itemLeft, result: (result, value) => {
+					UIManager.instance.ItemsCountDialog.Show(itemRef.itemTypeUID, 0, itemLeft, callBackResult: (result, value) => {
 						if (result) {
 							w.ByIndex<VValueInt>(1).value += value;
 							if (itemData.itemType == EItemType.EconomyItem) {
@@ -1209,7 +1209,7 @@ public class Dialog
 					// it and resumes the conversation itself, and "giveitemdone" reads the stored
 					// result.
 					_inModalSubdialog = true;
-					UIManager.instance.ItemsCountDialog.Show(itemTypeUID, 0, itemLeft, result: (result, value) => {
+					UIManager.instance.ItemsCountDialog.Show(itemTypeUID, 0, itemLeft, callBackResult: (result, value) => {
 						if (result) {
 							if (itemData.itemType == EItemType.EconomyItem) {
 								Game.player.DeleteGoods(goodsType, value);
@@ -1324,7 +1324,7 @@ public class Dialog
 				var str = rawArgs[1];
 				str = str.Localize(ELCategory.Quest);
 				str = _replacements.ApplyToText(str, false);
-				str = _args.ApplyToText(str, false, bracketHighlightColor:"#113311", shortcutHighlightColor:"#551111");
+				str = _args.ApplyToText(str, false, good:"#113311", bad:"#551111");
 				UIManager.instance.InfoPanel.AddText(str, false);
 			} else if (command == "sendmail" && rawArgs.Length == 2) {
 				var mailResId = rawArgs[1];
@@ -1542,7 +1542,7 @@ public class Dialog
 		if (!string.IsNullOrEmpty(arg)) {
 			if (arg.StartsWith("{")) {
 				arg = _replacements.ApplyToText(arg, false, false);
-				arg = _args.ApplyToText(arg, false, false, bracketHighlightColor:"#113311", shortcutHighlightColor:"#551111");
+				arg = _args.ApplyToText(arg, false, false, good:"#113311", bad:"#551111");
 				if (arg.StartsWith("\"") && arg.EndsWith("\"")) {
 					arg = arg.Substring(1, arg.Length - 2);
 				}
@@ -2006,7 +2006,7 @@ public class Dialog
 			str = coloredActionBracketsPattern.Replace(str, _coloredActionBracketsMatchFound);
 		}
 		str = randomTownBracketsPattern.Replace(str, _rndTownBracketsMatchFound);
-		str = _args.ApplyToText(str, recolor, recolor, bracketHighlightColor:deepOrange, shortcutHighlightColor:"#551111");
+		str = _args.ApplyToText(str, recolor, recolor, good:deepOrange, bad:"#551111");
 		return str;
 	}
 

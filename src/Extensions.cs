@@ -30,6 +30,12 @@ public static class Extensions
     }
 
 
+    public static void SetWidth(this RectTransform inTarget, float width)
+    {
+        // Keeps the anchors: only the part of the width that the anchors don't span changes.
+        inTarget.sizeDelta = new Vector2(width - (inTarget.rect.width - inTarget.sizeDelta.x), inTarget.sizeDelta.y);
+    }
+
     public static float GetWidth(this RectTransform inTarget)
     {
         return inTarget.rect.width;
@@ -41,6 +47,11 @@ public static class Extensions
         inTarget.localPosition = Vector3.zero;
         inTarget.localRotation = Quaternion.identity;
         inTarget.localScale = Vector3.one;
+    }
+
+    public static void SetHeight(this RectTransform inTarget, float height)
+    {
+        inTarget.sizeDelta = new Vector2(inTarget.sizeDelta.x, inTarget.sizeDelta.y + height - inTarget.rect.height);
     }
 
 
