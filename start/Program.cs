@@ -39,6 +39,7 @@ static class Program
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("> unknown command: " + line); break;
             }
+            PrintGameLog();
         }
         return 0;
     }
@@ -52,6 +53,29 @@ static class Program
             if (Directory.Exists(path)) return path;
         }
         return Path.Combine(AppContext.BaseDirectory, "Resources");
+    }
+
+    // The game writes its own log (its Debug class) to files under persistentDataPath/logs: what is new is printed.
+    static readonly Dictionary<string, long> logRead = new Dictionary<string, long>();
+
+    static void PrintGameLog()
+    {
+        string dir = Path.Combine(Application.persistentDataPath, "logs");
+        if (!Directory.Exists(dir)) return;
+        foreach (string file in Directory.GetFiles(dir, "*.log").OrderBy(f => f, StringComparer.Ordinal))
+        {
+            long from;
+            logRead.TryGetValue(file, out from);
+            using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                if (stream.Length <= from) continue;
+                stream.Seek(from, SeekOrigin.Begin);
+                string text = new StreamReader(stream).ReadToEnd();
+                logRead[file] = stream.Length;
+                foreach (string entry in text.Split(new[] { "\n\r" }, StringSplitOptions.RemoveEmptyEntries))
+                    Console.WriteLine("log: " + entry.TrimEnd());
+            }
+        }
     }
 
     // ---- scenes: each scene's own classes ----
