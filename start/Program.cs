@@ -73,7 +73,7 @@ static class Program
                 string text = new StreamReader(stream).ReadToEnd();
                 logRead[file] = stream.Length;
                 foreach (string entry in text.Split(new[] { "\n\r" }, StringSplitOptions.RemoveEmptyEntries))
-                    Console.WriteLine("log: " + entry.TrimEnd());
+                    Console.WriteLine("log: " + entry.Split(new[] { "    at " }, 2, StringSplitOptions.None)[0].TrimEnd());
             }
         }
     }
