@@ -1,6 +1,7 @@
 /// <summary>
 /// Holds an integer value together with an index.
 /// </summary>
+[System.Serializable]
 public class ValuePair
 {
 	public int index;
