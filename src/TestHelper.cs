@@ -304,11 +304,13 @@ public static class TestHelper
 		if (isLocomotive)
 		{
 			ctx.engineUri = "Database/System/CarriageComponents/Engines/TrainEngine";
+			ctx.carriageType |= ECarriageType.Locomotive;
 		}
 
 		if (hasTender)
 		{
 			ctx.tenderUri = "Database/System/CarriageComponents/Tenders/Tender";
+			ctx.carriageType |= ECarriageType.Tender;
 		}
 
 		var cells = new List<CellContext>();
