@@ -47,8 +47,6 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
 
     public PersonPool()
     {
-        // Empty until Load brings the saved persons.
-        data = new PersonPoolData();
         _showDebug = BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.personPoolConsoleMessages;
         Game.timeLine.RegisterOneMinuteListener(this);
         Game.timeLine.RegisterOneHourListener(this);
