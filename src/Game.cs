@@ -1167,6 +1167,7 @@ public class Game
         }
 
         timeLine = null;
+        wmNodeManager = null;
         Instance = null;
     }
 
