@@ -58,6 +58,8 @@ public class TacticalPointKindIndices
             difficultiesAdjacency = new int[len * 2];
         }
 
+        // The from slot of each difficulty that has points links to the next such difficulty.
+        int previousFromIndex = -1;
         for (int i = 0; i < len; ++i)
         {
             int fromIndex = i * 2;
@@ -70,6 +72,13 @@ public class TacticalPointKindIndices
             // still clamps to 0.
             int difficultiesLength = diffMax < 0 ? 0 : diffMax - diffMin + 1;
             difficultiesAdjacency[fromIndex + 1] = difficultiesLength >= 0 ? difficultiesLength : 0;
+
+            if (difficultiesLength > 0)
+            {
+                if (previousFromIndex != -1)
+                    difficultiesAdjacency[previousFromIndex] = fromIndex;
+                previousFromIndex = fromIndex;
+            }
         }
     }
 }
