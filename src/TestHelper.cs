@@ -59,11 +59,9 @@ public static class TestHelper
 	/// The default maxDeltaTime of 0 makes Update run a single planner-only step of dTime, so dTime
 	/// must be long enough for the whole walk.
 	/// </summary>
-	public static bool MoveCharacterTo(Character character, int col, int row, float speedTime = 0, int carriage = -1, float maxDeltaTime = 0)
+	public static bool MoveCharacterTo(Character character, int col, int row, float speedTime = 0, int carriage = 0, float maxDeltaTime = 0)
 	{
-		// Without a carriage index the character's current carriage is used.
-		var c = carriage < 0 ? CarriageManager.instance.GetById(character.ParentId) : Train.userTrain.GetCarriage(carriage);
-		return MoveCharacterTo(character, c, col, row, speedTime, maxDeltaTime);
+		return MoveCharacterTo(character, Train.userTrain.GetCarriage(carriage), col, row, speedTime, maxDeltaTime);
 	}
 
 	static bool MoveCharacterTo(Character character, Carriage c, int col, int row, float dTime, float maxDeltaTime)
@@ -74,7 +72,7 @@ public static class TestHelper
 		// Success needs the expected cell, the expected carriage as parent, and a position within
 		// 0.0001 of the cell centre. A character still moving toward the cell counts as not
 		// arrived.
-		return cell.row == row && cell.column == col && c.Id == character.ParentId
+		return cell != null && cell.row == row && cell.column == col && c.Id == character.ParentId
 			&& Vector3.Distance(character.Position, cell.Position) < 0.0001f;
 	}
 
@@ -326,7 +324,7 @@ public static class TestHelper
 		cells[Index(0, 0, cols)].cellType = ECellType.DoorPoint;
 		cells[Index(0, 2, cols)].cellType = ECellType.DoorPoint;
 		// The middle column is cols/2, so 3 columns give column 1 and 5 columns give column 2.
-		cells[Index(cols/2, 1, cols)].cellType = hasTender ? ECellType.FireBoxPoint | ECellType.TenderPoint : ECellType.FireBoxPoint;
+		cells[Index(cols/2, 1, cols)].cellType = ECellType.AllySpawnPoint | (hasTender ? ECellType.FireBoxPoint | ECellType.TenderPoint : ECellType.FireBoxPoint);
 		cells[Index(cols/2, 2, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		cells[Index(cols/2, 0, cols)].cellType = ECellType.EnemySpawnPoint | ECellType.WindowPoint;
 		// The two window cells face opposite ways: the row 2 sector covers -15 to 15 degrees and
@@ -577,7 +575,7 @@ public static class TestHelper
 			shotTime = 1,
 			shotDelay = 1,
 			magazineSize = magazineSize,
-			weaponType = slotsNumber > 1 ? EWeaponType.GatlingTurret : EWeaponType.CannonTurret,
+			weaponType = slotsNumber > 1 ? EWeaponType.CannonTurret : EWeaponType.GatlingTurret,
 			ProjectileContext = new BlockProjectileContext(
 				new MoveBlockContext
 				{
