@@ -462,6 +462,9 @@ public static class TestHelper
 			minHPCoefficientForServiceable = 0.25f,
 			minResponseDistance = 1.5f,
 			minDistanceToHeal = 1,
+			// The tests' weapon figures leave out attribute bonuses to reload time and critical chance.
+			agilityWeaponReloadTimeCoefficient = 0,
+			intellectCriticalChanceHitPerlevel = 0,
 			nodeSearchPropertiesBySkill = SpecialModifiersCharacter.Context.nodeSearchPropertiesBySkill
 		};
 		SpecialModifiersCharacter.SetUnitTestContext(characterContext);
