@@ -53,6 +53,14 @@ namespace Damage.ProjectileBlocks
 
         public override void Visit(Wall wall)
         {
+            // A successful evasion ends the visit with no damage dealt and no penetration, as for
+            // floors.
+            if (GameRandom.random.Value < wall.Evasion)
+            {
+                wall.Evade();
+                OnVisitComplete();
+                return;
+            }
             // Absorption scales damage first. For example, Damage 100 with Absorbtion 0.2 gives
             // 80.
             DmgAfterAbsorbtion = (1f - wall.Absorbtion) * Damage;
