@@ -103,7 +103,7 @@ public class Character : TypedModel<CharacterContext, Character>,
     private bool IsCriticalDamage { get; set; }
 
 	public bool IsMoving { get; private set; }
-	public bool IsMovingTargetReached { get; set; }
+	public bool IsMovingTargetReached { get; set; } = true;
 
 	private readonly Weapon _defaultSecondaryWeapon; // built-in secondary weapon type
 
