@@ -51,10 +51,14 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // Curve keys restart for each test, as the scene's rendering setup restarts them.
+        RailroadSegmentCurveFactory.Init();
         // Path searches take their nodes from this pool, sized as the action scene sizes it.
         WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
-        // No scene sets the selection visitor in a test, so it is set as a scene sets it.
+        // No scene runs in a test, so what a scene starts is started here: the model interpolator
+        // (as the station scene starts it) and the default selection visitor.
+        ModelInterpolator.Init();
         SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 
@@ -80,7 +84,6 @@ public class BaseTest
         GeneralHelper.FiniIfNotFull(BlockProjectileManager.instance);
         GeneralHelper.FiniIfNotFull(FireManager.instance);
         GeneralHelper.FiniIfNotFull(TacticalPointManager.instance);
-        GeneralHelper.FiniIfNotFull(MiniGameManager.instance);
         GeneralHelper.FiniIfNotFull(CharacterManager.instance);
         GeneralHelper.FiniIfNotFull(Planner.instance);
         GeneralHelper.FiniIfNotFull(FixManager.instance);
