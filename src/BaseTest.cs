@@ -38,8 +38,7 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
-        // The pathfinding pool is sized as a battle scene sizes it.
-        WalkableNodesPool.Init(300);
+        Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();
@@ -54,8 +53,12 @@ public class BaseTest
 
         // Curve keys restart for each test, as the scene's rendering setup restarts them.
         RailroadSegmentCurveFactory.Init();
+        // Path searches take their nodes from this pool, sized as the action scene sizes it.
+        WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
-        // No scene sets the selection visitor in a test, so it is set as a scene sets it.
+        // No scene runs in a test, so what a scene starts is started here: the model interpolator
+        // (as the station scene starts it) and the default selection visitor.
+        ModelInterpolator.Init();
         SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 
