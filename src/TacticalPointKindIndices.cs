@@ -58,7 +58,6 @@ public class TacticalPointKindIndices
             difficultiesAdjacency = new int[len * 2];
         }
 
-        int previousFromIndex = -1;
         for (int i = 0; i < len; ++i)
         {
             int fromIndex = i * 2;
@@ -71,13 +70,6 @@ public class TacticalPointKindIndices
             // still clamps to 0.
             int difficultiesLength = diffMax < 0 ? 0 : diffMax - diffMin + 1;
             difficultiesAdjacency[fromIndex + 1] = difficultiesLength >= 0 ? difficultiesLength : 0;
-            // The previous difficulty that has points links on to this one.
-            if (difficultiesLength > 0)
-            {
-                if (previousFromIndex >= 0)
-                    difficultiesAdjacency[previousFromIndex] = fromIndex;
-                previousFromIndex = fromIndex;
-            }
         }
     }
 }
