@@ -935,8 +935,14 @@ public List<ItemInfoShort> GetItemInfoShortInternal()
     public bool UpdateCharacters()
     {
         // Если кто-то изменил роли, то просим их переинициализировать турели.
-        return ((HardWorker != null) && (Cannoneer != null)) && (((HardWorker.Turret == this)
+        var unchanged = ((HardWorker != null) && (Cannoneer != null)) && (((HardWorker.Turret == this)
                                                                   && (Cannoneer.Turret == this)));
+        if (!unchanged && HardWorker != null && Cannoneer != null)
+        {
+            HardWorker.Turret = this;
+            Cannoneer.Turret = this;
+        }
+        return unchanged;
     }
 
     /// <summary>
