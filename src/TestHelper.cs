@@ -23,7 +23,7 @@ public static class TestHelper
 		return CreateTrain(carriageHP, carriageCount, cols, rows);
 	}
 
-	public static Train CreateTrain(float carriageHP = 100, int carriageCount = 5, int cols = 3, int rows = 3, int tendersCount = 1)
+	public static Train CreateTrain(float carriageHP = 100, int carriageCount = 5, int cols = 7, int rows = 3, int tendersCount = 1)
 	{
 		var train = Train.Factory.Instance.CreateModel(new TrainContext { name = "TestTrain" });
 		for (var i = 0; i < carriageCount; i++)
