@@ -23,7 +23,7 @@ public static class TestHelper
 		return CreateTrain(carriageHP, carriageCount, cols, rows);
 	}
 
-	public static Train CreateTrain(float carriageHP = 100, int carriageCount = 5, int cols = 3, int rows = 3, int tendersCount = 1)
+	public static Train CreateTrain(float carriageHP = 100, int carriageCount = 5, int cols = 7, int rows = 3, int tendersCount = 1)
 	{
 		var train = Train.Factory.Instance.CreateModel(new TrainContext { name = "TestTrain" });
 		for (var i = 0; i < carriageCount; i++)
@@ -462,6 +462,9 @@ public static class TestHelper
 			minHPCoefficientForServiceable = 0.25f,
 			minResponseDistance = 1.5f,
 			minDistanceToHeal = 1,
+			// The tests' weapon figures leave out attribute bonuses to reload time and critical chance.
+			agilityWeaponReloadTimeCoefficient = 0,
+			intellectCriticalChanceHitPerlevel = 0,
 			nodeSearchPropertiesBySkill = SpecialModifiersCharacter.Context.nodeSearchPropertiesBySkill
 		};
 		SpecialModifiersCharacter.SetUnitTestContext(characterContext);
