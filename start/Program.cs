@@ -89,12 +89,12 @@ static class Program
             case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
             case "WorldMap": Build(new[] { "WorldMapScene" }); break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
-            default: Build(new[] { "StationSceneController" }); break;
+            default: Build(new[] { "StationSceneController", "Main Camera:Camera,StationCameraController" }); break;
         }
     }
 
-    // "Object:Class" or "Class" (an object named after its class). The objects wake in the order given, once all
-    // their references are filled, as a loaded scene does.
+    // "Object:Class,Class" or "Class" (an object named after its class). The objects wake in the order given, once all
+    // their references are filled, as a loaded scene does. A camera is the scene's main camera.
     static void Build(string[] entries)
     {
         List<GameObject> objects = new List<GameObject>();
@@ -104,7 +104,9 @@ static class Program
             string[] parts = entry.Split(':');
             GameObject go = new GameObject(parts[0]);
             go.SetActive(false);
-            components.Add(go.AddComponent(game.GetType(parts[parts.Length - 1], true)));
+            foreach (string name in parts[parts.Length - 1].Split(','))
+                components.Add(go.AddComponent(game.GetType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
+            if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
             objects.Add(go);
         }
         foreach (Component c in components) Fill(c, components, 0);
