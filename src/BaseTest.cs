@@ -38,6 +38,7 @@ public class BaseTest
         GeneralHelper.InitIfFull(FixManager.instance);
         Singleton<Planner>.Init();
         Singleton<CharacterManager>.Init();
+        Singleton<MiniGameManager>.Init();
         // Tactical point ids restart at 0 for each test, as for each battle.
         TypedModel<TacticalPointContext, TacticalPoint>.InitId(0);
         Singleton<TacticalPointManager>.Init();
@@ -50,7 +51,15 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // Curve keys restart for each test, as the scene's rendering setup restarts them.
+        RailroadSegmentCurveFactory.Init();
+        // Path searches take their nodes from this pool, sized as the action scene sizes it.
+        WalkableNodesPool.Init(300);
         TestHelper.LoadTestGlobalVariables();
+        // No scene runs in a test, so what a scene starts is started here: the model interpolator
+        // (as the station scene starts it) and the default selection visitor.
+        ModelInterpolator.Init();
+        SelectionVisitorHolder.SetDefaultSelectionVisitor(SelectionVisitorProvider.GetGetDefaultSelectionVisitor());
     }
 
     [TearDown]

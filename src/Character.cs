@@ -103,7 +103,7 @@ public class Character : TypedModel<CharacterContext, Character>,
     private bool IsCriticalDamage { get; set; }
 
 	public bool IsMoving { get; private set; }
-	public bool IsMovingTargetReached { get; set; }
+	public bool IsMovingTargetReached { get; set; } = true;
 
 	private readonly Weapon _defaultSecondaryWeapon; // built-in secondary weapon type
 
@@ -564,7 +564,7 @@ public class Character : TypedModel<CharacterContext, Character>,
 
     public bool HasSuitablePointsToEnterTrain()
     {
-        MiniGame game = Singleton<MiniGameManager>.instance.GetById(MiniGameData.MiniGameId);
+        MiniGame game = MiniGameData != null ? Singleton<MiniGameManager>.instance.GetById(MiniGameData.MiniGameId) : null;
         if (game == null)
             return false;
         return game.IsAnyAvailableTpByKind(ETacticalPointKind.TrainExit, this);
@@ -3730,7 +3730,7 @@ public class Character : TypedModel<CharacterContext, Character>,
     private void DistributeSWAIPoints(int levelsCount)
     {
         if (levelsCount <= 0) return;
-        int multiplyer = SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level + levelsCount) - SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level);
+        int multiplyer = SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level) - SpecialModifiersSkills.Context.GetExperienceByCharacterLevel(Level - levelsCount);
 
         int[] wipAccumulatedExperience = new int[_accumulatedExperience.Length];
         int apValue = 0;
@@ -3819,7 +3819,16 @@ public class Character : TypedModel<CharacterContext, Character>,
 
     public ESkillKind GetHighestSkillKind()
     {
-        return PrimarySkillKind;
+        // The skill with the highest level; on a tie the first one, with none above 0 the primary.
+        ESkillKind kind = PrimarySkillKind;
+        int level = 0;
+        for (int i = 0; i < _enumeratedSkills.Count; i++) {
+            if (_enumeratedSkills[i].SkillLevel > level) {
+                level = _enumeratedSkills[i].SkillLevel;
+                kind = _enumeratedSkills[i].SkillKind;
+            }
+        }
+        return kind;
     }
 
     public int GetSkillsCount()
