@@ -17,7 +17,7 @@ public class ActionSceneController : BaseGameScene<ActionSceneController>
     /// <summary>
     /// Capacity passed to WalkableNodesPool.Init when the scene starts.
     /// </summary>
-    private const int DefaultWalkablePoolSize = 300;
+    public const int DefaultWalkablePoolSize = 300;
 
     #endregion
 

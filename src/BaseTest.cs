@@ -54,7 +54,7 @@ public class BaseTest
         // Curve keys restart for each test, as the scene's rendering setup restarts them.
         RailroadSegmentCurveFactory.Init();
         // Path searches take their nodes from this pool, sized as the action scene sizes it.
-        WalkableNodesPool.Init(300);
+        WalkableNodesPool.Init(ActionSceneController.DefaultWalkablePoolSize);
         TestHelper.LoadTestGlobalVariables();
         // No scene runs in a test, so what a scene starts is started here: the model interpolator
         // (as the station scene starts it) and the default selection visitor.
