@@ -155,8 +155,6 @@ public abstract class Weapon : Item<WeaponContext, Weapon>
 
     public string MuzzleFlashUri { get; set; }
 
-    public BaseState PrimaryState { get; set; }
-
     #region Context
 
     public override string QualityPrefix
