@@ -13,8 +13,9 @@ public class FireManager : EntityManager<Fire, FireManager, FireContext>
 
     public void AddFire(Fire fire)
     {
-        // A fire spread while the manager walks its fires goes into the pending list, taken in on
-        // the next update; any other fire is in the live set at once.
+        // A fire spread while the manager walks its fires goes into the pending list, taken in
+        // once the walk is over (it burns from the next update on); any other fire is in the live
+        // set at once.
         if (_updating)
             _toAdd.Add(fire);
         else
@@ -26,6 +27,11 @@ public class FireManager : EntityManager<Fire, FireManager, FireContext>
         _updating = true;
         base.Update(dt, checkOutOfWorld);
         _updating = false;
+        foreach (var fire in _toAdd)
+        {
+            Add(fire);
+        }
+        _toAdd.Clear();
     }
 
     /// <summary>

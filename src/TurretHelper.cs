@@ -66,9 +66,9 @@ public static class TurretHelper
             Turret turretOnCarriage = carriage.Turret;
             if (turretOnCarriage == null || carriage.Hp <= 0) continue;
             
-            // Picks the carriage cell nearest the turret's own position, and reports the turret
+            // Picks the carriage cell under the carriage's turret, and reports that turret's
             // position as the target.
-            bool inRange = turret.IsInRange((cell = carriage.GetCellForPos(target = turret.Position)).Position);
+            bool inRange = turret.IsInRange((cell = carriage.GetCellForPos(target = turretOnCarriage.Position)).Position);
             if (inRange)
             {
                 return true;
