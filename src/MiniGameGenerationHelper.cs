@@ -94,7 +94,7 @@ public static class MiniGameGenerationHelper
                     {
                         // Random.Range on ints excludes the upper bound: fillFrom 10 and fillTo 20
                         // give 10 to 19. Only an equal pair returns fillTo itself.
-                        generatedFillPercengate_level[k] = UnityEngine.Random.Range(fillFrom, tacticalPointRulePerLevel.fillTo);
+                        generatedFillPercengate_level[k] = GameRandom.random.Range(fillFrom, tacticalPointRulePerLevel.fillTo);
                     }
                 }
 

@@ -416,7 +416,7 @@ public class MiniGameTacticalPointsGenerator
         level = useLevelRules ? GetValidLevel(level, kind) : level;
         TacticalPointGenerationRule[] tacticalPointRulesArray = level >= 0 ? _tacticalPointRules[level] : null;
         // Unity's Random.value can be 0 or 1; a roll of exactly 0 never selects a rule.
-        float totalProbability = UnityEngine.Random.value, ceillingProbabilityRaw = level >= 0 ? _probabilityPerLevel[level] : 0.0f;
+        float totalProbability = GameRandom.random.Value, ceillingProbabilityRaw = level >= 0 ? _probabilityPerLevel[level] : 0.0f;
 
         if (tacticalPointRulesArray != null && newPorbabilities != null && newPorbabilities.Length > 0)
         {

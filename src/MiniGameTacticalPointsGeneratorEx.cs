@@ -276,8 +276,8 @@ public class MiniGameTacticalPointsGeneratorEx
         if (availabeNodes == null || (numNodes = availabeNodes.Count) <= 0) { return null; }
 
         // The upper bound is numNodes - 1; whether the last node can be picked depends on whether
-        // Game.random.Range is exclusive at the top.
-        int nodeIndex = Game.random.Range(0, numNodes - 1);
+        // GameRandom.random.Range is exclusive at the top.
+        int nodeIndex = GameRandom.random.Range(0, numNodes - 1);
         WaypointNode node = availabeNodes[nodeIndex];
         availabeNodes.RemoveAt(nodeIndex);
         return node;
@@ -291,7 +291,7 @@ public class MiniGameTacticalPointsGeneratorEx
         int numNodes;
         if (filteredArray == null || (numNodes = filteredArray.Count) <= 0) { return null; }
 
-        int nodeIndex = Game.random.Range(0, numNodes - 1);
+        int nodeIndex = GameRandom.random.Range(0, numNodes - 1);
         WaypointNode node = filteredArray[nodeIndex];
         filteredArray.RemoveAt(nodeIndex);
         originalArray.Remove(node);

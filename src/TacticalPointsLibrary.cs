@@ -101,7 +101,7 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 		int num = innerIndices.Length;
 		// The upper bound is num - 1, so the last slot can only be reached through the increment
 		// at line 97, which depends on Range's own bounds rule.
-		int num2 = Game.random.Range(0, num - 1);
+		int num2 = GameRandom.random.Range(0, num - 1);
 		int index = TacticalPointsLibrary.GetIndex(kind);
 		// This avoids repeating the previous pick by moving one step, downward at the end of the
 		// list. With only one point, a repeat is allowed.
@@ -229,7 +229,7 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 		int index = TacticalPointsLibrary.GetIndex(kind);
 		// The last-pick slot is shared with the overload without levels, even though positions
 		// here count along the difficulty chain.
-		int num = Game.random.Range(0, tpCountByKind - 1);
+		int num = GameRandom.random.Range(0, tpCountByKind - 1);
 		if (num == this._lastGeneratedIndexByKind[index] && tpCountByKind > 1)
 		{
 			if (num == tpCountByKind - 1)
