@@ -10,7 +10,9 @@ public class BaseContext
 {
     public string[] viewUri;
     public GameObject[] viewPrefab;
-    public string holderUri;
+    // Empty, not null, when the context was not loaded from a holder (a loaded one holds a string
+    // as Unity's serializer gives it); callers read it unguarded.
+    public string holderUri = "";
 
     public string GetViewURI(int index = 0)
     {
