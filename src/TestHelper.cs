@@ -303,10 +303,8 @@ public static class TestHelper
 		{
 			ctx.engineUri = "Database/System/CarriageComponents/Engines/TrainEngine";
 			ctx.carriageType |= ECarriageType.Locomotive;
-			// A locomotive carries the armor upgrade, not upgraded (its level 0 row adds nothing):
-			// RailroadObstacle reads its collision offset.
+			// A locomotive carries the armor upgrade: RailroadObstacle reads its collision offset.
 			ctx.upgadesContext.upgradeMask |= ECarriageUpgrade.Armor;
-			ctx.upgadesContext.armorUpgradeContext.modifiers.Add(new CarriageArmorUpgradeModifierContext());
 		}
 
 		if (hasTender)
