@@ -303,8 +303,6 @@ public static class TestHelper
 		{
 			ctx.engineUri = "Database/System/CarriageComponents/Engines/TrainEngine";
 			ctx.carriageType |= ECarriageType.Locomotive;
-			// A locomotive carries the armor upgrade: RailroadObstacle reads its collision offset.
-			ctx.upgadesContext.upgradeMask |= ECarriageUpgrade.Armor;
 		}
 
 		if (hasTender)
