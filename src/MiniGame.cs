@@ -562,8 +562,8 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
                         character.Position = WorldPos(node.position);
                         if (node.next.Count > 0)
                         {
-                            Vector2 dir = (WorldPos(node.next[0].node.position) - WorldPos(node.position)).normalized;
-                            character.Direction = new Vector3(dir.x, 0, dir.y);
+                            Vector3 dir = (WorldPos(node.next[0].node.position) - WorldPos(node.position)).normalized;
+                            character.Direction = new Vector3(dir.x, 0, dir.z);
                         }
 
                         spawnStats.position = character.Position;
