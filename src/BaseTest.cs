@@ -51,6 +51,8 @@ public class BaseTest
         Singleton<TransportManager>.Init();
         Singleton<RailroadObstacleManager>.Init();
 
+        // A fire context a fixture installed for its own fires is not left to the next test.
+        Fire.Factory.defaultContext = null;
         // Curve keys restart for each test, as the scene's rendering setup restarts them.
         RailroadSegmentCurveFactory.Init();
         // Path searches take their nodes from this pool, sized as the action scene sizes it.

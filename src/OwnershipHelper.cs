@@ -135,7 +135,8 @@ public class OwnershipHelper {
     /// </summary>
     public static bool CarriageHaveEmptySpace( Carriage carriage, out List<Cell> availableSpawns, bool skipCargoPlace = true ) {
         List<PersonTrainPlace> occupiedPlaces = new List<PersonTrainPlace>();
-        List<PersonTrainPlace> places = Game.personPool.data.train.Places;
+        // With no loaded person pool data (the test game with no save) no place is taken.
+        List<PersonTrainPlace> places = Game.personPool.data != null ? Game.personPool.data.train.Places : new List<PersonTrainPlace>();
         foreach(PersonTrainPlace place in places) {
             if ( place.spawnCarriageUID == carriage.UID ) {
                 occupiedPlaces.Add( place );
