@@ -87,7 +87,7 @@ static class Program
         {
             case "Start": Build(new[] { "SteamManager" }); break;
             case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
-            case "WorldMap": Build(new[] { "WorldMapScene" }); break;
+            case "WorldMap": Build(new[] { "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" }); break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
             default: Build(new[] { "StationSceneController", "Main Camera:Camera,StationCameraController" }); break;
         }
@@ -131,8 +131,13 @@ static class Program
     {
         if (type == typeof(string)) return "";
         if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type == typeof(AnimationCurve)) return new AnimationCurve();
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-        if (type == typeof(GameObject)) return Blank(name, null, scene, depth);
+        if (type == typeof(GameObject))
+        {
+            Component named = scene.FirstOrDefault(c => c.gameObject.name == name);
+            return named != null ? named.gameObject : Blank(name, null, scene, depth);
+        }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
             Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c));
