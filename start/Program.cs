@@ -87,7 +87,13 @@ static class Program
         {
             case "Start": Build(new[] { "SteamManager" }); break;
             case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
-            case "WorldMap": Build(new[] { "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" }); break;
+            case "WorldMap":
+                Build(new[] { "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "Main Camera:Camera,WorldMapCamera", "InputManager:ScreenRaycaster,BaseInputManager", "WorldMapScene" });
+                // The map camera looks straight down on the map from above.
+                Transform camera = GameObject.Find("Main Camera").transform;
+                camera.position = new Vector3(0, 10, 0);
+                camera.rotation = Quaternion.Euler(90, 0, 0);
+                break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
             default: Build(new[] { "StationSceneController", "Main Camera:Camera,StationCameraController" }); break;
         }
@@ -105,12 +111,19 @@ static class Program
             GameObject go = new GameObject(parts[0]);
             go.SetActive(false);
             foreach (string name in parts[parts.Length - 1].Split(','))
-                components.Add(go.AddComponent(game.GetType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
+                components.Add(go.AddComponent(TypeOf(name)));
             if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
             objects.Add(go);
         }
         foreach (Component c in components) Fill(c, components, 0);
         foreach (GameObject go in objects) go.SetActive(true);
+    }
+
+    // A class of the game, of an outside part it uses (a plug-in's stand-in) or of the engine.
+    static Type TypeOf(string name)
+    {
+        return game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
+            ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true);
     }
 
     // What loading the scene leaves in the serialized fields that hold nothing: "" for text, empty lists, new
@@ -140,7 +153,8 @@ static class Program
         }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
-            Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c));
+            // Every object has a Transform: a Transform field takes the scene object of its name only.
+            Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c) && (type != typeof(Transform) || c.gameObject.name == name));
             return own != null ? own : Blank(name, type, scene, depth).GetComponent(type);
         }
         if (type.IsClass && type.Assembly == game && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
@@ -180,6 +194,11 @@ static class Program
     {
         GameObject go = GameObject.Find(path);
         IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+        if (target == null && go != null && go.GetComponent<Collider>() != null && Camera.main != null)
+        {
+            ClickInScene(path, go.GetComponent<Collider>());
+            return;
+        }
         if (target == null)
         {
             Console.WriteLine("> no active Button or Toggle at " + path);
@@ -187,6 +206,24 @@ static class Program
         }
         Console.WriteLine("> click " + path);
         target.OnPointerClick(new PointerEventData(EventSystem.current));
+    }
+
+    // A mouse click on an object of the scene: the left button goes down and up over its collider, as OnGUI sees it.
+    static void ClickInScene(string path, Collider collider)
+    {
+        Console.WriteLine("> click " + path);
+        Vector3 p = Camera.main.WorldToScreenPoint(collider.bounds.center);
+        Input.mousePosition = new Vector3(p.x, p.y, 0);
+        foreach (EventType type in new[] { EventType.MouseDown, EventType.MouseUp })
+        {
+            Event.current = new Event { type = type, button = 0, mousePosition = new Vector2(p.x, Screen.height - p.y) };
+            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                MethodInfo onGui = mb.isActiveAndEnabled ? mb.GetType().GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                if (onGui != null) onGui.Invoke(mb, null);
+            }
+        }
+        Event.current = null;
     }
 
     static void Look()
