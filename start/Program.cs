@@ -1,6 +1,7 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
-// "click PATH" (the Button or Toggle of that object), "look" (the active texts), "run N" (N frames), "quit".
+// "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
+// the game handles in the next frame), "look" (the active texts), "run N" (N frames), "quit".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,14 +87,15 @@ static class Program
         switch (name)
         {
             case "Start": Build(new[] { "SteamManager" }); break;
-            case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
-            case "WorldMap": Build(new[] { "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" }); break;
+            case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
+            case "WorldMap": Build(new[] { "Main Camera:Camera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" }); break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
-            default: Build(new[] { "StationSceneController", "Main Camera:Camera,StationCameraController" }); break;
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "StationSceneController" }); break;
         }
     }
 
-    // "Object:Class,Class" or "Class" (an object named after its class). The objects wake in the order given, once all
+    // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
+    // UnityEngine). The objects wake in the order given, once all
     // their references are filled, as a loaded scene does. A camera is the scene's main camera.
     static void Build(string[] entries)
     {
@@ -105,7 +107,8 @@ static class Program
             GameObject go = new GameObject(parts[0]);
             go.SetActive(false);
             foreach (string name in parts[parts.Length - 1].Split(','))
-                components.Add(go.AddComponent(game.GetType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
+                components.Add(go.AddComponent(game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
+                    ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
             if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
             objects.Add(go);
         }
@@ -180,6 +183,15 @@ static class Program
     {
         GameObject go = GameObject.Find(path);
         IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+        Collider world = go == null || target != null ? null : go.GetComponentInChildren<Collider>();
+        if (world != null && Camera.main != null)
+        {
+            Console.WriteLine("> click " + path);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(world.bounds.center);
+            Input.SetMouseButton(0, true);
+            Input.SetMouseButton(0, false);
+            return;
+        }
         if (target == null)
         {
             Console.WriteLine("> no active Button or Toggle at " + path);

@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: Input. All keys and buttons are up and axes 0 unless a caller sets them
 // (SetKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it happens
-// in, or, when set between frames, until the next frame ends.
+// in, or, when set between frames, until the next frame ends. A button press or release is also an event that the
+// player loop hands to OnGUI code (Event.current) in the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -42,6 +43,20 @@ namespace UnityEngine
         {
             if (down && s_Buttons.Add(button)) s_ButtonPressed[button] = Now();
             else if (!down && s_Buttons.Remove(button)) s_ButtonReleased[button] = Now();
+            else return;
+            // GUI events count y from the top of the screen.
+            s_Events.Add(new Event { type = down ? EventType.MouseDown : EventType.MouseUp, button = button,
+                mousePosition = new Vector2(mousePosition.x, Screen.height - mousePosition.y) });
+        }
+
+        private static readonly List<Event> s_Events = new List<Event>();
+
+        // The input events not yet handed to OnGUI, oldest first.
+        internal static List<Event> TakeEvents()
+        {
+            List<Event> events = new List<Event>(s_Events);
+            s_Events.Clear();
+            return events;
         }
 
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
