@@ -92,6 +92,9 @@ static class Program
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
             default: Build(new[] { "Main Camera:Camera,StationCameraController", "StationSceneController" }); break;
         }
+        // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
+        GameObject content = Resources.Load<GameObject>("Scenes/" + name);
+        if (content != null) Object.Instantiate(content).name = content.name;
     }
 
     // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
