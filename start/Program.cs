@@ -1,6 +1,7 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
-// "click PATH" (the Button or Toggle of that object), "look" (the active texts), "run N" (N frames), "quit".
+// "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
+// the game handles in the next frame), "look" (the active texts), "run N" (N frames), "quit".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,20 +87,24 @@ static class Program
         switch (name)
         {
             case "Start": Build(new[] { "SteamManager" }); break;
-            case "MainMenu": Build(new[] { "GameRoot:GameHolder", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
+            case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
             case "WorldMap":
-                Build(new[] { "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "Main Camera:Camera,WorldMapCamera", "InputManager:ScreenRaycaster,BaseInputManager", "WorldMapScene" });
+                Build(new[] { "Main Camera:Camera,WorldMapCamera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" });
                 // The map camera looks straight down on the map from above.
                 Transform camera = GameObject.Find("Main Camera").transform;
                 camera.position = new Vector3(0, 10, 0);
                 camera.rotation = Quaternion.Euler(90, 0, 0);
                 break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
-            default: Build(new[] { "StationSceneController", "Main Camera:Camera,StationCameraController" }); break;
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "StationSceneController" }); break;
         }
+        // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
+        GameObject content = Resources.Load<GameObject>("Scenes/" + name);
+        if (content != null) Object.Instantiate(content).name = content.name;
     }
 
-    // "Object:Class,Class" or "Class" (an object named after its class). The objects wake in the order given, once all
+    // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
+    // UnityEngine). The objects wake in the order given, once all
     // their references are filled, as a loaded scene does. A camera is the scene's main camera.
     static void Build(string[] entries)
     {
@@ -111,19 +116,13 @@ static class Program
             GameObject go = new GameObject(parts[0]);
             go.SetActive(false);
             foreach (string name in parts[parts.Length - 1].Split(','))
-                components.Add(go.AddComponent(TypeOf(name)));
+                components.Add(go.AddComponent(game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
+                    ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
             if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
             objects.Add(go);
         }
         foreach (Component c in components) Fill(c, components, 0);
         foreach (GameObject go in objects) go.SetActive(true);
-    }
-
-    // A class of the game, of an outside part it uses (a plug-in's stand-in) or of the engine.
-    static Type TypeOf(string name)
-    {
-        return game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
-            ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true);
     }
 
     // What loading the scene leaves in the serialized fields that hold nothing: "" for text, empty lists, new
@@ -194,9 +193,13 @@ static class Program
     {
         GameObject go = GameObject.Find(path);
         IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
-        if (target == null && go != null && go.GetComponent<Collider>() != null && Camera.main != null)
+        Collider world = go == null || target != null ? null : go.GetComponentInChildren<Collider>();
+        if (world != null && Camera.main != null)
         {
-            ClickInScene(path, go.GetComponent<Collider>());
+            Console.WriteLine("> click " + path);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(world.bounds.center);
+            Input.SetMouseButton(0, true);
+            Input.SetMouseButton(0, false);
             return;
         }
         if (target == null)
@@ -206,24 +209,6 @@ static class Program
         }
         Console.WriteLine("> click " + path);
         target.OnPointerClick(new PointerEventData(EventSystem.current));
-    }
-
-    // A mouse click on an object of the scene: the left button goes down and up over its collider, as OnGUI sees it.
-    static void ClickInScene(string path, Collider collider)
-    {
-        Console.WriteLine("> click " + path);
-        Vector3 p = Camera.main.WorldToScreenPoint(collider.bounds.center);
-        Input.mousePosition = new Vector3(p.x, p.y, 0);
-        foreach (EventType type in new[] { EventType.MouseDown, EventType.MouseUp })
-        {
-            Event.current = new Event { type = type, button = 0, mousePosition = new Vector2(p.x, Screen.height - p.y) };
-            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
-            {
-                MethodInfo onGui = mb.isActiveAndEnabled ? mb.GetType().GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
-                if (onGui != null) onGui.Invoke(mb, null);
-            }
-        }
-        Event.current = null;
     }
 
     static void Look()
