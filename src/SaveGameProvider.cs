@@ -190,7 +190,8 @@ public class SaveGameProvider
             {ESaveType.MenuAndCrash, "MenuSaveData" },
             {ESaveType.User, "UserSaveData" },
             {ESaveType.Victory, "VictorySaveData" },
-            {ESaveType.DLC1Victory, "DLC1VictorySaveData" }
+            {ESaveType.DLC1Victory, "DLC1VictorySaveData" },
+            {ESaveType.SaveExclusive, "ExclusiveSaveData" }
         };
     }
 

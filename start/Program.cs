@@ -96,7 +96,7 @@ static class Program
                 camera.rotation = Quaternion.Euler(90, 0, 0);
                 break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
-            default: Build(new[] { "Main Camera:Camera,StationCameraController", "StationSceneController" }); break;
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }); break;
         }
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
         GameObject content = Resources.Load<GameObject>("Scenes/" + name);
