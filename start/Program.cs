@@ -95,7 +95,7 @@ static class Program
                 camera.position = new Vector3(0, 10, 0);
                 camera.rotation = Quaternion.Euler(90, 0, 0);
                 break;
-            case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
+            case "MainActionScene": Build(new[] { "Preloader" }); break;
             default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }); break;
         }
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
