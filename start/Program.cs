@@ -88,9 +88,15 @@ static class Program
         {
             case "Start": Build(new[] { "SteamManager" }); break;
             case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
-            case "WorldMap": Build(new[] { "Main Camera:Camera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" }); break;
+            case "WorldMap":
+                Build(new[] { "Main Camera:Camera,WorldMapCamera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" });
+                // The map camera looks straight down on the map from above.
+                Transform camera = GameObject.Find("Main Camera").transform;
+                camera.position = new Vector3(0, 10, 0);
+                camera.rotation = Quaternion.Euler(90, 0, 0);
+                break;
             case "MainActionScene": Build(new[] { "LevelInitialLoader", "ActionSceneController" }); break;
-            default: Build(new[] { "Main Camera:Camera,StationCameraController", "StationSceneController" }); break;
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }); break;
         }
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
         GameObject content = Resources.Load<GameObject>("Scenes/" + name);
@@ -146,7 +152,8 @@ static class Program
         }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
-            Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c));
+            // Every object has a Transform: a Transform field takes the scene object of its name only.
+            Component own = scene.FirstOrDefault(c => type.IsInstanceOfType(c) && (type != typeof(Transform) || c.gameObject.name == name));
             return own != null ? own : Blank(name, type, scene, depth).GetComponent(type);
         }
         if (type.IsClass && type.Assembly == game && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
