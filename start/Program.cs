@@ -208,7 +208,9 @@ static class Program
             return;
         }
         Console.WriteLine("> click " + path);
-        target.OnPointerClick(new PointerEventData(EventSystem.current));
+        // The event system logs what a handler throws, as it does for the other engine messages.
+        try { target.OnPointerClick(new PointerEventData(EventSystem.current)); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     static void Look()
