@@ -13,7 +13,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private bool m_Enabled = true;
-        private Material[] m_SharedMaterials = new Material[0];
+        [SerializeField] private Material[] m_SharedMaterials = new Material[0];
         private bool m_Instanced;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
