@@ -276,9 +276,9 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 		bool isMarketGrid = ItemManager.IsMarketGrid(model.GridId);
 		EEconomyGoodsType goodsType = model.goodsType;
 		System.Collections.Generic.List<int> items = model.Items;
-		// Piles outside the market grid are bought to the platform rather than to the train. The
-		// callback below treats both buy types the same way.
-		NUMoveGoodsDialog.Type dialogType = ((!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerBuysToPlatform : NUMoveGoodsDialog.Type.PlayerSellsFromTrain);
+		// Piles on the market grid are bought to the platform rather than to the train; any other
+		// pile is sold. The callback below treats both buy types the same way.
+		NUMoveGoodsDialog.Type dialogType = ((!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsFromTrain : NUMoveGoodsDialog.Type.PlayerBuysToPlatform);
 		Economy environmentEconomy = Game.wmNodeManager.CurrentTown.Economy;
 		UIManager.instance.MoveGoodsDialog.Show(items, dialogType, environmentEconomy, delegate(bool dialogResult, int quantityResult)
 		{
