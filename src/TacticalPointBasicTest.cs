@@ -28,7 +28,7 @@ public class TacticalPointBasicTest : BaseTest
 	/// Checks a point against the context it was built from; positionDirectionParent holds
 	/// position, then direction, then optionally the parent direction the point was aligned to.
 	/// </summary>
-	public static void CheckCorrectCreation( TacticalPoint point, TacticalPointContext context, bool checkCommons = false,
+	public static void CheckCorrectCreation( TacticalPoint point, TacticalPointContext context, bool checkCommons = true,
 	                                         Vector3[] positionDirectionParent = null, WaypointNode parentNode = null )
 	{
 		Assert.AreEqual( point.Side, context.side );
