@@ -25,6 +25,4 @@ public enum EWeaponType
     /// Total counts the types and is not a weapon.
     /// </summary>
     Total = 15,
-    Cannon = CannonTurret,
-    Machinegun = GatlingTurret,
 }
