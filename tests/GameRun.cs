@@ -1,0 +1,41 @@
+// Runs the start program (the game as the player starts it) in a process of its own, with its own data folder,
+// feeds it typed lines and hands back what it printed.
+using System;
+using System.Diagnostics;
+using System.IO;
+
+static class GameRun
+{
+    // A fresh data folder for one game (saves and settings), kept across the runs that name it.
+    public static string NewDataDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Play(string dataDir, params string[] lines)
+    {
+        ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.Environment["GAME_DATA_DIR"] = dataDir;
+        using (Process process = Process.Start(info))
+        {
+            System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
+            foreach (string line in lines) process.StandardInput.WriteLine(line);
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output + error.Result;
+        }
+    }
+
+    // The README's new-game lines.
+    public static readonly string[] NewGame = { "run 3", "click newGameButton", "run 2", "click NUNewGameDialog3(Clone)/mainButton", "run 120" };
+}
