@@ -1,7 +1,11 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
 // "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
-// the game handles in the next frame), "look" (the active texts), "run N" (N frames), "quit".
+// the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
+// Scrollbar's, Dropdown's, InputField's or Toggle's value), "gui LABEL" (the GUI button of that label pressed in the
+// next frame), "look" (the active texts and the GUI buttons drawn in the last frame), "run N" (N frames), "quit".
+// A path names an active object by the names on its way down ("Parent/Child"); a step "name#N" is the Nth active
+// object of that name among its siblings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,6 +40,9 @@ static class Program
                 case "": break;
                 case "run": EngineLoop.RunFrames(arg == "" ? 1 : int.Parse(arg)); break;
                 case "click": Click(arg); break;
+                case "key": Key(arg); break;
+                case "set": Set(arg); break;
+                case "gui": Gui(arg); break;
                 case "look": Look(); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("> unknown command: " + line); break;
@@ -189,9 +196,94 @@ static class Program
 
     // ---- input ----
 
+    // The active object at the path, a step "name#N" being the Nth active one of that name among its siblings.
+    static GameObject Find(string path)
+    {
+        string[] steps = path.Trim('/').Split('/');
+        foreach (Transform t in Object.FindObjectsOfType<Transform>())
+        {
+            Transform at = t;
+            for (int i = steps.Length - 1; i >= 0 && at != null; i--, at = at.parent)
+            {
+                int hash = steps[i].LastIndexOf('#'), n;
+                bool nth = hash > 0 && int.TryParse(steps[i].Substring(hash + 1), out n);
+                if (nth ? at.name != steps[i].Substring(0, hash) || Nth(at) != int.Parse(steps[i].Substring(hash + 1)) : at.name != steps[i])
+                    break;
+                if (i == 0 && (!path.StartsWith("/") || at.parent == null)) return t.gameObject;
+            }
+        }
+        return null;
+    }
+
+    // 1 for the first active object of its name among its siblings, 2 for the second...
+    static int Nth(Transform t)
+    {
+        IEnumerable<Transform> siblings = t.parent == null ? Object.FindObjectsOfType<Transform>().Where(s => s.parent == null)
+            : Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild).Where(s => s.gameObject.activeInHierarchy);
+        return 1 + siblings.TakeWhile(s => s != t).Count(s => s.name == t.name);
+    }
+
+    static void Key(string name)
+    {
+        KeyCode key;
+        if (!Enum.TryParse(name, out key))
+        {
+            Console.WriteLine("> no key " + name);
+            return;
+        }
+        Console.WriteLine("> key " + key);
+        Input.TapKey(key);
+    }
+
+    // "set PATH VALUE": the path is the longest start of the line that names an object; the rest is the value.
+    static void Set(string arg)
+    {
+        for (int at = arg.LastIndexOf(' '); at > 0; at = arg.LastIndexOf(' ', at - 1))
+        {
+            GameObject go = Find(arg.Substring(0, at));
+            if (go == null) continue;
+            string value = arg.Substring(at + 1);
+            float number;
+            bool isNumber = float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
+            Slider slider = go.GetComponent<Slider>();
+            Scrollbar scrollbar = go.GetComponent<Scrollbar>();
+            Dropdown dropdown = go.GetComponent<Dropdown>();
+            Toggle toggle = go.GetComponent<Toggle>();
+            InputField field = go.GetComponent<InputField>();
+            Action apply = slider != null && isNumber ? () => slider.value = number
+                : scrollbar != null && isNumber ? () => scrollbar.value = number
+                : dropdown != null && isNumber ? () => dropdown.value = (int)number
+                : toggle != null && (value == "true" || value == "false") ? () => toggle.isOn = value == "true"
+                : field != null ? () => { field.text = value; field.onEndEdit.Invoke(field.text); }
+                : (Action)null;
+            if (apply == null)
+            {
+                Console.WriteLine("> no Slider, Scrollbar, Dropdown, Toggle or InputField for " + value + " at " + arg.Substring(0, at));
+                return;
+            }
+            Console.WriteLine("> set " + arg);
+            // The event system logs what a handler throws.
+            try { apply(); }
+            catch (Exception e) { Debug.LogException(e); }
+            return;
+        }
+        Console.WriteLine("> no object at " + arg);
+    }
+
+    static void Gui(string label)
+    {
+        if (!GUI.ButtonsDrawn.Contains(label))
+        {
+            Console.WriteLine("> no GUI button " + label + " drawn in the last frame");
+            return;
+        }
+        Console.WriteLine("> gui " + label);
+        GUI.PressButton(label);
+    }
+
     static void Click(string path)
     {
-        GameObject go = GameObject.Find(path);
+        GameObject go = Find(path);
         IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
         Collider world = go == null || target != null ? null : go.GetComponentInChildren<Collider>();
         if (world != null && Camera.main != null)
@@ -217,10 +309,14 @@ static class Program
     {
         foreach (Text text in Object.FindObjectsOfType<Text>())
             Console.WriteLine("> " + PathOf(text.transform) + ": " + text.text);
+        foreach (string label in GUI.ButtonsDrawn)
+            Console.WriteLine("> gui button: " + label);
     }
 
     static string PathOf(Transform t)
     {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        int n = Nth(t);
+        string step = n > 1 ? t.name + "#" + n : t.name;
+        return t.parent == null ? step : PathOf(t.parent) + "/" + step;
     }
 }

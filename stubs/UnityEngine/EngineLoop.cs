@@ -2,7 +2,7 @@
 // A start program or a test runs frames with UnityEngine.EngineLoop.RunFrame() (one frame; Time advances by
 // EngineLoop.FrameStep seconds, times Time.timeScale) or EngineLoop.RunFrames(n). A frame runs, in order: Start of new
 // behaviours, FixedUpdate (as often as Time.fixedDeltaTime fits), Update, coroutines, LateUpdate, WaitForEndOfFrame
-// coroutines, OnGUI once for each input event (Event.current set to it), the Destroy calls that are due, and a scene load asked for during the frame. Application.Quit sends
+// coroutines, OnGUI once for each input event (Event.current set to it) and once to repaint, the Destroy calls that are due, and a scene load asked for during the frame. Application.Quit sends
 // OnApplicationQuit and sets EngineLoop.QuitRequested, for the start program to stop.
 // Awake and OnEnable run when a behaviour is added to an object active in the hierarchy or its object becomes so;
 // OnDisable when it is disabled or its object deactivated; OnDestroy when it is destroyed (if it had awoken).
@@ -70,13 +70,11 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in behaviours.ToList())
                     if (mb.started && mb.isActiveAndEnabled && mb.owner.Running) Messages.Send(mb, "LateUpdate", null);
                 Resume(r => r.waitFor is WaitForEndOfFrame);
-                foreach (Event ev in Input.TakeEvents())
-                {
-                    Event.current = ev;
-                    foreach (MonoBehaviour mb in behaviours.ToList())
-                        if (mb.started && mb.isActiveAndEnabled && mb.owner.Running) Messages.Send(mb, "OnGUI", null);
-                    Event.current = null;
-                }
+                Input.ReleaseTapped();
+                foreach (Event ev in Input.TakeEvents()) SendGUI(ev);
+                GUI.ButtonsDrawn.Clear();
+                SendGUI(new Event { type = EventType.Repaint });
+                GUI.PressButton(null);
 
                 foreach (KeyValuePair<Object, float> d in pendingDestroy.ToList())
                 {
@@ -90,6 +88,14 @@ namespace UnityEngine
                 InFrame = false;
             }
             SceneManagement.SceneManager.RunPendingLoad();
+        }
+
+        static void SendGUI(Event ev)
+        {
+            Event.current = ev;
+            foreach (MonoBehaviour mb in behaviours.ToList())
+                if (mb.started && mb.isActiveAndEnabled && mb.owner.Running) Messages.Send(mb, "OnGUI", null);
+            Event.current = null;
         }
 
         static void StartPending()

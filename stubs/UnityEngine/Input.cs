@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: Input. All keys and buttons are up and axes 0 unless a caller sets them
-// (SetKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it happens
-// in, or, when set between frames, until the next frame ends. A button press or release is also an event that the
-// player loop hands to OnGUI code (Event.current) in the next frame.
+// (SetKey, TapKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it
+// happens in, or, when set between frames, until the next frame ends. A key or button press or release is also an event
+// that the player loop hands to OnGUI code (Event.current) in the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,6 +37,24 @@ namespace UnityEngine
         {
             if (down && s_Held.Add(key)) s_Pressed[key] = Now();
             else if (!down && s_Held.Remove(key)) s_Released[key] = Now();
+            else return;
+            s_Events.Add(new Event { type = down ? EventType.KeyDown : EventType.KeyUp, keyCode = key });
+        }
+
+        private static readonly List<KeyCode> s_Tapped = new List<KeyCode>();
+
+        // A key pressed now and released in the next frame once its LateUpdate has run, so that frame's OnGUI sees
+        // its KeyDown and then its KeyUp.
+        public static void TapKey(KeyCode key)
+        {
+            SetKey(key, true);
+            s_Tapped.Add(key);
+        }
+
+        internal static void ReleaseTapped()
+        {
+            foreach (KeyCode key in s_Tapped) SetKey(key, false);
+            s_Tapped.Clear();
         }
 
         public static void SetMouseButton(int button, bool down)

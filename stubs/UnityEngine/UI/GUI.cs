@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, Event) for OnGUI code; nothing is drawn and no control is pressed.
+// Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, Event) for OnGUI code;
+// nothing is drawn. A button is pressed by its label (GUI.PressButton), and the labels drawn at the last repaint are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -85,9 +86,24 @@ namespace UnityEngine
         public static string systemCopyBuffer { get; set; } = "";
     }
 
-    // Controls draw nothing: a button is never pressed and a field hands back the value it was given.
+    // Controls draw nothing: a field hands back the value it was given, and a button is pressed only by PressButton.
     public static class GUI
     {
+        // The labels of the buttons drawn at the last repaint (the player loop clears it before each repaint).
+        public static readonly List<string> ButtonsDrawn = new List<string>();
+        static string s_Pressed;
+
+        // The first Button drawn with this label in the OnGUI calls of the next frame returns true, once.
+        public static void PressButton(string label) { s_Pressed = label; }
+
+        internal static bool Pressed(string label)
+        {
+            if (Event.current != null && Event.current.type == EventType.Repaint) ButtonsDrawn.Add(label);
+            if (label == null || label != s_Pressed) return false;
+            s_Pressed = null;
+            return true;
+        }
+
         public static GUISkin skin { get; set; } = new GUISkin();
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
@@ -101,8 +117,8 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, GUIContent content) { }
 
-        public static bool Button(Rect position, string text) { return false; }
-        public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+        public static bool Button(Rect position, string text) { return Pressed(text); }
+        public static bool Button(Rect position, string text, GUIStyle style) { return Pressed(text); }
 
         public static bool Toggle(Rect position, bool value, string text) { return value; }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
@@ -131,9 +147,9 @@ namespace UnityEngine
 
         public static void Box(GUIContent content, params GUILayoutOption[] options) { }
 
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+        public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Pressed(content.text); }
 
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
         public static string TextArea(string text, params GUILayoutOption[] options) { return text; }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: UnityEngine.UI InputField (text kept to its limit and validation; a change raises onValueChanged).
+// Stand-in for the Unity engine: UnityEngine.UI InputField (text kept to its limit and validation; a change raises
+// onValueChanged, the end of an edit onEndEdit).
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -15,10 +16,15 @@ namespace UnityEngine.UI
         [SerializeField] int m_CharacterLimit;
         [SerializeField] string m_Text = "";
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        [System.Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
 
         public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
         public string text
         {
