@@ -1,6 +1,8 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
 // "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
+// the game handles in the next frame), "drag FROM TO" (a pointer drag from one object to the other: on UI objects
+// their drag handlers, on world objects the mouse pressed over FROM, moved over frames and released over TO, which
 // the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
 // Scrollbar's, Dropdown's, InputField's or Toggle's value), "gui LABEL" (the GUI button of that label pressed in the
 // next frame), "look" (the active texts and the GUI buttons drawn in the last frame), "run N" (N frames), "quit".
@@ -43,6 +45,7 @@ static class Program
                 case "key": Key(arg); break;
                 case "set": Set(arg); break;
                 case "gui": Gui(arg); break;
+                case "drag": Drag(arg); break;
                 case "look": Look(); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("> unknown command: " + line); break;
@@ -264,10 +267,70 @@ static class Program
             Console.WriteLine("> set " + arg);
             // The event system logs what a handler throws.
             try { apply(); }
-            catch (Exception e) { Debug.LogException(e); }
+            catch (Exception e) { UnityEngine.Debug.LogException(e); }
             return;
         }
         Console.WriteLine("> no object at " + arg);
+    }
+
+    // "drag FROM TO": FROM is the longest start of the line that names an object, TO the rest.
+    static void Drag(string arg)
+    {
+        for (int at = arg.LastIndexOf(' '); at > 0; at = arg.LastIndexOf(' ', at - 1))
+        {
+            GameObject from = Find(arg.Substring(0, at)), to = Find(arg.Substring(at + 1));
+            if (from == null || to == null) continue;
+            // A UI object's drag goes to the nearest handler of each kind on it or above it, as the event system sends it.
+            IBeginDragHandler begin = from.GetComponentInParent<IBeginDragHandler>();
+            IDragHandler handler = from.GetComponentInParent<IDragHandler>();
+            IEndDragHandler end = from.GetComponentInParent<IEndDragHandler>();
+            Collider world = handler == null ? from.GetComponentInChildren<Collider>() : null;
+            if (handler == null && (world == null || Camera.main == null))
+            {
+                Console.WriteLine("> no drag handler or collider at " + arg.Substring(0, at));
+                return;
+            }
+            Console.WriteLine("> drag " + arg);
+            Vector2 start = handler != null ? ScreenPoint(from) : (Vector2)Camera.main.WorldToScreenPoint(world.bounds.center);
+            Vector2 stop = ScreenPoint(to);
+            if (handler == null)
+            {
+                // The mouse goes down over FROM, moves to TO over ten frames and is released there.
+                Input.mousePosition = start;
+                Input.SetMouseButton(0, true);
+                for (int i = 1; i <= 10; i++)
+                {
+                    EngineLoop.RunFrame();
+                    Input.mousePosition = Vector2.Lerp(start, stop, i / 10f);
+                }
+                Input.SetMouseButton(0, false);
+                return;
+            }
+            // The event system logs what a handler throws.
+            try
+            {
+                if (begin != null) begin.OnBeginDrag(new PointerEventData(EventSystem.current) { position = start });
+                handler.OnDrag(new PointerEventData(EventSystem.current) { position = stop, delta = stop - start });
+                if (end != null) end.OnEndDrag(new PointerEventData(EventSystem.current) { position = stop });
+            }
+            catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            return;
+        }
+        Console.WriteLine("> no objects at " + arg);
+    }
+
+    // The screen point of an object: a UI object's centre, or a world object's (its collider's) through the camera.
+    static Vector2 ScreenPoint(GameObject go)
+    {
+        RectTransform rect = go.transform as RectTransform;
+        if (rect != null)
+        {
+            Vector3[] corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            return RectTransformUtility.WorldToScreenPoint(null, (corners[0] + corners[2]) / 2);
+        }
+        Collider collider = go.GetComponentInChildren<Collider>();
+        return Camera.main.WorldToScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
     }
 
     static void Gui(string label)
@@ -302,7 +365,7 @@ static class Program
         Console.WriteLine("> click " + path);
         // The event system logs what a handler throws, as it does for the other engine messages.
         try { target.OnPointerClick(new PointerEventData(EventSystem.current)); }
-        catch (Exception e) { Debug.LogException(e); }
+        catch (Exception e) { UnityEngine.Debug.LogException(e); }
     }
 
     static void Look()

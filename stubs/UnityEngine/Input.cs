@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: Input. All keys and buttons are up and axes 0 unless a caller sets them
 // (SetKey, TapKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it
 // happens in, or, when set between frames, until the next frame ends. A key or button press or release is also an event
-// that the player loop hands to OnGUI code (Event.current) in the next frame.
+// that the player loop hands to OnGUI code (Event.current) in the next frame, as is a move with a button held.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -22,7 +23,20 @@ namespace UnityEngine
         private static readonly Dictionary<int, Change> s_ButtonReleased = new Dictionary<int, Change>();
         private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; set; }
+        private static Vector3 s_MousePosition;
+
+        // Moving the mouse with a button held is a MouseDrag event for OnGUI code.
+        public static Vector3 mousePosition
+        {
+            get { return s_MousePosition; }
+            set
+            {
+                if (value != s_MousePosition && s_Buttons.Count > 0)
+                    s_Events.Add(new Event { type = EventType.MouseDrag, button = s_Buttons.Min(),
+                        mousePosition = new Vector2(value.x, Screen.height - value.y) });
+                s_MousePosition = value;
+            }
+        }
 
         private static Change Now() { return new Change { frame = Time.frameCount, betweenFrames = !EngineLoop.InFrame }; }
 
