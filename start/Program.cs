@@ -106,8 +106,12 @@ static class Program
                 camera.rotation = Quaternion.Euler(90, 0, 0);
                 break;
             case "MainActionScene": Build(new[] { "Preloader" }); break;
-            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }); break;
+            // The station camera looks down on the platform and the train from above and in front; its controller keeps
+            // where it wakes as its view point, and the drags project the mouse onto the ground from it.
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }, new Vector3(5, 25, -10), 60); break;
         }
+        // Each scene has its event system, which the UI's pointer checks ask.
+        if (name != "Start") Build(new[] { "EventSystem:EventSystems.EventSystem" });
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
         GameObject content = Resources.Load<GameObject>("Scenes/" + name);
         if (content != null) Object.Instantiate(content).name = content.name;
@@ -115,8 +119,8 @@ static class Program
 
     // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
     // UnityEngine). The objects wake in the order given, once all
-    // their references are filled, as a loaded scene does. A camera is the scene's main camera.
-    static void Build(string[] entries)
+    // their references are filled, as a loaded scene does. A camera is the scene's main camera, at the place and pitch given.
+    static void Build(string[] entries, Vector3 cameraAt = default(Vector3), float cameraPitch = 0)
     {
         List<GameObject> objects = new List<GameObject>();
         List<Component> components = new List<Component>();
@@ -128,7 +132,12 @@ static class Program
             foreach (string name in parts[parts.Length - 1].Split(','))
                 components.Add(go.AddComponent(game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
                     ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
-            if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
+            if (go.GetComponent<Camera>() != null)
+            {
+                go.tag = "MainCamera";
+                go.transform.position = cameraAt;
+                go.transform.rotation = Quaternion.Euler(cameraPitch, 0, 0);
+            }
             objects.Add(go);
         }
         foreach (Component c in components) Fill(c, components, 0);
