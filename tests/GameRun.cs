@@ -3,6 +3,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using NUnit.Framework;
+
+// Each run is a process of its own with its own data folder, so fixtures run side by side.
+[assembly: Parallelizable(ParallelScope.Fixtures)]
 
 static class GameRun
 {
@@ -38,4 +43,10 @@ static class GameRun
 
     // The README's new-game lines.
     public static readonly string[] NewGame = { "run 3", "click newGameButton", "run 2", "click NUNewGameDialog3(Clone)/mainButton", "run 120" };
+
+    // The new-game lines and then these.
+    public static string[] AfterNewGame(params string[] lines)
+    {
+        return NewGame.Concat(lines).ToArray();
+    }
 }
