@@ -86,7 +86,7 @@ static class Program
         Console.WriteLine("> scene " + name);
         switch (name)
         {
-            case "Start": Build(new[] { "SteamManager" }); break;
+            case "Start": Build(new[] { "SteamManager", "TestSALHolder" }); break;
             case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
             case "WorldMap":
                 Build(new[] { "Main Camera:Camera,WorldMapCamera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" });
