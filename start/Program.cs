@@ -1,7 +1,7 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
 // "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
-// the game handles in the next frame), "look" (the active texts), "run N" (N frames), "quit".
+// the game handles in the next frame), "look" (the active texts), "where PATH" (that object's world position), "run N" (N frames), "quit".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +37,7 @@ static class Program
                 case "run": EngineLoop.RunFrames(arg == "" ? 1 : int.Parse(arg)); break;
                 case "click": Click(arg); break;
                 case "look": Look(); break;
+                case "where": GameObject at = GameObject.Find(arg); Console.WriteLine("> " + arg + (at == null ? ": nothing" : " at " + at.transform.position)); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("> unknown command: " + line); break;
             }
