@@ -5,7 +5,8 @@
 // their drag handlers, on world objects the mouse pressed over FROM, moved over frames and released over TO, which
 // the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
 // Scrollbar's, Dropdown's, InputField's or Toggle's value), "gui LABEL" (the GUI button of that label pressed in the
-// next frame), "look" (the active texts and the GUI buttons drawn in the last frame), "run N" (N frames), "quit".
+// next frame), "look" (the active texts and the GUI buttons drawn in the last frame),
+// "where PATH" (that object's world position), "run N" (N frames), "quit".
 // A path names an active object by the names on its way down ("Parent/Child"); a step "name#N" is the Nth active
 // object of that name among its siblings.
 using System;
@@ -47,6 +48,7 @@ static class Program
                 case "gui": Gui(arg); break;
                 case "drag": Drag(arg); break;
                 case "look": Look(); break;
+                case "where": GameObject at = Find(arg); Console.WriteLine("> " + arg + (at == null ? ": nothing" : " at " + at.transform.position)); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("> unknown command: " + line); break;
             }
