@@ -59,7 +59,8 @@ public class Debug
 			UnityEngine.Debug.LogError(e.Message);
 		}
 
-		// Each call adds another subscription, so a second Init writes every console line twice.
+		// Subscribed once however often Init runs (a log line before SteamManager's Init runs it first).
+		Application.logMessageReceived -= LogHandler;
 		Application.logMessageReceived += LogHandler;
 		_inited = true;
 	}
