@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using NUnit.Framework;
+
+[TestFixture]
+public class WorldMapTests
+{
+    const string Root = "UIManager/NURoot/";
+    const string Rows = Root + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/";
+    const string MapButton = "click " + Root + "NUPanelTop(Clone)/WMTButton";
+    const string Lock = "click wayObjectRootTr frame/wayObjectRootTr/Portland_Boston(Clone)";
+    const string Ship = "where waterObjectRootTr frame/waterObjectRootTr/WMShipView(Clone)";
+
+    static string Play(string[] before, params string[] lines)
+    {
+        List<string> all = new List<string>(GameRun.NewGame);
+        all.AddRange(before);
+        all.AddRange(lines);
+        return GameRun.Play(GameRun.NewDataDir(), all.ToArray());
+    }
+
+    // The README's travel to Salem up to the bandits' conversation, then one answer.
+    static string MeetBandits(params string[] lines)
+    {
+        string[] road = { MapButton, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+            "click " + Root + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", MapButton, "run 120", MapButton, "run 120",
+            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click " + Root + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400" };
+        return Play(road, lines);
+    }
+
+    [Test]
+    public void BanditsPaidOffLetTheTrainOnToSalem()
+    {
+        string output = MeetBandits("click " + Rows + "Say 4", "run 400", "look");
+        StringAssert.Contains("BD DIALOG AGGR NPC {Value=Money}", output);
+        StringAssert.Contains("> scene Salem", output);
+        StringAssert.Contains("componentText: $1,896", output);
+    }
+
+    [Test]
+    public void BanditsSkippedLetTheTrainOnToSalem()
+    {
+        string output = MeetBandits("click " + Rows + "Say 6", "run 400", "look");
+        StringAssert.Contains("BD DIALOG PEACEFUL NPC {Value=Skip station}", output);
+        StringAssert.Contains("> scene Salem", output);
+        StringAssert.Contains("componentText: $1,976", output);
+    }
+
+    [Test]
+    public void BanditsTradeOpensTheirStation()
+    {
+        string output = MeetBandits("click " + Rows + "Say 5", "run 400", "look");
+        StringAssert.Contains("> scene BanditCamp", output);
+        StringAssert.Contains("EconomyPile_Fur(Clone)/Fur(Clone)/PrefEconomyPileLabel(Clone)/Panel/Quantity: x8", output);
+    }
+
+    [Test]
+    public void LockedRoadOpensWhenPaidAndNotWithoutTheMoney()
+    {
+        string[] unlock = { MapButton, "run 60", Lock, "run 100", "click " + Rows + "Say 2", "run 100",
+            "click townObjectRootTr frame/townObjectRootTr/Boston", "run 2", "look" };
+        string output = Play(new string[0], unlock);
+        StringAssert.Contains("componentText: $200", output);
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 3hh", output);
+
+        // The mercenary's hire leaves $1,500, less than the license.
+        output = Play(new[] { "click Mercenary", "run 100", "click " + Rows + "Say 2", "run 100", "click " + Rows + "Say 6", "run 100" }, unlock);
+        StringAssert.Contains("componentText: $1,500", output);
+        StringAssert.DoesNotContain("UIWorldMapRouteDialog(Clone)/TimeValue", output);
+    }
+
+    [Test]
+    public void ShipsSail()
+    {
+        string output = Play(new[] { MapButton, "run 700" }, Ship, "run 120", Ship);
+        string[] at = System.Text.RegularExpressions.Regex.Split(output, "WMShipView\\(Clone\\) at ");
+        Assert.AreEqual(3, at.Length, output);
+        Assert.AreNotEqual(at[1].Split('\n')[0], at[2].Split('\n')[0]);
+    }
+}
