@@ -63,6 +63,8 @@ public class TravelTests
         string buy = After(Trade);
         StringAssert.Contains("BUY GOODS {Value=Cotton}", buy);
         StringAssert.Contains("animatedText: -$216", buy);
-        StringAssert.Contains("animatedText: +$192", After(Trade, 2));
+        string sell = After(Trade, 2);
+        StringAssert.Contains("animatedText: +$192", sell);
+        StringAssert.Contains("Cotton(Clone)/PrefEconomyPileLabel(Clone)/Panel/Tag/Price: $18", sell);
     }
 }
