@@ -1,7 +1,7 @@
 using NUnit.Framework;
 
-// A new game, and the same game continued in a second run; an option set in the first run (auto-buy coal, the world
-// map's route dialog) is saved and read back in the second, which buys coal on entering Portland.
+// A new game, and the same game continued in a second run, whose main menu names the saved game through the term table
+// (the language lookup: the key NG_Campaign shows as Campaign).
 [TestFixture]
 public class NewGameTests
 {
@@ -11,9 +11,8 @@ public class NewGameTests
     public void Play()
     {
         string data = GameRun.NewDataDir();
-        newGame = GameRun.Play(data, GameRun.AfterNewGame("look", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60",
-            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal"));
-        continued = GameRun.Play(data, "run 3", "click continueButton", "run 120", "look");
+        newGame = GameRun.Play(data, GameRun.AfterNewGame("look"));
+        continued = GameRun.Play(data, "run 3", "look", "click continueButton", "run 120", "look");
     }
 
     [Test]
@@ -33,9 +32,8 @@ public class NewGameTests
     }
 
     [Test]
-    public void OptionIsSavedAndReadBack()
+    public void MainMenuNamesTheGameThroughTheTermTable()
     {
-        StringAssert.Contains("> click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", newGame);
-        StringAssert.Contains("Coal x 10 automatically purchased for $20", continued);
+        StringAssert.Contains("sessionInfo: Campaign, Portland, 25 Aug 1860", continued);
     }
 }
