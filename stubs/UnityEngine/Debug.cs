@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: Debug (messages to the console and to Application.logMessageReceived).
+// Stands in for the Unity engine: Debug (messages to the console, to the player log output_log.txt in
+// Application.dataPath, and to Application.logMessageReceived).
 using System;
 
 namespace UnityEngine
@@ -12,6 +13,7 @@ namespace UnityEngine
             string text = message == null ? "Null" : message.ToString();
             if (type == LogType.Log) Console.WriteLine(text);
             else Console.Error.WriteLine(type + ": " + text);
+            System.IO.File.AppendAllText(System.IO.Path.Combine(Application.dataPath, "output_log.txt"), type + ": " + text + "\n");
             Application.RaiseLog(text, type == LogType.Log || type == LogType.Warning ? "" : Environment.StackTrace, type);
         }
 

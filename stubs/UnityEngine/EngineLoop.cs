@@ -1,8 +1,8 @@
 // Stands in for the Unity engine: the player loop.
 // A start program or a test runs frames with UnityEngine.EngineLoop.RunFrame() (one frame; Time advances by
 // EngineLoop.FrameStep seconds, times Time.timeScale) or EngineLoop.RunFrames(n). A frame runs, in order: Start of new
-// behaviours, FixedUpdate (as often as Time.fixedDeltaTime fits), Update, coroutines, LateUpdate, WaitForEndOfFrame
-// coroutines, OnGUI once for each input event (Event.current set to it) and once to repaint, the Destroy calls that are due, and a scene load asked for during the frame. Application.Quit sends
+// behaviours, FixedUpdate (as often as Time.fixedDeltaTime fits), Update, coroutines, LateUpdate, OnPostRender of the
+// behaviours on a camera (its frame rendered; nothing is drawn), WaitForEndOfFrame coroutines, OnGUI once for each input event (Event.current set to it) and once to repaint, the Destroy calls that are due, and a scene load asked for during the frame. Application.Quit sends
 // OnApplicationQuit and sets EngineLoop.QuitRequested, for the start program to stop.
 // Awake and OnEnable run when a behaviour is added to an object active in the hierarchy or its object becomes so;
 // OnDisable when it is disabled or its object deactivated; OnDestroy when it is destroyed (if it had awoken).
@@ -69,10 +69,13 @@ namespace UnityEngine
                 Resume(ReadyInUpdate);
                 foreach (MonoBehaviour mb in behaviours.ToList())
                     if (mb.started && mb.isActiveAndEnabled && mb.owner.Running) Messages.Send(mb, "LateUpdate", null);
+                foreach (MonoBehaviour mb in behaviours.ToList())
+                    if (mb.started && mb.isActiveAndEnabled && mb.owner.Running && mb.GetComponent<Camera>() != null) Messages.Send(mb, "OnPostRender", null);
                 Resume(r => r.waitFor is WaitForEndOfFrame);
                 Input.ReleaseTapped();
                 foreach (Event ev in Input.TakeEvents()) SendGUI(ev);
                 GUI.ButtonsDrawn.Clear();
+                GUI.LabelsDrawn.Clear();
                 SendGUI(new Event { type = EventType.Repaint });
                 GUI.PressButton(null);
 

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, Event) for OnGUI code;
-// nothing is drawn. A button is pressed by its label (GUI.PressButton), and the labels drawn at the last repaint are kept.
+// nothing is drawn. A button is pressed by its label (GUI.PressButton), a text field typed into by the label drawn before it
+// (GUI.TypeInto), and the labels of the buttons, labels and fields drawn at the last repaint are kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -86,12 +87,33 @@ namespace UnityEngine
         public static string systemCopyBuffer { get; set; } = "";
     }
 
-    // Controls draw nothing: a field hands back the value it was given, and a button is pressed only by PressButton.
+    // Controls draw nothing: a field hands back the value it was given unless typed into, and a button is pressed only by
+    // PressButton (a disabled one, GUI.enabled false, not at all).
     public static class GUI
     {
-        // The labels of the buttons drawn at the last repaint (the player loop clears it before each repaint).
+        // The labels of the buttons, and of the labels and the fields' texts, drawn at the last repaint (the player loop
+        // clears them before each repaint).
         public static readonly List<string> ButtonsDrawn = new List<string>();
-        static string s_Pressed;
+        public static readonly List<string> LabelsDrawn = new List<string>();
+        static string s_Pressed, s_Label;
+        static readonly Dictionary<string, string> s_Typed = new Dictionary<string, string>();
+
+        // The first text field drawn after a label of this text in the next OnGUI calls takes this text, once.
+        public static void TypeInto(string label, string text) { s_Typed[label] = text; }
+
+        static void Drawn(string text)
+        {
+            s_Label = text;
+            if (Event.current != null && Event.current.type == EventType.Repaint) LabelsDrawn.Add(text);
+        }
+
+        static string Field(string text)
+        {
+            string typed;
+            if (s_Label != null && s_Typed.TryGetValue(s_Label, out typed) && s_Typed.Remove(s_Label)) text = typed;
+            Drawn(text);
+            return text;
+        }
 
         // The first Button drawn with this label in the OnGUI calls of the next frame returns true, once.
         public static void PressButton(string label) { s_Pressed = label; }
@@ -99,7 +121,7 @@ namespace UnityEngine
         internal static bool Pressed(string label)
         {
             if (Event.current != null && Event.current.type == EventType.Repaint) ButtonsDrawn.Add(label);
-            if (label == null || label != s_Pressed) return false;
+            if (label == null || label != s_Pressed || !enabled) return false;
             s_Pressed = null;
             return true;
         }
@@ -110,8 +132,8 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
 
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, string text) { Drawn(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { Drawn(text); }
 
         public static void Box(Rect position, string text) { }
         public static void Box(Rect position, string text, GUIStyle style) { }
@@ -122,8 +144,8 @@ namespace UnityEngine
 
         public static bool Toggle(Rect position, bool value, string text) { return value; }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
-        public static string TextField(Rect position, string text) { return text; }
-        public static string TextArea(Rect position, string text) { return text; }
+        public static string TextField(Rect position, string text) { return Field(text); }
+        public static string TextArea(Rect position, string text) { return Field(text); }
         public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
 
         public static void BeginGroup(Rect position) { }
