@@ -4,8 +4,9 @@
 // the game handles in the next frame), "drag FROM TO" (a pointer drag from one object to the other: on UI objects
 // their drag handlers, on world objects the mouse pressed over FROM, moved over frames and released over TO, which
 // the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
-// Scrollbar's, Dropdown's, InputField's or Toggle's value), "gui LABEL" (the GUI button of that label pressed in the
-// next frame), "look" (the active texts and the GUI buttons drawn in the last frame),
+// Scrollbar's, Dropdown's, InputField's or Toggle's value, or the text typed into the GUI field drawn after the GUI label
+// PATH in the next frame), "gui LABEL" (the GUI button of that label pressed in the next frame), "look" (the active texts
+// and the GUI buttons, labels and fields drawn in the last frame),
 // "where PATH" (that object's world position), "run N" (N frames), "quit".
 // A path names an active object by the names on its way down ("Parent/Child"); a step "name#N" is the Nth active
 // object of that name among its siblings.
@@ -246,8 +247,14 @@ static class Program
         for (int at = arg.LastIndexOf(' '); at > 0; at = arg.LastIndexOf(' ', at - 1))
         {
             GameObject go = Find(arg.Substring(0, at));
-            if (go == null) continue;
             string value = arg.Substring(at + 1);
+            if (go == null && GUI.LabelsDrawn.Contains(arg.Substring(0, at)))
+            {
+                Console.WriteLine("> set " + arg);
+                GUI.TypeInto(arg.Substring(0, at), value);
+                return;
+            }
+            if (go == null) continue;
             float number;
             bool isNumber = float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
             Slider slider = go.GetComponent<Slider>();
@@ -376,6 +383,8 @@ static class Program
             Console.WriteLine("> " + PathOf(text.transform) + ": " + text.text);
         foreach (string label in GUI.ButtonsDrawn)
             Console.WriteLine("> gui button: " + label);
+        foreach (string label in GUI.LabelsDrawn)
+            Console.WriteLine("> gui label: " + label);
     }
 
     static string PathOf(Transform t)
