@@ -273,10 +273,11 @@ public class ReportManager : MonoBehaviour
 			this.enabled = false;
 		}
 
-		// Calls Pause again to restore the paused state taken in Enable.
+		// Resumes the game that Enable paused.
 		if ( ! this._enabled && this._restorePause )
 		{
-			Game.Pause();
+			this._restorePause = false;
+			Game.Resume();
 		}
 
 		GUI.EndGroup();
