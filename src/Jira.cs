@@ -248,7 +248,8 @@ public class Jira
 
     string GetUrl(string arguments = "")
     {
-        return Link + "rest/api/2/issue/" + arguments;
+        // BUGTRACKER_URL, if set, points the reports at another tracker (stubs/BugTracker on this machine).
+        return (Environment.GetEnvironmentVariable("BUGTRACKER_URL") ?? Link) + "rest/api/2/issue/" + arguments;
     }
 
     string GetEncodedCredentials()
