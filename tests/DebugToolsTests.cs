@@ -99,7 +99,8 @@ public class BugReportTests
             RedirectStandardOutput = true,
             UseShellExecute = false,
         };
-        using (Process server = Process.Start(info))
+        Process server = Process.Start(info);
+        try
         {
             string first = server.StandardOutput.ReadLine();
             string url = first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0];
@@ -114,8 +115,12 @@ public class BugReportTests
                 "key F12", "run 1", "gui Report", "run 1", "look",
                 "set Subject: Stuck wagon", "set Description: The wagon stops at the bridge", "run 1", "gui Report",
                 "run 100", "run 100", "look", "key F12", "run 2", "look", "gui Cancel", "run 2", "look"));
+        }
+        finally
+        {
             server.Kill();
             tracker = server.StandardOutput.ReadToEnd();
+            server.Dispose();
         }
     }
 
