@@ -395,6 +395,8 @@ public class Dialog
 	void AddJailFinishers()
 	{
 		var node = NodeById(_currentNodeId);
+		// A freed prisoner's answer lists the rest under the statement that offered it.
+		if (node.type == Node.Type.Variant) node = NodeById(node.nodesIn[0]);
 		var nodesIn = node.nodesIn != null ? new List<int>(node.nodesIn) : new List<int>();
 		var nodesOut = node.nodesOut != null ? new List<int>(node.nodesOut) : new List<int>();
 
@@ -423,8 +425,8 @@ public class Dialog
 			finisher.enableAction = true;
 			finisher.pickable = string.Format("hasmoney {0}", prisoner.Deposit);
 			finisher.enablePickable = true;
-			finisher.nodesIn = new [] {_currentNodeId};
-			finisher.nodesOut = new [] {_currentNodeId};
+			finisher.nodesIn = new [] {node.nodeID};
+			finisher.nodesOut = new [] {node.nodeID};
 
 			nodesIn.Add(finisher.nodeID);
 			nodesOut.Add(finisher.nodeID);
@@ -906,6 +908,7 @@ public class Dialog
 			}
 			else if (command == "showjail" && rawArgs.Length == 1) {
 				AddJailFinishers();
+				_chat.ShowJail();
 			}
 			else if (command == "showauction" && rawArgs.Length == 1) {
 				AddAuctionFinishers();

@@ -68,6 +68,7 @@ public class Jail
                 prisoner.Person.InvalidateTooltip();
             }
         }
+        CheckNpcPrisoners();
     }
     /// <summary>
     /// Gives the person back to the player and puts them on the town platform. A view is spawned
