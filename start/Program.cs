@@ -34,6 +34,7 @@ static class Program
             switch (words[0])
             {
                 case "": break;
+                case "rclick": RightClick(arg); break;
                 case "run": EngineLoop.RunFrames(arg == "" ? 1 : int.Parse(arg)); break;
                 case "click": Click(arg); break;
                 case "look": Look(); break;
@@ -211,6 +212,19 @@ static class Program
         // The event system logs what a handler throws, as it does for the other engine messages.
         try { target.OnPointerClick(new PointerEventData(EventSystem.current)); }
         catch (Exception e) { Debug.LogException(e); }
+    }
+
+    // The right mouse button pressed and released over that world object's collider (a station cell: move the selected
+    // person there), handled in the next frame.
+    static void RightClick(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        Collider world = go == null ? null : go.GetComponentInChildren<Collider>();
+        Console.WriteLine(world == null || Camera.main == null ? "> no collider at " + path : "> rclick " + path);
+        if (world == null || Camera.main == null) return;
+        Input.mousePosition = Camera.main.WorldToScreenPoint(world.bounds.center);
+        Input.SetMouseButton(1, true);
+        Input.SetMouseButton(1, false);
     }
 
     static void Look()
