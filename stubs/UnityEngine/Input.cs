@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: Input. All keys and buttons are up and axes 0 unless a caller sets them
-// (SetKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it happens
-// in, or, when set between frames, until the next frame ends. A button press or release is also an event that the
-// player loop hands to OnGUI code (Event.current) in the next frame.
+// (SetKey, TapKey, SetMouseButton, SetAxis, mousePosition); a press or release counts as "Down"/"Up" in the frame it
+// happens in, or, when set between frames, until the next frame ends. A key or button press or release is also an event
+// that the player loop hands to OnGUI code (Event.current) in the next frame, as is a move with a button held.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -22,7 +23,20 @@ namespace UnityEngine
         private static readonly Dictionary<int, Change> s_ButtonReleased = new Dictionary<int, Change>();
         private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; set; }
+        private static Vector3 s_MousePosition;
+
+        // Moving the mouse with a button held is a MouseDrag event for OnGUI code.
+        public static Vector3 mousePosition
+        {
+            get { return s_MousePosition; }
+            set
+            {
+                if (value != s_MousePosition && s_Buttons.Count > 0)
+                    s_Events.Add(new Event { type = EventType.MouseDrag, button = s_Buttons.Min(),
+                        mousePosition = new Vector2(value.x, Screen.height - value.y) });
+                s_MousePosition = value;
+            }
+        }
 
         private static Change Now() { return new Change { frame = Time.frameCount, betweenFrames = !EngineLoop.InFrame }; }
 
@@ -37,6 +51,24 @@ namespace UnityEngine
         {
             if (down && s_Held.Add(key)) s_Pressed[key] = Now();
             else if (!down && s_Held.Remove(key)) s_Released[key] = Now();
+            else return;
+            s_Events.Add(new Event { type = down ? EventType.KeyDown : EventType.KeyUp, keyCode = key });
+        }
+
+        private static readonly List<KeyCode> s_Tapped = new List<KeyCode>();
+
+        // A key pressed now and released in the next frame once its LateUpdate has run, so that frame's OnGUI sees
+        // its KeyDown and then its KeyUp.
+        public static void TapKey(KeyCode key)
+        {
+            SetKey(key, true);
+            s_Tapped.Add(key);
+        }
+
+        internal static void ReleaseTapped()
+        {
+            foreach (KeyCode key in s_Tapped) SetKey(key, false);
+            s_Tapped.Clear();
         }
 
         public static void SetMouseButton(int button, bool down)
