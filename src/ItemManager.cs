@@ -744,6 +744,7 @@ public class ItemManager
 			}
 
 			//chest item and quest/big item destroy
+			Game.player.HeroChest.DestroyViewController();
 			List<int> townObjects = Game.itemManager.ItemsByGridId( -12 );
 			for (int j = 0; j < townObjects.Count; j++) {
 				IItemable item = ItemById( townObjects[j] );
@@ -842,6 +843,7 @@ public class ItemManager
 	{
 		SpawnViewsInGrid( WarehouseGridId );
 		SpawnViewsInGrid( MarketGridId );
+		Chest.Factory.Instance.CreateVCFromModel( Game.player.HeroChest );
 	}
 
 	/// <summary>
