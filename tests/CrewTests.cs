@@ -1,0 +1,60 @@
+using System;
+using NUnit.Framework;
+
+// The crew after a new game in Portland: the character dialog, firing, a skill picked, moving between train and platform,
+// the hero's chest.
+[TestFixture]
+public class CrewTests
+{
+    const string Say = "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say ";
+    const string Mate = "UIManager/NURoot/NUTeammateDialog(Clone)/NUTeammate/";
+
+    [Test]
+    public void MercenaryIsFiredButNotTheHero()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "click Mercenary", "run 100", Say + 2, "run 100", Say + 6, "run 100",
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5", "click " + Mate + "btnFire",
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)#2/DialogButton", "run 5", "look",
+            "click " + Mate + "btnFire", "run 5", "click UIManager/NURoot/NUInfoDialog(Clone)/yesButton", "run 30", "look"));
+        StringAssert.Contains("> no active Button or Toggle at " + Mate + "btnFire", output);
+        string[] looks = output.Split(new[] { "> click UIManager/NURoot/NUInfoDialog(Clone)/yesButton" }, StringSplitOptions.None);
+        StringAssert.Contains(Mate + "personName: Mercenary", looks[0]);
+        StringAssert.Contains(Mate + "txtExp: 0/1350", looks[0]);
+        StringAssert.Contains(Mate + "attributeRootTr/attributeItem(Clone)/caption: STRENGTH", looks[0]);
+        StringAssert.Contains("crew: 1/4", looks[1]);
+        StringAssert.Contains("Mercenary left the team", looks[1]);
+        StringAssert.Contains(Mate + "personName: Hero", looks[1]);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+
+    [Test]
+    public void HeroPicksASkill()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5",
+            "click " + Mate + "skillsRoot/skillItem(Clone)#1/lvlUpButton", "run 5", "look",
+            "click UIManager/NURoot/NUChooseSkillDialog(Clone)/Main/topPanel/template(Clone)", "run 5", "look"));
+        StringAssert.Contains("NUChooseSkillDialog(Clone)/Panel/TU/TopLabel: Pick new skill for Hero", output);
+        StringAssert.Contains("NUChooseSkillDialog(Clone)/Main/topPanel/template(Clone)/perkName: RevolverSkill", output);
+        StringAssert.Contains(Mate + "skillsRoot/skillItem(Clone)/level: 1", output);
+        StringAssert.Contains(Mate + "skillsRoot/skillItem(Clone)/progressBarText: 0/300", output);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+
+    [Test]
+    public void HeroLeavesTheTrainAndBoardsAgainAndOpensTheChest()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "click Hero", "run 2", "rclick Station_StationView(Clone)/StationView(Clone)/playerGridRoot", "run 60", "where Hero", "look",
+            "click Hero", "run 2", "rclick DeWitt Clinton/DeWitt_Clinton_View(Clone)", "run 60", "where Hero", "look",
+            "click Chest/HeroChest(Clone)", "run 5", "look"));
+        string[] moves = output.Split(new[] { "> rclick " }, StringSplitOptions.None);
+        StringAssert.Contains("> Hero at (8.0, 0.0, 9.0)", moves[1]);
+        StringAssert.Contains("crew: 0/4", moves[1]);
+        StringAssert.Contains("> Hero at (-4.5, -0.5, 0.0)", moves[2]);
+        StringAssert.Contains("crew: 1/4", moves[2]);
+        StringAssert.Contains("NUChestDialog(Clone)/Panel/TU/TopLabel: Chest", moves[2]);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
