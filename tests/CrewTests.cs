@@ -57,4 +57,21 @@ public class CrewTests
         StringAssert.Contains("NUChestDialog(Clone)/Panel/TU/TopLabel: Chest", moves[2]);
         StringAssert.DoesNotContain("Exception", output);
     }
+
+    [Test]
+    public void HeroTakesTheRevolverFromTheChest()
+    {
+        const string Tile = Mate + "MainPanel/panelInventory/Inventory/NUPersonInventory/chest/slots/SlotItem(Clone)";
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "click Mercenary", "run 100", Say + 2, "run 100", Say + 6, "run 100",
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5", "look",
+            "drag " + Tile + " " + Mate + "nuPersonEquipped/Primary/ItemSlot", "run 5",
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5", "look"));
+        string[] looks = output.Split(new[] { "> drag " }, StringSplitOptions.None);
+        StringAssert.Contains(Tile + "/count: x1", looks[0]);
+        StringAssert.Contains(Mate + "MainPanel/panelInventory/ItemInfo/NUItemInfoComponent/header: Fists", looks[0]);
+        StringAssert.DoesNotContain(Tile, looks[1].Substring(looks[1].IndexOf(Environment.NewLine)));
+        StringAssert.Contains(Mate + "MainPanel/panelInventory/ItemInfo/NUItemInfoComponent/header: Revolver", looks[1]);
+        StringAssert.DoesNotContain("Exception", output);
+    }
 }
