@@ -74,4 +74,22 @@ public class CrewTests
         StringAssert.Contains(Mate + "MainPanel/panelInventory/ItemInfo/NUItemInfoComponent/header: Revolver", looks[1]);
         StringAssert.DoesNotContain("Exception", output);
     }
+
+    [Test]
+    public void HeroPicksAPerkTwoLevelsUp()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui Add level", "run 1", "gui Add level", "run 1",
+            "key Q", "run 1", "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5",
+            "click " + Mate + "btnLevelUp", "run 5", "look",
+            "click UIManager/NURoot/NUChoosePerkDialog(Clone)/Main/List/template(Clone)", "run 5", "look"));
+        string[] looks = output.Split(new[] { "> click UIManager/NURoot/NUChoosePerkDialog(Clone)" }, StringSplitOptions.None);
+        StringAssert.Contains(Mate + "txtLevel: 3", looks[0]);
+        StringAssert.Contains("NUChoosePerkDialog(Clone)/Main/Header/Text: Hero has reached a new level 2", looks[0]);
+        StringAssert.Contains(Mate + "attributeRootTr/attributeItem(Clone)/value: 10", looks[0]);
+        StringAssert.Contains("/perkName: Strong", looks[0]);
+        StringAssert.DoesNotContain("/value: 11", looks[0]);
+        StringAssert.Contains("/value: 11", looks[1]);
+        StringAssert.DoesNotContain("Exception", output);
+    }
 }
