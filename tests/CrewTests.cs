@@ -68,9 +68,9 @@ public class CrewTests
             "drag " + Tile + " " + Mate + "nuPersonEquipped/Primary/ItemSlot", "run 5",
             "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5", "look"));
         string[] looks = output.Split(new[] { "> drag " }, StringSplitOptions.None);
-        StringAssert.Contains(Tile + "/count: x1", looks[0]);
+        StringAssert.Contains(Tile + "#2/count: x1", looks[0]);
         StringAssert.Contains(Mate + "MainPanel/panelInventory/ItemInfo/NUItemInfoComponent/header: Fists", looks[0]);
-        StringAssert.DoesNotContain(Tile, looks[1].Substring(looks[1].IndexOf(Environment.NewLine)));
+        StringAssert.DoesNotContain(Tile + "#2", looks[1]);
         StringAssert.Contains(Mate + "MainPanel/panelInventory/ItemInfo/NUItemInfoComponent/header: Revolver", looks[1]);
         StringAssert.DoesNotContain("Exception", output);
     }
