@@ -18,7 +18,7 @@ public class QuestTests
         StringAssert.Contains("NUQuestInfo/Row5/Rewards: \tMoney: $300", output);
         StringAssert.Contains(Task + "Content/LeftPart/Step(Clone)/Text: Post the notices and report at the town hall", output);
         StringAssert.Contains(Task + "Content/LeftPart/Step(Clone)#2/Text: Collect your pay at the town hall", output);
-        StringAssert.Contains("Rows/Say 6/TextBlock/Text: The council has met. About my pay?", output);
+        StringAssert.Contains("Rows/Say 7/TextBlock/Text: The council has met. About my pay?", output);
         StringAssert.Contains(Task + "Caption/Deadline: Completed", output);
         StringAssert.Contains("animatedMoneyLabel/componentText: $2,300", output);
         StringAssert.DoesNotContain("log: Exception", output);
