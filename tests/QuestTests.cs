@@ -6,6 +6,9 @@ public class QuestTests
     const string Rows = "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/";
     const string Top = "UIManager/NURoot/NUPanelTop(Clone)/";
     const string Task = Top + "eventPanelManager/Tasks/lowerContent/itemTemplate(Clone)/";
+    const string Journal = "UIManager/NURoot/NUJournalDialog(Clone)/";
+    const string Log = Journal + "Main/Quests/NUQuestLog/";
+    const string Mail = "UIManager/NURoot/NUMailDialog(Clone)/";
 
     [Test]
     public void TownQuestTakenInTheTownHallReachesItsSecondPhaseAndPaysItsReward()
@@ -25,12 +28,42 @@ public class QuestTests
     }
 
     [Test]
-    public void TownQuestGivenUpFailsAndChargesItsFee()
+    public void TownQuestGivenUpFailsChargesItsFeeAndIsFilteredInTheJournal()
     {
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 8", "run 100", Rows + "Say 13", "run 100", "look"));
+            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 8", "run 100", Rows + "Say 13", "run 100", "look",
+            Rows + "Say 19", "run 100", "click " + Top + "TasksButton", "run 5", "look",
+            "click " + Log + "Main/TopPart/failedToggle", "run 5", "look"));
         StringAssert.Contains(Task + "Caption/Deadline: Failed", output);
         StringAssert.Contains("animatedMoneyLabel/componentText: $1,900", output);
+        // the journal lists active quests first (none), the failed filter adds the failed one
+        StringAssert.Contains(Log + "Main/BottomPart/Row0/LeftPart/NoQuestsAvailable: No tasks", output);
+        StringAssert.Contains(Log + "Main/BottomPart/Row0/LeftPart/ListArea/Mask/QuestVList/QuestItem(Clone)/ItemSelection/Right/State: Failed", output);
+        StringAssert.DoesNotContain("log: Exception", output);
+    }
+
+    [Test]
+    public void TownHallLetterIsShownAcceptedAndKeptInTheJournal()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "click Portland/TownHall", "run 100", Rows + "Say 4", "run 100", Rows + "Say 11", "run 100",
+            "click " + Top + "TimeSkipButton", "run 30", "look", "click " + Mail + "acceptButton", "run 10",
+            "click " + Top + "TasksButton", "run 5", "click " + Journal + "Tabs/tabMailBox", "run 5", "look"));
+        StringAssert.Contains(Mail + "Main/NUMail/body: Captain, the council has a parcel for Salem. Will you carry it?", output);
+        StringAssert.Contains(Mail + "Main/NUMail/fromText: Mayor", output);
+        StringAssert.Contains(Task + "Caption/ShrText: Parcel for Salem", output);
+        StringAssert.Contains(Journal + "Main/MailBox/NUMailLog/Main/BottomPart/Row0/LeftPart/ListArea/Mask/MailVList/MailItem(Clone)/ItemSelection/MailName: Parcel for Salem", output);
+        StringAssert.DoesNotContain("log: Exception", output);
+    }
+
+    [Test]
+    public void ListedHistoryEventIsAnnouncedAndListedInEventsAndTheJournal()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "run 100", "look", "click " + Top + "TasksButton", "run 5", "click " + Journal + "Tabs/tabHistoryEventLog", "run 5", "look"));
+        StringAssert.Contains("NUInfoPanel(Clone)/text: Council election", output);
+        StringAssert.Contains(Top + "eventPanelManager/Events/upperContent/itemTemplate(Clone)/Caption/Text: Council election", output);
+        StringAssert.Contains("/panelHeader/txtCaption: COUNCIL ELECTION", output);
         StringAssert.DoesNotContain("log: Exception", output);
     }
 }
