@@ -61,9 +61,9 @@ public class QuestTests
     {
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
             "run 100", "look", "click " + Top + "TasksButton", "run 5", "click " + Journal + "Tabs/tabHistoryEventLog", "run 5", "look"));
-        StringAssert.Contains("NUInfoPanel(Clone)/text: Council election", output);
-        StringAssert.Contains(Top + "eventPanelManager/Events/upperContent/itemTemplate(Clone)/Caption/Text: Council election", output);
-        StringAssert.Contains("/panelHeader/txtCaption: COUNCIL ELECTION", output);
+        StringAssert.Contains("NUInfoPanel(Clone)/text: Boston election", output);
+        StringAssert.Contains(Top + "eventPanelManager/Events/upperContent/itemTemplate(Clone)/Caption/Text: Boston election", output);
+        StringAssert.Contains("/panelHeader/txtCaption: BOSTON ELECTION", output);
         StringAssert.DoesNotContain("log: Exception", output);
     }
 }
