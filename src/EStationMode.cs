@@ -9,11 +9,12 @@ public enum EStationMode
     CrewManager,
     ZoomIn,
     Default,
-    Depot,
-    Locomotive,
     NPCStation,
     SmallStanion,
     QuasiCrewManager,
     ArtifactGeneration,
     Defense,
+    // The depot (the carriage manager) under the names the depot code reads it by.
+    Depot = CarriageManager,
+    Locomotive = CarriageManager,
 }
