@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using NUnit.Framework;
+
+// The depot in Portland, open once the train has left the town by travel (the README's route: Salem through the road
+// fight, then back to Portland). The route is played once; each test continues a copy of that game.
+[TestFixture]
+public class DepotTests
+{
+    const string Map = "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton";
+    const string Travel = "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton";
+    const string Depot = "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonLeft";
+    const string Dialog = "click UIManager/NURoot/NUCarriageDialog(Clone)/";
+
+    string route;
+
+    [OneTimeSetUp]
+    public void PlayRoute()
+    {
+        route = GameRun.NewDataDir();
+        GameRun.Play(route, GameRun.AfterNewGame(
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
+            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400",
+            "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 2000",
+            "click UIManager/NURoot/NUActionSceneStatistic(Clone)/continueButton", "run 200",
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400"));
+    }
+
+    // The route's game continued with these lines.
+    static string Continue(string route, params string[] lines)
+    {
+        string data = GameRun.NewDataDir();
+        foreach (string file in Directory.GetFiles(route, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(data, Path.GetRelativePath(route, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string[] all = new string[lines.Length + 3];
+        new[] { "run 3", "click continueButton", "run 120" }.CopyTo(all, 0);
+        lines.CopyTo(all, 3);
+        string output = GameRun.Play(data, all);
+        return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
+    }
+
+    [Test]
+    public void DepotBuysSellsAndRefusesALocomotiveItCannotPay()
+    {
+        string output = Continue(route, Depot, "run 30", "look",
+            "click Mogul", "run 5", Dialog + "TradeButton", "run 5", "look",
+            "click Freight Car", "run 5", Dialog + "TradeButton", "run 100", "look",
+            "click Freight Car", "run 5", Dialog + "TradeButton", "run 5",
+            "click UIManager/NURoot/NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade", "run 100", "look");
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("textButtonRight: Station", output);
+        StringAssert.Contains("Mogul/DeWitt_Clinton_View(Clone)/CarriageLabel(Clone)/priceLabel/price: $5,000", output);
+        StringAssert.Contains("TradeButtonText: Buy <color=#440000>$5,000</color>", output);
+        StringAssert.DoesNotContain("BUY CARRIAGES {Value=Mogul}", output);
+        StringAssert.Contains("BUY CARRIAGES {Value=Freight Car}", output);
+        StringAssert.Contains("componentText: $1,492", output);
+        StringAssert.Contains("componentText: $1,828", output);
+    }
+
+    [Test]
+    public void BoughtCarriageIsUpgradedAndRepaired()
+    {
+        string output = Continue(route, Depot, "run 30", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
+            "click Freight Car", "run 5", Dialog + "upgradePanelRoot/ContentPanel/CommonPanel/Armour/UpgradeItem(Clone)", "run 5",
+            "click UIManager/NURoot/NUCarriageUpgrade(Clone)/buttonPay", "run 100", "look",
+            Dialog + "FixButton", "run 5", "look", "click UIManager/NURoot/NURepairDialog(Clone)/btnRepair", "run 100", "look");
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("CARRIAGE UPGRADE {Value=CarriageArmorUpgrade}", output);
+        StringAssert.Contains("InfoItemGo(Clone)#3/Value/txt: 30", output);
+        StringAssert.Contains("componentText: $1,342", output);
+        StringAssert.Contains("NURepairDialog(Clone)/btnRepair/txt: Start Repair <color=#440000FF>$24</color>", output);
+        StringAssert.Contains("componentText: $1,318", output);
+    }
+
+    [Test]
+    public void ArsenalTurretShowsInItsDialogAndNeedsAFreeSlot()
+    {
+        string output = Continue(route, "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
+            "click Gatling Turret", "run 5", "click UIManager/NURoot/NUTurretDialog2(Clone)/tradeButton", "run 5", "look");
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("NUTurretDialog2(Clone)/Panel/TU/TopLabel: Gatling Turret", output);
+        StringAssert.Contains("contentItemTemplateGo(Clone)#4/Value/txt: 20", output);
+        StringAssert.Contains("tradeButton/txt: Buy <color=#440000FF>$400</color>", output);
+        StringAssert.Contains("componentText: $1,972", output);
+    }
+
+    [Test]
+    public void NewspaperTellsOfACarriageNewInSalem()
+    {
+        string output = Continue(route, Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400",
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400", "look");
+        // The new carriage is one of the two the depot holder offers that Salem does not have yet.
+        StringAssert.IsMatch("NUNewspaper\\(Clone\\)/header: (Armored|Freight) Car available in Salem", output);
+    }
+}
