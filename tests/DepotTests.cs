@@ -44,28 +44,33 @@ public class DepotTests
         return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
     }
 
+    const string Confirm = "click UIManager/NURoot/NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade";
+
     [Test]
-    public void DepotBuysSellsAndRefusesALocomotiveItCannotPay()
+    public void DraggedCarriageIsBoughtOntoTheTrainAndSoldBackAndALocomotiveTooDearIsRefused()
     {
-        string output = Continue(route, Depot, "run 30", "look",
-            "click Mogul", "run 5", Dialog + "TradeButton", "run 5", "look",
-            "click Freight Car", "run 5", Dialog + "TradeButton", "run 100", "look",
-            "click Freight Car", "run 5", Dialog + "TradeButton", "run 5",
-            "click UIManager/NURoot/NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade", "run 100", "look");
+        string output = Continue(route, Depot, "run 100", "look",
+            "drag Freight Car DeWitt Clinton", "run 5", Confirm, "run 100", "look",
+            "drag Mogul DeWitt Clinton", "run 5", Confirm, "run 100", "look",
+            "drag Freight Car Mogul", "run 5", Confirm, "run 100", "look");
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("textButtonRight: Station", output);
         StringAssert.Contains("Mogul/DeWitt_Clinton_View(Clone)/CarriageLabel(Clone)/priceLabel/price: $5,000", output);
-        StringAssert.Contains("TradeButtonText: Buy <color=#440000>$5,000</color>", output);
-        StringAssert.DoesNotContain("BUY CARRIAGES {Value=Mogul}", output);
-        StringAssert.Contains("BUY CARRIAGES {Value=Freight Car}", output);
-        StringAssert.Contains("componentText: $1,492", output);
-        StringAssert.Contains("componentText: $1,828", output);
+        string[] looks = output.Split(new[] { "> drag " }, StringSplitOptions.None);
+        StringAssert.Contains("BUY CARRIAGES {Value=Freight Car}", looks[1]);
+        StringAssert.Contains("componentText: $1,492", looks[1]);
+        StringAssert.Contains("NUPanelTrainInfo(Clone)/cargo: 0/20", looks[1]);
+        StringAssert.DoesNotContain("BUY CARRIAGES {Value=Mogul}", looks[2]);
+        StringAssert.Contains("ButtonTrade/Text: Buy <color=#440000>$5,000</color>", looks[2]);
+        StringAssert.Contains("componentText: $1,492", looks[2]);
+        StringAssert.Contains("componentText: $1,828", looks[3]);
+        StringAssert.Contains("NUPanelTrainInfo(Clone)/cargo: 0/0", looks[3]);
     }
 
     [Test]
     public void BoughtCarriageIsUpgradedAndRepaired()
     {
-        string output = Continue(route, Depot, "run 30", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
+        string output = Continue(route, Depot, "run 100", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
             "click Freight Car", "run 5", Dialog + "upgradePanelRoot/ContentPanel/CommonPanel/Armour/UpgradeItem(Clone)", "run 5",
             "click UIManager/NURoot/NUCarriageUpgrade(Clone)/buttonPay", "run 100", "look",
             Dialog + "FixButton", "run 5", "look", "click UIManager/NURoot/NURepairDialog(Clone)/btnRepair", "run 100", "look");
@@ -87,6 +92,20 @@ public class DepotTests
         StringAssert.Contains("contentItemTemplateGo(Clone)#4/Value/txt: 20", output);
         StringAssert.Contains("tradeButton/txt: Buy <color=#440000FF>$400</color>", output);
         StringAssert.Contains("componentText: $1,972", output);
+        StringAssert.DoesNotContain("NUMoveGoodsDialog", output);
+    }
+
+    [Test]
+    public void TurretBoughtOntoACarriageIsRefilledOnEnteringATown()
+    {
+        string output = Continue(route, Depot, "run 100", "drag Armored Car DeWitt Clinton", "run 5", Confirm, "run 100",
+            "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
+            "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
+            "click Gatling Turret", "run 5", "click UIManager/NURoot/NUTurretDialog2(Clone)/tradeButton", "run 5", Confirm, "run 100", "look",
+            Map, "run 120", Map, "run 120", "look");
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("componentText: $672", output);
+        StringAssert.Contains("NUInfoPanel(Clone)/text: Gatling Turret RECHARGE_SMALL_TURRET_NOTIFICATION", output);
     }
 
     [Test]
