@@ -4,8 +4,9 @@
 // the game handles in the next frame), "drag FROM TO" (a pointer drag from one object to the other: on UI objects
 // their drag handlers, on world objects the mouse pressed over FROM, moved over frames and released over TO, which
 // the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
-// Scrollbar's, Dropdown's, InputField's or Toggle's value), "gui LABEL" (the GUI button of that label pressed in the
-// next frame), "look" (the active texts and the GUI buttons drawn in the last frame),
+// Scrollbar's, Dropdown's, InputField's or Toggle's value, or the text typed into the GUI field drawn after the GUI label
+// PATH in the next frame), "gui LABEL" (the GUI button of that label pressed in the next frame), "look" (the active texts
+// and the GUI buttons, labels and fields drawn in the last frame),
 // "where PATH" (that object's world position), "run N" (N frames), "quit".
 // A path names an active object by the names on its way down ("Parent/Child"); a step "name#N" is the Nth active
 // object of that name among its siblings.
@@ -108,8 +109,12 @@ static class Program
                 camera.rotation = Quaternion.Euler(90, 0, 0);
                 break;
             case "MainActionScene": Build(new[] { "Preloader" }); break;
-            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }); break;
+            // The station camera looks down on the platform and the train from above and in front; its controller keeps
+            // where it wakes as its view point, and the drags project the mouse onto the ground from it.
+            default: Build(new[] { "Main Camera:Camera,StationCameraController", "Preloader", "StationSceneController" }, new Vector3(5, 25, -10), 60); break;
         }
+        // Each scene has its event system, which the UI's pointer checks ask.
+        if (name != "Start") Build(new[] { "EventSystem:EventSystems.EventSystem" });
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
         GameObject content = Resources.Load<GameObject>("Scenes/" + name);
         if (content != null) Object.Instantiate(content).name = content.name;
@@ -117,8 +122,8 @@ static class Program
 
     // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
     // UnityEngine). The objects wake in the order given, once all
-    // their references are filled, as a loaded scene does. A camera is the scene's main camera.
-    static void Build(string[] entries)
+    // their references are filled, as a loaded scene does. A camera is the scene's main camera, at the place and pitch given.
+    static void Build(string[] entries, Vector3 cameraAt = default(Vector3), float cameraPitch = 0)
     {
         List<GameObject> objects = new List<GameObject>();
         List<Component> components = new List<Component>();
@@ -130,7 +135,12 @@ static class Program
             foreach (string name in parts[parts.Length - 1].Split(','))
                 components.Add(go.AddComponent(game.GetType(name) ?? game.GetReferencedAssemblies().Select(a => Assembly.Load(a).GetType(name)).FirstOrDefault(t => t != null)
                     ?? typeof(Object).Assembly.GetType("UnityEngine." + name, true)));
-            if (go.GetComponent<Camera>() != null) go.tag = "MainCamera";
+            if (go.GetComponent<Camera>() != null)
+            {
+                go.tag = "MainCamera";
+                go.transform.position = cameraAt;
+                go.transform.rotation = Quaternion.Euler(cameraPitch, 0, 0);
+            }
             objects.Add(go);
         }
         foreach (Component c in components) Fill(c, components, 0);
@@ -246,8 +256,14 @@ static class Program
         for (int at = arg.LastIndexOf(' '); at > 0; at = arg.LastIndexOf(' ', at - 1))
         {
             GameObject go = Find(arg.Substring(0, at));
-            if (go == null) continue;
             string value = arg.Substring(at + 1);
+            if (go == null && GUI.LabelsDrawn.Contains(arg.Substring(0, at)))
+            {
+                Console.WriteLine("> set " + arg);
+                GUI.TypeInto(arg.Substring(0, at), value);
+                return;
+            }
+            if (go == null) continue;
             float number;
             bool isNumber = float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
             Slider slider = go.GetComponent<Slider>();
@@ -376,6 +392,8 @@ static class Program
             Console.WriteLine("> " + PathOf(text.transform) + ": " + text.text);
         foreach (string label in GUI.ButtonsDrawn)
             Console.WriteLine("> gui button: " + label);
+        foreach (string label in GUI.LabelsDrawn)
+            Console.WriteLine("> gui label: " + label);
     }
 
     static string PathOf(Transform t)
