@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It points the engine stand-in at the data files, fills each scene
 // with that scene's own classes when the game loads it, runs the player loop and reads the player's typed lines:
-// "click PATH" (the Button or Toggle of that object, else the mouse over that world object pressed and released, which
+// "click PATH" (the Button, Toggle or other pointer-click handler of that object, else the mouse over that world object pressed and released, which
 // the game handles in the next frame), "drag FROM TO" (a pointer drag from one object to the other: on UI objects
 // their drag handlers, on world objects the mouse pressed over FROM, moved over frames and released over TO, which
 // the game handles in the next frame), "key NAME" (that key down in the next frame), "set PATH VALUE" (a Slider's,
@@ -366,7 +366,7 @@ static class Program
     static void Click(string path)
     {
         GameObject go = Find(path);
-        IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+        IPointerClickHandler target = go == null ? null : (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>() ?? go.GetComponent<IPointerClickHandler>();
         Collider world = go == null || target != null ? null : go.GetComponentInChildren<Collider>();
         if (world != null && Camera.main != null)
         {
