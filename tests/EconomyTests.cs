@@ -1,7 +1,8 @@
 using System;
 using NUnit.Framework;
 
-// The economy's screens from the top panel: reputation (raised by a bank credit returned early).
+// The economy's screens from the top panel: reputation (raised by a bank credit returned early), the economy overview,
+// the property screen and the monthly report at the turn of a month; the goods-on-market panel in a market.
 [TestFixture]
 public class EconomyTests
 {
@@ -23,5 +24,49 @@ public class EconomyTests
         StringAssert.Contains("NUReputation(Clone)/Union/text: Neutral", screens[1]);
         StringAssert.Contains("NUReputation(Clone)/Union/value: +3", screens[2]);
         StringAssert.Contains("NUReputation(Clone)/Bandits/value: 0", screens[2]);
+    }
+
+    [Test]
+    public void OverviewPropertyAndMonthlyReport()
+    {
+        string P = U + "NUPanelTop(Clone)/";
+        var lines = new System.Collections.Generic.List<string>(GameRun.AfterNewGame(
+            P + "Money", "run 5", U + "NUEconomy(Clone)/header/buttonSortByTownName", "run 2", "look", U + "NUEconomy(Clone)/Panel/TRU/closeButton",
+            P + "TrainCargoButton", "run 5", U + "NUPlayerStuff(Clone)/togleShowAllTowns", U + "NUPlayerStuff(Clone)/header/sortByTownName", "run 2", "look",
+            U + "NUPlayerStuff(Clone)/Panel/TRU/closeButton",
+            "click Portland/Bank", "run 100", Say + 2, "run 100", U + "NUPersonDialog(Clone)/Left/BankPanel/NUBankPanel/button", "run 100", Say + 4, "run 100",
+            P + "TimeOptionsButton", P + "eventsPanel/TS_OneDayPassed", P + "eventsPanel/TS_DayNightStarted", P + "TimeOptionsButton", "run 2"));
+        for (int i = 0; i < 16; i++) lines.AddRange(new[] { P + "TimeSkipButton", "run 30" });
+        lines.AddRange(new[] { "look", U + "NUStatisticDialog(Clone)/btnOk", "run 2", "look" });
+        string output = GameRun.Play(GameRun.NewDataDir(), lines.ToArray());
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("NUEconomy(Clone)/scroll/content/lineItem (0)/panelTown/txtTown: Boston", output);
+        StringAssert.Contains("NUEconomy(Clone)/scroll/content/lineItem (1)/panelTown/txtTown: Portland", output);
+        StringAssert.Contains("NUPlayerStuff(Clone)/table/lineTemplate(Clone)#2/townName/townNameTemplate(Clone)/text: Boston", output);
+        StringAssert.Contains("NUPlayerStuff(Clone)/table/lineTemplate(Clone)#3/townName/townNameTemplate(Clone)/text: Portland", output);
+        string[] report = output.Split(new[] { "> " + U + "NUStatisticDialog(Clone)/btnOk" }, StringSplitOptions.None);
+        StringAssert.Contains("DateText: 02 Sep 1860", report[0]);
+        StringAssert.Contains("NUStatistic/panelMain/comboboxDate/Label: August, 1860", report[0]);
+        StringAssert.Contains("Bank credit statistic</color>" + Environment.NewLine + "> UIManager/NURoot/NUStatisticDialog(Clone)/NUStatistic/panelMain/header/itemGoTotal(Clone)#2/txtCredit: $500", report[0]);
+        StringAssert.DoesNotContain("NUStatisticDialog(Clone)", report[1]);
+    }
+
+    [Test]
+    public void GoodsOnMarketListsTheTownsSorted()
+    {
+        const string Map = U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
+        const string Travel = U + "UIWorldMapRouteDialog(Clone)/TravelButton", G = U + "NUPanelGoodsOnMarker(Clone)/rootGo/";
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            Map, "run 60", Salem, "run 2", U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
+            Salem, "run 2", Travel, "run 400", Say + 2, "run 2000", U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400",
+            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30", G + "buttonsTableRootGo/Coal", "run 2",
+            G + "sortButtons/TownName", "run 2", "look"));
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains(G.Substring(6) + "goodsCaption: Coal", output);
+        StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (0)/town/txtTown: Boston", output);
+        StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/town/txtTown: Portland", output);
+        StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/goods/txtPriceBuy: $2", output);
+        StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (2)/town/txtTown: Salem", output);
     }
 }
