@@ -2,7 +2,8 @@ using System;
 using NUnit.Framework;
 
 // The economy's screens from the top panel: reputation (raised by a bank credit returned early), the economy overview,
-// the property screen and the monthly report at the turn of a month; the goods-on-market panel in a market.
+// the property screen and the monthly report at the turn of a month; the goods-on-market panel in a market;
+// an auction announced in the events list.
 [TestFixture]
 public class EconomyTests
 {
@@ -68,5 +69,21 @@ public class EconomyTests
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/town/txtTown: Portland", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/goods/txtPriceBuy: $2", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (2)/town/txtTown: Salem", output);
+    }
+
+    [Test]
+    public void AuctionIsListedWithItsLot()
+    {
+        string E = U + "NUPanelTop(Clone)/eventPanelManager/Events/upperContent/itemTemplate(Clone)/";
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            U + "NUPanelTop(Clone)/eventPanelManager/EventsToggleButton", "run 5", E + "Caption/Buttons/ButtonInfo", "run 5", "look",
+            U + "NUAuctionSmallDialog(Clone)/NUAuctionSmall/btnClose", "run 2", "look"));
+        string[] closed = output.Split(new[] { "> " + U + "NUAuctionSmallDialog(Clone)/NUAuctionSmall/btnClose" }, StringSplitOptions.None);
+        StringAssert.DoesNotContain("Exception", output);
+        StringAssert.Contains("Caption/Text: Auction in ", closed[0]);
+        StringAssert.Contains("NUAuctionSmall/txtLotInformation: Company lot", closed[0]);
+        StringAssert.Contains("NUAuctionSmall/txtLotDescription: Start price is: $", closed[0]);
+        StringAssert.Contains("visit the local City Hall.", closed[0]);
+        StringAssert.DoesNotContain("NUAuctionSmallDialog(Clone)", closed[1]);
     }
 }
