@@ -1139,7 +1139,7 @@ public class NUEventPanel : NUBaseComponent
         // Newly created items snap their arrow to its rotation instead of animating it.
         if (immediate)
         {
-            var roto = item.go.transform.GetComponentInChildren<RotateEffect>();
+            var roto = item.go.transform.GetComponentInChildren<RotateEffect>(true);
             roto.SetRotatedImmediately(toggle.isOn);
         }
 
