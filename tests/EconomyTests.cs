@@ -74,9 +74,9 @@ public class EconomyTests
     [Test]
     public void AuctionIsListedWithItsLot()
     {
-        string E = U + "NUPanelTop(Clone)/eventPanelManager/Events/upperContent/itemTemplate(Clone)/";
+        string E = U + "NUPanelTop(Clone)/eventPanelManager/Events/upperContent/itemTemplate(Clone)";
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-            U + "NUPanelTop(Clone)/eventPanelManager/EventsToggleButton", "run 5", E + "Caption/Buttons/ButtonInfo", "run 5", "look",
+            U + "NUPanelTop(Clone)/eventPanelManager/EventsToggleButton", "run 5", E + "#2/Caption/Buttons/ButtonInfo", "run 5", "look",
             U + "NUAuctionSmallDialog(Clone)/NUAuctionSmall/btnClose", "run 2", "look"));
         string[] closed = output.Split(new[] { "> " + U + "NUAuctionSmallDialog(Clone)/NUAuctionSmall/btnClose" }, StringSplitOptions.None);
         StringAssert.DoesNotContain("Exception", output);
