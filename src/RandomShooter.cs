@@ -54,7 +54,7 @@ public class RandomShooter : MonoBehaviour
   public void Awake()
   {
 		instance = this;
-		Complete = false;
+		Complete = !spawnEnable;
   }
 
   public void Init()
