@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using NUnit.Framework;
+
+// The road bandits' fight (the README's travel lines up to the chat's Say 2), then the action scene's own controls.
+static class Fight
+{
+    public const string Panel = "UIManager/NUWorldRoot/NUTrainControlPanel(Clone)";
+
+    public static string Play(params string[] lines)
+    {
+        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(new[] {
+            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
+            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
+            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
+            "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2" }.Concat(lines).ToArray()));
+    }
+}
+
+// The train control panel: the power slider speeds the train up, the brake stops it (a second brake on a standing train
+// is refused), reverse with power takes it back; the hero rides the locomotive, so each 'where Hero' is the train's place.
+[TestFixture]
+public class TrainControlTests
+{
+    [Test]
+    public void PowerBrakeAndReverseChangeTheTrainsSpeed()
+    {
+        string output = Fight.Play("run 100", "where Hero", "run 300", "where Hero", "set " + Fight.Panel + "/slider 1", "run 300",
+            "where Hero", "run 300", "where Hero", "click " + Fight.Panel + "/btnBrake", "run 300", "where Hero", "click " + Fight.Panel + "/btnBrake",
+            "run 300", "where Hero", "click " + Fight.Panel + "/btnReverse", "set " + Fight.Panel + "/slider 1", "run 300", "where Hero");
+        float[] x = Regex.Matches(output, @"> Hero at \((-?[0-9.]+),").Cast<Match>()
+            .Select(m => float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.AreEqual(7, x.Length, output);
+        Assert.Greater(x[3] - x[2], x[1] - x[0] + 1f, "full power runs faster than the start's half power");
+        Assert.AreEqual(x[4], x[5], "braked, the train stands");
+        Assert.Less(x[6], x[5] - 1f, "reversed with power, it runs back");
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
+
+// The sample level's missions: an enemy left to kill beside the distance; the locomotive destroyed (the debug panel's
+// damage button) loses the fight, and the Fail dialog's Load Game loads the last save.
+[TestFixture]
+public class FightLossTests
+{
+    [Test]
+    public void LocomotiveDestroyedLosesAndLoadGameLoadsTheLastSave()
+    {
+        const string damage = "gui <color=#FF0000FF>- HP</color>";
+        const string saves = "UIManager/NURoot/NUSaveLoadDialog2(Clone)";
+        string output = Fight.Play("run 300", "look", "key Q", "run 2", damage, "run 1", damage, "run 1", damage, "run 1", damage, "run 1",
+            damage, "run 60", "look", "click UIManager/NURoot/NUInfoDialog(Clone)/midButton", "run 5", "look",
+            "click " + saves + "/ScrollArea/Content/template(Clone)#2", "click " + saves + "/actionButton", "run 120", "look");
+        string[] parts = output.Split(new[] { "> key Q" }, StringSplitOptions.None);
+        StringAssert.Contains("missionDescription: 1 enemy left", parts[0]);
+        StringAssert.Contains("BATTLE RESULT {Value=Lose}", parts[1]);
+        StringAssert.Contains("NUInfoDialog(Clone)/Panel/TU/TopLabel: Fail", parts[1]);
+        StringAssert.Contains("midButtonText: Load Game", parts[1]);
+        StringAssert.Contains(saves + "/Panel/TU/TopLabel: Load Game", parts[1]);
+        StringAssert.Contains("> scene Portland", parts[1]);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
