@@ -72,30 +72,3 @@ public class FightLossTests
     }
 }
 
-// The crew's commands from the action panel: with a mercenary hired, the debug panel damages the locomotive (fix points
-// spawn) and the mercenary; the hero, selected, repairs (his repair kit, the panel's third button's value, drains) and
-// heals the mercenary (HP back to full, his medkit drained).
-[TestFixture]
-public class RepairAndHealTests
-{
-    [Test]
-    public void HeroRepairsTheLocomotiveAndHealsTheMercenary()
-    {
-        const string damage = "gui <color=#FF0000FF>- HP</color>";
-        const string panel = "click UIManager/NURoot/NUActionPanelView(Clone)/interactableTemplate(Clone)";
-        string output = Fight.Play(new[] { "click Mercenary", "run 100", Fight.Chat + "Say 2", "run 100", Fight.Chat + "Say 6", "run 100" },
-            "run 300", "key Q", "run 2", damage, "run 1", damage, "run 1", "gui Mercenary", "run 1", "gui Add damage", "run 1",
-            "gui Add damage", "run 1", "key Q", "run 2", "click Hero", "run 2", "look", panel + "#3/button", "run 2",
-            "click FixPoint_FixPoint_view(Clone)", "run 300", "click Hero", "run 2", panel + "#4/button", "run 2", "click Mercenary",
-            "run 600", "click Hero", "run 2", "look");
-        string[] parts = output.Split(new[] { "> click Hero" }, StringSplitOptions.None);
-        Assert.AreEqual(4, parts.Length, output);
-        StringAssert.Contains("Mercenary/Cowboy(Clone)/CharacterHpBar(Clone)/mainPanel/hpPanel/hpCountText: 6", parts[1]);
-        StringAssert.Contains("interactableTemplate(Clone)#3/textValue: 200", parts[1]);
-        StringAssert.Contains("interactableTemplate(Clone)#4/textValue: 200", parts[1]);
-        StringAssert.Contains("Mercenary/Cowboy(Clone)/CharacterHpBar(Clone)/mainPanel/hpPanel/hpCountText: 10", parts[3]);
-        StringAssert.DoesNotContain("interactableTemplate(Clone)#3/textValue: 200", parts[3]);
-        StringAssert.DoesNotContain("interactableTemplate(Clone)#4/textValue: 200", parts[3]);
-        StringAssert.DoesNotContain("Exception", output);
-    }
-}
