@@ -221,9 +221,9 @@ static class Program
             Transform at = t;
             for (int i = steps.Length - 1; i >= 0 && at != null; i--, at = at.parent)
             {
-                int hash = steps[i].LastIndexOf('#'), n;
+                int hash = steps[i].LastIndexOf('#'), n = 0;
                 bool nth = hash > 0 && int.TryParse(steps[i].Substring(hash + 1), out n);
-                if (nth ? at.name != steps[i].Substring(0, hash) || Nth(at) != int.Parse(steps[i].Substring(hash + 1)) : at.name != steps[i])
+                if (nth ? at.name != steps[i].Substring(0, hash) || Nth(at) != n : at.name != steps[i])
                     break;
                 if (i == 0 && (!path.StartsWith("/") || at.parent == null)) return t.gameObject;
             }
@@ -371,9 +371,7 @@ static class Program
         if (world != null && Camera.main != null)
         {
             Console.WriteLine("> click " + path);
-            Input.mousePosition = Camera.main.WorldToScreenPoint(world.bounds.center);
-            Input.SetMouseButton(0, true);
-            Input.SetMouseButton(0, false);
+            PressOver(world, 0);
             return;
         }
         if (target == null)
@@ -394,10 +392,15 @@ static class Program
         GameObject go = Find(path);
         Collider world = go == null ? null : go.GetComponentInChildren<Collider>();
         Console.WriteLine(world == null || Camera.main == null ? "> no collider at " + path : "> rclick " + path);
-        if (world == null || Camera.main == null) return;
+        if (world != null && Camera.main != null) PressOver(world, 1);
+    }
+
+    // The mouse button pressed and released over the collider's centre, which the game handles in the next frame.
+    static void PressOver(Collider world, int button)
+    {
         Input.mousePosition = Camera.main.WorldToScreenPoint(world.bounds.center);
-        Input.SetMouseButton(1, true);
-        Input.SetMouseButton(1, false);
+        Input.SetMouseButton(button, true);
+        Input.SetMouseButton(button, false);
     }
 
     static void Look()
