@@ -1,0 +1,78 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using NUnit.Framework;
+
+// The sample level's event marker picks Ambush_1 or Ambush_2 at random (the engine's clock-seeded Random), so the fight
+// is played again until Ambush_2, the mini game with tactical points, is picked; its enemy, the Road Bandit, walks from
+// his spawn to the shelter and stands in one of its slots (half a metre from the shelter's centre).
+[TestFixture]
+public class MiniGameTests
+{
+    // The x and z of a 'where' line's position, or null when the object is not there.
+    static float[] At(string output, string name)
+    {
+        Match m = Regex.Match(output, "> " + Regex.Escape(name) + @" at \((-?[0-9.]+), -?[0-9.]+, (-?[0-9.]+)\)");
+        return m.Success ? new[] { float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) } : null;
+    }
+
+    [Test]
+    public void EnemyTakesTheShelterOfTheSecondMiniGame()
+    {
+        string output = null;
+        float[] shelter = null;
+        for (int i = 0; i < 10 && shelter == null; i++)
+        {
+            output = Fight.Play("run 200", "where Road Bandit", "where TacticalPoint_Shelter(Clone)", "where TacticalPoint_ShootingPoint(Clone)");
+            StringAssert.DoesNotContain("Exception", output);
+            shelter = At(output, "TacticalPoint_Shelter(Clone)");
+        }
+        Assert.IsNotNull(shelter, "Ambush_2 not picked in ten fights: " + output);
+        Assert.IsNotNull(At(output, "TacticalPoint_ShootingPoint(Clone)"), output);
+        float[] bandit = At(output, "Road Bandit");
+        Assert.IsNotNull(bandit, output);
+        double d = System.Math.Sqrt((bandit[0] - shelter[0]) * (bandit[0] - shelter[0]) + (bandit[1] - shelter[1]) * (bandit[1] - shelter[1]));
+        Assert.AreEqual(0.5, d, 0.05, "the bandit stands in a shelter slot: " + output);
+    }
+}
+
+// The road bandits' chase answer (Full steam ahead!) names the courier level: its TimeLeftMission shows the time left
+// beside the distance; covered in time, the Courier Task dialog reports Task Complete and Continue goes on to Salem.
+// With the train braked the time runs out: Task Failed, and Continue takes the train to Salem a third of a day later.
+[TestFixture]
+public class CourierLevelTests
+{
+    const string Dialog = "UIManager/NURoot/NUInfoDialog(Clone)";
+
+    static string Chase(params string[] lines)
+    {
+        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(new[] {
+            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
+            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
+            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
+            Fight.Chat + "Say 3" }.Concat(lines).ToArray()));
+    }
+
+    [Test]
+    public void CoveredInTimeCompletesTheCourierTask()
+    {
+        string output = Chase("run 300", "look", "run 1700", "look", "click " + Dialog + "/yesButton", "run 200", "look");
+        StringAssert.Contains("template(Clone)#2/missionDescription: 36s", output);
+        StringAssert.Contains(Dialog + "/Panel/TU/TopLabel: Courier Task", output);
+        StringAssert.Contains(Dialog + "/headerText: Task Complete", output);
+        StringAssert.Contains("> scene Salem", output);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+
+    [Test]
+    public void BrakedTheTimeRunsOutAndTheTaskFails()
+    {
+        string output = Chase("run 300", "click " + Fight.Panel + "/btnBrake", "run 2300", "look", "click " + Dialog + "/yesButton", "run 200", "look");
+        StringAssert.Contains("template(Clone)#2/missionDescription: FAILED", output);
+        StringAssert.Contains(Dialog + "/headerText: Task Failed", output);
+        StringAssert.Contains("BATTLE RESULT {Value=Lose}", output);
+        StringAssert.Contains("DateText: 26 Aug 1860", output);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
