@@ -274,7 +274,8 @@ public enum EItemHolderType
     PlayerChest,
     Slot,
     MarketChest,
-    EnemyInventory,
+    // A person's inventory that the player doesn't own (Inventory.HolderType): the trader's stock, which the trade code reads as MarketChest.
+    EnemyInventory = MarketChest,
 }
 
 public enum EItemQualityType
