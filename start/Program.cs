@@ -314,13 +314,14 @@ static class Program
             Vector2 stop = ScreenPoint(to);
             if (handler == null)
             {
-                // The mouse goes down over FROM, moves to TO over ten frames and is released there.
+                // The mouse goes down over FROM, moves a few pixels (the drag starts there, still over FROM), then to TO
+                // over ten frames and is released there.
                 Input.mousePosition = start;
                 Input.SetMouseButton(0, true);
-                for (int i = 1; i <= 10; i++)
+                for (int i = 0; i <= 10; i++)
                 {
                     EngineLoop.RunFrame();
-                    Input.mousePosition = Vector2.Lerp(start, stop, i / 10f);
+                    Input.mousePosition = i == 0 ? start + (stop - start).normalized * 4 : Vector2.Lerp(start, stop, i / 10f);
                 }
                 Input.SetMouseButton(0, false);
                 return;
