@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using NUnit.Framework;
+
+// The crew's work in the road bandits' fight: the hired mercenary (Fix and Heal) repairs the locomotive and heals the
+// hero; a fire that the overpowered boiler starts is put out by the crew.
+[TestFixture]
+public class CrewFightTests
+{
+    const string Say = "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say ";
+    const string Actions = "UIManager/NURoot/NUActionPanelView(Clone)/interactableTemplate(Clone)";
+    const string Crew = "click UIManager/NURoot/NUCharacterPanel(Clone)/";
+    static readonly string[] Hire = { "click Mercenary", "run 100", Say + 2, "run 100", Say + 6, "run 100" };
+
+    // The kit's value on the action panel's button (#3 repair, #4 heal).
+    static int Kit(string look, string button)
+    {
+        return int.Parse(Regex.Match(look, Regex.Escape(Actions + button + "/textValue: ") + "([0-9]+)").Groups[1].Value);
+    }
+
+    [Test]
+    public void HiredMercenaryRepairsTheLocomotiveAndHealsTheHero()
+    {
+        const string damage = "gui <color=#FF0000FF>- HP</color>";
+        string output = Fight.Play(Hire, "run 100", "key Q", "run 2", damage, "run 1", damage, "run 1", "gui Hero", "run 1",
+            "gui Add damage", "run 1", "gui Add damage", "run 1", "key Q", "run 2", Crew + "bigMate(Clone)#2/Icon", "run 2", "look",
+            "click " + Actions + "#3/button", "run 1", "click FixPoint_FixPoint_view(Clone)", "run 300", "look",
+            "click " + Actions + "#4/button", "run 1", Crew + "bigMate(Clone)/Icon", "run 300", "look");
+        string[] looks = output.Split(new[] { "> click " + Actions }, StringSplitOptions.None);
+        StringAssert.Contains(Actions + "#3/textValue: 100", looks[0]);
+        StringAssert.Contains("Hero/Cowboy(Clone)/CharacterHpBar(Clone)/mainPanel/hpPanel/hpCountText: 6", looks[0]);
+        Assert.Less(Kit(looks[1], "#3"), 100, "the repair kit drains while he repairs");
+        StringAssert.Contains("Hero/Cowboy(Clone)/CharacterHpBar(Clone)/mainPanel/hpPanel/hpCountText: 10", looks[2]);
+        Assert.Less(Kit(looks[2], "#4"), 100, "the medkit drains while he heals");
+        StringAssert.DoesNotContain("Exception", output);
+    }
+
+    [Test]
+    public void CrewPutsOutTheBoilersFire()
+    {
+        const string panel = "UIManager/NUWorldRoot/NUTrainControlPanel(Clone)";
+        const string fire = "where Fire_Fire_view(Clone)";
+        // Full power, reversed every 200 frames so the train stays short of the level's distance while the boiler burns
+        // (its fire is random: the first one comes after some 1,000 frames); then the brake cuts the power.
+        string[] overpower = Enumerable.Repeat(new[] { "run 200", "click " + panel + "/btnReverse", fire }, 10).SelectMany(l => l).ToArray();
+        string output = Fight.Play(Hire, new[] { "run 100", "set " + panel + "/slider 1" }.Concat(overpower)
+            .Concat(new[] { "click " + panel + "/btnBrake", "run 600", fire }).ToArray());
+        string[] parts = output.Split(new[] { "> click " + panel + "/btnBrake" }, StringSplitOptions.None);
+        StringAssert.Contains("> Fire_Fire_view(Clone) at (", parts[0], "the boiler set the locomotive on fire");
+        StringAssert.Contains("> Fire_Fire_view(Clone): nothing", parts[1], "the crew put it out");
+        StringAssert.DoesNotContain("BATTLE RESULT", output);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
