@@ -1,0 +1,156 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using NUnit.Framework;
+
+// Auctions in Portland's town hall: a donation raises the town's attitude to the auctions' access, the lots are listed and
+// one is entered. The lot's town is drawn with the game's clock-seeded random numbers (a third of the lots fall on Portland),
+// so each test plays new games until the town hall lists a lot of the kind it needs, then bids in that same game.
+static class AuctionGame
+{
+    public const string U = "UIManager/NURoot/";
+    public const string R = U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/";
+    public const string A = U + "NUAuctionDialog(Clone)/NUAuction/";
+    public const string P = U + "NUPanelTop(Clone)/";
+
+    // The town hall's auctions answer, a donation each, then the lots ("Show me the lots." follows the last donation by one row).
+    public static string[] ToLots(int donations)
+    {
+        var lines = new System.Collections.Generic.List<string> { "click Portland/TownHall", "run 100", "click " + R + "Say 6", "run 100" };
+        for (int i = 0; i < donations; i++) lines.AddRange(new[] { "click " + R + "Say " + (9 + 5 * i), "run 100" });
+        lines.AddRange(new[] { "click " + R + "Say " + (10 + 5 * donations), "run 100", "look" });
+        return lines.ToArray();
+    }
+
+    // A live game with the first lot of that kind (shares or not) listed in Portland's town hall, and that lot's row.
+    public static Live WithLot(bool shares, string[] before, out string row)
+    {
+        for (int i = 0; i < 15; i++)
+        {
+            var game = new Live();
+            string lots = game.Send(before);
+            Match lot = Regex.Matches(lots, @"Rows/(Say \d+)/TextBlock/Text: I would like to participate in (.+) Auction\.")
+                .Cast<Match>().FirstOrDefault(m => (m.Groups[2].Value == "NPRC Shares") == shares);
+            if (lot != null)
+            {
+                row = lot.Groups[1].Value;
+                return game;
+            }
+            game.Dispose();
+        }
+        throw new AssertionException("no such lot in Portland in 15 new games");
+    }
+
+    // The start program with typed lines sent a batch at a time; each batch's output is read up to a marker line.
+    public sealed class Live : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder all = new StringBuilder();
+
+        public Live()
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+            };
+            info.Environment["GAME_DATA_DIR"] = GameRun.NewDataDir();
+            process = Process.Start(info);
+            process.ErrorDataReceived += (s, e) => { lock (all) all.AppendLine(e.Data); };
+            process.BeginErrorReadLine();
+            Send(GameRun.NewGame);
+        }
+
+        public string Output { get { lock (all) return all.ToString(); } }
+
+        public string Send(params string[] lines)
+        {
+            foreach (string line in lines) process.StandardInput.WriteLine(line);
+            process.StandardInput.WriteLine("where end-of-batch");
+            var batch = new StringBuilder();
+            string read;
+            while ((read = process.StandardOutput.ReadLine()) != null && !read.Contains("end-of-batch")) batch.AppendLine(read);
+            lock (all) all.Append(batch);
+            return batch.ToString();
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            if (!process.WaitForExit(30000)) process.Kill();
+            process.Dispose();
+        }
+    }
+}
+
+[TestFixture]
+public class CompanyAuctionTests
+{
+    [Test]
+    public void CompanyAuctionIsWonOverTheOtherMembersPaidAndListedInTheProperty()
+    {
+        string row;
+        using (var game = AuctionGame.WithLot(false, AuctionGame.ToLots(1), out row))
+        {
+            string auction = game.Send("click " + AuctionGame.R + row, "run 100", "look", "click " + AuctionGame.A + "btnStart", "run 120");
+            StringAssert.Contains("NUAuction/members/memberItem(Clone)#3/panelName/txt: ", auction);
+            string price = Regex.Match(auction, @"NUAuction/lotPrice/txtPrice: (\$[\d,]+)").Groups[1].Value;
+            for (int i = 0; i < 5; i++) game.Send("click " + AuctionGame.A + "bids/bidButton(Clone)#3", "run 60");
+            string won = game.Send("run 400", "look", "click " + AuctionGame.U + "NUCustomInfoDialog(Clone)/NUCustomInfo/bottom/panelButtonClose(Clone)/btnClose",
+                "run 5", "click " + AuctionGame.P + "TrainCargoButton", "run 5", "look");
+            int paid = int.Parse(Regex.Match(won, @"You have purchased property in Portland for \$([\d,]+)").Groups[1].Value.Replace(",", ""));
+            Assert.That(paid, Is.GreaterThan(int.Parse(price.Substring(1).Replace(",", ""))));
+            StringAssert.Contains("animatedMoneyLabel/componentText: " + string.Format("${0:N0}", 1500 - paid), won);
+            StringAssert.Contains("NUPlayerStuff(Clone)/table/lineTemplate(Clone)#2/townName/townNameTemplate(Clone)/text: Portland", won);
+            StringAssert.DoesNotContain("Exception", game.Output);
+        }
+    }
+
+    [Test]
+    public void BidAboveTheMoneyIsRefusedAndTheLotIsLost()
+    {
+        string row;
+        using (var game = AuctionGame.WithLot(false, AuctionGame.ToLots(3), out row))
+        {
+            // $500 over the start price is more than the $500 left: the button is off and the click bids nothing
+            string refused = game.Send("click " + AuctionGame.R + row, "run 100", "click " + AuctionGame.A + "btnStart", "run 1",
+                "click " + AuctionGame.A + "bids/bidButton(Clone)#3", "run 1", "look");
+            string start = Regex.Match(refused, @"NUAuction/lotDescription: Start price is: (\$[\d,]+)").Groups[1].Value;
+            StringAssert.Contains("NUAuction/lotPrice/txtPrice: " + start, refused);
+            StringAssert.DoesNotContain("NUAuction/members/memberItem(Clone)/panelBid/txt", refused);
+            string lost = game.Send("run 600", "look");
+            StringAssert.Contains("NUInfoDialog(Clone)/infoText: You could not buy the lot. Try to win next time.", lost);
+            StringAssert.Contains("animatedMoneyLabel/componentText: $500", lost);
+            StringAssert.DoesNotContain("NUAuctionDialog(Clone)", game.Send("click " + AuctionGame.U + "NUInfoDialog(Clone)/yesButton", "run 5", "look"));
+            StringAssert.DoesNotContain("Exception", game.Output);
+        }
+    }
+}
+
+[TestFixture]
+public class ShareAuctionTests
+{
+    [Test]
+    public void ShareAuctionIsBoughtIntoAndTheSharesShow()
+    {
+        string P = AuctionGame.P;
+        string options = "click " + P + "TimeOptionsButton,click " + P + "eventsPanel/TS_OneDayPassed,click " + P + "eventsPanel/TS_DayNightStarted,click " + P + "TimeOptionsButton";
+        string[] days = options.Split(',').Concat(Enumerable.Repeat(new[] { "click " + P + "TimeSkipButton", "run 30" }, 4).SelectMany(x => x))
+            .Concat(options.Split(',')).Concat(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + AuctionGame.U + "NUMailDialog(Clone)/okButton", "run 5" }).ToArray();
+        string row;
+        using (var game = AuctionGame.WithLot(true, days.Concat(AuctionGame.ToLots(1)).ToArray(), out row))
+        {
+            game.Send("click " + AuctionGame.R + row, "run 100", "click " + AuctionGame.A + "btnStart", "run 120");
+            for (int i = 0; i < 5; i++) game.Send("click " + AuctionGame.A + "bids/bidButton(Clone)#3", "run 60");
+            string bought = game.Send("run 400", "click " + P + "Shares", "run 200", "look");
+            string shares = Regex.Match(bought, @"NUPanelTop\(Clone\)/Shares: (\d+)%").Groups[1].Value;
+            Assert.That(int.Parse(shares), Is.InRange(2, 5));
+            StringAssert.Contains("NUSharesDialog(Clone)/textLeftBowl: " + shares + "%", bought);
+            StringAssert.Contains("NUSharesDialog(Clone)/textRightBowl: 30%", bought);
+            StringAssert.DoesNotContain("Exception", game.Output);
+        }
+    }
+}
