@@ -14,14 +14,14 @@ public class QuestTests
     public void TownQuestTakenInTheTownHallReachesItsSecondPhaseAndPaysItsReward()
     {
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 8", "run 100", "look",
-            Rows + "Say 16", "run 100", "look", Rows + "Say 22", "run 100",
+            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 9", "run 100", "look",
+            Rows + "Say 18", "run 100", "look", Rows + "Say 24", "run 100",
             "click " + Top + "TimeOptionsButton", "click " + Top + "eventsPanel/TS_OneHourPassed", "click " + Top + "TimeOptionsButton",
-            "click " + Top + "TimeSkipButton", "run 30", "click Portland/TownHall", "run 100", Rows + "Say 6", "run 100", "look"));
+            "click " + Top + "TimeSkipButton", "run 30", "click Portland/TownHall", "run 100", Rows + "Say 7", "run 100", "look"));
         StringAssert.Contains("NUQuestInfo/Row5/Rewards: \tMoney: $300", output);
         StringAssert.Contains(Task + "Content/LeftPart/Step(Clone)/Text: Post the notices and report at the town hall", output);
         StringAssert.Contains(Task + "Content/LeftPart/Step(Clone)#2/Text: Collect your pay at the town hall", output);
-        StringAssert.Contains("Rows/Say 7/TextBlock/Text: The council has met. About my pay?", output);
+        StringAssert.Contains("Rows/Say 8/TextBlock/Text: The council has met. About my pay?", output);
         StringAssert.Contains(Task + "Caption/Deadline: Completed", output);
         StringAssert.Contains("animatedMoneyLabel/componentText: $2,300", output);
         StringAssert.DoesNotContain("log: Exception", output);
@@ -31,8 +31,8 @@ public class QuestTests
     public void TownQuestGivenUpFailsChargesItsFeeAndIsFilteredInTheJournal()
     {
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 8", "run 100", Rows + "Say 13", "run 100", "look",
-            Rows + "Say 19", "run 100", "click " + Top + "TasksButton", "run 5", "look",
+            "click Portland/TownHall", "run 100", Rows + "Say 2", "run 100", Rows + "Say 9", "run 100", Rows + "Say 14", "run 100", "look",
+            Rows + "Say 21", "run 100", "click " + Top + "TasksButton", "run 5", "look",
             "click " + Log + "Main/TopPart/failedToggle", "run 5", "look"));
         StringAssert.Contains(Task + "Caption/Deadline: Failed", output);
         StringAssert.Contains("animatedMoneyLabel/componentText: $1,900", output);
@@ -46,7 +46,7 @@ public class QuestTests
     public void TownHallLetterIsShownAcceptedAndKeptInTheJournal()
     {
         string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-            "click Portland/TownHall", "run 100", Rows + "Say 4", "run 100", Rows + "Say 11", "run 100",
+            "click Portland/TownHall", "run 100", Rows + "Say 4", "run 100", Rows + "Say 12", "run 100",
             "click " + Top + "TimeSkipButton", "run 30", "look", "click " + Mail + "acceptButton", "run 10",
             "click " + Top + "TasksButton", "run 5", "click " + Journal + "Tabs/tabMailBox", "run 5", "look"));
         StringAssert.Contains(Mail + "Main/NUMail/body: Captain, the council has a parcel for Salem. Will you carry it?", output);
