@@ -143,8 +143,9 @@ public class EconomyGoods : ITradeable
   public EDiscountMask DiscountMask { get { return EDiscountMask.ByQuantity; } }
   public static bool IsEnableRandomize(int index)
   {
-    // Indices 4 and 8 are never randomized, whatever the difficulty permissions say.
-    if (index == 4 || index == 8 ||
+    // Indices 4 and 8 are never randomized, whatever the difficulty permissions say, nor the goods from
+    // HumanResource on, which have no company type either.
+    if (index == 4 || index == 8 || index >= (int)EEconomyGoodsType.HumanResource ||
         !AllowedInGame((EEconomyGoodsType)index))
     {
       return false;
