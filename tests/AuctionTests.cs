@@ -121,7 +121,7 @@ public class CompanyAuctionTests
             string start = Regex.Match(refused, @"NUAuction/lotDescription: Start price is: (\$[\d,]+)").Groups[1].Value;
             StringAssert.Contains("NUAuction/lotPrice/txtPrice: " + start, refused);
             StringAssert.DoesNotContain("NUAuction/members/memberItem(Clone)/panelBid/txt", refused);
-            string lost = game.Send("run 600", "look");
+            string lost = game.Send("run 3600", "look");
             StringAssert.Contains("NUInfoDialog(Clone)/infoText: You could not buy the lot. Try to win next time.", lost);
             StringAssert.Contains("animatedMoneyLabel/componentText: $500", lost);
             StringAssert.DoesNotContain("NUAuctionDialog(Clone)", game.Send("click " + AuctionGame.U + "NUInfoDialog(Clone)/yesButton", "run 5", "look"));
