@@ -5,6 +5,10 @@ public class ScreenRaycaster : MonoBehaviour
 {
     private Camera _camera;
 
+    // The layers a tap passes through, as the scene sets them: the characters' hit boxes (Damageable, Ally, Enemy),
+    // so that a tap on a character reaches its Clickable box.
+    public int ignoreLayers = (1 << LayerMask.NameToLayer("Damageable")) | (1 << LayerMask.NameToLayer("Ally")) | (1 << LayerMask.NameToLayer("Enemy"));
+
     /// <summary>Uses the camera on this object, else the main camera.</summary>
     public void Init()
     {
@@ -29,6 +33,6 @@ public class ScreenRaycaster : MonoBehaviour
         }
 
         Ray ray = _camera.ScreenPointToRay(screenPos);
-        return Physics.Raycast(ray.origin, ray.direction, out hit);
+        return Physics.Raycast(ray.origin, ray.direction, out hit, float.PositiveInfinity, ~ignoreLayers);
     }
 }
