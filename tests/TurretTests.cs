@@ -31,20 +31,20 @@ public class TurretTests
             "click " + P + "stationButtonsPanel/buttonRight", "run 30", "click " + P + "stationButtonsPanel/buttonRight", "run 30",
             "click Gatling Turret", "run 5", "click " + U + "NUTurretDialog2(Clone)/tradeButton", "run 5", Confirm, "run 100",
             "click " + P + "stationButtonsPanel/buttonLeft", "run 30", "click " + P + "TimeOptionsButton", "click " + P + "eventsPanel/TS_OneDayPassed", "click " + P + "TimeOptionsButton"));
-        for (int i = 0; i < 24; i++)
-        {
-            if (i == 16)
-                lines.AddRange(new[] { "click " + P + "TimeOptionsButton", "run 2", "click " + P + "eventsPanel/TS_DayNightStarted", "click " + P + "TimeOptionsButton" });
-            lines.AddRange(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + U + "NUStatisticDialog(Clone)/btnOk" });
-        }
+        Skips(lines, 12);
         lines.AddRange(new[] { Map, "run 120", Map, "run 120", "look" });
-        string waited = GameRun.Play(data, lines.ToArray());
-        StringAssert.Contains("componentText: $172", waited);
+        StringAssert.Contains("componentText: $172", GameRun.Play(data, lines.ToArray()));
 
-        string output = GameRun.Play(data, "run 3", "click continueButton", "run 120",
+        // The bandits wake in this second run: the Road Bandit's person, dropped from the pool when they were beaten,
+        // is back after the load.
+        lines = new List<string> { "run 3", "click continueButton", "run 120",
+            "click " + P + "TimeOptionsButton", "run 2", "click " + P + "eventsPanel/TS_DayNightStarted", "click " + P + "TimeOptionsButton" };
+        Skips(lines, 12);
+        lines.AddRange(new[] { Map, "run 120", Map, "run 120",
             Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400", Chat + "Say 2", "run 100",
             "click Mercenary", "run 2", "rclick Gatling Turret/GatlingTurret_View(Clone)/base", "run 1200", "look",
-            "rclick Road Bandit/Cowboy(Clone)/Clickable", "run 400", "look");
+            "rclick Road Bandit/Cowboy(Clone)/Clickable", "run 400", "look" });
+        string output = GameRun.Play(data, lines.ToArray());
         string[] parts = output.Split(new[] { "> rclick Road Bandit" }, StringSplitOptions.None);
         Assert.AreEqual(2, parts.Length, output);
         StringAssert.Contains("GatlingTurret_View(Clone)/TurretHpBar(Clone)/mainPanel/ammo: 20 / 180", parts[0]);
@@ -54,5 +54,12 @@ public class TurretTests
         StringAssert.Contains("missionDescription: 0 enemies left", parts[1]);
         StringAssert.Contains("BATTLE RESULT {Value=Win}", parts[1]);
         StringAssert.DoesNotContain("Exception", output);
+    }
+
+    // Time skips of up to 30 hours each; the monthly report of 1 Sep is closed when it shows.
+    static void Skips(List<string> lines, int count)
+    {
+        for (int i = 0; i < count; i++)
+            lines.AddRange(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + U + "NUStatisticDialog(Clone)/btnOk" });
     }
 }
