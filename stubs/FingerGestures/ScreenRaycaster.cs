@@ -5,6 +5,9 @@ public class ScreenRaycaster : MonoBehaviour
 {
     private Camera _camera;
 
+    /// <summary>Layers the ray passes through, as set on the scene's raycaster: the characters' hit capsules.</summary>
+    public LayerMask IgnoreLayerMask = (1 << LayerMask.NameToLayer("Damageable")) | (1 << LayerMask.NameToLayer("Enemy")) | (1 << LayerMask.NameToLayer("Ally"));
+
     /// <summary>Uses the camera on this object, else the main camera.</summary>
     public void Init()
     {
@@ -29,6 +32,6 @@ public class ScreenRaycaster : MonoBehaviour
         }
 
         Ray ray = _camera.ScreenPointToRay(screenPos);
-        return Physics.Raycast(ray.origin, ray.direction, out hit);
+        return Physics.Raycast(ray.origin, ray.direction, out hit, float.PositiveInfinity, Physics.DefaultRaycastLayers & ~IgnoreLayerMask.value);
     }
 }
