@@ -71,7 +71,8 @@ public class CharacterView : BaseView<Character, CharacterContext>
 
     public void OnHoverEnd()
     {
-        _hpBar.OnHoverEnd();
+        if (_hpBar != null)
+            _hpBar.OnHoverEnd();
     }
 
     public WeaponView meleeWeaponView;
