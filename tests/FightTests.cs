@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NUnit.Framework;
@@ -72,3 +73,32 @@ public class FightLossTests
     }
 }
 
+
+// An order to shoot: the hero takes the hired mercenary's revolver from the chest (the items example), the train brakes
+// in the Road Bandit's range, and the hero, picked on the crew panel, is ordered to shoot him (the action panel's shoot
+// button, then a click on him) until he is dead: the fight is won on AllEnemiesDead with the distance not covered.
+[TestFixture]
+public class OrderedShotTests
+{
+    [Test]
+    public void HeroOrderedToShootKillsTheBandit()
+    {
+        const string Mate = "UIManager/NURoot/NUTeammateDialog(Clone)/NUTeammate/";
+        string[] hire = { "click Mercenary", "run 100", Fight.Chat + "Say 2", "run 100", Fight.Chat + "Say 6", "run 100",
+            "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5",
+            "drag " + Mate + "MainPanel/panelInventory/Inventory/NUPersonInventory/chest/slots/SlotItem(Clone) " + Mate + "nuPersonEquipped/Primary/ItemSlot",
+            "run 5", "key Escape", "run 5" };
+        List<string> lines = new List<string> { "run 1200", "click " + Fight.Panel + "/btnBrake" };
+        for (int i = 0; i < 9; i++)
+            lines.AddRange(new[] { "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/Icon", "run 1",
+                "click UIManager/NURoot/NUActionPanelView(Clone)/headActionButton/button", "click Road Bandit", i == 5 ? "run 600" : "run 70" });
+        lines.AddRange(new[] { "run 120", "look" });
+        string output = Fight.Play(hire, lines.ToArray());
+        string fight = output.Substring(output.IndexOf("> scene MainActionScene", StringComparison.Ordinal));
+        StringAssert.Contains("missionDescription: 0 enemies left", fight);
+        StringAssert.DoesNotContain("missionDescription: 0m", fight);
+        StringAssert.Contains("BATTLE RESULT {Value=Win}", fight);
+        StringAssert.Contains("TopLabel: Victory", fight);
+        StringAssert.DoesNotContain("Exception", output);
+    }
+}
