@@ -149,7 +149,7 @@ public class ShareAuctionTests
             string shares = Regex.Match(bought, @"NUPanelTop\(Clone\)/Shares: (\d+)%").Groups[1].Value;
             Assert.That(int.Parse(shares), Is.InRange(2, 5));
             StringAssert.Contains("NUSharesDialog(Clone)/textLeftBowl: " + shares + "%", bought);
-            StringAssert.Contains("NUSharesDialog(Clone)/textRightBowl: 48%", bought);
+            StringAssert.Contains("NUSharesDialog(Clone)/textRightBowl: 30%", bought);
             StringAssert.DoesNotContain("Exception", game.Output);
         }
     }
