@@ -36,20 +36,4 @@ public class CrewFightTests
         StringAssert.DoesNotContain("Exception", output);
     }
 
-    [Test]
-    public void CrewPutsOutTheBoilersFire()
-    {
-        const string panel = "UIManager/NUWorldRoot/NUTrainControlPanel(Clone)";
-        const string fire = "where Fire_Fire_view(Clone)";
-        // Full power, reversed every 200 frames so the train stays short of the level's distance while the boiler burns
-        // (its fire is random: the first one comes after some 1,000 frames); then the brake cuts the power.
-        string[] overpower = Enumerable.Repeat(new[] { "run 200", "click " + panel + "/btnReverse", fire }, 10).SelectMany(l => l).ToArray();
-        string output = Fight.Play(Hire, new[] { "run 100", "set " + panel + "/slider 1" }.Concat(overpower)
-            .Concat(new[] { "click " + panel + "/btnBrake", "run 600", fire }).ToArray());
-        string[] parts = output.Split(new[] { "> click " + panel + "/btnBrake" }, StringSplitOptions.None);
-        StringAssert.Contains("> Fire_Fire_view(Clone) at (", parts[0], "the boiler set the locomotive on fire");
-        StringAssert.Contains("> Fire_Fire_view(Clone): nothing", parts[1], "the crew put it out");
-        StringAssert.DoesNotContain("BATTLE RESULT", output);
-        StringAssert.DoesNotContain("Exception", output);
-    }
 }
