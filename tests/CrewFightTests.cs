@@ -35,5 +35,4 @@ public class CrewFightTests
         Assert.Less(Kit(looks[2], "#4"), 100, "the medkit drains while he heals");
         StringAssert.DoesNotContain("Exception", output);
     }
-
 }
