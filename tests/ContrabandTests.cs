@@ -76,7 +76,7 @@ public class ContrabandTests
         // newspaper, if one shows, is closed.
         string news = "click " + U + "NUNewspaper(Clone)/Panel/TRU/closeButton";
         string output = Continue(route, Smuggle.Concat(new[] {
-            "key Space", "run 100", "click " + U + "NUStatisticDialog(Clone)/btnOk", "run 5",
+            "key Space", "run 100", "click " + U + "NUStatisticDialog(Clone)/btnOk", "run 5", "click " + U + "NUMailDialog(Clone)/okButton", "run 5",
             Map, "run 60", Portland, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400",
             Map, "run 60", Salem, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400", "look",
             Yes, "run 200", "look" }).ToArray());

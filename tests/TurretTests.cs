@@ -56,10 +56,11 @@ public class TurretTests
         StringAssert.DoesNotContain("Exception", output);
     }
 
-    // Time skips of up to 30 hours each; the monthly report of 1 Sep is closed when it shows.
+    // Time skips of up to 30 hours each; the monthly report of 1 Sep and the share lot's mail are closed when they show.
     static void Skips(List<string> lines, int count)
     {
         for (int i = 0; i < count; i++)
-            lines.AddRange(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + U + "NUStatisticDialog(Clone)/btnOk" });
+            lines.AddRange(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + U + "NUStatisticDialog(Clone)/btnOk",
+                "click " + U + "NUMailDialog(Clone)/okButton" });
     }
 }
