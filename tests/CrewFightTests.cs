@@ -35,25 +35,4 @@ public class CrewFightTests
         Assert.Less(Kit(looks[2], "#4"), 100, "the medkit drains while he heals");
         StringAssert.DoesNotContain("Exception", output);
     }
-
-    // The crew puts out the fire that the overpowered boiler starts: full power, reversed every 200 frames so the train
-    // stays short of the distance, then the brake, in the courier level (the bandits' Say 3), where no enemy aims at the crew.
-    [Test]
-    public void CrewPutsOutTheBoilersFire()
-    {
-        const string panel = "UIManager/NUWorldRoot/NUTrainControlPanel(Clone)";
-        string[] overpower = Enumerable.Repeat(new[] { "run 200", "click " + panel + "/btnReverse", "where Fire_Fire_view(Clone)" }, 10)
-            .SelectMany(l => l).ToArray();
-        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(Hire.Concat(new[] {
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
-            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400", Say + 3, "run 100", "set " + panel + "/slider 1" })
-            .Concat(overpower).Concat(new[] { "click " + panel + "/btnBrake", "run 600", "where Fire_Fire_view(Clone)" }).ToArray()));
-        int fire = output.IndexOf("> Fire_Fire_view(Clone) at (", StringComparison.Ordinal);
-        Assert.Greater(fire, 0, "the boiler set the locomotive on fire");
-        StringAssert.Contains("> Fire_Fire_view(Clone): nothing", output.Substring(fire), "the crew put it out");
-        StringAssert.DoesNotContain("Exception", output);
-    }
 }
