@@ -52,12 +52,7 @@ static class AuctionGame
 
         public Live()
         {
-            var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\"")
-            {
-                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-            };
-            info.Environment["GAME_DATA_DIR"] = GameRun.NewDataDir();
-            process = Process.Start(info);
+            process = GameRun.Start(GameRun.NewDataDir());
             process.ErrorDataReceived += (s, e) => { lock (all) all.AppendLine(e.Data); };
             process.BeginErrorReadLine();
             Send(GameRun.NewGame);

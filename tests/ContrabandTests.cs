@@ -39,24 +39,10 @@ public class ContrabandTests
             Map, "run 60", Portland, "run 2", "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Travel, "run 400"));
     }
 
-    // The route's game continued with these lines; the output from the continue on.
-    static string Continue(string route, params string[] lines)
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(route, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(data, Path.GetRelativePath(route, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string output = GameRun.Play(data, new[] { "run 3", "click continueButton", "run 120" }.Concat(lines).ToArray());
-        return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
-    }
-
     [Test]
     public void TobaccoFromPortlandIsFoundInSalemConfiscatedAndItsOwnerFinedAndJailed()
     {
-        string output = Continue(route, Smuggle);
+        string output = GameRun.Continue(route, Smuggle);
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("BUY GOODS {Value=Tobacco}", output);
         StringAssert.Contains("NUPanelTrainInfo(Clone)/cargo: 4/20", output);
@@ -75,7 +61,7 @@ public class ContrabandTests
         // Out to Portland and back; the road bandits, if they stop the train, are paid off (Say 4), and a midnight
         // newspaper, if one shows, is closed.
         string news = "click " + U + "NUNewspaper(Clone)/Panel/TRU/closeButton";
-        string output = Continue(route, Smuggle.Concat(new[] {
+        string output = GameRun.Continue(route, Smuggle.Concat(new[] {
             "key Space", "run 100", "click " + U + "NUStatisticDialog(Clone)/btnOk", "run 5", "click " + U + "NUMailDialog(Clone)/okButton", "run 5",
             Map, "run 60", Portland, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400",
             Map, "run 60", Salem, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400", "look",

@@ -27,29 +27,12 @@ public class DepotTests
             Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400"));
     }
 
-    // The route's game continued with these lines.
-    static string Continue(string route, params string[] lines)
-    {
-        string data = GameRun.NewDataDir();
-        foreach (string file in Directory.GetFiles(route, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(data, Path.GetRelativePath(route, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string[] all = new string[lines.Length + 3];
-        new[] { "run 3", "click continueButton", "run 120" }.CopyTo(all, 0);
-        lines.CopyTo(all, 3);
-        string output = GameRun.Play(data, all);
-        return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
-    }
-
     const string Confirm = "click UIManager/NURoot/NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade";
 
     [Test]
     public void DraggedCarriageIsBoughtOntoTheTrainAndSoldBackAndALocomotiveTooDearIsRefused()
     {
-        string output = Continue(route, Depot, "run 100", "look",
+        string output = GameRun.Continue(route, Depot, "run 100", "look",
             "drag Freight Car DeWitt Clinton", "run 5", Confirm, "run 100", "look",
             "drag Mogul DeWitt Clinton", "run 5", Confirm, "run 100", "look",
             "drag Freight Car Mogul", "run 5", Confirm, "run 100", "look");
@@ -70,7 +53,7 @@ public class DepotTests
     [Test]
     public void BoughtCarriageIsUpgradedAndRepaired()
     {
-        string output = Continue(route, Depot, "run 100", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
+        string output = GameRun.Continue(route, Depot, "run 100", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
             "click Freight Car", "run 5", Dialog + "upgradePanelRoot/ContentPanel/CommonPanel/Armour/UpgradeItem(Clone)", "run 5",
             "click UIManager/NURoot/NUCarriageUpgrade(Clone)/buttonPay", "run 100", "look",
             Dialog + "FixButton", "run 5", "look", "click UIManager/NURoot/NURepairDialog(Clone)/btnRepair", "run 100", "look");
@@ -85,7 +68,7 @@ public class DepotTests
     [Test]
     public void ArsenalTurretShowsInItsDialogAndNeedsAFreeSlot()
     {
-        string output = Continue(route, "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
+        string output = GameRun.Continue(route, "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
             "click Gatling Turret", "run 5", "click UIManager/NURoot/NUTurretDialog2(Clone)/tradeButton", "run 5", "look");
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("NUTurretDialog2(Clone)/Panel/TU/TopLabel: Gatling Turret", output);
@@ -98,7 +81,7 @@ public class DepotTests
     [Test]
     public void TurretBoughtOntoACarriageIsRefilledOnEnteringATown()
     {
-        string output = Continue(route, Depot, "run 100", "drag Armored Car DeWitt Clinton", "run 5", Confirm, "run 100",
+        string output = GameRun.Continue(route, Depot, "run 100", "drag Armored Car DeWitt Clinton", "run 5", Confirm, "run 100",
             "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
             "click UIManager/NURoot/NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30",
             "click Gatling Turret", "run 5", "click UIManager/NURoot/NUTurretDialog2(Clone)/tradeButton", "run 5", Confirm, "run 100", "look",
@@ -111,7 +94,7 @@ public class DepotTests
     [Test]
     public void NewspaperTellsOfACarriageNewInSalem()
     {
-        string output = Continue(route, Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400",
+        string output = GameRun.Continue(route, Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400",
             Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400", "look");
         // The new carriage is one of the two the depot holder offers that Salem does not have yet.
         StringAssert.IsMatch("NUNewspaper\\(Clone\\)/header: (Armored|Freight) Car available in Salem", output);

@@ -19,7 +19,8 @@ static class GameRun
         return dir;
     }
 
-    public static string Play(string dataDir, params string[] lines)
+    // The start program in a process of its own on that data folder, its input and output redirected.
+    public static Process Start(string dataDir)
     {
         ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\"")
         {
@@ -29,7 +30,12 @@ static class GameRun
             UseShellExecute = false,
         };
         info.Environment["GAME_DATA_DIR"] = dataDir;
-        using (Process process = Process.Start(info))
+        return Process.Start(info);
+    }
+
+    public static string Play(string dataDir, params string[] lines)
+    {
+        using (Process process = Start(dataDir))
         {
             System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
             foreach (string line in lines) process.StandardInput.WriteLine(line);
@@ -39,6 +45,20 @@ static class GameRun
             process.WaitForExit();
             return output + error.Result;
         }
+    }
+
+    // A copy of the route's game (its data folder) continued with these lines; the output from the continue on.
+    public static string Continue(string route, params string[] lines)
+    {
+        string data = NewDataDir();
+        foreach (string file in Directory.GetFiles(route, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(data, Path.GetRelativePath(route, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string output = Play(data, new[] { "run 3", "click continueButton", "run 120" }.Concat(lines).ToArray());
+        return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
     }
 
     // The README's new-game lines.
