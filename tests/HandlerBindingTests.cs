@@ -1,0 +1,67 @@
+using System;
+using NUnit.Framework;
+
+// Handlers that the views bind as the editor did: the new game's difficulty settings (the settings button, the No saves
+// option's toggle; the hardcore game's menu refuses Save), the finances dialog's deposit (its slider buttons and deal
+// button; the debug panel's bank button opens it) and the world-map route's coal-consumption slider.
+[TestFixture]
+public class HandlerBindingTests
+{
+    const string U = "UIManager/NURoot/";
+    const string N = "click " + U + "NUNewGameDialog3(Clone)/";
+    const string D = "click " + U + "NUBank(Clone)/currentBankGO/depositRootGO/";
+    const string Slider = "set " + U + "UIWorldMapRouteDialog(Clone)/coalConsumptionSlider 0.7";
+
+    string newGame, finances;
+
+    [OneTimeSetUp]
+    public void Play()
+    {
+        newGame = GameRun.Play(GameRun.NewDataDir(), "run 3", "click newGameButton", "run 2", N + "btnDifficultyGo", "run 2",
+            N + "checksRootGo/checkOptions/template(Clone)/optionEnabled", "run 2", "look", N + "mainButton", "run 2", N + "mainButton",
+            "run 120", "click " + U + "NUPanelTop(Clone)/MainMenuButton", "run 2", "click " + U + "NUMainMenuDialog(Clone)/btnSave",
+            "run 2", "click " + U + "NUMainMenuDialog(Clone)/btnLoad", "run 2", "look");
+        finances = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame("key Q", "run 1", "gui Economy", "run 1", "gui U.S.",
+            "run 1", "key Q", "run 2", D + "sliderDuration/buttonRight", D + "sliderDuration/buttonLeft", D + "sliderDuration/buttonLeft",
+            D + "sliderMoney/buttonLeft", "run 2", "look", D + "buttonDeal", "run 100", "look",
+            "click " + U + "NUBank(Clone)/Panel/TRU/closeButton", "run 2", "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60",
+            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "look", Slider, "run 2", "look"));
+    }
+
+    [Test]
+    public void DifficultySettingsSwitchNoSavesOnAndTheGameRefusesSaving()
+    {
+        StringAssert.DoesNotContain("Exception", newGame);
+        StringAssert.Contains("NUNewGameDialog3(Clone)/Panel/TU/TopLabel: Difficulty settings", newGame);
+        StringAssert.Contains("checkOptions/template(Clone)/optionName: No saves", newGame);
+        StringAssert.Contains("difficultyNameText: Custom", newGame);
+        StringAssert.Contains("> scene Portland", newGame);
+        StringAssert.DoesNotContain("TopLabel: Save Game", newGame);
+        StringAssert.Contains("NUSaveLoadDialog2(Clone)/Panel/TU/TopLabel: Load Game", newGame);
+    }
+
+    [Test]
+    public void FinancesDialogOpensOneDepositAtTheSlidersTerms()
+    {
+        // The debug panel's economy page logs its own fault (town 5 is not in the world map) until it is closed.
+        string dialog = finances.Substring(finances.IndexOf("> " + D.Substring(6), StringComparison.Ordinal));
+        StringAssert.DoesNotContain("log: Exception", dialog);
+        StringAssert.Contains("depositRootGO/txtMoney: $1,999", dialog);
+        StringAssert.Contains("depositRootGO/txtDuration: 88day(s)", dialog);
+        StringAssert.Contains("rows/0/type/text: Deposit", dialog);
+        StringAssert.Contains("rows/0/payment/text: $2,066", dialog);
+        StringAssert.Contains("depositEmptyText: You can only have one deposit account at this bank", dialog);
+        StringAssert.Contains("componentText: $1\n", dialog);
+    }
+
+    [Test]
+    public void CoalConsumptionSliderLowersTheCoalAndLengthensTheTrip()
+    {
+        int set = finances.IndexOf("> " + Slider, StringComparison.Ordinal);
+        Assert.That(set, Is.GreaterThan(0));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/CoalValue: 1.1/0.1tons", finances.Substring(0, set));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 7hh", finances.Substring(0, set));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/CoalValue: 0.8/0.1tons", finances.Substring(set));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 9hh", finances.Substring(set));
+    }
+}
