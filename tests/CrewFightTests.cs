@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 // The crew's work in the road bandits' fight: the hired mercenary (Fix and Heal) repairs the locomotive and heals the
-// hero; a fire that the overpowered boiler starts is put out by the crew.
+// hero; in the courier level a fire that the overpowered boiler starts is put out by the crew.
 [TestFixture]
 public class CrewFightTests
 {
@@ -34,5 +34,29 @@ public class CrewFightTests
         StringAssert.Contains("Hero/Cowboy(Clone)/CharacterHpBar(Clone)/mainPanel/hpPanel/hpCountText: 10", looks[2]);
         Assert.Less(Kit(looks[2], "#4"), 100, "the medkit drains while he heals");
         StringAssert.DoesNotContain("Exception", output);
+    }
+
+    // Full power in the courier level (the bandits' Say 3: no enemy aims at the crew), reversed every 200 frames so the
+    // train stays short of the distance, until the boiler (above 90% power) sets the locomotive on fire; then the brake,
+    // and the stoker at the firebox (GOAP ExtinguishFire) puts it out within the level's 40 s.
+    [Test]
+    public void CrewPutsOutTheBoilersFire()
+    {
+        using (var game = new AuctionGame.Live())
+        {
+            game.Send(Hire.Concat(new[] { "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60",
+                "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
+                "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
+                "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton",
+                "run 400", Say + 3, "run 100", "set " + Fight.Panel + "/slider 1" }).ToArray());
+            const string where = "where Fire_Fire_view(Clone)";
+            string fire = "";
+            for (int i = 0; i < 36 && !fire.Contains("> Fire_Fire_view(Clone) at ("); i++)
+                fire = game.Send(i % 4 == 3 ? new[] { "run 50", "click " + Fight.Panel + "/btnReverse", where } : new[] { "run 50", where });
+            StringAssert.Contains("> Fire_Fire_view(Clone) at (", fire, "the boiler set the locomotive on fire");
+            StringAssert.Contains("> Fire_Fire_view(Clone): nothing", game.Send("click " + Fight.Panel + "/btnBrake", "run 500", where),
+                "the crew put it out");
+            StringAssert.DoesNotContain("Exception", game.Output);
+        }
     }
 }
