@@ -191,7 +191,8 @@ public class SaveGameProvider
             {ESaveType.User, "UserSaveData" },
             {ESaveType.Victory, "VictorySaveData" },
             {ESaveType.DLC1Victory, "DLC1VictorySaveData" },
-            {ESaveType.SaveExclusive, "ExclusiveSaveData" }
+            {ESaveType.SaveExclusive, "ExclusiveSaveData" },
+            {ESaveType.Unknown, "UnknownSaveData" }
         };
     }
 
