@@ -2,8 +2,9 @@ using System;
 using NUnit.Framework;
 
 // Handlers that the views bind as the editor did: the new game's difficulty settings (the settings button, the No saves
-// option's toggle; the hardcore game's menu refuses Save), the finances dialog's deposit (its slider buttons and deal
-// button; the debug panel's bank button opens it) and the world-map route's coal-consumption slider.
+// option's toggle: the hardcore game's menu refuses Save, and the hero's death in the road fight ends the game and
+// deletes its save), the finances dialog's deposit (its slider buttons and deal button; the debug panel's bank button
+// opens it) and the world-map route's coal-consumption slider.
 [TestFixture]
 public class HandlerBindingTests
 {
@@ -12,15 +13,22 @@ public class HandlerBindingTests
     const string D = "click " + U + "NUBank(Clone)/currentBankGO/depositRootGO/";
     const string Slider = "set " + U + "UIWorldMapRouteDialog(Clone)/coalConsumptionSlider 0.7";
 
-    string newGame, finances;
+    const string Wm = "click " + U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
+
+    string hardcoreData, newGame, finances;
 
     [OneTimeSetUp]
     public void Play()
     {
-        newGame = GameRun.Play(GameRun.NewDataDir(), "run 3", "click newGameButton", "run 2", N + "btnDifficultyGo", "run 2",
+        hardcoreData = GameRun.NewDataDir();
+        newGame = GameRun.Play(hardcoreData, "run 3", "click newGameButton", "run 2", N + "btnDifficultyGo", "run 2",
             N + "checksRootGo/checkOptions/template(Clone)/optionEnabled", "run 2", "look", N + "mainButton", "run 2", N + "mainButton",
             "run 120", "click " + U + "NUPanelTop(Clone)/MainMenuButton", "run 2", "click " + U + "NUMainMenuDialog(Clone)/btnSave",
-            "run 2", "click " + U + "NUMainMenuDialog(Clone)/btnLoad", "run 2", "look");
+            "run 2", "look", "click " + U + "NUMainMenuDialog(Clone)/btnResume", "run 2", Wm, "run 60", Salem, "run 2",
+            "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Wm, "run 120", Wm, "run 120", Salem, "run 2",
+            "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
+            "click " + U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 300",
+            "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui KILL", "run 1", "key Q", "run 300", "look");
         finances = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame("key Q", "run 1", "gui Economy", "run 1", "gui U.S.",
             "run 1", "key Q", "run 2", D + "sliderDuration/buttonRight", D + "sliderDuration/buttonLeft", D + "sliderDuration/buttonLeft",
             D + "sliderMoney/buttonLeft", "run 2", "look", D + "buttonDeal", "run 100", "look",
@@ -29,15 +37,18 @@ public class HandlerBindingTests
     }
 
     [Test]
-    public void DifficultySettingsSwitchNoSavesOnAndTheGameRefusesSaving()
+    public void DifficultySettingsSwitchNoSavesOnAndTheHeroesDeathEndsTheGame()
     {
         StringAssert.DoesNotContain("Exception", newGame);
         StringAssert.Contains("NUNewGameDialog3(Clone)/Panel/TU/TopLabel: Difficulty settings", newGame);
         StringAssert.Contains("checkOptions/template(Clone)/optionName: No saves", newGame);
         StringAssert.Contains("difficultyNameText: Custom", newGame);
-        StringAssert.Contains("> scene Portland", newGame);
+        StringAssert.Contains("NUMainMenuDialog(Clone)/Panel/TU/TopLabel: Game Menu", newGame);
         StringAssert.DoesNotContain("TopLabel: Save Game", newGame);
-        StringAssert.Contains("NUSaveLoadDialog2(Clone)/Panel/TU/TopLabel: Load Game", newGame);
+        StringAssert.Contains("> scene MainActionScene", newGame);
+        StringAssert.Contains("NUGameOverDialog(Clone)/Panel/TU/TopLabel: Killed", newGame);
+        StringAssert.Contains("NUGameOverDialog(Clone)/button/buttonText: Game Over", newGame);
+        FileAssert.DoesNotExist(System.IO.Path.Combine(hardcoreData, "persistent", "CurrentSaveData0.dat"));
     }
 
     [Test]
