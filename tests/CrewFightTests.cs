@@ -37,8 +37,9 @@ public class CrewFightTests
     }
 
     // Full power in the courier level (the bandits' Say 3: no enemy aims at the crew), reversed every 200 frames so the
-    // train stays short of the distance, until the boiler (above 90% power) sets the locomotive on fire; then the brake,
-    // and the stoker at the firebox (GOAP ExtinguishFire) puts it out within the level's 40 s.
+    // train stays short of the distance, until the boiler (above 90% power) sets the locomotive on fire; then the brake.
+    // The crew's plans (GOAP ExtinguishFire) put the fires out; one out of the holding crew's reach is put out by the
+    // mercenary on the player's order (the extinguish button, then the fire), all within the level's 40 s.
     [Test]
     public void CrewPutsOutTheBoilersFire()
     {
@@ -49,13 +50,16 @@ public class CrewFightTests
                 "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
                 "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton",
                 "run 400", Say + 3, "run 100", "set " + Fight.Panel + "/slider 1" }).ToArray());
-            const string where = "where Fire_Fire_view(Clone)";
+            const string where = "where Fire_Fire_view(Clone)", burning = "> Fire_Fire_view(Clone) at (";
             string fire = "";
-            for (int i = 0; i < 36 && !fire.Contains("> Fire_Fire_view(Clone) at ("); i++)
+            for (int i = 0; i < 36 && !fire.Contains(burning); i++)
                 fire = game.Send(i % 4 == 3 ? new[] { "run 50", "click " + Fight.Panel + "/btnReverse", where } : new[] { "run 50", where });
-            StringAssert.Contains("> Fire_Fire_view(Clone) at (", fire, "the boiler set the locomotive on fire");
-            StringAssert.Contains("> Fire_Fire_view(Clone): nothing", game.Send("click " + Fight.Panel + "/btnBrake", "run 500", where),
-                "the crew put it out");
+            StringAssert.Contains(burning, fire, "the boiler set the locomotive on fire");
+            fire = game.Send("click " + Fight.Panel + "/btnBrake", "run 50", where);
+            for (int i = 0; i < 6 && fire.Contains(burning); i++)
+                fire = game.Send(Crew + "bigMate(Clone)#2/Icon", "run 2", "click " + Actions + "#2/button", "run 1", "click Fire_Fire_view(Clone)",
+                    "run 150", where);
+            StringAssert.Contains("> Fire_Fire_view(Clone): nothing", fire, "the crew put it out");
             StringAssert.DoesNotContain("Exception", game.Output);
         }
     }
