@@ -7,8 +7,8 @@ using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 // Auctions in Portland's town hall: a donation raises the town's attitude to the auctions' access, the lots are listed and
-// one is entered. The lot's town is drawn with the game's clock-seeded random numbers (a third of the lots fall on Portland),
-// so each test plays new games until the town hall lists a lot of the kind it needs, then bids in that same game.
+// one is entered. The lot's town is drawn with the game's clock-seeded random numbers (Portland's company lots are about a
+// fifth, its share lots a third), so each test skips time in one game until the events list names a Portland lot.
 static class AuctionGame
 {
     public const string U = "UIManager/NURoot/";
@@ -17,7 +17,7 @@ static class AuctionGame
     public const string P = U + "NUPanelTop(Clone)/";
 
     // The town hall's auctions answer, a donation each, then the lots ("Show me the lots." follows the last donation by one row).
-    public static string[] ToLots(int donations)
+    static string[] ToLots(int donations)
     {
         var lines = new System.Collections.Generic.List<string> { "click Portland/TownHall", "run 100", "click " + R + "Say 6", "run 100" };
         for (int i = 0; i < donations; i++) lines.AddRange(new[] { "click " + R + "Say " + (9 + 5 * i), "run 100" });
@@ -25,23 +25,35 @@ static class AuctionGame
         return lines.ToArray();
     }
 
-    // A live game with the first lot of that kind (shares or not) listed in Portland's town hall, and that lot's row.
-    public static Live WithLot(bool shares, string[] before, out string row)
+    // The time options' day and night stop, off or back on (the skip then stops at the next event, or at daytime).
+    static readonly string[] DayStop = { "click " + P + "TimeOptionsButton", "click " + P + "eventsPanel/TS_DayNightStarted", "click " + P + "TimeOptionsButton" };
+    static readonly string[] Skip = { "click " + P + "TimeSkipButton", "run 100", "click " + U + "NUMailDialog(Clone)/okButton", "click " + U + "NUStatisticDialog(Clone)/btnOk", "run 5" };
+
+    // A live game whose events list names a Portland lot of that kind, with the town hall's lots listed after that many
+    // donations, and that lot's row. The skip runs from event to event (a company lot every 3 to 4 days), up to 15 skips
+    // in each of 4 games; a share lot must be the first (on the third day: an unbid lot's shares go to the Opponent), so
+    // up to 20 games of 4 skips.
+    public static Live WithLot(bool shares, int donations, out string row)
     {
-        for (int i = 0; i < 15; i++)
+        string kind = shares ? "% of shares - Auction on " : "/Caption/Text: Auction in ";
+        for (int i = 0; i < (shares ? 20 : 4); i++)
         {
             var game = new Live();
-            string lots = game.Send(before);
-            Match lot = Regex.Matches(lots, @"Rows/(Say \d+)/TextBlock/Text: I would like to participate in (.+) Auction\.")
-                .Cast<Match>().FirstOrDefault(m => (m.Groups[2].Value == "NPRC Shares") == shares);
-            if (lot != null)
+            string look = game.Send("look");
+            int skips = 0;
+            while (!look.Contains(kind + "Portland") && skips < (shares ? 4 : 15) && !(shares && look.Contains(kind)))
+                look = game.Send((skips++ == 0 ? DayStop : new string[0]).Concat(Skip).Concat(new[] { "look" }).ToArray());
+            if (look.Contains(kind + "Portland"))
             {
+                if (skips > 0) game.Send(DayStop.Concat(Skip).ToArray());
+                Match lot = Regex.Matches(game.Send(ToLots(donations)), @"Rows/(Say \d+)/TextBlock/Text: I would like to participate in (.+) Auction\.")
+                    .Cast<Match>().First(m => (m.Groups[2].Value == "NPRC Shares") == shares);
                 row = lot.Groups[1].Value;
                 return game;
             }
             game.Dispose();
         }
-        throw new AssertionException("no such lot in Portland in 15 new games");
+        throw new AssertionException("no such lot in Portland");
     }
 
     // The start program with typed lines sent a batch at a time; each batch's output is read up to a marker line.
@@ -88,7 +100,7 @@ public class CompanyAuctionTests
     public void CompanyAuctionIsWonOverTheOtherMembersPaidAndListedInTheProperty()
     {
         string row;
-        using (var game = AuctionGame.WithLot(false, AuctionGame.ToLots(1), out row))
+        using (var game = AuctionGame.WithLot(false, 1, out row))
         {
             string auction = game.Send("click " + AuctionGame.R + row, "run 100", "look", "click " + AuctionGame.A + "btnStart", "run 120");
             StringAssert.Contains("NUAuction/members/memberItem(Clone)#3/panelName/txt: ", auction);
@@ -108,7 +120,7 @@ public class CompanyAuctionTests
     public void BidAboveTheMoneyIsRefusedAndTheLotIsLost()
     {
         string row;
-        using (var game = AuctionGame.WithLot(false, AuctionGame.ToLots(3), out row))
+        using (var game = AuctionGame.WithLot(false, 3, out row))
         {
             // $500 over the start price is more than the $500 left: the button is off and the click bids nothing
             string refused = game.Send("click " + AuctionGame.R + row, "run 100", "click " + AuctionGame.A + "btnStart", "run 1",
@@ -132,11 +144,8 @@ public class ShareAuctionTests
     public void ShareAuctionIsBoughtIntoAndTheSharesShow()
     {
         string P = AuctionGame.P;
-        string options = "click " + P + "TimeOptionsButton,click " + P + "eventsPanel/TS_OneDayPassed,click " + P + "eventsPanel/TS_DayNightStarted,click " + P + "TimeOptionsButton";
-        string[] days = options.Split(',').Concat(Enumerable.Repeat(new[] { "click " + P + "TimeSkipButton", "run 30" }, 4).SelectMany(x => x))
-            .Concat(options.Split(',')).Concat(new[] { "click " + P + "TimeSkipButton", "run 30", "click " + AuctionGame.U + "NUMailDialog(Clone)/okButton", "run 5" }).ToArray();
         string row;
-        using (var game = AuctionGame.WithLot(true, days.Concat(AuctionGame.ToLots(1)).ToArray(), out row))
+        using (var game = AuctionGame.WithLot(true, 1, out row))
         {
             game.Send("click " + AuctionGame.R + row, "run 100", "click " + AuctionGame.A + "btnStart", "run 120");
             for (int i = 0; i < 5; i++) game.Send("click " + AuctionGame.A + "bids/bidButton(Clone)#3", "run 60");
