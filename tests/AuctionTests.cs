@@ -7,8 +7,8 @@ using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 // Auctions in Portland's town hall: a donation raises the town's attitude to the auctions' access, the lots are listed and
-// one is entered. The lot's town is drawn with the game's clock-seeded random numbers (Portland's company lots are about a
-// fifth, its share lots a third), so each test skips time in one game until the events list names a Portland lot.
+// one is entered. The lot's town is drawn with the game's clock-seeded random numbers (about a fifth of the company lots and
+// under a half of the share lots fall on Portland), so each test skips time until the events list names a Portland lot.
 static class AuctionGame
 {
     public const string U = "UIManager/NURoot/";
