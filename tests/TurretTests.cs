@@ -2,40 +2,33 @@ using System;
 using System.Collections.Generic;
 using NUnit.Framework;
 
-// A turret in the road fight, by play: after the README's first fight the crew hires the mercenary and buys the armored
-// car and a Gatling turret in Portland. In a second run (the load puts the Road Bandit, destroyed with the beaten band,
-// back into the person pool) the train waits in town past the bandits' latest return (10 to 15 days after the fight),
-// the bandits stop it, the mercenary mans the turret (right click on it), and the turret, aimed at the Road Bandit,
-// fires and kills him.
-[TestFixture]
-public class TurretTests
+// The road to Salem after the README's first fight: the lines there and back, the wait in town past the bandits'
+// latest return (10 to 15 days after the fight), and the road to Salem again, where the bandits stop the train.
+static class Road
 {
-    const string U = "UIManager/NURoot/";
-    const string P = U + "NUPanelTop(Clone)/";
-    const string Map = "click " + P + "WMTButton";
-    const string Travel = "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton";
-    const string Chat = "click " + U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/";
-    const string Confirm = "click " + U + "NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade";
+    public const string U = "UIManager/NURoot/";
+    public const string P = U + "NUPanelTop(Clone)/";
+    public const string Map = "click " + P + "WMTButton";
+    public const string Travel = "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton";
+    public const string Chat = "click " + U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/";
 
-    [Test]
-    public void MannedTurretFiresAtTheRoadBanditAndKillsHim()
+    // The new game, the first fight (won on distance) and back in Portland.
+    public static List<string> FirstFightAndBack()
     {
-        string data = GameRun.NewDataDir();
-        StringAssert.Contains("componentText: $172", GameRun.Play(data, GameRun.AfterNewGame(
+        return new List<string>(GameRun.AfterNewGame(
             Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
             "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
             "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400", Chat + "Say 2", "run 2000",
             "click " + U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
-            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400",
-            "click Mercenary", "run 100", Chat + "Say 2", "run 100", Chat + "Say 6", "run 100",
-            "click " + P + "stationButtonsPanel/buttonLeft", "run 100", "drag Armored Car DeWitt Clinton", "run 5", Confirm, "run 100",
-            "click " + P + "stationButtonsPanel/buttonRight", "run 30", "click " + P + "stationButtonsPanel/buttonRight", "run 30",
-            "click Gatling Turret", "run 5", "click " + U + "NUTurretDialog2(Clone)/tradeButton", "run 5", Confirm, "run 100",
-            "click " + P + "stationButtonsPanel/buttonLeft", "run 30", Map, "run 120", Map, "run 120", "look")));
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400"));
+    }
 
-        // Time skips stopping only when a day has passed; the dialogs that stop the time (newspaper, monthly report,
-        // mail, shares) are closed when they show. 21 skips take the 26 Aug save past 9 Sep, the latest drawn return.
-        List<string> lines = new List<string> { "run 3", "click continueButton", "run 120", "click " + P + "TimeOptionsButton", "run 2" };
+    // Time skips stopping only when a day has passed; the dialogs that stop the time (newspaper, monthly report,
+    // mail, shares) are closed when they show. 21 skips take a 26 Aug game past 9 Sep, the latest drawn return;
+    // then the road to Salem, the bandits' stop and the fight.
+    public static void WaitAndGoBack(List<string> lines)
+    {
+        lines.AddRange(new[] { "click " + P + "TimeOptionsButton", "run 2" });
         foreach (string stop in new[] { "OneDayPassed", "DayNightStarted", "HealingOrRepairComplete", "TaskChanged", "EventStarted" })
             lines.Add("click " + P + "eventsPanel/TS_" + stop);
         lines.Add("click " + P + "TimeOptionsButton");
@@ -44,7 +37,36 @@ public class TurretTests
                 "click " + U + "NUStatisticDialog(Clone)/btnOk", "click " + U + "NUMailDialog(Clone)/okButton",
                 "click " + U + "NUSharesDialog(Clone)/Panel/TRU/closeButton" });
         lines.AddRange(new[] { Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400",
-            Chat + "Say 2", "run 100", "click Mercenary", "run 2", "rclick Gatling Turret/GatlingTurret_View(Clone)/base", "run 1200", "look",
+            Chat + "Say 2", "run 100" });
+    }
+}
+
+// A turret in the road fight, by play: after the first fight the crew hires the mercenary and buys the armored car and
+// a Gatling turret in Portland. In a second run (the load puts the Road Bandit, destroyed with the beaten band, back
+// into the person pool) the train waits in town, the bandits stop it, the mercenary mans the turret (right click on
+// it), and the turret, aimed at the Road Bandit, fires and kills him.
+[TestFixture]
+public class TurretTests
+{
+    const string U = Road.U;
+    const string P = Road.P;
+    const string Confirm = "click " + U + "NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade";
+
+    [Test]
+    public void MannedTurretFiresAtTheRoadBanditAndKillsHim()
+    {
+        string data = GameRun.NewDataDir();
+        List<string> lines = Road.FirstFightAndBack();
+        lines.AddRange(new[] { "click Mercenary", "run 100", Road.Chat + "Say 2", "run 100", Road.Chat + "Say 6", "run 100",
+            "click " + P + "stationButtonsPanel/buttonLeft", "run 100", "drag Armored Car DeWitt Clinton", "run 5", Confirm, "run 100",
+            "click " + P + "stationButtonsPanel/buttonRight", "run 30", "click " + P + "stationButtonsPanel/buttonRight", "run 30",
+            "click Gatling Turret", "run 5", "click " + U + "NUTurretDialog2(Clone)/tradeButton", "run 5", Confirm, "run 100",
+            "click " + P + "stationButtonsPanel/buttonLeft", "run 30", Road.Map, "run 120", Road.Map, "run 120", "look" });
+        StringAssert.Contains("componentText: $172", GameRun.Play(data, lines.ToArray()));
+
+        lines = new List<string> { "run 3", "click continueButton", "run 120" };
+        Road.WaitAndGoBack(lines);
+        lines.AddRange(new[] { "click Mercenary", "run 2", "rclick Gatling Turret/GatlingTurret_View(Clone)/base", "run 1200", "look",
             "rclick Road Bandit/Cowboy(Clone)/Clickable", "run 400", "look" });
         string output = GameRun.Play(data, lines.ToArray());
         string[] parts = output.Split(new[] { "> rclick Road Bandit" }, StringSplitOptions.None);
