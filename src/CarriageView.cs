@@ -253,6 +253,15 @@ public class CarriageView : BaseView<Carriage, CarriageContext>
         {
             _animatedCarriageView.Update(Time.deltaTime);
         }
+
+        // Follows the model as the station's carriage view does: the holder takes the position, the view the direction.
+        if (_parentTransform != null && MathHelper.IsFloatNotNull((_previousPosition - Model.Position).sqrMagnitude))
+            _parentTransform.position = _previousPosition = Model.Position;
+        if (_transform != null && MathHelper.IsFloatNotNull((_previousDirection - Model.Direction).sqrMagnitude))
+        {
+            _previousDirection = Model.Direction;
+            _transform.forward = new Vector3(-_previousDirection.z, _previousDirection.y, _previousDirection.x);
+        }
     }
 
     /// <summary>
