@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using NUnit.Framework;
 
@@ -33,12 +30,12 @@ static class AuctionGame
     // donations, and that lot's row. The skip runs from event to event (a company lot every 3 to 4 days), up to 15 skips
     // in each of 4 games; a share lot must be the first (on the third day: an unbid lot's shares go to the Opponent), so
     // up to 20 games of 4 skips.
-    public static Live WithLot(bool shares, int donations, out string row)
+    public static GameRun.Live WithLot(bool shares, int donations, out string row)
     {
         string kind = shares ? "% of shares - Auction on " : "/Caption/Text: Auction in ";
         for (int i = 0; i < (shares ? 20 : 4); i++)
         {
-            var game = new Live();
+            var game = new GameRun.Live();
             string look = game.Send("look");
             int skips = 0;
             while (!look.Contains(kind + "Portland") && skips < (shares ? 4 : 15) && !(shares && look.Contains(kind)))
@@ -54,42 +51,6 @@ static class AuctionGame
             game.Dispose();
         }
         throw new AssertionException("no such lot in Portland");
-    }
-
-    // The start program with typed lines sent a batch at a time; each batch's output is read up to a marker line.
-    public sealed class Live : IDisposable
-    {
-        readonly Process process;
-        readonly StringBuilder all = new StringBuilder();
-
-        public Live()
-        {
-            process = GameRun.Start(GameRun.NewDataDir());
-            process.ErrorDataReceived += (s, e) => { lock (all) all.AppendLine(e.Data); };
-            process.BeginErrorReadLine();
-            Send(GameRun.NewGame);
-        }
-
-        public string Output { get { lock (all) return all.ToString(); } }
-
-        public string Send(params string[] lines)
-        {
-            foreach (string line in lines) process.StandardInput.WriteLine(line);
-            process.StandardInput.WriteLine("where end-of-batch");
-            var batch = new StringBuilder();
-            string read;
-            while ((read = process.StandardOutput.ReadLine()) != null && !read.Contains("end-of-batch")) batch.AppendLine(read);
-            lock (all) all.Append(batch);
-            return batch.ToString();
-        }
-
-        public void Dispose()
-        {
-            process.StandardInput.WriteLine("quit");
-            process.StandardInput.Close();
-            if (!process.WaitForExit(30000)) process.Kill();
-            process.Dispose();
-        }
     }
 }
 

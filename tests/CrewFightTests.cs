@@ -43,13 +43,9 @@ public class CrewFightTests
     [Test]
     public void CrewPutsOutTheBoilersFire()
     {
-        using (var game = new AuctionGame.Live())
+        using (var game = new GameRun.Live())
         {
-            game.Send(Hire.Concat(new[] { "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60",
-                "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
-                "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
-                "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton",
-                "run 400", Say + 3, "run 100", "set " + Fight.Panel + "/slider 1" }).ToArray());
+            game.Send(Hire.Concat(Fight.ToTheBandits).Concat(new[] { Say + 3, "run 100", "set " + Fight.Panel + "/slider 1" }).ToArray());
             const string where = "where Fire_Fire_view(Clone)", burning = "> Fire_Fire_view(Clone) at (";
             string fire = "";
             for (int i = 0; i < 36 && !fire.Contains(burning); i++)

@@ -16,15 +16,17 @@ static class Fight
         return Play(new string[0], lines);
     }
 
+    // The README's travel lines from Portland up to the bandits' stop on the road to Salem (their chat open).
+    public static readonly string[] ToTheBandits = {
+        "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+        "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
+        "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
+        "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400" };
+
     // The lines before the travel come right after the new game's.
     public static string Play(string[] before, params string[] lines)
     {
-        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(before.Concat(new[] {
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
-            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
-            Chat + "Say 2" }).Concat(lines).ToArray()));
+        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(before.Concat(ToTheBandits).Concat(new[] { Chat + "Say 2" }).Concat(lines).ToArray()));
     }
 }
 

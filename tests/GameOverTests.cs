@@ -34,7 +34,7 @@ public class GameOverTests
     public void LostShareLotsEndInDefeat()
     {
         string U = AuctionGame.U, P = AuctionGame.P, S = U + "NUSharesDialog(Clone)";
-        using (var game = new AuctionGame.Live())
+        using (var game = new GameRun.Live())
         {
             game.Send("click " + P + "TimeOptionsButton", "click " + P + "eventsPanel/TS_OneDayPassed", "click " + P + "eventsPanel/TS_DayNightStarted",
                 "click " + P + "eventsPanel/TS_TaskChanged", "click " + P + "eventsPanel/TS_EventStarted", "click " + P + "TimeOptionsButton");

@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using NUnit.Framework;
 
 // Each run is a process of its own with its own data folder, so fixtures run side by side.
@@ -68,5 +69,41 @@ static class GameRun
     public static string[] AfterNewGame(params string[] lines)
     {
         return NewGame.Concat(lines).ToArray();
+    }
+
+    // The start program with typed lines sent a batch at a time; each batch's output is read up to a marker line.
+    public sealed class Live : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder all = new StringBuilder();
+
+        public Live()
+        {
+            process = Start(NewDataDir());
+            process.ErrorDataReceived += (s, e) => { lock (all) all.AppendLine(e.Data); };
+            process.BeginErrorReadLine();
+            Send(NewGame);
+        }
+
+        public string Output { get { lock (all) return all.ToString(); } }
+
+        public string Send(params string[] lines)
+        {
+            foreach (string line in lines) process.StandardInput.WriteLine(line);
+            process.StandardInput.WriteLine("where end-of-batch");
+            var batch = new StringBuilder();
+            string read;
+            while ((read = process.StandardOutput.ReadLine()) != null && !read.Contains("end-of-batch")) batch.AppendLine(read);
+            lock (all) all.Append(batch);
+            return batch.ToString();
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            if (!process.WaitForExit(30000)) process.Kill();
+            process.Dispose();
+        }
     }
 }

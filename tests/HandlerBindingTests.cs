@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using NUnit.Framework;
 
 // Handlers that the views bind as the editor did: the new game's difficulty settings (the settings button, the No saves
@@ -13,22 +14,18 @@ public class HandlerBindingTests
     const string D = "click " + U + "NUBank(Clone)/currentBankGO/depositRootGO/";
     const string Slider = "set " + U + "UIWorldMapRouteDialog(Clone)/coalConsumptionSlider 0.7";
 
-    const string Wm = "click " + U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
-
     string hardcoreData, newGame, finances;
 
     [OneTimeSetUp]
     public void Play()
     {
         hardcoreData = GameRun.NewDataDir();
-        newGame = GameRun.Play(hardcoreData, "run 3", "click newGameButton", "run 2", N + "btnDifficultyGo", "run 2",
+        newGame = GameRun.Play(hardcoreData, new[] { "run 3", "click newGameButton", "run 2", N + "btnDifficultyGo", "run 2",
             N + "checksRootGo/checkOptions/template(Clone)/optionEnabled", "run 2", "look", N + "mainButton", "run 2", N + "mainButton",
             "run 120", "click " + U + "NUPanelTop(Clone)/MainMenuButton", "run 2", "click " + U + "NUMainMenuDialog(Clone)/btnSave",
-            "run 2", "look", "click " + U + "NUMainMenuDialog(Clone)/btnResume", "run 2", Wm, "run 60", Salem, "run 2",
-            "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Wm, "run 120", Wm, "run 120", Salem, "run 2",
-            "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
-            "click " + U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 300",
-            "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui KILL", "run 1", "key Q", "run 300", "look");
+            "run 2", "look", "click " + U + "NUMainMenuDialog(Clone)/btnResume", "run 2" }.Concat(Fight.ToTheBandits).Concat(new[] {
+            Fight.Chat + "Say 2", "run 300",
+            "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui KILL", "run 1", "key Q", "run 300", "look" }).ToArray());
         finances = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame("key Q", "run 1", "gui Economy", "run 1", "gui U.S.",
             "run 1", "key Q", "run 2", D + "sliderDuration/buttonRight", D + "sliderDuration/buttonLeft", D + "sliderDuration/buttonLeft",
             D + "sliderMoney/buttonLeft", "run 2", "look", D + "buttonDeal", "run 100", "look",

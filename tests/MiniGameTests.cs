@@ -46,12 +46,7 @@ public class CourierLevelTests
 
     static string Chase(params string[] lines)
     {
-        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(new[] {
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-            "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
-            "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120", "click UIManager/NURoot/NUPanelTop(Clone)/WMTButton", "run 120",
-            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "click UIManager/NURoot/UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
-            Fight.Chat + "Say 3" }.Concat(lines).ToArray()));
+        return GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(Fight.ToTheBandits.Concat(new[] { Fight.Chat + "Say 3" }).Concat(lines).ToArray()));
     }
 
     [Test]

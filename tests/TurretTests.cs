@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NUnit.Framework;
 
 // The road to Salem after the README's first fight: the lines there and back, the wait in town past the bandits'
@@ -15,12 +16,9 @@ static class Road
     // The new game, the first fight (won on distance) and back in Portland.
     public static List<string> FirstFightAndBack()
     {
-        return new List<string>(GameRun.AfterNewGame(
-            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-            "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
-            "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", Travel, "run 400", Chat + "Say 2", "run 2000",
+        return new List<string>(GameRun.AfterNewGame(Fight.ToTheBandits.Concat(new[] { Chat + "Say 2", "run 2000",
             "click " + U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
-            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400"));
+            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400" }).ToArray()));
     }
 
     // Time skips stopping only when a day has passed; the dialogs that stop the time (newspaper, monthly report,
