@@ -1,7 +1,7 @@
 using System;
 using NUnit.Framework;
 
-// Portland's buildings after a new game: the bank lends and takes a deposit; the mercenary is hired.
+// Portland's buildings after a new game: the bank lends and takes a deposit; the mercenary is hired (not without the money).
 [TestFixture]
 public class TownTests
 {
@@ -30,5 +30,18 @@ public class TownTests
         StringAssert.Contains("Mercenary joined the team", output);
         StringAssert.Contains("componentText: $1,500", output);
         StringAssert.Contains("crew: 2/4", output);
+    }
+
+    [Test]
+    public void MercenaryIsNotHiredWithoutTheMoney()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "key Q", "run 1", "gui -$400", "run 1", "gui -$400", "run 1", "gui -$400", "run 1", "gui -$400", "run 1", "key Q", "run 1",
+            "click Mercenary", "run 100", Say + 2, "run 100", "look"));
+        StringAssert.Contains("Requirements not met", output);
+        StringAssert.Contains("Person can be hired.", output);
+        StringAssert.DoesNotContain("I'll go to your train.", output);
+        StringAssert.DoesNotContain("joined the team", output);
+        StringAssert.Contains("crew: 1/4", output);
     }
 }
