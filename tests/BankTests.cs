@@ -2,7 +2,7 @@ using System;
 using NUnit.Framework;
 
 // Portland's bank after a credit: a second credit is refused by the chat, the operations dialog (the task list's info
-// button) lists the credit, and the bank's operations panel returns it early.
+// button) lists the credit, and the bank's operations panel returns it early (its empty text shows only then).
 [TestFixture]
 public class BankTests
 {
@@ -25,5 +25,9 @@ public class BankTests
         StringAssert.Contains("NUBankOpsDialog(Clone)/Main/NUBankOps/rows/0/Info/Money: Credit $500", output);
         StringAssert.Contains("You have closed Credit of $530 in U.S.", output);
         StringAssert.Contains("componentText: $1,970", output);
+        // The operations panel's empty text shows only once the credit's row is gone.
+        int take = output.IndexOf("> " + Take, StringComparison.Ordinal);
+        StringAssert.DoesNotContain("No current operations", output.Substring(0, take));
+        StringAssert.Contains("NUBankOps/currentOperationEmptyText/text: No current operations", output.Substring(take));
     }
 }
