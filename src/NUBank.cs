@@ -324,6 +324,17 @@ public class NUBank : NUDialog<NUBank> {
     }
 
     private void FillCreditPanel(Bank bank) {
+        BankOperation op = bank.GetCreditOffer();
+        // A null offer is shown as the one-credit-per-bank limit.
+        if (op == null) {
+            creditEmptyText.text = "You can only have one credit at this bank".Localize();
+            creditEmptyText.gameObject.SetActive(true);
+            creditRootGO.SetActive(false);
+            return;
+        }
+        creditEmptyText.gameObject.SetActive(false);
+        creditRootGO.SetActive(true);
+        panelCredit.Show(op);
     }
 
     private void FillDepositPanel(Bank bank) {

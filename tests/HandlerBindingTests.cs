@@ -4,14 +4,15 @@ using NUnit.Framework;
 
 // Handlers that the views bind as the editor did: the new game's difficulty settings (the settings button, the No saves
 // option's toggle: the hardcore game's menu refuses Save, and the hero's death in the road fight ends the game and
-// deletes its save), the finances dialog's deposit (its slider buttons and deal button; the debug panel's bank button
-// opens it) and the world-map route's coal-consumption slider.
+// deletes its save), the finances dialog's deposit and credit (their slider buttons and deal buttons; the debug panel's
+// bank button opens it) and the world-map route's coal-consumption slider.
 [TestFixture]
 public class HandlerBindingTests
 {
     const string U = "UIManager/NURoot/";
     const string N = "click " + U + "NUNewGameDialog3(Clone)/";
     const string D = "click " + U + "NUBank(Clone)/currentBankGO/depositRootGO/";
+    const string C = "click " + U + "NUBank(Clone)/currentBankGO/creditRootGO/";
     const string Slider = "set " + U + "UIWorldMapRouteDialog(Clone)/coalConsumptionSlider 0.7";
 
     string hardcoreData, newGame, finances;
@@ -28,7 +29,8 @@ public class HandlerBindingTests
             "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui KILL", "run 1", "key Q", "run 300", "look" }).ToArray());
         finances = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame("key Q", "run 1", "gui Economy", "run 1", "gui U.S.",
             "run 1", "key Q", "run 2", D + "sliderDuration/buttonRight", D + "sliderDuration/buttonLeft", D + "sliderDuration/buttonLeft",
-            D + "sliderMoney/buttonLeft", "run 2", "look", D + "buttonDeal", "run 100", "look",
+            D + "sliderMoney/buttonLeft", "run 2", "look", D + "buttonDeal", "run 100", "look", C + "sliderMoney/buttonLeft", "run 2",
+            C + "buttonDeal", "run 100", "look",
             "click " + U + "NUBank(Clone)/Panel/TRU/closeButton", "run 2", "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60",
             "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2", "look", Slider, "run 2", "look"));
     }
@@ -60,6 +62,19 @@ public class HandlerBindingTests
         StringAssert.Contains("rows/0/payment/text: $2,066", dialog);
         StringAssert.Contains("depositEmptyText: You can only have one deposit account at this bank", dialog);
         StringAssert.Contains("componentText: $1\n", dialog);
+    }
+
+    [Test]
+    public void FinancesDialogTakesOneCreditOfTheSlidersAmount()
+    {
+        int deal = finances.IndexOf("> " + C + "sliderMoney/buttonLeft", StringComparison.Ordinal);
+        StringAssert.Contains("creditRootGO/txtMoney: $500", finances.Substring(0, deal));
+        string credit = finances.Substring(deal);
+        StringAssert.DoesNotContain("log: Exception", credit);
+        StringAssert.Contains("componentText: $500\n", credit);
+        StringAssert.Contains("rows/0/type/text: Credit", credit);
+        StringAssert.Contains("creditEmptyText: You can only have one credit at this bank", credit);
+        StringAssert.DoesNotContain("creditRootGO/txtMoney", credit);
     }
 
     [Test]
