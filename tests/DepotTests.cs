@@ -65,6 +65,37 @@ public class DepotTests
         StringAssert.Contains("componentText: $1,318", output);
     }
 
+    const string Close = "/Panel/TRU/closeButton";
+
+    [Test]
+    public void LocomotiveInfoShowsTheDeWittClintonAndTheDepotDialogsCloseByTheirCloseButtons()
+    {
+        const string U = "click UIManager/NURoot/";
+        string output = GameRun.Continue(route, Depot, "run 100", "click Freight Car", "run 5", Dialog + "TradeButton", "run 100",
+            "click Freight Car", "run 5", Dialog + "btnLocoHistoryInfoGo", Dialog + "FixButton", "run 5", "look",
+            U + "NURepairDialog(Clone)" + Close, "run 5",
+            "click DeWitt Clinton", "run 5", Dialog + "btnLocoHistoryInfoGo", "run 5", "look", U + "NULocomotiveInfo(Clone)" + Close, "run 5",
+            Dialog + "upgradePanelRoot/ContentPanel/CommonPanel/Armour/UpgradeItem(Clone)", "run 5", "look",
+            U + "NUCarriageUpgrade(Clone)" + Close, "run 5", "look", U + "NUCarriageDialog(Clone)" + Close, "run 5",
+            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30", "click Gatling Turret", "run 5", "look",
+            U + "NUTurretDialog2(Clone)" + Close, "run 5", "look");
+        StringAssert.DoesNotContain("Exception", output);
+        string[] looks = output.Split(new[] { Close }, StringSplitOptions.None);
+        // The info button shows on locomotives only.
+        StringAssert.Contains("no active Button or Toggle at UIManager/NURoot/NUCarriageDialog(Clone)/btnLocoHistoryInfoGo", looks[0]);
+        StringAssert.Contains("NURepairDialog(Clone)/Panel/TU/TopLabel", looks[0]);
+        StringAssert.DoesNotContain("NURepairDialog(Clone)", looks[1]);
+        StringAssert.Contains("NULocomotiveInfo(Clone)/date: 1831 - 1835", looks[1]);
+        StringAssert.Contains("NULocomotiveInfo(Clone)/creatorName: West Point Foundry", looks[1]);
+        StringAssert.DoesNotContain("NULocomotiveInfo(Clone)", looks[2]);
+        StringAssert.Contains("NUCarriageUpgrade(Clone)/Panel/TU/TopLabel", looks[2]);
+        StringAssert.DoesNotContain("NUCarriageUpgrade(Clone)", looks[3]);
+        StringAssert.Contains("NUCarriageDialog(Clone)/Panel/TU/TopLabel: DeWitt Clinton", looks[3]);
+        StringAssert.DoesNotContain("NUCarriageDialog(Clone)", looks[4]);
+        StringAssert.Contains("NUTurretDialog2(Clone)/Panel/TU/TopLabel", looks[4]);
+        StringAssert.DoesNotContain("NUTurretDialog2(Clone)", looks[5]);
+    }
+
     [Test]
     public void ArsenalTurretShowsInItsDialogAndNeedsAFreeSlot()
     {
