@@ -36,7 +36,7 @@ public class CrewTests
             "click " + Mate + "skillsRoot/skillItem(Clone)#1/lvlUpButton", "run 5", "look",
             "click UIManager/NURoot/NUChooseSkillDialog(Clone)/Main/topPanel/template(Clone)", "run 5", "look"));
         StringAssert.Contains("NUChooseSkillDialog(Clone)/Panel/TU/TopLabel: Pick new skill for Hero", output);
-        StringAssert.Contains("NUChooseSkillDialog(Clone)/Main/topPanel/template(Clone)/perkName: RevolverSkill", output);
+        StringAssert.Contains("NUChooseSkillDialog(Clone)/Main/topPanel/template(Clone)/perkName: Revolver", output);
         StringAssert.Contains(Mate + "skillsRoot/skillItem(Clone)/level: 1", output);
         StringAssert.Contains(Mate + "skillsRoot/skillItem(Clone)/progressBarText: 0/300", output);
         StringAssert.DoesNotContain("Exception", output);

@@ -88,7 +88,7 @@ public class DepotTests
             Map, "run 120", Map, "run 120", "look");
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("componentText: $672", output);
-        StringAssert.Contains("NUInfoPanel(Clone)/text: Gatling Turret RECHARGE_SMALL_TURRET_NOTIFICATION", output);
+        StringAssert.Contains("NUInfoPanel(Clone)/text: Gatling Turret recharged", output);
     }
 
     [Test]

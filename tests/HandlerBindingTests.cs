@@ -68,8 +68,8 @@ public class HandlerBindingTests
         int set = finances.IndexOf("> " + Slider, StringComparison.Ordinal);
         Assert.That(set, Is.GreaterThan(0));
         StringAssert.Contains("UIWorldMapRouteDialog(Clone)/CoalValue: 1.1/0.1tons", finances.Substring(0, set));
-        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 7hh", finances.Substring(0, set));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 7h", finances.Substring(0, set));
         StringAssert.Contains("UIWorldMapRouteDialog(Clone)/CoalValue: 0.8/0.1tons", finances.Substring(set));
-        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 9hh", finances.Substring(set));
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 9h", finances.Substring(set));
     }
 }

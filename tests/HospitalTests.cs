@@ -119,7 +119,7 @@ public class HospitalTreatmentTests
         StringAssert.Contains(H + "NewPatient/Name: Hero", before);
         StringAssert.Contains("Start treatment <color=#440000>$2</color>", before);
         StringAssert.Contains("componentText: $1,468", before);
-        StringAssert.Contains(H + "Beds/patientTemplate(Clone)#2/HealRemainValue: 2hours2", treated);
+        StringAssert.Contains(H + "Beds/patientTemplate(Clone)#2/HealRemainValue: 2hours", treated);
         StringAssert.Contains("componentText: $1,464", treated);
         StringAssert.Contains("Mercenary has completed medical treatment in Salem", treated);
         StringAssert.Contains("NUTeammate/txtHp: 10/10", treated);

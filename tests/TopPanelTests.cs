@@ -18,7 +18,7 @@ public class TopPanelTests
             "click " + Rows + "Say 3", "run 100", "click " + BankButton, "run 100", "click " + Rows + "Say 4", "run 300", "look",
             "click " + Top + "TimeSkipButton", "run 30", "click " + Item.TrimEnd('/'), "run 2", "look");
         StringAssert.Contains(Item.TrimEnd('/') + "#2/Caption/Text: Deposit in U.S.", output);
-        StringAssert.Contains(Item + "Caption/Deadline: 89", output);
+        StringAssert.IsMatch("(?m)" + Regex.Escape(Item) + "Caption/Deadline: 89days$", output);
         // the item's toggle collapses it (after the skip, whose stop rebuilds the list): the short caption shows
         StringAssert.Contains(Item + "Caption/ShrText: Credit in U.S.", output);
         // the skip stops at nightfall (21:00; the game's float day step lands a hair before it)

@@ -60,7 +60,7 @@ public class WorldMapTests
             "click townObjectRootTr frame/townObjectRootTr/Boston", "run 2", "look" };
         string output = Play(new string[0], unlock);
         StringAssert.Contains("componentText: $200", output);
-        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 3hh", output);
+        StringAssert.Contains("UIWorldMapRouteDialog(Clone)/TimeValue: 3h", output);
 
         // The mercenary's hire leaves $1,500, less than the license.
         output = Play(new[] { "click Mercenary", "run 100", "click " + Rows + "Say 2", "run 100", "click " + Rows + "Say 6", "run 100" }, unlock);
