@@ -1,8 +1,9 @@
 using System;
+using System.Linq;
 using NUnit.Framework;
 
 // The economy's screens from the top panel: reputation (raised by a bank credit returned early), the economy overview,
-// the property screen and the monthly report at the turn of a month; the goods-on-market panel in a market;
+// the property screen and the monthly report at the turn of a month; the goods-on-market panel and a typed trade amount in a market;
 // an auction announced in the events list.
 [TestFixture]
 public class EconomyTests
@@ -52,23 +53,57 @@ public class EconomyTests
         StringAssert.DoesNotContain("NUStatisticDialog(Clone)", report[1]);
     }
 
-    [Test]
-    public void GoodsOnMarketListsTheTownsSorted()
+    const string Map = U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
+    const string Travel = U + "UIWorldMapRouteDialog(Clone)/TravelButton";
+
+    // The README's market example: to Salem through the road fight, back to Portland and into its market.
+    static string[] InPortlandMarket(params string[] lines)
     {
-        const string Map = U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
-        const string Travel = U + "UIWorldMapRouteDialog(Clone)/TravelButton", G = U + "NUPanelGoodsOnMarker(Clone)/rootGo/";
-        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+        return GameRun.AfterNewGame(new[] {
             Map, "run 60", Salem, "run 2", U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
             Salem, "run 2", Travel, "run 400", Say + 2, "run 2000", U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
             Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400",
-            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30", G + "buttonsTableRootGo/Coal", "run 2",
-            G + "sortButtons/TownName", "run 2", "look"));
+            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30" }.Concat(lines).ToArray());
+    }
+
+    [Test]
+    public void GoodsOnMarketListsTheTownsSorted()
+    {
+        const string G = U + "NUPanelGoodsOnMarker(Clone)/rootGo/", Where = "where UIManager/NURoot/NUPanelGoodsOnMarker(Clone)";
+        string output = GameRun.Play(GameRun.NewDataDir(), InPortlandMarket(G + "buttonsTableRootGo/Coal", "run 2",
+            G + "sortButtons/TownName", "run 2", "look", Where, G + "buttonHide", "run 60", Where, G + "buttonHide", "run 60", Where));
         StringAssert.DoesNotContain("Exception", output);
+        // The hide button slides the panel's root 760 to the right and back.
+        string at = "NUPanelGoodsOnMarker\\(Clone\\) at \\(";
+        StringAssert.IsMatch(at + "960.0, 1060.0[\\s\\S]*" + at + "1720.0, 1060.0[\\s\\S]*" + at + "960.0, 1060.0", output);
         StringAssert.Contains(G.Substring(6) + "goodsCaption: Coal", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (0)/town/txtTown: Boston", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/town/txtTown: Portland", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (1)/goods/txtPriceBuy: $2", output);
         StringAssert.Contains(G.Substring(6) + "lineRootGo/lineItem (2)/town/txtTown: Salem", output);
+    }
+
+    // A typed amount sets the trade: over the pile it is held to the pile, 3 buys 3; the 3 bought, sold back, leave
+    // the player's pile for the market's.
+    [Test]
+    public void TypedAmountIsTraded()
+    {
+        const string Input = "set UIManager/NURoot/NUMoveGoodsDialog(Clone)/Main/ValueRow/Input ";
+        const string Trade = U + "NUMoveGoodsDialog(Clone)/Main/BottomRow/ButtonTrade", Pile = "/Cotton(Clone)/PrefEconomyPileLabel(Clone)/Panel/Quantity: x";
+        string output = GameRun.Play(GameRun.NewDataDir(), InPortlandMarket("click EconomyPile_Cotton(Clone)", "run 5",
+            Input + "50", "run 2", "look", Input + "3", "run 2", "look", Trade, "run 300", "look",
+            "click EconomyPile_Cotton(Clone)#2", "run 5", Trade, "run 300", "look"));
+        StringAssert.DoesNotContain("Exception", output);
+        string[] typed = output.Split(new[] { "> " + Input }, StringSplitOptions.None);
+        StringAssert.Contains("ButtonTrade/Text: Buy <color=#440000>$216</color>", typed[1]);
+        string[] traded = typed[2].Split(new[] { "> " + Trade }, StringSplitOptions.None);
+        StringAssert.Contains("ButtonTrade/Text: Buy <color=#440000>$54</color>", traded[0]);
+        StringAssert.Contains("animatedText: -$54", traded[1]);
+        StringAssert.Contains("EconomyPile_Cotton(Clone)" + Pile + "9", traded[1]);
+        StringAssert.Contains("EconomyPile_Cotton(Clone)#2" + Pile + "3", traded[1]);
+        StringAssert.Contains("animatedText: +$48", traded[2]);
+        StringAssert.Contains("EconomyPile_Cotton(Clone)" + Pile + "12", traded[2]);
+        StringAssert.DoesNotContain("EconomyPile_Cotton(Clone)#2", traded[2]);
     }
 
     [Test]
