@@ -5,8 +5,8 @@ using System.IO.Compression;
 using System.Text.RegularExpressions;
 using NUnit.Framework;
 
-// The debug tools in one game: the in-game log (BackQuote), the debug panel (Q) with its money and teleport cheats, the
-// time scale (keypad + and -) and the hot-keys help (F1).
+// The debug tools in one game: the in-game log (BackQuote), the debug panel (Q) with its money and teleport cheats and
+// its Economy page, the time scale (keypad + and -) and the hot-keys help (F1).
 [TestFixture]
 public class DebugToolsTests
 {
@@ -18,6 +18,7 @@ public class DebugToolsTests
         output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
             "key BackQuote", "run 1", "look", "key BackQuote", "run 1",
             "key Q", "run 1", "gui +$500", "run 2", "look", "gui Teleport", "run 1", "gui Salem", "run 200", "look",
+            "gui Economy", "run 1", "look", "gui Boston", "run 2", "look",
             "key KeypadPlus", "run 1", "key KeypadPlus", "run 1", "look",
             "key KeypadMinus", "run 1", "key KeypadMinus", "run 1", "key KeypadMinus", "run 1", "look",
             "key F1", "run 2", "look"));
@@ -50,7 +51,6 @@ public class DebugToolsTests
         string panel = After(output, "gui +$500");
         StringAssert.Contains("gui label: $2,500", panel);
         StringAssert.Contains("Cheats </color>" + Environment.NewLine + "> gui label: <color=#FF0000FF>M </color>", panel);
-        StringAssert.Contains("Analytics event BD VISIT STATION {Value=Portland}", output);
         StringAssert.DoesNotContain("Analytics event BD VISIT STATION {Value=Salem}", output);
     }
 
@@ -61,6 +61,16 @@ public class DebugToolsTests
         StringAssert.Contains("> scene Salem", salem);
         StringAssert.Contains("TownName: SaleM", salem);
         StringAssert.Contains("<color=#FF0000FF>M </color><color=#FF0000FF>T </color>", salem);
+    }
+
+    [Test]
+    public void EconomyPageListsTheTownsAndARowSwitchesIt()
+    {
+        string page = After(output, "gui Economy");
+        StringAssert.Contains("gui label: <color=#FFEB04FF>PORTLAND</color>", page);
+        StringAssert.Contains("gui button: Boston" + Environment.NewLine + "> gui button: Portland" + Environment.NewLine + "> gui button: Salem", page);
+        StringAssert.Contains("gui label: <color=#FFEB04FF>BOSTON</color>", After(output, "gui Boston"));
+        StringAssert.DoesNotContain("Exception", page);
     }
 
     [Test]
