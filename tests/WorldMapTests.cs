@@ -68,12 +68,18 @@ public class WorldMapTests
         StringAssert.DoesNotContain("UIWorldMapRouteDialog(Clone)/TimeValue", output);
     }
 
+    // The first ship's place, printed to one decimal, every 60 frames (a ship sails 0.1 to 0.12 in that time). The first
+    // ship may reach its end and leave the first place to another, which can print where it printed, so the places are
+    // taken ten times: ships that sail show more than one, ships that stand show one.
     [Test]
     public void ShipsSail()
     {
-        string output = Play(new[] { MapButton, "run 700" }, Ship, "run 120", Ship);
-        string[] at = System.Text.RegularExpressions.Regex.Split(output, "WMShipView\\(Clone\\) at ");
-        Assert.AreEqual(3, at.Length, output);
-        Assert.AreNotEqual(at[1].Split('\n')[0], at[2].Split('\n')[0]);
+        List<string> lines = new List<string>();
+        for (int i = 0; i < 10; i++) lines.AddRange(new[] { Ship, "run 60" });
+        string output = Play(new[] { MapButton, "run 700" }, lines.ToArray());
+        HashSet<string> places = new HashSet<string>();
+        foreach (System.Text.RegularExpressions.Match at in System.Text.RegularExpressions.Regex.Matches(output, "WMShipView\\(Clone\\) at (.+)"))
+            places.Add(at.Groups[1].Value);
+        Assert.Greater(places.Count, 1, output);
     }
 }
