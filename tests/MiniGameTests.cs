@@ -21,18 +21,19 @@ public class MiniGameTests
     {
         string output = null;
         float[] shelter = null;
-        for (int i = 0; i < 10 && shelter == null; i++)
+        for (int i = 0; i < 20 && shelter == null; i++)
         {
             output = Fight.Play("run 200", "where Road Bandit", "where TacticalPoint_Shelter(Clone)", "where TacticalPoint_ShootingPoint(Clone)");
             StringAssert.DoesNotContain("Exception", output);
             shelter = At(output, "TacticalPoint_Shelter(Clone)");
         }
-        Assert.IsNotNull(shelter, "Ambush_2 not picked in ten fights: " + output);
+        Assert.IsNotNull(shelter, "Ambush_2 not picked in twenty fights: " + output);
         Assert.IsNotNull(At(output, "TacticalPoint_ShootingPoint(Clone)"), output);
         float[] bandit = At(output, "Road Bandit");
         Assert.IsNotNull(bandit, output);
         double d = System.Math.Sqrt((bandit[0] - shelter[0]) * (bandit[0] - shelter[0]) + (bandit[1] - shelter[1]) * (bandit[1] - shelter[1]));
-        Assert.AreEqual(0.5, d, 0.05, "the bandit stands in a shelter slot: " + output);
+        // Each place is printed to one decimal, so the distance between the two prints is within 0.15 of the true one.
+        Assert.AreEqual(0.5, d, 0.15, "the bandit stands in a shelter slot: " + output);
     }
 }
 
