@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using NUnit.Framework;
 
 // The debug tools in one game: the in-game log (BackQuote), the debug panel (Q) with its money and teleport cheats and
@@ -110,28 +113,47 @@ public class BugReportTests
             UseShellExecute = false,
         };
         Process server = Process.Start(info);
+        StringBuilder served = new StringBuilder();
         try
         {
             string first = server.StandardOutput.ReadLine();
             string url = first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0];
             Environment.SetEnvironmentVariable("BUGTRACKER_URL", url);
+            // The report goes out on the game's own threads, in real time: the tracker's answers are read as they come.
+            Task.Run(() => { for (string line; (line = server.StandardOutput.ReadLine()) != null;) lock (served) served.AppendLine(line); });
             const string U = "click UIManager/NURoot/";
-            output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
-                U + "NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-                U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", U + "NUPanelTop(Clone)/WMTButton", "run 120",
-                U + "NUPanelTop(Clone)/WMTButton", "run 120", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
-                U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
-                U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 300",
-                "key F12", "run 1", "gui Report", "run 1", "look",
-                "set Subject: Stuck wagon", "set Description: The wagon stops at the bridge", "run 1", "gui Report",
-                "run 100", "run 100", "look", "key F12", "run 2", "look", "gui Cancel", "run 2", "look"));
+            using (var game = new GameRun.Live())
+            {
+                game.Send(U + "NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+                    U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", U + "NUPanelTop(Clone)/WMTButton", "run 120",
+                    U + "NUPanelTop(Clone)/WMTButton", "run 120", "click townObjectRootTr frame/townObjectRootTr/Salem", "run 2",
+                    U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
+                    U + "NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 300",
+                    "key F12", "run 1", "gui Report", "run 1", "look",
+                    "set Subject: Stuck wagon", "set Description: The wagon stops at the bridge", "run 1", "gui Report");
+                // Frames run until the attachments are kept and the status is logged (two minutes at most).
+                Stopwatch waited = Stopwatch.StartNew();
+                while (!(Served(served).Contains("/attachments ") && game.Output.Contains("Reporting issue status: ")) && waited.Elapsed.TotalMinutes < 2)
+                {
+                    game.Send("run 1");
+                    Thread.Sleep(100);
+                }
+                game.Send("run 100", "look", "key F12", "run 2", "look", "gui Cancel", "run 2", "look");
+                output = game.Output;
+            }
         }
         finally
         {
             server.Kill();
-            tracker = server.StandardOutput.ReadToEnd();
+            server.WaitForExit();
+            tracker = Served(served);
             server.Dispose();
         }
+    }
+
+    static string Served(StringBuilder served)
+    {
+        lock (served) return served.ToString();
     }
 
     [Test]
