@@ -101,7 +101,9 @@ static class Program
         switch (name)
         {
             case "Start": Build(new[] { "SteamManager", "TestSALHolder" }); break;
-            case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "ChangeLogManager", "MainMenuScene" }); break;
+            // The menu calls its change log as it wakes: the scene data's, with its entries, is made first and is the menu's.
+            case "MainMenu": Build(new[] { "Main Camera:Camera", "GameRoot:GameHolder,BaseInputManager,ScreenRaycaster", "Preloader", "OptionsLoader", "MainMenuScene" },
+                default(Vector3), 0, Object.Instantiate(Resources.Load<GameObject>("Scenes/MainMenu"))); break;
             case "WorldMap":
                 Build(new[] { "Main Camera:Camera,WorldMapCamera", "mapArrowMarker:SimpleTweener", "TrainMarker:Transform", "WorldMapScene" });
                 // The map camera looks straight down on the map from above.
@@ -118,16 +120,17 @@ static class Program
         if (name != "Start") Build(new[] { "EventSystem:EventSystems.EventSystem" });
         // The objects the scene holds with their set fields (a town's buildings) are in the data file Scenes/<name>, if any.
         GameObject content = Resources.Load<GameObject>("Scenes/" + name);
-        if (content != null) Object.Instantiate(content).name = content.name;
+        if (content != null && name != "MainMenu") Object.Instantiate(content).name = content.name;
     }
 
     // "Object:Class,Class" or "Class" (an object named after its class; a class of the game, of an assembly it uses, or of
     // UnityEngine). The objects wake in the order given, once all
     // their references are filled, as a loaded scene does. A camera is the scene's main camera, at the place and pitch given.
-    static void Build(string[] entries, Vector3 cameraAt = default(Vector3), float cameraPitch = 0)
+    static void Build(string[] entries, Vector3 cameraAt = default(Vector3), float cameraPitch = 0, GameObject held = null)
     {
         List<GameObject> objects = new List<GameObject>();
-        List<Component> components = new List<Component>();
+        // The scene data objects made before them, if any, are among those the references are filled from.
+        List<Component> components = held == null ? new List<Component>() : held.GetComponentsInChildren<Component>().ToList();
         foreach (string entry in entries)
         {
             string[] parts = entry.Split(':');

@@ -24,4 +24,18 @@ public class OptionsTests
         StringAssert.Contains("unitsSystemDropdown/Label: American", output);
         StringAssert.DoesNotContain("Exception", output);
     }
+
+    // The main menu's credits list the rows of SpecialModifiers' credits: a lone left side centred, pairs left and right.
+    [Test]
+    public void CreditsListTheProjectsParts()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), "run 3", "click creditsButton", "run 2", "look",
+            "click UIManager/NURoot/NUCredits(Clone)/Panel/TRU/closeButton", "run 2", "look");
+        string shown = output.Substring(0, output.IndexOf("/closeButton"));
+        StringAssert.Contains("txtContent/rowTemplate(Clone)/center: Program", shown);
+        StringAssert.Contains("txtContent/rowTemplate(Clone)#2/left: Game code", shown);
+        StringAssert.Contains("txtContent/rowTemplate(Clone)#2/right: src", shown);
+        StringAssert.DoesNotContain("NUCredits(Clone)", output.Substring(shown.Length));
+        StringAssert.DoesNotContain("Exception", output);
+    }
 }
