@@ -62,8 +62,8 @@ static class GameRun
         return output.Substring(output.IndexOf("> click continueButton", StringComparison.Ordinal));
     }
 
-    // The README's new-game lines.
-    public static readonly string[] NewGame = { "run 3", "click newGameButton", "run 2", "click NUNewGameDialog3(Clone)/mainButton", "run 120" };
+    // The README's new-game lines (the first start's change-log notes closed first).
+    public static readonly string[] NewGame = { "run 3", "click UIManager/NURoot/NUNotesDialog(Clone)/Panel/TRU/closeButton", "click newGameButton", "run 2", "click NUNewGameDialog3(Clone)/mainButton", "run 120" };
 
     // The new-game lines and then these.
     public static string[] AfterNewGame(params string[] lines)

@@ -10,10 +10,10 @@ public class InputTests
     [Test]
     public void KeyGuiAndSetReachTheGame()
     {
-        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.NewGame[0], GameRun.NewGame[1], GameRun.NewGame[2], GameRun.NewGame[3], GameRun.NewGame[4],
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
             "key Q", "run 1", "gui +D", "run 1", "click Portland/Bank", "run 100",
             "click UIManager/NURoot/NUPersonDialog(Clone)/Main/Chat/ChatWindow/NUChat/Main/ScrollArea/Mask/Rows/Say 2", "run 100",
-            "set " + BankPanel + "/sliderMoney 3", "look");
+            "set " + BankPanel + "/sliderMoney 3", "look"));
         StringAssert.Contains("DateText: 26 Aug 1860", output);
         StringAssert.Contains(BankPanel + "/txtMoney: $300", output);
         StringAssert.DoesNotContain("Exception", output);

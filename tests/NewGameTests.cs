@@ -14,7 +14,7 @@ public class NewGameTests
     {
         string data = GameRun.NewDataDir();
         // The first start opens the change-log notes; their close button closes them before the new game.
-        newGame = GameRun.Play(data, new[] { "run 3", "look", "click " + Notes + "/Panel/TRU/closeButton", "run 2", "look" }.Concat(GameRun.AfterNewGame("look")).ToArray());
+        newGame = GameRun.Play(data, new[] { "run 3", "look", "click " + Notes + "/Panel/TRU/closeButton", "run 2", "look" }.Concat(GameRun.NewGame.Skip(2)).Concat(new[] { "look" }).ToArray());
         continued = GameRun.Play(data, "run 3", "look", "click continueButton", "run 120", "look");
     }
 

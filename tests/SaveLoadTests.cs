@@ -9,12 +9,12 @@ public class SaveLoadTests
     public void PauseMenuSavesToASecondSlotThatTheMainMenuListsDeletesAndLoads()
     {
         string data = GameRun.NewDataDir();
-        string output = GameRun.Play(data, GameRun.NewGame[0], GameRun.NewGame[1], GameRun.NewGame[2], GameRun.NewGame[3], GameRun.NewGame[4],
+        string output = GameRun.Play(data, GameRun.AfterNewGame(
             "click UIManager/NURoot/NUPanelTop(Clone)/MainMenuButton", "run 2",
             "click UIManager/NURoot/NUMainMenuDialog(Clone)/btnSave", "run 2",
             "click " + Dialog + "/actionButton", "run 2",
             "set UIManager/NURoot/NUGetTextDialog(Clone)/enterText Second",
-            "click UIManager/NURoot/NUGetTextDialog(Clone)/actionButton", "run 2", "look");
+            "click UIManager/NURoot/NUGetTextDialog(Clone)/actionButton", "run 2", "look"));
         StringAssert.Contains("NUInfoPanel(Clone)/text: Game saved", output);
 
         // The new game's own slot and the one saved from the pause menu (the newest, chosen at first): that one is deleted, the

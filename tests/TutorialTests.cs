@@ -12,9 +12,9 @@ public class TutorialTests
     public void HintsSteppedThroughAndNotShownAgain()
     {
         string data = GameRun.NewDataDir();
-        string output = GameRun.Play(data, GameRun.NewGame[0], GameRun.NewGame[1], GameRun.NewGame[2], GameRun.NewGame[3], GameRun.NewGame[4], "look",
+        string output = GameRun.Play(data, GameRun.AfterNewGame( "look",
             "click " + Hint + "next", "click " + Hint + "next", "click " + Hint + "next", "run 1", "look",
-            "click " + Hint + "closeButton", "run 5", "look", "click " + Map, "run 60", "click " + Map, "run 120", "look");
+            "click " + Hint + "closeButton", "run 5", "look", "click " + Map, "run 60", "click " + Map, "run 120", "look"));
         string[] looks = output.Split(new[] { "> click " + Hint + "next" }, System.StringSplitOptions.None);
         StringAssert.Contains(Hint + "hintText: Welcome to Portland station.", looks[0]);
         string afterPaging = output.Substring(output.LastIndexOf("> click " + Hint + "next"));
