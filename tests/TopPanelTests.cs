@@ -12,11 +12,10 @@ public class TopPanelTests
     [Test]
     public void BankOperationsListInTheTopPanelAndTimeSkipsToTheNextEvent()
     {
-        string[] n = GameRun.NewGame;
-        string output = GameRun.Play(GameRun.NewDataDir(), n[0], n[1], n[2], n[3], n[4],
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
             "click Portland/Bank", "run 100", "click " + Rows + "Say 2", "run 100", "click " + BankButton, "run 100",
             "click " + Rows + "Say 3", "run 100", "click " + BankButton, "run 100", "click " + Rows + "Say 4", "run 300", "look",
-            "click " + Top + "TimeSkipButton", "run 30", "click " + Item.TrimEnd('/'), "run 2", "look");
+            "click " + Top + "TimeSkipButton", "run 30", "click " + Item.TrimEnd('/'), "run 2", "look"));
         StringAssert.Contains(Item.TrimEnd('/') + "#2/Caption/Text: Deposit in U.S.", output);
         StringAssert.IsMatch("(?m)" + Regex.Escape(Item) + "Caption/Deadline: 89days$", output);
         // the item's toggle collapses it (after the skip, whose stop rebuilds the list): the short caption shows
