@@ -53,17 +53,14 @@ public class EconomyTests
         StringAssert.DoesNotContain("NUStatisticDialog(Clone)", report[1]);
     }
 
-    const string Map = U + "NUPanelTop(Clone)/WMTButton", Salem = "click townObjectRootTr frame/townObjectRootTr/Salem";
-    const string Travel = U + "UIWorldMapRouteDialog(Clone)/TravelButton";
-
     // The README's market example: to Salem through the road fight, back to Portland and into its market.
     static string[] InPortlandMarket(params string[] lines)
     {
-        return GameRun.AfterNewGame(new[] {
-            Map, "run 60", Salem, "run 2", U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal", Map, "run 120", Map, "run 120",
-            Salem, "run 2", Travel, "run 400", Say + 2, "run 2000", U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
-            Map, "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2", Travel, "run 400",
-            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30" }.Concat(lines).ToArray());
+        return GameRun.AfterNewGame(Fight.ToTheBandits.Concat(new[] {
+            Say + 2, "run 2000", U + "NUActionSceneStatistic(Clone)/continueButton", "run 200",
+            U + "NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/Portland", "run 2",
+            U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400",
+            U + "NUPanelTop(Clone)/stationButtonsPanel/buttonRight", "run 30" }).Concat(lines).ToArray());
     }
 
     [Test]

@@ -12,7 +12,7 @@ public class TutorialTests
     public void HintsSteppedThroughAndNotShownAgain()
     {
         string data = GameRun.NewDataDir();
-        string output = GameRun.Play(data, GameRun.AfterNewGame( "look",
+        string output = GameRun.Play(data, GameRun.AfterNewGame("look",
             "click " + Hint + "next", "click " + Hint + "next", "click " + Hint + "next", "run 1", "look",
             "click " + Hint + "closeButton", "run 5", "look", "click " + Map, "run 60", "click " + Map, "run 120", "look"));
         string[] looks = output.Split(new[] { "> click " + Hint + "next" }, System.StringSplitOptions.None);
