@@ -318,8 +318,10 @@ public class AnimatedCarriageView : BaseStateVisitor
     {
         // The thresholds are compared with the signed Speed, so any negative speed counts as below
         // the medium threshold and always selects the slow clips. _soundsDesc is set only in
-        // InitCarriageSounds, so this line needs sounds to have loaded whenever a piston event
-        // fires.
+        // InitCarriageSounds, so piston events play nothing when sounds have not loaded.
+        if (_soundsDesc == null)
+            return;
+
         if (_model.Speed < _soundsDesc.mediumSpeedThrseshold)
         {
             if (isLeftSide)
