@@ -1012,7 +1012,8 @@ public class AnimatedCharacterView : BaseStateVisitor
         // is not restarted if it is already playing.
         if (LastState != BaseState.Factory.Heal)
         {
-            if (!_sounds[(int)ESound.Heal].IsPlaying)
+            var healSound = _sounds[(int)ESound.Heal];
+            if (healSound != null && !healSound.IsPlaying)
             {
                 PlaySound(ESound.Heal);
             }
