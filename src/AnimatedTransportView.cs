@@ -89,10 +89,9 @@ public class AnimatedTransportView : BaseStateVisitor
 
     public void Update(float dTime)
     {
-        if (_model != null)
+        if (_model != null && _transportAnimator != null)
         {
-            // Not guarded by AnimatorIsReady, so this needs an Animator to exist whenever a model
-            // is set.
+            // Not guarded by AnimatorIsReady; only a missing Animator skips the speed update.
             _transportAnimator.speed = _model.AnimationSpeed;
         }
     }
