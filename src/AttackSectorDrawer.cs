@@ -104,8 +104,8 @@ public class AttackSectorDrawer
 		_numVerts = 0;
 		_mesh = new Mesh();
 		_verts = new Vector3[numVertsToReserv];
-		// Sized at 1.5 indices per vertex, matching six indices per two new vertices.
-		_indexes = new int[(numVertsToReserv * 3) / 2];
+		// Sized at three indices per vertex, matching six indices per two new vertices.
+		_indexes = new int[numVertsToReserv * 3];
 
 		_colors = new Color[numVertsToReserv];
 		for (int i = 0; i < _colors.Length; i++)
