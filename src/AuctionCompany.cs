@@ -193,9 +193,14 @@ public class AuctionCompany : AuctionBase
                 }
                 break;
 
-            // Company is read several times below and throws if the business has vanished; this
-            // branch has no null check.
+            // Company is read several times below; this branch stops early if the business has
+            // vanished.
             case NUAuction.EState.PlayerBid:
+                if ( Company == null )
+                {
+                    UIManager.instance.AuctionDialog.Show(false);
+                    break;
+                }
 
                 var sb = new StringBuilder();
                 sb.AppendLine(SystemClassExtension.SetColor(SystemClassExtension.Localize(Company.Name, ELCategory.Items), UIHelper.ClrHighlight));
