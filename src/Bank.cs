@@ -219,10 +219,10 @@ public class Bank
         int aMin = cfgContext.BankOpMinDurationDays;
         int aMax = cfgContext.BankOpMaxDurationDays;
 
-        // Credit takes its base rate from the max-duration setting and its end rate from the
-        // min-duration setting, so longer credits move toward the max-duration rate.
-        float aCreditMin = cfgContext.BankOpPercentCreditMaxDuration;
-        float aCreditMax = cfgContext.BankOpPercentCreditMinDuration;
+        // Credit takes its base rate from the min-duration setting and its end rate from the
+        // max-duration setting, so longer credits move toward the max-duration rate.
+        float aCreditMin = cfgContext.BankOpPercentCreditMinDuration;
+        float aCreditMax = cfgContext.BankOpPercentCreditMaxDuration;
 
         float aDepositMin = cfgContext.BankOpPercentDepositMinDuration;
         float aDepositMax = cfgContext.BankOpPercentDepositMaxDuration;

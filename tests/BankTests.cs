@@ -23,8 +23,8 @@ public class BankTests
         StringAssert.Contains("Requirements not met", output);
         StringAssert.Contains("Have no taken loans.", output);
         StringAssert.Contains("NUBankOpsDialog(Clone)/Main/NUBankOps/rows/0/Info/Money: Credit $500", output);
-        StringAssert.Contains("You have closed Credit of $530 in U.S.", output);
-        StringAssert.Contains("componentText: $1,970", output);
+        StringAssert.Contains("You have closed Credit of $525 in U.S.", output);
+        StringAssert.Contains("componentText: $1,975", output);
         // The operations panel's empty text shows only once the credit's row is gone.
         int take = output.IndexOf("> " + Take, StringComparison.Ordinal);
         StringAssert.DoesNotContain("No current operations", output.Substring(0, take));

@@ -24,7 +24,7 @@ public class EconomyTests
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("NUReputation(Clone)/Union/value: 0", screens[1]);
         StringAssert.Contains("NUReputation(Clone)/Union/text: Neutral", screens[1]);
-        StringAssert.Contains("NUReputation(Clone)/Union/value: +3", screens[2]);
+        StringAssert.Contains("NUReputation(Clone)/Union/value: +2", screens[2]);
         StringAssert.Contains("NUReputation(Clone)/Bandits/value: 0", screens[2]);
     }
 
