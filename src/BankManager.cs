@@ -142,10 +142,14 @@ public class BankManager
 		ProfitByDeposit = data.profitByDeposit;
 		// A saved list of exactly four banks whose first owner id is -2 is replaced wholesale by
 		// freshly built initial data.
+		if (data.bankModifierList == null)
+		{
+			data.bankModifierList = new List<BankModifier>();
+		}
 		if (data.bankModifierList.Count == 4 && data.bankModifierList[0].owner.id == -2)
 		{
 			Data initData = GetInitData();
-			data.bankModifierList = new List<BankModifier>(initData.bankModifierList);
+			data.bankModifierList = new List<BankModifier>(initData.bankModifierList ?? Enumerable.Empty<BankModifier>());
 		}
 		foreach (BankModifier bankModifier in data.bankModifierList)
 		{
@@ -158,7 +162,7 @@ public class BankManager
 		SpecialModifiersEconomyContext context = SpecialModifiersEconomy.Context;
 		// Banks present in the config but absent from the save are added with fresh state, matched
 		// by id rather than reference.
-		foreach (BankOrganizationContext bank in context.bankList)
+		foreach (BankOrganizationContext bank in context.bankList ?? Enumerable.Empty<BankOrganizationContext>())
 		{
 			BankRef bcRef = new BankRef(bank.bankId.strGuid);
 			BankRef bankRef = _bankMap.Keys.ToList().Find((BankRef bref) => bref.Id == bcRef.Id);
