@@ -408,6 +408,7 @@ public class BaseInputManager : MonoBehaviour, IInputListener
 	private void OnDragStart(GameObject selection, Vector3 position)
 	{
 		// A drag that never ended is closed first, so the old target gets DragEnd or its click.
+		var lastDragHolder = _dragHolder;
 		if (!_isLastDragRecognized)
 		{
 			RollbackLastDrag(_lastDragPosition);
@@ -426,6 +427,10 @@ public class BaseInputManager : MonoBehaviour, IInputListener
 			if (!ClickVisitorHolder.CurrentClickVisitor.EmulateDragStart)
 			{
 				_dragHolder = selection.GetComponent<TappableHolder>();
+			}
+			else
+			{
+				_dragHolder = lastDragHolder;
 			}
 
 			if (_dragHolder != null && _dragHolder.dragableItem != null && _dragHolder.dragableItem.IsDraggable)
