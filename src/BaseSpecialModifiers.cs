@@ -22,6 +22,8 @@ public abstract class BaseSpecialModifiers<TSelf, TContextHolder, TContext>
 		if (BaseSpecialModifiers<TSelf, TContextHolder, TContext>._instance == null)
 		{
 			BaseSpecialModifiers<TSelf, TContextHolder, TContext>._instance = new TSelf();
+			BaseSpecialModifiers<TSelf, TContextHolder, TContext>._instance._context = 
+				BaseSpecialModifiers<TSelf, TContextHolder, TContext>._instance.LoadContext();
 		}
 
 		// Resources.Load runs on every call, and the holder is not cached.
