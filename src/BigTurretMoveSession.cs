@@ -69,7 +69,7 @@ public class BigTurretMoveSession : MoveItemSession
 				{
 					// Affordability is checked again after confirmation, because funds may have
 					// changed while the dialog was open.
-					if (result && Game.player.CanBuy(Game.economyManager.TownEconomy, _turret, 1))
+					if (result && Game.player.CanBuy(Game.economyManager.TownEconomy, _turret, 1) && !(grid.Id >= 0 && IsCarriageSlotOccupied(grid)))
 					{
 						Game.player.Buy(Game.economyManager.TownEconomy, _turret, EPayment.None, 1);
 						if (grid.Id >= 0)
@@ -162,6 +162,15 @@ public class BigTurretMoveSession : MoveItemSession
 			}
 		}
 		Station.Instance.UpdateDevicesData();
+	}
+	/// <summary>
+	/// Занят ли слот устройства вагона
+	/// </summary>
+	/// <param name="grid">Grid.</param>
+	private bool IsCarriageSlotOccupied(Grid grid)
+	{
+		var carriage = Singleton<CarriageManager>.instance.GetById (grid.Id);
+		return carriage != null && carriage.DeviceSlot != null && carriage.DeviceSlot.Current != null;
 	}
 	/// <summary>
 	/// Установка турели в грид
