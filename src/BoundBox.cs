@@ -54,6 +54,10 @@ public class BoundBox {
                 _rotation,
                 MathHelper.Vec3One);
 
+        _forward = MathHelper.Vec3Forward;
+        _right = MathHelper.Vec3Right;
+        _up = MathHelper.Vec3Up;
+
         // A null object leaves zero bounds and this identity transform; Zero is built this way.
         if (go == null) {
             return;
@@ -108,26 +112,34 @@ public class BoundBox {
                 Vector3 min = bds.min;
                 Vector3 max = bds.max;
 
-                min = FixScale(min, childGo.transform.localScale);
-                max = FixScale(max, childGo.transform.localScale);
-
                 // p1 and p2 are the other two XZ corners, so all four horizontal corners are
                 // encapsulated after the Y rotation.
                 Vector3 p1 = new Vector3(min.x, max.y, max.z);
                 Vector3 p2 = new Vector3(max.x, min.y, min.z);
 
-                // Only the child's local Y rotation is applied; X and Z tilts are ignored.
-                float angle = childGo.transform.localEulerAngles.y;
+                // Each transform from the mesh up to the object is applied in turn; only its local
+                // Y rotation is applied, X and Z tilts are ignored.
+                Transform t = childGo.transform;
+                while (t != go.transform) {
+                    min = FixScale(min, t.localScale);
+                    max = FixScale(max, t.localScale);
+                    p1 = FixScale(p1, t.localScale);
+                    p2 = FixScale(p2, t.localScale);
 
-                min = RotateVectorByAxis(Vector3.zero, min, angle);
-                max = RotateVectorByAxis(Vector3.zero, max, angle);
-                p1 = RotateVectorByAxis(Vector3.zero, p1, angle);
-                p2 = RotateVectorByAxis(Vector3.zero, p2, angle);
+                    float angle = t.localEulerAngles.y;
 
-                min += childGo.transform.localPosition;
-                max += childGo.transform.localPosition;
-                p1 += childGo.transform.localPosition;
-                p2 += childGo.transform.localPosition;
+                    min = RotateVectorByAxis(Vector3.zero, min, angle);
+                    max = RotateVectorByAxis(Vector3.zero, max, angle);
+                    p1 = RotateVectorByAxis(Vector3.zero, p1, angle);
+                    p2 = RotateVectorByAxis(Vector3.zero, p2, angle);
+
+                    min += t.localPosition;
+                    max += t.localPosition;
+                    p1 += t.localPosition;
+                    p2 += t.localPosition;
+
+                    t = t.parent;
+                }
 
                 bounds.Encapsulate(min);
                 bounds.Encapsulate(max);
@@ -175,7 +187,7 @@ public class BoundBox {
 
         angle *= Mathf.Deg2Rad;
 
-        result.x = center.x + (v.x - center.x) * Mathf.Cos(angle) + (v.y - center.y) * Mathf.Sin(angle);
+        result.x = center.x + (v.x - center.x) * Mathf.Cos(angle) + (v.z - center.z) * Mathf.Sin(angle);
         result.z = center.z + (v.z - center.z) * Mathf.Cos(angle) - (v.x - center.x) * Mathf.Sin(angle);
         result.y = v.y;
 
@@ -321,14 +333,14 @@ public class BoundBox {
             return false;
         }
 
-        // Quick XZ-plane reject before the axis tests. E.g. two boxes each 2 wide and 2 deep give
-        // rA = rB = 2, so horizontal centres more than sqrt(8) ≈ 2.83 apart return false at once.
+        // Quick XZ-plane reject before the axis tests. E.g. two boxes each 2 wide, 2 tall and 2 deep
+        // give rA = rB = sqrt(3) ≈ 1.73, so horizontal centres more than ≈ 3.46 apart return false at once.
         float xC = obb1._centerPos.x - obb2._centerPos.x;
         float zC = obb1._centerPos.z - obb2._centerPos.z;
-        float rA = (obb1._size.x + obb2._size.x) * 0.5f;
-        float rB = (obb1._size.z + obb2._size.z) * 0.5f;
+        float rA = obb1._size.magnitude * 0.5f;
+        float rB = obb2._size.magnitude * 0.5f;
 
-        if (xC * xC + zC * zC > (rA * rA + rB * rB)) {
+        if (xC * xC + zC * zC > (rA + rB) * (rA + rB)) {
             return false;
         }
 
@@ -351,28 +363,6 @@ public class BoundBox {
 
         Vector3 T = obb1._centerPos - obb2._centerPos;
 
-        // halfObb1 and halfObb2 are two half-diagonals of the first box that differ in the sign of
-        // the forward part; halfObb3 and halfObb4 are the same for the second box.
-        Vector3 halfObb1 = 0.5f * (
-                obb1._right * obb1._size.x + 
-                obb1._up * obb1._size.y + 
-                obb1._forward * obb1._size.z);
-
-        Vector3 halfObb2 = 0.5f * (
-                obb1._right * obb1._size.x + 
-                obb1._up * obb1._size.y - 
-                obb1._forward * obb1._size.z);
-
-        Vector3 halfObb3 = 0.5f * (
-                obb2._right * obb2._size.x +
-                obb2._up * obb2._size.y +
-                obb2._forward * obb2._size.z);
-
-        Vector3 halfObb4 = 0.5f * (
-                obb2._right * obb2._size.x +
-                obb2._up * obb2._size.y -
-                obb2._forward * obb2._size.z);
-
         for (int i = 0; i < 15; i++) {
             // Parallel axis pairs give a zero cross product, which would project every term to
             // zero. Unity's Vector3 == is approximate, so nearly parallel pairs are skipped too.
@@ -381,14 +371,16 @@ public class BoundBox {
             }
             
             float a = T.x * SeparateAxis[i].x + T.y * SeparateAxis[i].y + T.z * SeparateAxis[i].z;
-            float b1 = halfObb1.x * SeparateAxis[i].x + halfObb1.y * SeparateAxis[i].y + halfObb1.z * SeparateAxis[i].z;
-            float b2 = halfObb2.x * SeparateAxis[i].x + halfObb2.y * SeparateAxis[i].y + halfObb2.z * SeparateAxis[i].z;
-            float b3 = halfObb3.x * SeparateAxis[i].x + halfObb3.y * SeparateAxis[i].y + halfObb3.z * SeparateAxis[i].z;
-            float b4 = halfObb4.x * SeparateAxis[i].x + halfObb4.y * SeparateAxis[i].y + halfObb4.z * SeparateAxis[i].z;
+            float r1 = 0.5f * (Mathf.Abs(Vector3.Dot(obb1._right, SeparateAxis[i]) * obb1._size.x) +
+                    Mathf.Abs(Vector3.Dot(obb1._up, SeparateAxis[i]) * obb1._size.y) +
+                    Mathf.Abs(Vector3.Dot(obb1._forward, SeparateAxis[i]) * obb1._size.z));
+            float r2 = 0.5f * (Mathf.Abs(Vector3.Dot(obb2._right, SeparateAxis[i]) * obb2._size.x) +
+                    Mathf.Abs(Vector3.Dot(obb2._up, SeparateAxis[i]) * obb2._size.y) +
+                    Mathf.Abs(Vector3.Dot(obb2._forward, SeparateAxis[i]) * obb2._size.z));
 
             // An axis separates only if the centre distance along it exceeds the summed
-            // projections for both diagonal pairings.
-            if (Mathf.Abs(a) > Mathf.Abs(b1) + Mathf.Abs(b3) && Mathf.Abs(a) > Mathf.Abs(b2) + Mathf.Abs(b4)) {
+            // projected radii of both boxes.
+            if (Mathf.Abs(a) > r1 + r2) {
                 return false;
             }
         }
