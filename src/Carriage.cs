@@ -2287,7 +2287,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 		}
 
 		// A ray whose origin is already inside the box never counts as a hit.
-		if (tmp.Contains(pos))
+		if (tmp.Contains(start))
 		{
 			return false;
 		}
