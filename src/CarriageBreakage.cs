@@ -188,7 +188,7 @@ public class CarriageBreakage
         }
         else
         {
-            currentBreakage = Mathf.Clamp(currentBreakage, 0, breakageListBuffer.Count - 1);
+            currentBreakage = Mathf.Clamp(currentBreakage, 0, GetBreakageContextList(IsLocomotive).Count - 1);
             BreakageList.Add(currentBreakage);
             // Totals are refreshed before HP damage is applied.
             UpdateInfluence();
