@@ -132,9 +132,9 @@ public class CarriageController : BaseController<Carriage, CarriageView, Carriag
                         TurretView turretView;
                         Turret.Factory.Instance.CreateViewController(turret, out turretView, out controller);
                         turretView.transform.parent.parent = view.transform; 
-                        // Position is relative to the carriage, e.g. a cell at (12, 0, 3) on a
-                        // carriage at (10, 0, 0) gives (2, 0, 3).
-                        turretView.transform.position = mountPoint.Position - model.Position;
+                        // The offset is relative to the carriage, e.g. a cell at (12, 0, 3) on a
+                        // carriage at (10, 0, 0) gives (2, 0, 3), placed from the carriage view.
+                        turretView.transform.position = view.transform.TransformPoint(mountPoint.Position - model.Position);
                         turretView.transform.forward = mountPoint.ActionDirection;
                     }
                 }
@@ -159,7 +159,7 @@ public class CarriageController : BaseController<Carriage, CarriageView, Carriag
                             TurretView turretView;
                             Turret.Factory.Instance.CreateViewController(turret, out turretView, out controller);
                             turretView.transform.parent.parent = view.transform;
-                            turretView.transform.position = mountPoint.Position - model.Position;
+                            turretView.transform.position = view.transform.TransformPoint(mountPoint.Position - model.Position);
                             turretView.transform.forward = mountPoint.ActionDirection;
                         }
                         break;
