@@ -13,6 +13,8 @@ public class CarriageHPBar : MonoBehaviour
 
 	private bool _visible = true;
 
+	private bool _labelsShown = true;
+
 	/// <summary>
 	/// Returns null when the prefab cannot be loaded.
 	/// </summary>
@@ -52,10 +54,14 @@ public class CarriageHPBar : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		bool flag = Visible && Game.showHPLabels;
-		if (base.gameObject.activeSelf != flag)
+		bool flag = Game.showHPLabels;
+		if (_labelsShown != flag)
 		{
-			base.gameObject.SetActive(flag);
+			_labelsShown = flag;
+			foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
+			{
+				graphic.enabled = flag;
+			}
 		}
 	}
 
