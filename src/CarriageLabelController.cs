@@ -251,7 +251,8 @@ public class CarriageLabelController : MonoBehaviour
 
         for (int i = 0; i < _characterPanels.Count; i++)
         {
-            if (!_characterPanels[i].root.activeSelf)
+            GameObject slot = _characterPanels[i].portrait.transform.parent.gameObject;
+            if (!_characterPanels[i].root.activeSelf && _characterPanels[i].root != slot)
                 continue;
             
             // Slots fill in list order: the first N slots show assigned crew portraits and the
@@ -263,10 +264,14 @@ public class CarriageLabelController : MonoBehaviour
                 {
                     _characterPanels[i].portrait.sprite = person.portrait.obj;
                 }
+                if (!slot.activeSelf)
+                    slot.SetActive(true);
             }
             else if (vacancySprite != null)
             {
                 _characterPanels[i].portrait.sprite = vacancySprite;
+                if (!slot.activeSelf)
+                    slot.SetActive(true);
             }
             else if (_characterPanels[i].portrait.transform.parent.gameObject.activeSelf)
             {
