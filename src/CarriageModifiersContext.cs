@@ -46,7 +46,7 @@ public class CarriageModifiersContext : BaseModifiersContext
 
         fixPointData = new List<CellPositionContext>();
 
-        foreach (CellPositionContext item in reference.fixPointData)
+        foreach (CellPositionContext item in reference.fixPointData ?? new List<CellPositionContext>())
         {
             fixPointData.Add(new CellPositionContext(item));               
         }
