@@ -86,7 +86,7 @@ public class CarriageSlider : TypedModel<CarriageSliderContext, CarriageSlider>
 
             // Removing the last carriage pulls the centre back so it stays inside the shorter
             // list.
-            if (index == _carriages.Count - 1 && _currentCarriageIndex > 0)
+            if (index == _carriages.Count && _currentCarriageIndex > 0)
             {
                 _currentCarriageIndex--;
             }
