@@ -287,9 +287,9 @@ public class CarriageView : BaseView<Carriage, CarriageContext>
 
     private void OnHpChanged(float newHp, bool isCritical)
     {
-        // Assumes _hpLabel exists; a carriage with a Tender and no Engine gets no bar, and this
-        // line would throw for it.
-        _hpLabel.SetHP(Model.RelativeHp);
+        // A carriage with a Tender and no Engine gets no bar, so the bar is updated only if it exists.
+        if (_hpLabel != null)
+            _hpLabel.SetHP(Model.RelativeHp);
 
         if (_popUpHpChange != null)
         {
@@ -322,8 +322,9 @@ public class CarriageView : BaseView<Carriage, CarriageContext>
         FixPoint.Factory.Instance.CreateViewController(fixPoint, out fixPointView, out fixPointController, true, 0, null);
         if (forceLocalPosition)
         {
-            // With forceLocalPosition, the position is set before reparenting, so it is still
-            // relative to the view's current parent rather than to this carriage.
+            // With forceLocalPosition, the view is attached to this carriage first, so the
+            // position is relative to this carriage.
+            fixPointView.transform.parent.parent = transform;
             fixPointView.transform.parent.localPosition = localPosition;
         }
         else
