@@ -1660,10 +1660,11 @@ public class Character : TypedModel<CharacterContext, Character>,
         // The medkit drains at HealingSpeed per second. If it goes negative, the overshoot is
         // removed from this step and turned into leftover time. Example: speed 10, dt 0.5, kit 3
         // gives a shift of 3 and 0.2 s left.
-        MedkitHp -= shift;
-        if (MedkitHp <= 0) {
-            shift += MedkitHp;
-            canFixfiTime = -MedkitHp / HealSkill.HealingSpeed;
+        float medkitRest = MedkitHp - shift;
+        MedkitHp = medkitRest;
+        if (medkitRest <= 0) {
+            shift += medkitRest;
+            canFixfiTime = -medkitRest / HealSkill.HealingSpeed;
             MedkitHp = 0;
         }
 
@@ -1846,10 +1847,11 @@ public class Character : TypedModel<CharacterContext, Character>,
 
         float shift = spendShift * dt;
         InvalidateTooltip = true;
-        RepairKitHp = RepairKitHp - shift;
-        if (RepairKitHp <= 0) {
-            shift += RepairKitHp;
-            shiftExcess = -RepairKitHp / spendShift;
+        float repairKitRest = RepairKitHp - shift;
+        RepairKitHp = repairKitRest;
+        if (repairKitRest <= 0) {
+            shift += repairKitRest;
+            shiftExcess = -repairKitRest / spendShift;
             RepairKitHp = 0;
         }
 
@@ -2422,8 +2424,7 @@ public class Character : TypedModel<CharacterContext, Character>,
         int noPerkCounter = 0;
 
         // The attribute and skill pools fill the rest up to onDistributePerksCount. The counter
-        // stops the loop after 100 picks from empty pools; picks that find only duplicates aren't
-        // counted.
+        // stops the loop after 100 picks that add no new perk.
         while (generatedPerksCount < context.onDistributePerksCount && noPerkCounter < 100) {
             int storageIdx = Game.random.Range(0, storageCreator.Count);
             List<IPerk> storage = storageCreator[storageIdx];
@@ -2434,6 +2435,9 @@ public class Character : TypedModel<CharacterContext, Character>,
                 if (newPerk != null && !perkStorage.Contains(newPerk)) {
                     perkStorage.Add(newPerk);
                     generatedPerksCount++;
+                }
+                else {
+                    noPerkCounter++;
                 }
             }
             else {
@@ -3045,10 +3049,16 @@ public class Character : TypedModel<CharacterContext, Character>,
     private void UpdateResistanceBoost()
     {
         ResistanceBoost = 1f;
+        bool resistanceFound = false;
         for (int i = 0; i < _consumedPotions.Count; i++) {
             IConsumable potion = _consumedPotions[i];
-            if ((potion.PotionType & EConsumableType.BoostResistance) != 0)
+            if ((potion.PotionType & EConsumableType.BoostResistance) != 0) {
                 ResistanceBoost *= potion.ResistanceBoost;
+                resistanceFound = true;
+            }
+        }
+        if (!resistanceFound) {
+            ResistanceBoost = 0f;
         }
     }
 

@@ -171,8 +171,15 @@ using GOAP;
 			float hp = neededExp / expPerHp;
 			float time = hp / _character.FixSkill.FixSpeed;
 			
-			Singleton<Planner>.instance.Fix(_character, testCarriage, fixPoint);
-			Singleton<Planner>.instance.Update(time, true);
+			// The repair kit holds less than that, so it is recharged for each kit's worth of
+			// repair.
+			float kitTime = _character.RepairKitBaseHp / _character.FixSkill.FixSpeed;
+			for (float done = 0; done < time; done += kitTime)
+			{
+				_character.RechargeRepairKit();
+				Singleton<Planner>.instance.Fix(_character, testCarriage, fixPoint);
+				Singleton<Planner>.instance.Update(kitTime, true);
+			}
 		
 			Assert.IsTrue(_character.FixSkill.SkillLevel > 1);
 		}	
