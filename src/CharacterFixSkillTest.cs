@@ -66,9 +66,8 @@ using GOAP;
 		[Test]
 		public void BaseSkillLevelReachTest()
 		{
-			// This FixSkill is separate from the character's, so the character's gain below does
-			// not touch it.
-			FixSkill skill = new FixSkill();
+			// This is the character's own FixSkill, so the character's gain below reaches it.
+			FixSkill skill = _character.FixSkill;
 			skill.InitWithContext(skill.GetSkillContextFromStorage()); 	
 			SkillCreationContext context = new SkillCreationContext();
 			
