@@ -161,7 +161,7 @@ public class CharacterHealService : BaseRepairService, ITimeDayUpdateable
         // is still a random roll.
         if (fakeCount < maxUseMedCount && fakeCount + userCount < MaxEntities)
         {
-            for (int i = 0; i < maxUseMedCount - fakeCount; i++)
+            for (int i = 0; i < maxUseMedCount - fakeCount && _entities.Count < MaxEntities; i++)
             {
                 //в городе болезнь
                 float spawnDependence = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.hospitalMorbidityDependence;
