@@ -100,9 +100,9 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		// The icon shows the character's primary skill sprite.
 		mainIcon.sprite = BaseSpecialModifiers<SpecialModifiersSkills, SpecialModifiersSkillsContextHolder, SpecialModifiersSkillsContext>.Context.GetSkillSpriteByType(_properties.character.PrimarySkillKind).skillSprite;
 		mainIcon.color = Color.black;
-		// Adding 0.5 before rounding makes any fractional HP show one higher, e.g. 3.2 shows 4, so
+		// Rounding up makes any fractional HP show one higher, e.g. 3.2 shows 4, so
 		// a living character never reads 0.
-		int num = Mathf.RoundToInt(_properties.character.Hp + 0.5f);
+		int num = Mathf.CeilToInt(_properties.character.Hp);
 		hpCountText.text = num.ToString();
 		// Hover start then end puts the name panel into its resting state for the current flags.
 		LocalizationChanged();
@@ -139,7 +139,7 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		if (characterHpBar != null && characterHpBar.gameObject.activeSelf && characterHpBar.fillAmount.AreFloatsNotEqual(relativeHp))
 		{
 			characterHpBar.fillAmount = relativeHp;
-			int num = Mathf.RoundToInt(_properties.character.Hp + 0.5f);
+			int num = Mathf.CeilToInt(_properties.character.Hp);
 			hpCountText.text = num.ToString();
 		}
 		if (characterMoraleBar != null && characterMoraleBar.fillAmount.AreFloatsNotEqual(relativeMorale))
