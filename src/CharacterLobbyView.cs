@@ -159,9 +159,9 @@ public class CharacterLobbyView :
             StateId = ECharacterLobbyState.RotateAfterPointReach,
             Enter = () =>
             {
-                // The forward vector of the waypoint is passed as a position, so the character
-                // turns toward that point in world space.
-                _target = FixedTarget.Instantiate(this, _waypointDirection);
+                // A point one unit ahead of the waypoint along its forward vector is used, so the
+                // character turns to face the waypoint's direction.
+                _target = FixedTarget.Instantiate(this, _waypointPosition + _waypointDirection);
                 _directionTarget = new DirectionTarget(this, _target, 2f);
             },
             Update = () =>
@@ -269,7 +269,15 @@ public class CharacterLobbyView :
             var layer = GetAnimationLayer(characterType);
             // The primary layer is left at its default weight; other types switch on their own
             // layer.
-            if (layer != _primaryLayer) _animator.SetLayerWeight(layer, 1f);
+            if (layer != _primaryLayer)
+            {
+                var layerIndex = layer == _womanLayer
+                    ? _animator.GetLayerIndex("WomanLayer")
+                    : layer == _bigManLayer
+                        ? _animator.GetLayerIndex("BigManLayer")
+                        : layer;
+                _animator.SetLayerWeight(layerIndex, 1f);
+            }
         }
 
         // Without waypoints no FSM is made, so the character never moves or turns toward the

@@ -79,6 +79,9 @@ namespace UnityEngine
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { m_Bools[id] = true; }
 
+        // The stand-in's controllers hold no layers, so no name is found, as Unity answers then.
+        public int GetLayerIndex(string layerName) { return -1; }
+
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
 
         public float GetLayerWeight(int layerIndex)
