@@ -161,8 +161,8 @@ public class CharacterManager : EntityManager<Character, CharacterManager, Chara
 			{
 				return traders[0].TradeSkill.AmortizationPenalty;
 			}
-			// The comparators never return negative, so the sort is not a strict ordering and the
-			// first trader may not hold the extreme value.
+			// The comparators give a consistent ordering, so the first trader holds the extreme
+			// value.
 			traders.Sort(AmortizationComparator);
 			return traders[0].TradeSkill.AmortizationPenalty;
 		}
@@ -203,17 +203,17 @@ public class CharacterManager : EntityManager<Character, CharacterManager, Chara
 
 	private static int TradeSkillComparator(Character lhs, Character rhs)
 	{
-		return lhs.TradeSkill.TradeSkillCoefficient > rhs.TradeSkill.TradeSkillCoefficient ? 1 : 0;
+		return lhs.TradeSkill.TradeSkillCoefficient.CompareTo(rhs.TradeSkill.TradeSkillCoefficient);
 	}
 
 	private static int AmortizationComparator(Character lhs, Character rhs)
 	{
-		return lhs.TradeSkill.AmortizationPenalty < rhs.TradeSkill.AmortizationPenalty ? 1 : 0;
+		return rhs.TradeSkill.AmortizationPenalty.CompareTo(lhs.TradeSkill.AmortizationPenalty);
 	}
 
 	private static int LootAmountComparator(Character lhs, Character rhs)
 	{
-		return lhs.TradeSkill.LootAmountCoefficient > rhs.TradeSkill.LootAmountCoefficient ? 1 : 0;
+		return lhs.TradeSkill.LootAmountCoefficient.CompareTo(rhs.TradeSkill.LootAmountCoefficient);
 	}
 
 	public List<Character> GetNearestAllyInRange(Character character, float range)
