@@ -181,6 +181,7 @@ public class CharacterModifiersContext : BaseModifiersContext
 
         level = reference.level;
         gainLevel = reference.gainLevel;
+        perkSeed = reference.perkSeed;
         totalExperience = reference.totalExperience;
 
         skillContext = new CharacterSkillContext(reference.skillContext);
