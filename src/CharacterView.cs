@@ -331,12 +331,17 @@ public class CharacterView : BaseView<Character, CharacterContext>
 
         UpdateMovement();
 
-        // A drum-boosted enemy shows the boost marker whenever it is not selected. This branch
-        // only switches it on.
+        // A drum-boosted enemy shows the boost marker whenever it is not selected. When the boost
+        // ends, the marker is hidden again and its type restored.
         if (Model.IsEnemy && Model.IsBoostedbyDrum && !Selected)
         {
             _selectionMarker.SetType(SelectionMarkerType.DrumBoost);
             _selectionMarker.gameObject.SetActive(true);
+        }
+        else if (Model.IsEnemy && !Selected && _selectionMarker.gameObject.activeSelf)
+        {
+            _selectionMarker.SetType(GetMarkerType());
+            _selectionMarker.gameObject.SetActive(false);
         }
 
 
