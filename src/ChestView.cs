@@ -111,8 +111,9 @@ public class ChestView : ItemView<Chest, ChestContext>
 
         if (Model != null)
         {
-            // Only OnUpdate is unsubscribed here; OnHpChanged stays attached to the model.
+            // Both model events are unsubscribed here.
             Model.OnUpdate -= UpdateContainer;
+            Model.OnHpChanged -= OnHpChanged;
         }
 
         base.OnDestroyView();
