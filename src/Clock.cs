@@ -27,10 +27,10 @@ public class Clock:MonoBehaviour
             pos.z -= 0.1f;
 			clock.transform.localPosition = pos;
 			clock.transform.localScale = Vector3.one * 0.9f;
-			// Searches the whole scene by name, so with several clocks every one may pick the same
+			// Searches only this clock's own hierarchy by name, so each clock picks its own
 			// hands.
-			_minuteAxis = GameObject.Find("MinuteAxis");
-			_hourAxis = GameObject.Find("HourAxis");
+			_minuteAxis = Extensions.GetTransformInChildren(clock.transform, "MinuteAxis").gameObject;
+			_hourAxis = Extensions.GetTransformInChildren(clock.transform, "HourAxis").gameObject;
 
 			_init = true;
 		}
