@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Recursive deep copy via reflection for strings, arrays, primitives and other objects.
@@ -12,8 +14,29 @@ public static class Clonner {
     private static readonly Func<object, object> MemberwiseClone = (Func<object, object>) Delegate.CreateDelegate(typeof(Func<object, object>), typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic));
 
     public static object DeepClone(this object obj) {
+        return DeepClone(obj, new Dictionary<object, object>(ReferenceComparer.Instance));
+    }
+
+    private sealed class ReferenceComparer : IEqualityComparer<object> {
+        public static readonly ReferenceComparer Instance = new ReferenceComparer();
+
+        bool IEqualityComparer<object>.Equals(object x, object y) {
+            return ReferenceEquals(x, y);
+        }
+
+        int IEqualityComparer<object>.GetHashCode(object o) {
+            return RuntimeHelpers.GetHashCode(o);
+        }
+    }
+
+    private static object DeepClone(object obj, Dictionary<object, object> visited) {
         if (ReferenceEquals(obj, null)) {
             return null;
+        }
+
+        object cached;
+        if (visited.TryGetValue(obj, out cached)) {
+            return cached;
         }
 
         // string.Copy returns a new instance, so the result is not reference-equal to the input.
@@ -29,11 +52,12 @@ public static class Clonner {
                 return null;
             }
 
+            visited[obj] = arrayObj;
             switch (arrayObj.Rank) {
             case 1:
                 int lb0 = arrayObj.GetLowerBound(0);
                 for (int len0 = arrayObj.GetUpperBound(0) + 1, i = lb0; i < len0; ++i) {
-                    arrayObj.SetValue(arrayObj.GetValue(i).DeepClone(), i);
+                    arrayObj.SetValue(DeepClone(arrayObj.GetValue(i), visited), i);
                 }
 
                 break;
@@ -44,7 +68,7 @@ public static class Clonner {
                 int len1 = arrayObj.GetUpperBound(1) + 1;
                 for (int i = lb0_2; i < len0_2; ++i) {
                     for (int j = lb1_2; j < len1; ++j) {
-                        arrayObj.SetValue(arrayObj.GetValue(i, j).DeepClone(), i, j);
+                        arrayObj.SetValue(DeepClone(arrayObj.GetValue(i, j), visited), i, j);
                     }
                 }
 
@@ -60,7 +84,7 @@ public static class Clonner {
                 for (int i = lb0_3; i < len0_3; ++i) {
                     for (int j = lb1_3; j < len1_3; ++j) {
                         for (int k = lb2_3; k < len2_3; ++k) {
-                            arrayObj.SetValue(arrayObj.GetValue(i, j, k).DeepClone(), i, j, k);
+                            arrayObj.SetValue(DeepClone(arrayObj.GetValue(i, j, k), visited), i, j, k);
                         }
                     }
                 }
@@ -80,9 +104,12 @@ public static class Clonner {
         // Shallow copy first, then each instance field of the copy is replaced with a deep clone
         // of its value; null fields stay null.
         object result = MemberwiseClone(obj);
-        foreach (FieldInfo field in objType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | 
- BindingFlags.Instance)) {
-            field.SetValue(result, field.GetValue(result).DeepClone());
+        visited[obj] = result;
+        for (Type type = objType; type != null; type = type.BaseType) {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | 
+ BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
+                field.SetValue(result, DeepClone(field.GetValue(result), visited));
+            }
         }
 
         return result;
