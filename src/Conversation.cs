@@ -25,7 +25,9 @@ public class ConversationData
 	public ConversationData(ConversationData other)
 	{
 		// The copy takes new wrappers for each reference, so edits to the copy do not touch the
-		// source; Name and zoomOffset are not copied.
+		// source; Name and zoomOffset are copied by value.
+		Name = other.Name;
+		zoomOffset = other.zoomOffset;
 		dialogData = other.dialogData != null ? new TextAssetRef (other.dialogData) : null;
 		dialogWArgs = other.dialogWArgs != null ? new WariantFList (other.dialogWArgs) : null;
 		sprite = other.sprite != null ? new SpriteRef (other.sprite) : null;
