@@ -107,6 +107,12 @@ namespace Damage.ProjectileBlocks
 			base.Visit(item);
 		}
 
+		public override void Visit(Chest chest)
+		{
+			_damageVisitedCount++;
+			base.Visit(chest);
+		}
+
 		protected override void OnVisitComplete()
 		{
 			// Completion is reached only when every expected damageable has been counted, so each
