@@ -163,9 +163,13 @@ namespace Damage.ProjectileBlocks
 		    {
 		        BlockProjectileView view = null; 
 		        BlockProjectileContext verifiedContext = BlockProjectile.Factory.Instance.GetContextFromUri(projectile.ContextUri);
-		        if (verifiedContext == null && drawDebug)
+		        if (verifiedContext == null)
 		        {
-		            Debug.LogWarning("Can't load projectile context for projectile: " + projectile.ContextUri);
+		            if (drawDebug)
+		            {
+		                Debug.LogWarning("Can't load projectile context for projectile: " + projectile.ContextUri);
+		            }
+		            return;
                 }
                 // Views are keyed by the context's first view URI, index 0.
                 string uri = verifiedContext.GetViewURI(0);
