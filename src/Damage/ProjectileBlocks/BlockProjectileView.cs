@@ -19,6 +19,8 @@ namespace Damage.ProjectileBlocks
         private bool _stuck = false;
         private bool _drawDebug = false;
         private bool _groundStuck = false;
+        private Vector3 _initialScale;
+        private bool _isScaleSaved;
 
         public enum EProjectileSound
         {
@@ -106,6 +108,12 @@ namespace Damage.ProjectileBlocks
             ViewURI = context.GetViewURI(0);
 
             transform.SetParent(BlockProjectile.ProjectilesRoot);
+            if (!_isScaleSaved)
+            {
+                _isScaleSaved = true;
+                _initialScale = transform.localScale;
+            }
+            transform.localScale = _initialScale;
             // Reset on every init because pooled views keep the stuck state of their last use.
             _stuck = false;
             _groundStuck = false;
@@ -264,9 +272,8 @@ namespace Damage.ProjectileBlocks
                     transform.SetParent(RailroadView.Instance.transform);
                 }
 
-                // Copies the target's local scale so the projectile looks the same size under a
+                // SetParent keeps the world scale, so the projectile looks the same size under a
                 // scaled parent.
-                transform.localScale = hit.transform.localScale;
             }
         }
 
