@@ -1887,20 +1887,24 @@ public class Dialog
 		else if (cmd == "cangetcredit" && chunks.Length == 1) {
 			var cb = _chat.GetCurrentBank();
 			val = cb != null && cb.CanGiveCredit;
-			var org = cb.Owner;
-			var attitudeMin = Organization.UIAttitude(OrganizationManager.options.bankLoan.min);
-			explain = "{orgName} attitude at least {number}".Localize(ELCategory.Person);
-			explain = explain.Replace("{orgName}", org.id != -1 ? org.Org.LocalizedName : _argPerson.LocalizedName);
-			explain = explain.Replace("{number}", UIHelper.NumberWithSignToString(attitudeMin, "0"));
+			if (cb != null) {
+				var org = cb.Owner;
+				var attitudeMin = Organization.UIAttitude(OrganizationManager.options.bankLoan.min);
+				explain = "{orgName} attitude at least {number}".Localize(ELCategory.Person);
+				explain = explain.Replace("{orgName}", org.id != -1 ? org.Org.LocalizedName : _argPerson.LocalizedName);
+				explain = explain.Replace("{number}", UIHelper.NumberWithSignToString(attitudeMin, "0"));
+			}
 		}
 		else if (cmd == "canputdeposit" && chunks.Length == 1) {
 			var cb = _chat.GetCurrentBank();
 			val = cb != null && cb.CanPutDeposit;
-			var org = cb.Owner;
-			var attitudeMin = Organization.UIAttitude(OrganizationManager.options.bankDeposit.min);
-			explain = "{orgName} attitude at least {number}".Localize(ELCategory.Person);
-			explain = explain.Replace("{orgName}", org.id != -1 ? org.Org.LocalizedName : _argPerson.LocalizedName);
-			explain = explain.Replace("{number}", UIHelper.NumberWithSignToString(attitudeMin, "0"));
+			if (cb != null) {
+				var org = cb.Owner;
+				var attitudeMin = Organization.UIAttitude(OrganizationManager.options.bankDeposit.min);
+				explain = "{orgName} attitude at least {number}".Localize(ELCategory.Person);
+				explain = explain.Replace("{orgName}", org.id != -1 ? org.Org.LocalizedName : _argPerson.LocalizedName);
+				explain = explain.Replace("{number}", UIHelper.NumberWithSignToString(attitudeMin, "0"));
+			}
 		}
 		else if (cmd == "hardcoremode" && chunks.Length == 1) {
 			val = (Game.player.DifficultyFlags & EHardcoreOptions.NoSaves) != 0;
