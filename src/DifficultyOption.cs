@@ -19,8 +19,7 @@ public class DifficultyOption : MonoBehaviour {
     [HideInInspector] public bool alwaysOn;
 
     /// <summary>
-    /// Here sliderValue is written to the slider as a raw value, while the other Init scales the
-    /// 0..1 fraction into the slider range.
+    /// Here, as in the other Init, sliderValue is a 0..1 fraction scaled into the slider range.
     /// </summary>
     public void Init( NUNewGameDialog2 _dialog, DifficultyOptionContext oc ) {
         context = oc;
@@ -33,7 +32,7 @@ public class DifficultyOption : MonoBehaviour {
 
         slider.minValue = oc.sliderMin;
         slider.maxValue = oc.sliderMax;
-        slider.value = oc.sliderValue;
+        slider.value = oc.sliderMin + ( oc.sliderMax - oc.sliderMin ) * oc.sliderValue;
         // When the score modifier falls as the slider value rises, the slider is flipped so that
         // moving right still means a higher modifier.
         if (oc.scoreModifierMin > oc.scoreModifierMax) {
