@@ -553,7 +553,7 @@ public class Economy : IPriceProvider
             if (!EconomyGoods.AllowedInGame((EEconomyGoodsType) i))
                 continue;
             // Stops when fewer goods can be consumed than the economy type asks for.
-            if (consumeList.Count == i)
+            if (consumeList.Count <= i)
                 break;
 
             MinMaxRange mmr = new MinMaxRange(eType.consumeRate);
@@ -570,7 +570,7 @@ public class Economy : IPriceProvider
         {
             if (!EconomyGoods.AllowedInGame((EEconomyGoodsType) i))
                 continue;
-            if (produceList.Count == i)
+            if (produceList.Count <= i)
                 break;
 
             MinMaxRange mmr = new MinMaxRange(eType.produceRate);
