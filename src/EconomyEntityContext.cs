@@ -45,12 +45,12 @@ public class EconomyEntityContext : BaseContext
 
     public EconomyEntityContext(EconomyEntityContext reference)
     {
+        economyType = reference.economyType;
         isEnable = reference.isEnable;
         priceModifier = reference.priceModifier;
         townName = reference.townName;
         GoodsList = new EconomyGoodsContext[reference.GoodsList.Length];
-        // Array.Copy copies references, so this and the source share the goods context objects;
-        // economyType is not copied.
+        // Array.Copy copies references, so this and the source share the goods context objects.
         Array.Copy(reference.GoodsList, GoodsList, GoodsList.Length);
     }
 
