@@ -559,6 +559,8 @@ public class EconomyManager : ITimeDayUpdateable
 		if (emptyCount > capacity) emptyCount = capacity;
 		if (emptyCount == 0) return false;
 		var coalPrice = economy[(int)EEconomyGoodsType.Coal];
+		if (emptyCount > coalPrice.Quantity) emptyCount = coalPrice.Quantity;
+		if (emptyCount <= 0) return false;
 		var oneItemPrice = coalPrice.BuyPrice;
 		// Price is truncated to a whole amount, so 3 coal at 10.7 costs 32.
 		var price = (int)(emptyCount * oneItemPrice);

@@ -59,12 +59,12 @@ public class ContrabandTests
     public void HeroWantedInSalemIsJailedOnComingBack()
     {
         // Out to Portland and back; the road bandits, if they stop the train, are paid off (Say 4), and a midnight
-        // newspaper, if one shows, is closed.
+        // newspaper, if one shows, is closed (on the way back before the bandits' stop or after it).
         string news = "click " + U + "NUNewspaper(Clone)/Panel/TRU/closeButton";
         string output = GameRun.Continue(route, Smuggle.Concat(new[] {
             "key Space", "run 100", "click " + U + "NUStatisticDialog(Clone)/btnOk", "run 5", "click " + U + "NUMailDialog(Clone)/okButton", "run 5",
             Map, "run 60", Portland, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400",
-            Map, "run 60", Salem, "run 2", Travel, "run 400", Say + "4", "run 400", news, "run 400", "look",
+            Map, "run 60", Salem, "run 2", Travel, "run 400", news, "run 400", Say + "4", "run 400", news, "run 400", "look",
             Yes, "run 200", "look" }).ToArray());
         StringAssert.DoesNotContain("Exception", output);
         StringAssert.Contains("Hero wanted in Salem", output);

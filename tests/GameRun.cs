@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 // Each run is a process of its own with its own data folder, so fixtures run side by side.
@@ -32,6 +33,23 @@ static class GameRun
         };
         info.Environment["GAME_DATA_DIR"] = dataDir;
         return Process.Start(info);
+    }
+
+    // The money the text's last look shows in the top panel.
+    public static int Money(string text)
+    {
+        MatchCollection all = Regex.Matches(text, @"animatedMoneyLabel/componentText: \$([\d,]+)");
+        return int.Parse(all[all.Count - 1].Groups[1].Value.Replace(",", ""));
+    }
+
+    // What the tender's auto-buy paid for coal on the text's last arrival in Salem: Salem's market stock is drawn at
+    // random and the auto-buy takes no more than it holds, none when it holds none (the info panel then still shows
+    // Portland's Coal x 10).
+    public static int SalemCoal(string text)
+    {
+        Match bought = Regex.Match(text.Substring(text.LastIndexOf("> scene Salem", StringComparison.Ordinal)),
+            @"Coal x [1-9] automatically purchased for \$(\d+) ");
+        return bought.Success ? int.Parse(bought.Groups[1].Value) : 0;
     }
 
     public static string Play(string dataDir, params string[] lines)

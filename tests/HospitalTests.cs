@@ -48,7 +48,7 @@ public class HospitalTests
     public void PrisonerBailedWithMoney()
     {
         StringAssert.Contains("set free from jail in Salem", bailed);
-        StringAssert.Contains("componentText: $692", bailed);
+        Assert.AreEqual(GameRun.Money(hospital) - 784, GameRun.Money(bailed));
         StringAssert.Contains("Deposit is: $784", bailed);
     }
 
@@ -58,7 +58,7 @@ public class HospitalTests
         StringAssert.Contains("NUInfoDialog(Clone)/Panel/TU/TopLabel: Requirements not met", refused);
         StringAssert.Contains("Have $784.", refused);
         StringAssert.Contains("txtButtonDeposit: Security deposit: <color=#440000FF>$784</color>", refused);
-        StringAssert.Contains("componentText: $692", refused);
+        Assert.AreEqual(GameRun.Money(bailed), GameRun.Money(refused));
         StringAssert.DoesNotContain("componentText: $0", refused);
     }
 }
@@ -92,7 +92,8 @@ public class HospitalTreatmentTests
             "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
             "click " + U + "NUPanelTop(Clone)/WMTButton", "run 120", "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60")
             .Concat(Travel("Salem").Skip(1)).Concat(new[] { "click " + R + "Say 2", "run 2000", "click " + U + "NUActionSceneStatistic(Clone)/continueButton", "run 200" })
-            .Concat(Travel("Portland")).Concat(Travel("Salem")).Concat(hurt).Concat(new[] {
+            .Concat(Travel("Portland")).Concat(Travel("Salem").Take(4)).Concat(new[] { "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal" })
+            .Concat(Travel("Salem").Skip(4)).Concat(hurt).Concat(new[] {
             "click Salem/Hospital", "run 2", "click " + U + "NUInfoDialog(Clone)/noButton", "run 30", "click Salem/Hospital", "run 5",
             "click " + C + "bigMate(Clone)/HealBlock/HealBackground", "run 5", "look",
             "click " + H + "NewPatient/StartButton", "run 5", "click " + H + "NewPatient/StartButton", "run 300", "look",
@@ -118,9 +119,9 @@ public class HospitalTreatmentTests
         StringAssert.Contains("NUTeammate/txtHp: 8/10", before);
         StringAssert.Contains(H + "NewPatient/Name: Hero", before);
         StringAssert.Contains("Start treatment <color=#440000>$2</color>", before);
-        StringAssert.Contains("componentText: $1,468", before);
+        StringAssert.Contains("componentText: $1,472", before);
         StringAssert.Contains(H + "Beds/patientTemplate(Clone)#2/HealRemainValue: 2hours", treated);
-        StringAssert.Contains("componentText: $1,464", treated);
+        StringAssert.Contains("componentText: $1,468", treated);
         StringAssert.Contains("Mercenary has completed medical treatment in Salem", treated);
         StringAssert.Contains("NUTeammate/txtHp: 10/10", treated);
     }

@@ -33,7 +33,7 @@ public class WorldMapTests
         string output = MeetBandits("click " + Rows + "Say 4", "run 400", "look");
         StringAssert.Contains("BD DIALOG AGGR NPC {Value=Money}", output);
         StringAssert.Contains("> scene Salem", output);
-        StringAssert.Contains("componentText: $1,896", output);
+        Assert.AreEqual(1980 - 80 - GameRun.SalemCoal(output), GameRun.Money(output));
     }
 
     [Test]
@@ -42,7 +42,7 @@ public class WorldMapTests
         string output = MeetBandits("click " + Rows + "Say 6", "run 400", "look");
         StringAssert.Contains("BD DIALOG PEACEFUL NPC {Value=Skip station}", output);
         StringAssert.Contains("> scene Salem", output);
-        StringAssert.Contains("componentText: $1,976", output);
+        Assert.AreEqual(1980 - GameRun.SalemCoal(output), GameRun.Money(output));
     }
 
     [Test]
