@@ -93,7 +93,12 @@ public class EconomyStatistic
             {
                 var statObj = goodsArray[goodsIndex];
                 var itemGoods = economy[goodsIndex];
-                // Sums are added onto the values already stored, not onto zero.
+                // The first town starts the sums from zero.
+                if (count == 0)
+                {
+                    statObj.averagePriceBuy = 0;
+                    statObj.averagePriceSell = 0;
+                }
                 statObj.averagePriceBuy += itemGoods.BuyPrice;
                 statObj.averagePriceSell += itemGoods.SellPrice;
             }
