@@ -285,18 +285,18 @@ public class EntityManager<T, TManager, TContext> : Singleton<TManager>
         List<T> entities = Entities(grid.Id);
         if (entities.Count > 0)
         {
-            T nearest = entities[0];
-            float minDist = Vector3.SqrMagnitude(nearest.Position - position);
-            for (int i = 1; i < entities.Count; i++)
+            T nearest = null;
+            float minDist = float.MaxValue;
+            for (int i = 0; i < entities.Count; i++)
             {
                 T entity = entities[i];
                 var entPos = entity.Position;
-                // The first candidate is never checked against the current cell, so it can be
-                // returned even when excluded.
+                // Every candidate is checked against the current cell, so null is returned when
+                // all are excluded.
                 if (excludeCurrentCell && grid.GetCellForPos(entPos, false) == grid.GetCellForPos(position, false)) continue;
                 float curDist = Vector3.SqrMagnitude(entPos - position);
                 // With <=, ties go to the later entity.
-                if (curDist <= minDist)
+                if (nearest == null || curDist <= minDist)
                 {
                     nearest = entity;
                     minDist = curDist;

@@ -18,7 +18,7 @@ namespace GOAP {
                     // inside the train.
                     var carriage = Singleton<CarriageManager>.instance.GetById(_character.ParentId);
                     var fire = Singleton<FireManager>.instance.GetNearestInCarriage(carriage.Grid, _character.Position, true);
-                    return Planner.ExtinguishFireAction(_character, carriage, fire, null, false);
+                    return fire == null ? null : Planner.ExtinguishFireAction(_character, carriage, fire, null, false);
                 }
                 return null;
             }
