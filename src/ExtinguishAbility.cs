@@ -30,9 +30,8 @@ public class ExtinguishAbility : BaseAbility<ExtinguishSkillLevelModifier>
         // 1.25 shows as "+25%".
         if (modifier.abilityExtinguishSpeedCoefficient > 1.0f)
         {
-            // This text reads the stored property, not the modifier passed in, so it reflects the
-            // level last applied by InternalUpdateAbility.
-            storeInfo.Add(new ItemInfo(ExtinguishSpeedBoost.Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(AbilityExtinguishSpeedCoefficient - 1.0f, true)).SetColor(captionColor)));
+            // This text reads the modifier passed in, so it reflects the requested level.
+            storeInfo.Add(new ItemInfo(ExtinguishSpeedBoost.Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(modifier.abilityExtinguishSpeedCoefficient - 1.0f, true)).SetColor(captionColor)));
         }
 
         return storeInfo;
