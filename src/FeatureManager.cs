@@ -338,11 +338,14 @@ public class FeatureManager : ITimeHourUpdateable
         // Actions run before observers are notified, so those actions already see the new value.
         QuestActionList.PerformActionList(feature.toggleActions, null, false);
 
-        if (_observersMap.ContainsKey(key))
+        foreach (KeyValuePair<FeatureRef, HashSet<IFeatureToggleObserver>> okv in _observersMap.ToList())
         {
-            foreach (IFeatureToggleObserver observer in _observersMap[key])
+            if (_featureByKey(okv.Key) == feature)
             {
-                observer.OnFeatureToggled(key, feature.value);
+                foreach (IFeatureToggleObserver observer in okv.Value)
+                {
+                    observer.OnFeatureToggled(okv.Key, feature.value);
+                }
             }
         }
     }
