@@ -108,7 +108,7 @@ public class Fire : TypedModel<FireContext, Fire>
 
 	public override void Update(float dt)
 	{
-		Hp += GrowSpeed * dt;
+		Hp = Mathf.Min(Hp + GrowSpeed * dt, BaseHp);
 		if (Hp / BaseHp >= BigFireHpCoeff)
 		{
 			// The spawn timer accumulates only while big and restarts whenever the fire drops
