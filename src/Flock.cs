@@ -142,7 +142,8 @@ public class Flock : TypedModel<FlockContext, Flock>
 
             if (currentAgent.state == Agent.DestroyState.NotDestroyed)
             {
-                if (!ComputeTrainAvoidance(currentAgent) && !ComputeWallAvoidance(currentAgent))
+                var fleeing = ComputeTrainAvoidance(currentAgent);
+                if (!fleeing && !ComputeWallAvoidance(currentAgent))
                 {
                     // Within neighborRadius agents count toward separation and cohesion; between
                     // one and three radii only toward alignment, but both bands raise
@@ -189,10 +190,13 @@ public class Flock : TypedModel<FlockContext, Flock>
                     (currentAgent.cohesion * _context.cohesionWeight) +
                     (currentAgent.separation * _context.separationWeight);
 
-                // Speed is renormalised every frame, so the weights steer only direction, and
-                // motion stays flat on y.
-                currentAgent.velocity.Normalize();
-                currentAgent.velocity *= _context.speed;
+                // Speed is renormalised every frame unless fleeing a train, so the weights steer
+                // only direction, and motion stays flat on y.
+                if (!fleeing)
+                {
+                    currentAgent.velocity.Normalize();
+                    currentAgent.velocity *= _context.speed;
+                }
                 currentAgent.velocity.y = 0.0f;
 
                 currentAgent.position += currentAgent.velocity * dt;
