@@ -41,7 +41,7 @@ namespace GOAP {
                     // one.
                     jointPoint = Train.userTrain.GetJoint(currentCarriageIndex - 1);
                     carriageToMove = jointPoint.HeadCarriage;
-                    nodeToStay = jointPoint.TailSlot.cell;
+                    nodeToStay = jointPoint.HeadSlot.cell;
                 }
 
                 Cell cell = null;
