@@ -55,7 +55,11 @@ namespace GOAP
 				}
 
 				// targetCell can be null here if no neighbour is free, and then
-				// targetCell.Position is read.
+				// there is no cell to move to.
+				if (targetCell == null)
+				{
+					return null;
+				}
 				if (currentCell != targetCell || Vector3.SqrMagnitude(_character.Position - targetCell.Position) > 0.0001f)
 				{
 					var moveAction = Planner.MoveToCellAction(_character, carriage, targetCell);
