@@ -608,7 +608,7 @@ namespace GOAP
 		{
 			// A healer that restocks releases its current patient first, so another doctor can
 			// claim that patient.
-			if (character.TargetId != -1)
+			if (character.TargetId != -1 && tacticalPointKind == ETacticalPointKind.Hospital)
 			{
 				Character byId = Singleton<CharacterManager>.instance.GetById(character.TargetId);
 				byId.DoctorId = -1;
