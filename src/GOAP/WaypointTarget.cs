@@ -42,7 +42,7 @@ namespace GOAP
 
             if (waypointNode.next != null && waypointNode.next.Count > 0)
             {
-                target._link = waypointNode.next[UnityEngine.Random.Range(0, waypointNode.next.Count - 1)];
+                target._link = waypointNode.next[UnityEngine.Random.Range(0, waypointNode.next.Count)];
             }
             else
             {
@@ -172,11 +172,11 @@ namespace GOAP
                 if (miniGameData != null)
                 {
                     _nextNodeDistance += deltaDist;
-                    miniGameData.PassedSegmentPart = _nextNodeDistance / _nextNodeStartDistance;
+                    miniGameData.PassedSegmentPart = _nextNodeStartDistance > 0 ? _nextNodeDistance / _nextNodeStartDistance : 1;
                 }
                 //Mini Game Data end
 
-                currentPos = Vector3.Lerp(currentPos, goalPos, deltaDist / segmentLength);
+                currentPos = Vector3.Lerp(currentPos, goalPos, segmentLength > 0 ? deltaDist / segmentLength : 1f);
 
                 // All the distance was used; callers see 0 left.
                 deltaDist = 0;
