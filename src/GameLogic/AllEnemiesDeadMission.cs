@@ -33,7 +33,7 @@ namespace GameLogic
 			List<Character> entities = Singleton<CharacterManager>.instance.Entities();
 			foreach(Character character in entities)
 			{
-				enemies += character.IsEnemy ? 1 : 0;
+				enemies += character.IsEnemy && !character.IsRemoved ? 1 : 0;
 			}
 
 			bool complete = (enemies == 0);
