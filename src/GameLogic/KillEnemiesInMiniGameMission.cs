@@ -57,7 +57,8 @@ namespace GameLogic
 		private void OnRemoveCharacter(Character character)
 		{
 			// Any killed character with this mini-game ID counts, whatever side it is on.
-			if(character.MiniGameData != null && character.MiniGameData.MiniGameId == _miniGameId)
+			if(character.MiniGameData != null && character.MiniGameData.MiniGameId == _miniGameId
+				&& _killedEnemies < _enemiesInMiniGame)
 			{
 				_killedEnemies++;
 			}
@@ -70,7 +71,7 @@ namespace GameLogic
 				return true;
 			}
 
-			// Uses equality, so kills beyond the total never complete it. An empty or missing
+			// Uses equality; counted kills are capped at the total. An empty or missing
 			// mini-game has a total of 0 and completes at once.
 			bool complete = _enemiesInMiniGame == _killedEnemies;
 			if(complete)
