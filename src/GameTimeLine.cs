@@ -192,6 +192,7 @@ public class GameTimeLine
                 RaiseEventFlags(ETimeEventFlags.OfficeOpenedOrClosed);
                 dDays -= (float) (date - _advancingNearestOfficeTime).TotalDays;
                 advanceToEvent = true;
+                date = _date.AddDays(dDays);
             }
             if ((_advancingMask & ETimeEventFlags.DayNightStarted) != 0 &&
                 date >= _advancingNearestDayNightBorder)
@@ -239,15 +240,14 @@ public class GameTimeLine
         // on the first update afterwards.
         if (!Game.IsAction)
         {
-            // The argument is duration.Seconds, the seconds component of the gap, not its total. A
-            // 1 min 5 s gap passes 5.
+            // The argument is the total whole seconds of the gap. A 1 min 5 s gap passes 65.
             if (_oneTickInterval < _date - _lastTickStamp)
             {
                 var duration = _date - _lastTickStamp;
                 _lastTickStamp = _date;
                 for (int i = 0, n = _oneTickListeners.Count; i < n; i++)
                 {
-                    _oneTickListeners[i].OnTickUpdate(duration.Seconds);
+                    _oneTickListeners[i].OnTickUpdate((int) duration.TotalSeconds);
                 }
             }
 
@@ -259,7 +259,7 @@ public class GameTimeLine
                 _lastMinuteStamp = _date.Set0s0ms();
                 for (int i = 0, n = _oneMinuteListeners.Count; i < n; i++)
                 {
-                    _oneMinuteListeners[i].OnMinuteUpdate(duration.Minutes);
+                    _oneMinuteListeners[i].OnMinuteUpdate((int) duration.TotalMinutes);
                 }
             }
 
