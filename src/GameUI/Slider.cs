@@ -56,8 +56,8 @@ namespace GameUI
             // speed 20.
             var steam2 = Train.userTrain.Speed/30 * 90/60;
 
-            // The speed needle is fixed at 270 degrees. Only its vibration offset moves it.
-            SpeedArrow.localEulerAngles = new Vector3(0, 0, 270);
+            // The speed needle spans -135 degrees at zero to +135 degrees at max speed.
+            SpeedArrow.localEulerAngles = new Vector3(0, 0, train.Speed / train.Movement.MaxSpeed * 270 - 135);
             // The needle spans -135 degrees at zero to +135 degrees at full.
             PressureArrow.localEulerAngles = new Vector3(0, 0, locomotivePower * 270 - 135);
 
