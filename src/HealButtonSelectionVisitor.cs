@@ -7,7 +7,7 @@ public class HealButtonSelectionVisitor : BaseButtonSelectionVisitor {
     }
     public override void Select( PersonController person, bool handleDoubleClick = true ) {
         // Clicking no one or yourself cancels the order. Other failed checks leave it active.
-        if ( Actor != null && Actor != person ) {
+        if ( Actor != null && person != null && Actor != person ) {
             // Only patients on a carriage who pass the heal skill check can be healed.
             if ( Actor.Model.HealSkill.CanHeal( person.Model ) && person.Model.IsConnectedToCarriage ) {
                 // An empty medkit shows a message and keeps the order active.
