@@ -38,7 +38,7 @@ public class HealZoneController : BaseController<HealZone, HealZoneView, HealZon
             if (child.name.Contains("slot"))
             {
                 BoxCollider healSlotCollider = child.gameObject.AddComponent<BoxCollider>();
-                healSlotCollider.transform.localPosition = child.position;
+                healSlotCollider.transform.localPosition = child.localPosition;
                 healSlotCollider.size = new Vector3(1f, 0.5f, 1f);
                 healSlotCollider.center = new Vector3(0, 0.25f, 0);
                 healSlotCollider.gameObject.layer = LayerMask.NameToLayer("Clickable");
