@@ -250,7 +250,7 @@ public class HistoryEvent
 
 	private bool CanActivateByTime {
 		// проверяем коректность времени начала события и его времени действия относительно игрового времени
-		get { return StartDate <= Game.timeLine.Date && StartDate + EffectTime <= Game.timeLine.Date; }
+		get { return StartDate <= Game.timeLine.Date && StartDate + EffectTime > Game.timeLine.Date; }
 	}
 
 	public List<int> TownIdForChangeFractionList {
