@@ -117,7 +117,7 @@ public class HistoryEventContext : ICloneable
         townArray = new TownRef[1];
         townArray[0] = new TownRef(WorldMap.TownNameById(auction.TownId));
 
-        // An empty goods array keeps GetCopy's Array.Copy of goodsArray from receiving null.
+        // An empty goods array keeps GetCopy's clone of goodsArray from receiving null.
         goodsArray = new EconomyGoodsWithTypeContext[]{};
     }
 
@@ -137,11 +137,11 @@ public class HistoryEventContext : ICloneable
         context.startDate = new DateTimeUnityEditor(startDate);
         context.effectTime = new DateTimeUnityEditorSpan(effectTime);
 
-        // Array.Copy writes into the array the clone already shares, so both contexts still point
-        // at the same arrays; a null array here throws.
-        Array.Copy((Array)townArray, (Array)context.townArray, townArray.Length);
-        Array.Copy((Array)goodsArray, (Array)context.goodsArray, goodsArray.Length);
-        Array.Copy((Array)townFractionArray, (Array)context.townFractionArray, townFractionArray.Length);
+        // The copy gets its own arrays so edits to it leave this context's arrays untouched;
+        // a missing fraction array stays missing.
+        context.townArray = (TownRef[])townArray.Clone();
+        context.goodsArray = (EconomyGoodsWithTypeContext[])goodsArray.Clone();
+        context.townFractionArray = townFractionArray == null ? null : (TownRef[])townFractionArray.Clone();
 
         // Only mail events get their own MailRef; other types keep the shared reference.
         if (type == EHistoryEventType.Mail)
