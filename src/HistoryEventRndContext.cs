@@ -306,7 +306,7 @@ public class HistoryEventRndContext
 
     HistoryEventRndHolder holder = HistoryEventManager.HolderRndEvents;
     GoodsContext[] goodsContexts = new GoodsContext[Economy.GoodsKindQuantity];
-    int maxGoods = Mathf.Min(holder.maxGoodsInWealth, Economy.GoodsKindQuantity);
+    int maxGoods = Mathf.Min(holder.maxGoodsInWealth, goodsList.Count);
     for (int i = 0, count = maxGoods; i < count; i++)
     {
       GoodsWithType goods = goodsList[i];
