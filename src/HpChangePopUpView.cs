@@ -17,6 +17,8 @@ public class HpChangePopUpView
     private float _accumulatedBuffer;
     private float _currentDuration;
     private float _showInterval = 0.5f;
+    private Transform _lastTransform;
+    private bool _lastIsCritical;
 
     public HpChangePopUpView(float initialHp, float hpDiffToShow, BaloonViewProperties hpDecrease, BaloonViewProperties hpIncrease, BaloonViewProperties hpCritical, float showInterval = 0.5f)
     {
@@ -35,6 +37,11 @@ public class HpChangePopUpView
         {
             _currentDuration += dt;
         }
+
+        if (_currentDuration >= _showInterval && Mathf.Abs(_accumulatedBuffer) > _hpDiffToShow && _lastTransform != null)
+        {
+            OnHpChanged(_previousHp, _lastTransform, _lastIsCritical);
+        }
     }
 
     public void OnHpChanged(float newHp, Transform transform, bool isCritical)
@@ -44,6 +51,8 @@ public class HpChangePopUpView
         var accumulatedHpDiff = Mathf.Abs(_accumulatedBuffer);
 
         _previousHp = newHp;
+        _lastTransform = transform;
+        _lastIsCritical = isCritical;
 
         // Changes below the threshold, or ones that arrive within the interval, stay in the buffer
         // and are shown together later. For example, 3 and 4 with a threshold of 5 show "-7".
