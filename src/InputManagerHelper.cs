@@ -142,10 +142,10 @@ public static class InputManagerHelper {
                     mouseEvent.startPosition = _startPosition;
                     mouseEvent.button = EMouseButton.LeftButton;
                     mouseEvent.state = EMouseState.LeftButtonClick;
-                    // Count is fixed before the loop, so listeners added during dispatch wait for
-                    // the next event.
-                    for (int i = 0, count = InputListeners.Count; i < count; i++) {
-                        InputListeners[i].OnMouseClick(mouseEvent);
+                    // The listeners are copied before the loop, so listeners added or removed during
+                    // dispatch take effect from the next event.
+                    foreach (var listener in InputListeners.ToArray()) {
+                        listener.OnMouseClick(mouseEvent);
                     }
                 }
                 // Returns early so the same release does not fall through to the reset at the end.
@@ -179,8 +179,8 @@ public static class InputManagerHelper {
                     mouseEvent.startPosition = _startPosition;
                     mouseEvent.button = EMouseButton.RightButton;
                     mouseEvent.state = EMouseState.RightButtonClick;
-                    for (int i = 0, count = InputListeners.Count; i < count; i++) {
-                        InputListeners[i].OnMouseClick(mouseEvent);
+                    foreach (var listener in InputListeners.ToArray()) {
+                        listener.OnMouseClick(mouseEvent);
                     }
                 }
                 return;
@@ -204,10 +204,11 @@ public static class InputManagerHelper {
                         mouseEvent.holder = hit.collider;
                     }
                     mouseEvent.startPosition = _startPosition;
-                    // StartDrag sets no button, so it keeps its default, LeftButton.
+                    // StartDrag carries the button that began the drag.
+                    mouseEvent.button = _isLeftButtonDown ? EMouseButton.LeftButton : EMouseButton.RightButton;
                     mouseEvent.state = EMouseState.StartDrag;
-                    for (int i = 0, count = InputListeners.Count; i < count; i++) {
-                        InputListeners[i].OnMouseDrag(mouseEvent);
+                    foreach (var listener in InputListeners.ToArray()) {
+                        listener.OnMouseDrag(mouseEvent);
                     }
                 }
             }
@@ -233,12 +234,13 @@ public static class InputManagerHelper {
                             mouseEvent.holder = hit.collider;
                         }
                         mouseEvent.startPosition = _startPosition;
+                        mouseEvent.button = _isLeftButtonDown ? EMouseButton.LeftButton : EMouseButton.RightButton;
                         mouseEvent.state = EMouseState.OnDrag;
                         mouseEvent.delta = delta;
                         // Squared distance, e.g. a 30 x 40 pixel move gives 2500.
                         mouseEvent.totalMagnitude = (_startPosition - mousePos).sqrMagnitude;
-                        for (int i = 0, count = InputListeners.Count; i < count; i++) {
-                            InputListeners[i].OnMouseDrag(mouseEvent);
+                        foreach (var listener in InputListeners.ToArray()) {
+                            listener.OnMouseDrag(mouseEvent);
                         }
                     }
                 }
@@ -271,8 +273,8 @@ public static class InputManagerHelper {
                     mouseEvent.button = internalLBUp ? EMouseButton.LeftButton : EMouseButton.RightButton;
                     mouseEvent.state = EMouseState.EndDrag;
                     mouseEvent.totalMagnitude = (_startPosition - mousePos).sqrMagnitude;
-                    for (int i = 0, count = InputListeners.Count; i < count; i++) {
-                        InputListeners[i].OnMouseDrag(mouseEvent);
+                    foreach (var listener in InputListeners.ToArray()) {
+                        listener.OnMouseDrag(mouseEvent);
                     }
                 }
             }
