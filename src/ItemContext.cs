@@ -15,7 +15,7 @@ public class ItemContext : BaseContext
     public float mass;
     public float basePrice;
     /// <summary>
-    /// A maxCount of 99 is the default stack limit. The copy constructor does not copy this field.
+    /// A maxCount of 99 is the default stack limit. The copy constructor copies this field.
     /// </summary>
     public int maxCount = 99;
     public ItemContext() { }
@@ -28,5 +28,6 @@ public class ItemContext : BaseContext
         icon = other.icon;
         mass = other.mass;
         basePrice = other.basePrice;
+        maxCount = other.maxCount;
     }
 }
