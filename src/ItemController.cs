@@ -50,7 +50,8 @@ public class ItemController<TModel, TView, TContext> : BaseController<TModel, TV
         if (clickableCollider != null && !Game.IsAction)
         {
             // An existing holder is reused, so calling this twice does not stack components.
-            TappableHolder holder = clickableCollider.gameObject.GetComponent<TappableHolder>() ?? clickableCollider.gameObject.AddComponent<TappableHolder>();
+            TappableHolder holder = clickableCollider.gameObject.GetComponent<TappableHolder>();
+            if (holder == null) holder = clickableCollider.gameObject.AddComponent<TappableHolder>();
             holder.visitableItem = visitable;
             holder.hoverableItem = hoverable;
             holder.dragableItem = draggable;
@@ -70,7 +71,8 @@ public class ItemController<TModel, TView, TContext> : BaseController<TModel, TV
 
         if (damageableCollider != null && damageable != null)
         {
-            DamageableHolder holder = damageableCollider.gameObject.GetComponent<DamageableHolder>() ?? damageableCollider.gameObject.AddComponent<DamageableHolder>();
+            DamageableHolder holder = damageableCollider.gameObject.GetComponent<DamageableHolder>();
+            if (holder == null) holder = damageableCollider.gameObject.AddComponent<DamageableHolder>();
             holder.damageableItem = damageable;
         }
     }
