@@ -611,7 +611,7 @@ public class ItemDragVisitor : BaseDragVisitor
                 {
                     // Buying coal needs free tender space; with none, the pile snaps back and an
                     // alert is shown.
-                    int oldCoalAmount = Train.userTrain != null ? Train.userTrain.Tender.FreeCoalSpace : 0;
+                    int oldCoalAmount = Train.userTrain != null && Train.userTrain.Tender != null ? Train.userTrain.Tender.FreeCoalSpace : 0;
                     if (oldCoalAmount == 0 && dialogType == NUMoveGoodsDialog.Type.PlayerBuysToTrain)
                     {
                         RevertMoveItem(itemController.Model);
