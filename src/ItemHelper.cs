@@ -193,6 +193,14 @@ public static class ItemHelper
                 for (int i = 0; i < countOfController; i++)
                 {
                     ItemUIController itemController = _itemsUIControllerPool[i];
+                    // A view destroyed with its scene is dropped from the pool instead of reused.
+                    if (itemController == null)
+                    {
+                        _itemsUIControllerPool.RemoveAt(i);
+                        i--;
+                        countOfController--;
+                        continue;
+                    }
                     // The first inactive controller is reused. isActive is the only mark of
                     // whether a pool entry is free, so Retain must clear it.
                     if (!itemController.isActive)
