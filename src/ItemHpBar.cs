@@ -13,6 +13,8 @@ public class ItemHpBar : MonoBehaviour
 
 	private bool _visible = true;
 
+	private bool _shown = true;
+
 	/// <summary>
 	/// Returns null when the prefab cannot be loaded.
 	/// </summary>
@@ -53,9 +55,13 @@ public class ItemHpBar : MonoBehaviour
 	private void Update()
 	{
 		bool flag = Visible && Game.showHPLabels;
-		if (base.gameObject.activeSelf != flag)
+		if (_shown != flag)
 		{
-			base.gameObject.SetActive(flag);
+			_shown = flag;
+			foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
+			{
+				graphic.enabled = flag;
+			}
 		}
 	}
 
