@@ -562,6 +562,9 @@ public class ItemManager
 
 					foreach (ItemSaveData saveData in data.playerChest.itemsData) {
 						IItemable item = ItemManager.CreateItem( saveData );
+						if (item == null) {
+							continue;
+						}
 						// Put in the chest before Add; any id collision in Add renumbers the item
 						// after the chest has already recorded it.
 						newChest.AddItem( item );
