@@ -462,6 +462,11 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
                 {
                     _selectedController.countLabel.gameObject.SetActive(_selectedController._showCountTag);
                 }
+                if (_selectedController._showPriceTag)
+                {
+                    _selectedController.priceTagGo.gameObject.SetActive(true);
+                }
+                _selectedController.myDropHandler.enabled = true;
             }
         }
     }
@@ -486,7 +491,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
     /// </summary>
     private void ChackTagColor()
     {
-        if (_originHolder.HolderType != EItemHolderType.MarketChest)
+        if (_originHolder == null || _originHolder.HolderType != EItemHolderType.MarketChest)
         {
             return;
         }
