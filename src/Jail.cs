@@ -62,7 +62,8 @@ public class Jail
                 if (prisoner.IsFinishedTerm)
                 {
                     PrisonerList.RemoveAt(index);
-                    RemovePlayerOwnedPrisoner(prisoner);
+                    if (prisoner.GetModifier().isOwnedByPlayer)
+                        RemovePlayerOwnedPrisoner(prisoner);
                 }
 
                 prisoner.Person.InvalidateTooltip();
