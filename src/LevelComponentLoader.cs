@@ -62,6 +62,8 @@ public class LevelComponentLoader
                     if (c.isActive && !string.IsNullOrEmpty(uri))
                     {
                         GameObject go = Resources.Load<GameObject>(uri);
+                        if (go == null)
+                            continue;
                         if (checkAreal)
                         {                            
                             // A prefab without the flag loads for every landscape.
