@@ -184,7 +184,8 @@ public class MainMenuScene : MonoBehaviour, ILocalized
             changeLogManager.CallChangeLog();
         }
         // Called with dt = 0, so the timer does not advance and the first logo, if any, is put on
-        // screen straight away.
+        // screen straight away on the first entry; later entries end the sequence at once.
+        _skipLogo = !Game.isEntryStart;
         CheckIsFirstStart();
 
         int currentYear = DateTime.Now.Year;
