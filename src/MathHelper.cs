@@ -225,12 +225,12 @@ public static class MathHelper
 		float a = (Gravity * distance * distance) / (power * power * 2);
 		float b = -altitude + a;		
 		float d = distance * distance - 4 * a * b;
-		float result = 45f;
+		float result = -45f * Mathf.Deg2Rad;
 		validCalc = false;
 
 		// A zero or negative discriminant, including a target exactly at maximum range, leaves
-		// validCalc false and returns 45. The + root has the smaller magnitude and gives the
-		// flatter arc.
+		// validCalc false and returns -45, a 45 degree elevation once negated. The + root has the
+		// smaller magnitude and gives the flatter arc.
 		if (d > 0)
 		{
 			float sqrt = Mathf.Sqrt(d);
