@@ -857,7 +857,7 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
 
     /// <summary>
     /// Each obstacle node places one obstacle picked at random, so repeated runs can give different
-    /// layouts. Obstacles without a WorldObjectHolder are skipped; a null obj is not checked here.
+    /// layouts. Obstacles with a null obj or without a WorldObjectHolder are skipped.
     /// </summary>
     public void CreateObstacles(bool createViewController)
     {
@@ -870,6 +870,10 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
             if (obsLen > 0)
             {
                 Obstacle obs = obsNode.obstacles[UnityEngine.Random.Range(0, obsLen)];
+                if (obs.obj == null)
+                {
+                    continue;
+                }
 
                 WorldObjectHolder holder = obs.obj.GetComponent<WorldObjectHolder>();
                 if (holder == null)
