@@ -347,7 +347,7 @@ public class MiniGameTacticalPointsGenerator
             if (lenProbabilities > 0 && (newPorbabilities[tpTypeForCopied] == NoChangeForProbability))
             {
                 var curOldValue = curCopyRule.probability;
-                int newCalcDefaultProb = (int)(calculatedCommonSum * (curOldValue / (float)sumUnmatchedSum));
+                int newCalcDefaultProb = sumUnmatchedSum != 0 ? (int)(calculatedCommonSum * (curOldValue / (float)sumUnmatchedSum)) : curOldValue;
 
 
                 curCopyRule.SetProbability(newCalcDefaultProb);
