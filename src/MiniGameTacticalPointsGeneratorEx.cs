@@ -56,8 +56,8 @@ public class MiniGameTacticalPointsGeneratorEx
     }
 
     /// <summary>
-    /// All public constructors end here; a negative selected level is only logged, so generation
-    /// later indexes the rule tables with it.
+    /// All public constructors end here; a negative selected level is only logged, and generation
+    /// then returns only the fixed items.
     /// </summary>
     private MiniGameTacticalPointsGeneratorEx(MiniGameGenerationHelperOut helper, ELevelSelectionKind kind = ELevelSelectionKind.Exact, int level = 0, bool generatedDefaultTpIfEmpty = false, bool isPercentage = false)
     {
@@ -352,7 +352,7 @@ public class MiniGameTacticalPointsGeneratorEx
             return null;
         }
 
-        if (_totalAvailableNodesCount > 0)
+        if (_totalAvailableNodesCount > 0 && _selectedLevel >= 0)
         {
             TacticalPointGenerationRule[] rules = _tacticalPointRules[_selectedLevel]; //rules for fill
             int totalUsedNodes = 0;
