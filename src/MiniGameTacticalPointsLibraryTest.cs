@@ -211,8 +211,9 @@ public class MiniGameTacticalPointsLibraryTest : BaseTest
         from = 1;
         Assert.AreEqual(libraryInstance.GetTpCountByKind(ETacticalPointKind.None, from, to), 0);
 
-        // range from 0 to 0 (must be correspondent to non difficulty query) (0 == difficulty._Low_)
+        // range from 0 to the last difficulty (must be correspondent to non difficulty query) (0 == difficulty._Low_)
         from = 0;
+        to = DifficultiesNames.Length - 1;
         // This must equal the count without a range (21) to hold as asserted.
         Assert.AreEqual(libraryInstance.GetTpCountByKind(ETacticalPointKind.Shelter, from, to), 21);
 
