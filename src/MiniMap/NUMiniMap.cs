@@ -79,6 +79,8 @@ namespace MiniMap
                 part.Destroy();
             }
             parts.Clear();
+            _miniSwithes.Clear();
+            _totalYOffset = 0;
             _lastMiniRail = null;
             _predictedSegment = null;
             _otherPredictedSegment = null;
@@ -222,8 +224,8 @@ namespace MiniMap
                     if (_otherPredictedSegment == null)
                     {
                         _otherPredictedSegment = _predictedSegment.OtherNext;
-                        _otherPredictedDistance = _predictedDistance;
-                        float deltaX = _predictedDistance*MovementScale;
+                        _otherPredictedDistance = _predictedDistance + _predictedSegment.Length;
+                        float deltaX = miniTrain.position.x + _predictedDistance*MovementScale;
                         // Rail is laid up to the junction so it attaches at the right spot.
                         BuildPathTo(deltaX);
                         MiniJunctionRail mr =
