@@ -43,10 +43,10 @@ public class MoraleBooster : IBooster, IComparable<IBooster>
     }
 
     /// <summary>
-    /// Returns 1 only when this boost is strictly greater, otherwise 0.
+    /// Returns 1 when this boost is strictly greater, -1 when strictly smaller, otherwise 0.
     /// </summary>
     public int CompareTo(IBooster other)
     {
-        return MoraleBoost > other.MoraleBoost ? 1 : 0;
+        return MoraleBoost > other.MoraleBoost ? 1 : (MoraleBoost < other.MoraleBoost ? -1 : 0);
     }
 }
