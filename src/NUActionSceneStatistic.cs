@@ -577,24 +577,27 @@ public class NUActionSceneStatistic : NUDialog<NUActionSceneStatistic>
 			toolTip.text = itemCtx.name.Localize(ELCategory.Items).SetColor(UIHelper.ClrHighlight) +
 						   (count > 1 ? " x " + count : string.Empty);
 
-			IItemable itm = null;
 			// create the new items
 			ItemStorageData data = ItemDataBase.GetItem(itemTypeUID);
-			if (data.itemType == EItemType.RangeWeapon || 
-			    data.itemType == EItemType.MeleeWeapon ||
-			    data.itemType == EItemType.ThrowableItem)
+			for (int n = 0; n < count; ++n)
 			{
-				itm = Weapon.Factory.Instance.CreateWeaponItem(new ItemSaveData(data));
-			}
-			else if (data.itemType == EItemType.Potion)
-			{
-				itm = Potion.Factory.Instance.CreatePotionItem(new ItemSaveData(data));
-			}
+				IItemable itm = null;
+				if (data.itemType == EItemType.RangeWeapon || 
+				    data.itemType == EItemType.MeleeWeapon ||
+				    data.itemType == EItemType.ThrowableItem)
+				{
+					itm = Weapon.Factory.Instance.CreateWeaponItem(new ItemSaveData(data));
+				}
+				else if (data.itemType == EItemType.Potion)
+				{
+					itm = Potion.Factory.Instance.CreatePotionItem(new ItemSaveData(data));
+				}
 
-			// add to hero's chest
-			if (itm != null)
-			{
-				Game.player.HeroChest.AddItem(itm);
+				// add to hero's chest
+				if (itm != null)
+				{
+					Game.player.HeroChest.AddItem(itm);
+				}
 			}
 		}
 
