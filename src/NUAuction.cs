@@ -387,7 +387,10 @@ public class NUAuction : NUBaseComponent
             return;
         }
         _timer.Update(dt);
-        _enemyTimer.Update(dt);
+        if (_timer.Enable)
+        {
+            _enemyTimer.Update(dt);
+        }
 
         SetFillAmountLotPriceCaption(_timer.Progress);
     }
