@@ -20,6 +20,7 @@ public class NUBalloon {
     private readonly Outline _outline;
     private bool _suspended;
     private bool _isActive;
+    private bool _activeBeforeSuspend;
     private Transform _ownerTransform;
     private Vector3 _offset;
 
@@ -57,15 +58,25 @@ public class NUBalloon {
     }
 
     public void Suspend(bool suspend) {
+        bool wasSuspended = _suspended;
+        if (suspend && !wasSuspended) {
+            _activeBeforeSuspend = _isActive;
+        }
         _suspended = suspend;
         // Only touches _timer, which exists only after Show has run, so Suspend must follow a
         // Show.
         if (_timer.Enable && suspend) {
             _timer.Enable = false;
+        } else if (!suspend && wasSuspended && _activeBeforeSuspend) {
+            _timer.Enable = true;
         }
         // Suspended balloons are not active, so Update skips them and the pool does not hand them
         // out.
-        _isActive = false;
+        if (suspend) {
+            _isActive = false;
+        } else if (wasSuspended) {
+            _isActive = _activeBeforeSuspend;
+        }
         if (_rootGO != null) {
             SetActive(!suspend);
         }
