@@ -85,12 +85,12 @@ public class NUCreditsOver : NUBaseComponent
         var rect2 = NUToolTip.GetScreenRect(trans2);
 
         // Reaching the end and a key skip both start the fade. Only reaching the end unlocks the
-        // achievement. The check runs every frame, so statistics events repeat until the instance
-        // is gone.
+        // achievement. The check runs only until the fade starts, so statistics events are sent
+        // once.
         var isEndOfText = rect.y > rect2.y + rect2.height;
-        if (isEndOfText ||
+        if (!_exiting && (isEndOfText ||
             Input.GetKeyDown(KeyCode.Escape) || 
-            Input.GetKeyDown(KeyCode.Space)) {
+            Input.GetKeyDown(KeyCode.Space))) {
             if (isEndOfText) {
                 SALManager.UnlockAchievement(EAchievement.READ_CREDITS_ACHIEVEMENT);
                 Game.statisticManager.SendEvent(EStatKey.ReadCredits, "Completely");
