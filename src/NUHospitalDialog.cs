@@ -162,6 +162,7 @@ public class NUHospitalDialog : NUDialog<NUHospitalDialog> {
 
     if (slot == null || _newPatient == null)
     {
+      _newPatient = null;
       newPatientPanel.SetActive(false);
       emptyInfoPanel.SetActive(true);
     }
