@@ -17,6 +17,7 @@ public class NUMemberDialog : NUDialog<NUMemberDialog>
     private Person _person;
     private NUMember _member;
     private bool _gameIsPausedBefore;
+    private bool _pauseStateStored;
     private bool _cameraZoom;
     private bool _allowTeamInventory;
     private bool _allowTalk;
@@ -101,7 +102,11 @@ public class NUMemberDialog : NUDialog<NUMemberDialog>
         {
             // The earlier pause state is stored so that closing the dialog does not resume a game
             // the player had paused.
-            _gameIsPausedBefore = Game.IsPaused; 
+            if (!_pauseStateStored)
+            {
+                _gameIsPausedBefore = Game.IsPaused;
+                _pauseStateStored = true;
+            }
             Game.Pause();
         }
     }
@@ -126,6 +131,7 @@ public class NUMemberDialog : NUDialog<NUMemberDialog>
             Game.Resume(false);
         }
 
+        _pauseStateStored = false;
         base.OnCloseAction();
     }
 
@@ -178,7 +184,7 @@ public class NUMemberDialog : NUDialog<NUMemberDialog>
             },
             () =>
             {
-                if (_person.character.GainLevel < _person.character.Level)
+                if (_person.character.Level - _person.character.GainLevel >= SpecialModifiersSkills.Context.perkDistributionFrequenzy)
                 {
                     OnPerkButtonClick();
                 }
