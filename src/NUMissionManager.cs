@@ -67,6 +67,8 @@ public class NUMissionManager : NUBaseObject
 	public void Init()
 	{
 		ClearMissionView();
+		Singleton<MissionManager>.instance.OnCreateMission -= AddMission;
+		Singleton<MissionManager>.instance.OnDestroyMission -= RemoveMission;
 		Singleton<MissionManager>.instance.OnCreateMission += AddMission;
 		Singleton<MissionManager>.instance.OnDestroyMission += RemoveMission;
 		UpdateCaption();
@@ -168,6 +170,12 @@ public class NUMissionManager : NUBaseObject
 
 	private void OnDestroy()
 	{
+		// The mission manager exists only during an action scene.
+		if (Singleton<MissionManager>.instance != null)
+		{
+			Singleton<MissionManager>.instance.OnCreateMission -= AddMission;
+			Singleton<MissionManager>.instance.OnDestroyMission -= RemoveMission;
+		}
 		ClearMissionView();
 	}
 
