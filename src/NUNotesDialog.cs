@@ -192,8 +192,11 @@ public class NUNotesDialog : NUDialog<NUNotesDialog>, ILocalized
 				string next = tail.Substring(idxEndImg + 1);
 
 				_processTags(prev);
-				go.transform.SetParent(content.transform, false);
-				go.gameObject.SetActive(true); //instanciated images are not activated automatically in this UI
+				if (go != null)
+				{
+					go.transform.SetParent(content.transform, false);
+					go.gameObject.SetActive(true); //instanciated images are not activated automatically in this UI
+				}
 				_processTags(next);
 				return;
 			}
