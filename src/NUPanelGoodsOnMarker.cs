@@ -37,7 +37,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
   public RectTransform rectTransform;
   public Color producedColor;
   public Color consumedColor;
-  public static EEconomyGoodsType selectedGoodsType;
+  public static EEconomyGoodsType selectedGoodsType = EEconomyGoodsType.Cotton;
   private static NUPanelGoodsOnMarker.ESortType _sortType;
   private readonly Timer _timerShowHide;
   private readonly Timer _timerShowHideInternalPanel;
@@ -82,7 +82,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
     this._viewItemList = new List<NUPanelGoodsOnMarker.ViewItem>();
     for (int index = 0; (UnityEngine.Object) this.lineRootGo.transform.FindChild("lineItem (" + (object) index + ")") != (UnityEngine.Object) null; ++index)
       this._viewItemList.Add(new NUPanelGoodsOnMarker.ViewItem(this.lineRootGo.transform.FindChild("lineItem (" + (object) index + ")").gameObject));
-    this.SelectGoods(EEconomyGoodsType.Cotton);
+    this.SelectGoods(NUPanelGoodsOnMarker.selectedGoodsType);
     Button[] componentsInChildren = this.buttonsTableRootGo.GetComponentsInChildren<Button>();
     int num = 0;
     int index1 = 0;
