@@ -215,11 +215,10 @@ public class NUPanelTop : NUBaseObject, IEventUpdateable, ITimeMinuteUpdateable,
 			var prettyName = currentTownName.Localize(ELCategory.Name);
 			if (!string.IsNullOrEmpty(prettyName))
 			{
-				// Upper-cases only the last character of the localized name. For example, "abc"
-				// becomes "abC".
-				var lastLetterPos = prettyName.Length - 1;
-				char lastLetterUC = char.ToUpper(prettyName[lastLetterPos]);
-				prettyName = prettyName.Substring(0, lastLetterPos) + lastLetterUC;
+				// Upper-cases only the first character of the localized name. For example, "abc"
+				// becomes "Abc".
+				char firstLetterUC = char.ToUpper(prettyName[0]);
+				prettyName = firstLetterUC + prettyName.Substring(1);
 			}
 
 			TownName.text = prettyName;
@@ -403,11 +402,6 @@ public class NUPanelTop : NUBaseObject, IEventUpdateable, ITimeMinuteUpdateable,
 
 	public void InitEventTab()
 	{
-		// When the skip toggle is off, the event toggles keep their current states and the
-		// tooltips are not refreshed.
-		if (!skipTimeEventToggle.isOn)
-		{ return; }
-
 		var flags = Game.timeLine.currentTimeEventFlags;
 		TS_OneHourPassed.isOn = flags.IsSet(ETimeEventFlags.EveryHour);
 		TS_EightHoursPassed.isOn = flags.IsSet(ETimeEventFlags.Every8Hours);
@@ -416,6 +410,10 @@ public class NUPanelTop : NUBaseObject, IEventUpdateable, ITimeMinuteUpdateable,
 		TS_HealingOrRepairComplete.isOn = flags.IsSet(ETimeEventFlags.HealingOrRepairComplete);
 		TS_TaskChanged.isOn = flags.IsSet(ETimeEventFlags.QuestChanged);
 		TS_EventStarted.isOn = flags.IsSet(ETimeEventFlags.EventStarted);
+
+		// When the skip toggle is off, the tooltips are not refreshed.
+		if (!skipTimeEventToggle.isOn)
+		{ return; }
 
 		TS_OneHourPassed.GetComponent<NUToolTip>().text = "TimeSkip_OneHourPassed_Tooltip".Localize(ELCategory.Tooltip);
 		TS_EightHoursPassed.GetComponent<NUToolTip>().text = "TimeSkip_EightHoursPassed_Tooltip".Localize(ELCategory.Tooltip);

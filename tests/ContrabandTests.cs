@@ -71,6 +71,6 @@ public class ContrabandTests
         StringAssert.Contains("infoText: The following persons are wanted in this town:\nHero\nThe probability they will be busted is <color=#FF5353FF>100%</color>.", output);
         string jailed = output.Substring(output.LastIndexOf("> " + Yes, StringComparison.Ordinal));
         StringAssert.IsMatch("NUChapterBegin\\(Clone\\)/welcomeText: Hero was imprisoned and has spent (59|60)days", jailed);
-        StringAssert.Contains("TownName: SaleM", jailed);
+        StringAssert.Contains("TownName: Salem", jailed);
     }
 }

@@ -62,7 +62,7 @@ public class DebugToolsTests
     {
         string salem = After(output, "gui Salem");
         StringAssert.Contains("> scene Salem", salem);
-        StringAssert.Contains("TownName: SaleM", salem);
+        StringAssert.Contains("TownName: Salem", salem);
         StringAssert.Contains("<color=#FF0000FF>M </color><color=#FF0000FF>T </color>", salem);
     }
 

@@ -54,7 +54,7 @@ public class TravelTests
         StringAssert.Contains("TopLabel: Victory", fight);
         string salem = After(Continue);
         StringAssert.Contains("> scene Salem", salem);
-        StringAssert.Contains("TownName: SaleM", salem);
+        StringAssert.Contains("TownName: Salem", salem);
     }
 
     [Test]
