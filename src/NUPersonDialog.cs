@@ -197,6 +197,7 @@ public class NUPersonDialog : NUDialog<NUPersonDialog>
 
         if (character != null && character.Store != null)
             this._inventory.SetContainer(character.Inventory, true, true);
+        this.skillsToggle.gameObject.SetActive(true);
         this.skillsToggle.isOn = false;
         this.inventoryToggle.isOn = false;
         this.talkToggle.isOn = true;
