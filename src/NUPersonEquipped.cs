@@ -54,6 +54,14 @@ public class NUPersonEquipped : NUBaseComponent
         ScanSlots();
     }
 
+    private void OnEnable()
+    {
+        if (_character != null)
+        {
+            SetCharacter(_character, _showPriceTag);
+        }
+    }
+
     private void ScanSlots()
     {
         // Takes the first ItemSlot under "Primary" and under "Secondary", inactive ones included;
@@ -219,6 +227,12 @@ public class NUPersonEquipped : NUBaseComponent
     /// </summary>
     private void OnDisable()
     {
+        if (_character != null)
+        {
+            _character.PrimaryWeaponItemHolder.OnUpdate -= RebuildPrimary;
+            _character.SecondaryWeaponItemHolder.OnUpdate -= RebuildSecondary;
+            _character.Belt.OnUpdate -= UpdateBelt;
+        }
         currentCharacter = null;
         comparablePrimaryWeapon = null;
         comparableSecondaryWeapon = null;
