@@ -190,8 +190,8 @@ public class NUPlayerStuff : NUDialog<NUPlayerStuff>, ILocalized
 
 		public static int ComparisonByGoodsCount(ContentItem itemA, ContentItem itemB)
 		{
-			int goodsA = itemA.GoodsDict.Count;
-			int goodsB = itemB.GoodsDict.Count;
+			int goodsA = itemA.CargoDict.Count;
+			int goodsB = itemB.CargoDict.Count;
 
 			return IntComparator(goodsA, goodsB);
 		}
@@ -298,10 +298,9 @@ public class NUPlayerStuff : NUDialog<NUPlayerStuff>, ILocalized
 
 				txtDistance.text = ((int) distance).ToString();
 
-				// The distance is in kilometres or miles as displayed and multiplied by 1000
-				// before being passed on, so travel time depends on the unit setting as well as
-				// the route.
-				float days = Train.GetDaysInTheWay(distance*1000, Train.userTrain.Movement.MaxSpeed);
+				// The distance in miles is multiplied by 1000 before being passed on, so travel
+				// time depends only on the route, not on the unit setting.
+				float days = Train.GetDaysInTheWay(contentItem.Distance*1000, Train.userTrain.Movement.MaxSpeed);
 				txtTime.text = UIHelper.DaysHoursShortToString(days);
 			}
 
