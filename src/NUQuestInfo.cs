@@ -103,6 +103,7 @@ public class NUQuestInfo : NUBaseComponent
 	        for (int iQuest = 0; iQuest < currPhases.Count; ++iQuest )
 	        {
 	            QuestPhase phase = currPhases[iQuest];
+	            allStepsOk = true;
 	            if (iQuest!=0) {
 	                // Phases after the first are joined with a localized "OR" line, since
 	                // finishing any one of the current phases is enough.
