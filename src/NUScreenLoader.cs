@@ -215,6 +215,7 @@ public class NUScreenLoader : MonoBehaviour
 		// since it checks only _newGameName.
 		_levelName = null;
 		_loadSlot = null;
+		_newGameProgress = 0;
 
 		SetProgresText(0);
 		_isFadeIn = true;
@@ -236,6 +237,7 @@ public class NUScreenLoader : MonoBehaviour
 		
 		_levelName = levelName;
 		_loadSlot = slot;
+		_newGameProgress = 0;
 
 		SetProgresText(0);
 		_isFadeIn = true;
