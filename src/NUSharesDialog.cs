@@ -173,7 +173,9 @@ public class NUSharesDialog : NUDialog<NUSharesDialog>
 
         _sumPlayerEnemyShares = _newPlayerShares + _newEnemyShares;
         // For example, 30 player and 20 enemy shares give a rate of 0.6.
-        _scaleRate = _newPlayerShares/(float) _sumPlayerEnemyShares;
+        _scaleRate = _sumPlayerEnemyShares != 0
+            ? _newPlayerShares/(float) _sumPlayerEnemyShares
+            : 0;
         _scaleRate = Mathf.Clamp01(_scaleRate);
         _delta = _scaleRate - _oldScaleRate;
 
