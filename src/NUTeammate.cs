@@ -420,9 +420,9 @@ public class NUTeammate : NUBaseComponent
 	            // the perk is applied.
 	            UpdateInfo(_person, false, EShowType.AllPanels);
 	        }, () => {
-	            // On close of the perk dialog, it opens again while unspent levels remain, so
-	            // several pending perks are picked one after another.
-	            if (_person.character.GainLevel < _person.character.Level)
+	            // On close of the perk dialog, it opens again while enough unspent levels remain for
+	            // another perk, so several pending perks are picked one after another.
+	            if (_person.character.Level - _person.character.GainLevel >= SpecialModifiersSkills.Context.perkDistributionFrequenzy)
 	                StartCoroutine(ShowPerkWindow());
 	        });
 	}
