@@ -174,7 +174,7 @@ public class ParticleControllerView : MonoBehaviour
 		{
 			Train train = Train.userTrain;
 			SetBrakingForce(_carriage.Speed / (train.Movement.MaxSpeed / 2.0f));
-			if (_carriage.Speed <= 0.0f || _carriage.Engine.ExpectedPower > _prewExpectedPower)
+			if (_carriage.Speed <= 0.0f || (_carriage.Engine != null && _carriage.Engine.ExpectedPower > _prewExpectedPower))
 			{
 				StopEmergencyBrake();
 			}
