@@ -23,6 +23,7 @@ public class PerkStorage
         specialAbilityCharacterPerks = new List<SpecialAbilityCharacterPerk>();
         specialAbilityWeaponPerks = new List<SpecialAbilityWeaponPerk>();
         specialAbilitySkillSpeedPerks = new List<SpecialAbilitySkillGrowSpeedPerk>();
+        otherPerks = new List<OtherPerk>();
     }
 
     public List<IPerk> GetActiveAttributeIncreasePerks(Character character)
