@@ -1026,6 +1026,7 @@ public class Person : ICloneable, IPriceProvider, ITradeable
 
         // Setting IsTeammate also moves the character's inventory into the hero chest.
         IsTeammate = true;
+        IsPlayerControlled = true;
         character.IsEnemy = false;
         character.IsOwnedByPlayer = true;
         character.IsAIControlled = false;
