@@ -21,6 +21,9 @@ public class PersonMoveToCellAction : GameAction {
         Person person = Game.personPool.PersonById(puid);
         if (person != null && person.character != null) {
             _character = person.character;
+        } else {
+            isEnabled = false;
+            return;
         }
 
         if (Train.userTrain != null) {
