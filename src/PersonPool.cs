@@ -233,7 +233,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
         HashSet<Person> fixedPerson = new HashSet<Person>();
         // Collects each person's non-zero skills in a list ordered so that the main ability tends
         // to come first, then higher levels. When the count exceeds maxSkillSlots, the skills past
-        // the first three in that order are zeroed along with their experience.
+        // the first maxSkillSlots in that order are zeroed along with their experience.
         foreach (Person key in data.personMap.Values)
         {
             List<SkillCreationContext> sortedByLevel = new List<SkillCreationContext>();
@@ -272,9 +272,9 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
             if (sortedByLevel.Count <= maxSkillsCount)
                 continue;
 
-            // Everything from index 3 onward is reset. The first three entries of the ordered list
-            // are kept.
-            for (int k = 3; k < sortedByLevel.Count; ++k)
+            // Everything from index maxSkillsCount onward is reset. The first maxSkillsCount entries
+            // of the ordered list are kept.
+            for (int k = maxSkillsCount; k < sortedByLevel.Count; ++k)
             {
                 sortedByLevel[k].level = 0;
                 sortedByLevel[k].experience = 0;
