@@ -234,13 +234,13 @@ public class PersonPoolData
     }
 
     /// <summary>
-    /// Post-increment returns the current value and then bumps it. For example, when
-    /// lastCharacterUID is 57 the call returns 57 and leaves 58. After the initial-data constructor
-    /// that value is the highest existing prefab UID.
+    /// Pre-increment bumps the value and then returns it. For example, when
+    /// lastCharacterUID is 57 the call returns 58 and leaves 58. After the initial-data constructor
+    /// lastCharacterUID is the highest existing prefab UID.
     /// </summary>
     public int GetNextCharacterUID()
     {
-        return lastCharacterUID++;
+        return ++lastCharacterUID;
     }
 
     /// <summary>
