@@ -651,8 +651,8 @@ public class RandomPersonTownPlace : RandomPersonGridPlace, ICloneable
 
     public object Clone()
     {
-        // Only type is carried over; the other base fields keep their defaults.
-        return new RandomPersonTownPlace { type = this.type };
+        // The base fields come from the copy constructor, and type is carried over afterwards.
+        return new RandomPersonTownPlace(this) { type = this.type };
     }
 }
 
