@@ -25,6 +25,11 @@ public class PersonTeleportToCellAction : GameAction
         {
             _character = person.character;
         }
+        else
+        {
+            isEnabled = false;
+            return;
+        }
 
         if (Train.userTrain != null)
         {
