@@ -757,10 +757,9 @@ public class Player
         data.stationCaption = data.sceneName;
         data.currentNodeId = WorldMap.TownIdByName(data.sceneName);
         data.difficulties = (difficulties == null ? new List<Difficulty>() : new List<Difficulty>(difficulties.list));
-        // The difficulties argument is dereferenced here, so it must not be null even though the
-        // line above allows null.
-        data.minDifficulty = difficulties.minKoeff;
-        data.maxDifficulty = difficulties.maxKoeff;
+        // Without difficulties the bounds fall back to 0.2 to 2.5, as for older saves.
+        data.minDifficulty = (difficulties == null ? 0.2f : difficulties.minKoeff);
+        data.maxDifficulty = (difficulties == null ? 2.5f : difficulties.maxKoeff);
         data.scoreRecords = new List<ScoreBoard>();
         return data;
     }
