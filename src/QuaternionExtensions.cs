@@ -7,7 +7,7 @@ public static class QuaternionExtensions
     /// </summary>
     public static Quaternion Normalize(this Quaternion q)
     {
-		if (Quaternion.identity == q)
+		if (Quaternion.identity.Equals(q))
 		{
 			return q;
 		}
