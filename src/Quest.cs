@@ -399,7 +399,7 @@ public class Quest: ICloneable
             // it starts from the stored daysLeft. While the quest is not Sleeping and showDuration
             // is the deadline, the show window caps the time. For example, shown on day 10 with
             // showDuration 5 and daysLeft 8, on day 12 timeDue is 3 and the candidate is min(8, 3)
-            // = 3. Because r is seeded with 8, the result is still 8 unless a phase gives more. A
+            // = 3, so the result is 3 unless a phase gives more. A
             // daysLeft of 0 means no own deadline and falls back to timeDue.
             float r = daysLeft;
             float timeDue = timeShown + showDuration - Game.timeLine.GameDays; //en: time shown from *now*
@@ -412,8 +412,7 @@ public class Quest: ICloneable
                     candidate = Mathf.Min(daysLeft, timeDue);
                 }
             }
-            if (candidate > r)
-                r = candidate;
+            r = candidate;
 
             List<QuestPhase> phases = CurrentPhases;
             foreach (QuestPhase ph in phases) {
@@ -715,7 +714,7 @@ public class Quest: ICloneable
         // value.
         if (keyName == "showDuration") {
             showDuration = arg.ByIndex<VValueFloat>(0).value;
-        } else if (keyName == "showDurationIsDeadline" && arg.ByIndex<VValueBool>(0) != null) {
+        } else if (keyName.StartsWith("showDurationIsDeadline") && arg.ByIndex<VValueBool>(0) != null) {
             int phaseIndex = -1;
             string numberSuffix = keyName.Substring(22);
             if (!String.IsNullOrEmpty(numberSuffix)) {
