@@ -369,9 +369,14 @@ public class QuestAction : ICloneable
                             }
                         }
 
-                        if (result == null && townsList != null)
+                        if (townsList != null)
                         {
-                            result = "{person}: {townNames} attitude changed by {attitude}";
+                            Person person = Game.personPool.PersonById(personRef.personUID);
+                            _substs.Add("person", person.LocalizedName);
+                            _substs.Add("townNames", townsList);
+                            _substs.Add("attitude", UIHelper.NumberWithSignToString(walue.ByIndex<VValueFloat>(3).value*100.0f, "0"));
+                            if (result == null)
+                                result = "{person}: {townNames} attitude changed by {attitude}";
                         }
                     }
                     break;
@@ -827,7 +832,7 @@ public class QuestAction : ICloneable
 
                 // Each pass removes one matching carriage, from the train first and then from
                 // player-owned carriages in the manager. The loop ends when qty reaches zero or a
-                // pass finds no train carriage.
+                // pass finds no matching carriage.
                 while (qty > 0)
                 {
                     bool wasDeleted = false;
@@ -854,10 +859,12 @@ public class QuestAction : ICloneable
                             Singleton<CarriageManager>.instance.Remove(carriage);
                             carriage.Destroy();
 
+                            wasDeleted = true;
                             qty--;
                             break;
                         }
-                    break;
+                    if (!wasDeleted)
+                        break;
                 }
 
                 notify = false; // already notified by wagons received in our logic
