@@ -554,11 +554,13 @@ public class QuestManager : IFeatureToggleObserver, ITimeMinuteUpdateable, ITime
         }
         // A quest that was not shown is shown first, which also runs its show actions and the
         // reward scaling. A sleeping quest with activateOnShow gets activated inside ShowQuest.
-        // The early return in ActivateQuest then stops that nested call.
+        // The outer call then stops once the quest is already active.
         if (!data.shownSet.Contains(qid))
         {
             Debug.LogWarning("QuestSystem: quest " + qid + " is not a shown quest, showing...");
             ShowQuest(qid);
+            if (data.activeSet.Contains(qid))
+                return;
         }
 
         var quest = QuestById(qid);
