@@ -246,9 +246,9 @@ public class QuestStep
             stepText = stepText.Replace("{company}", companyName);
 			break;
 		case EType.Universal:
-			// The result of ApplyToText is not assigned, so stepText stays unchanged here.
+			// Each value in the check list fills its placeholders in stepText.
 			foreach(var item in checkList.checkList)
-				item.walue.ApplyToText(stepText);
+				stepText = item.walue.ApplyToText(stepText);
 			break;
 		default:
 			Debug.LogError( "Text for check step '" + type +"' not implemented" );
