@@ -174,6 +174,7 @@ public class Railroad : TypedModel<RailroadContext, Railroad>
                     // If no previous index is given, previous stays as the last segment added in
                     // an earlier pass. With nothing added before, AddSegment uses RootSegment.
                     AddSegment(segment, previous, segmentIndex);
+                    previous = segment;
                 }
                 else
                 {
@@ -243,19 +244,20 @@ public class Railroad : TypedModel<RailroadContext, Railroad>
 
             if (offset < 0)
             {
-                // If some of the segment has been passed, the whole backward offset is tried here.
-                // passedForSegment dropping below zero then means the object crossed into the
-                // previous segment.
-                float localOffset = passedForSegment > 0 ? offset : passedForSegment;
+                // Backward movement is limited to what has been passed on the current segment. Any
+                // extra is carried onto Previous in a later loop pass.
+                float localOffset = passedForSegment > -offset ? offset : -passedForSegment;
 
                 segment.Advance(localOffset, ref position, out outPosition);
                 position          = outPosition;
                 passedForSegment += localOffset;
                 offset           -= localOffset;
 
-                if (passedForSegment < 0)
+                // The root placeholder (Id -1) is not part of the track, so the object stops at the
+                // track start like at its end, with the offset left over.
+                if (passedForSegment <= 0f)
                 {
-                    nextSegment        = segment.Previous;
+                    nextSegment        = segment.Previous != null && segment.Previous.Id != -1 ? segment.Previous : null;
                     if(nextSegment != null)
                     {
                         segment          = nextSegment;
