@@ -206,10 +206,10 @@ public class RailroadBasicTest : BaseTest
         {
             connectionAngle += ((RailroadSegmentCompositeCurve) segment.Curve).GetAngle(0);
         }
-        // The signed angle is measured against the parent's path 0 direction, not against
+        // The signed angle is measured against the direction of the parent's chosen path,
         // pathIndex.
         Assert.IsTrue(
-            (Mathf.Abs(Mathf.Sign(parentUpVector.y)*Vector3.Angle(segment.Direction, parent.GetDirection(0)) -
+            (Mathf.Abs(Mathf.Sign(parentUpVector.y)*Vector3.Angle(segment.Direction, parent.GetDirection(pathIndex)) -
                 connectionAngle) < Delta));
         Assert.AreEqual(segment.Rotation,
             Quaternion.FromToRotation(DefaultConstants.RailroadDirection, segment.Direction));
