@@ -80,7 +80,7 @@ public class RailroadContext : BaseContext
         var nextSegments = toDelete.nextSegmentTree;
         var nextSegmentsCount = nextSegments != null ? nextSegments.Length : 0;
         var maximum = Mathf.Max(nextSegmentsCount, previousSegmentsCount);
-        var nextToDeleteFirstSegment = nextSegments != null ? nextSegments[0] : null;
+        var nextToDeleteFirstSegment = nextSegmentsCount > 0 ? nextSegments[0] : null;
         if (maximum > 0 && (toDelete != this.rootSegment || nextToDeleteFirstSegment != null))
         {
             var mergingCandidates = new RailroadSegmentContext[maximum];
