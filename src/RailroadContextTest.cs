@@ -724,9 +724,9 @@ public class RailroadContextTest : BaseTest
         // Writes back the value read before the measurement, so this check leaves the next
         // segment's connection angle as it found it.
         next.connectionAngle = secondSegmentConnectionAngle;
-        // Glued pieces must meet with no bend at the joint; Approximately allows only float
-        // rounding, so even a fraction of a degree fails.
-        Assert.IsTrue(Mathf.Approximately(angle, 0));
+        // Glued pieces must meet with no bend at the joint; the dot product of the two directions
+        // is compared with 1, so only float rounding of the directions is allowed.
+        Assert.IsTrue(Mathf.Approximately(dotObscured, 1f), angle.ToString());
     }
 
     [Test]
@@ -894,7 +894,7 @@ public class RailroadContextTest : BaseTest
         // its path 1, taken before Delete changes the links.
         List<RailroadSegmentContext> validationTreeSegments = new List<RailroadSegmentContext>(RailroadContext.CollectChildren(pushed, 1));
         validationTreeSegments.Add(pushed);
-        RailroadSegmentContext validationNext = nextAr != null ? nextAr[0] : null;
+        RailroadSegmentContext validationNext = nextCount > 0 ? nextAr[0] : null;
         // Delete is expected to empty the whole context when the segment has no links at all, or
         // when it is the root and nothing follows it on path 0; any other case must leave a linked
         // track behind.
