@@ -191,6 +191,13 @@ public class RailroadObstacle : TypedModel<RailroadObstacleContext, RailroadObst
 		if(_collisionTime > 0 && Hp > 0)
 			return;
 
+		// The Hp setter has already torn the obstacle down.
+		if(Hp <= 0f)
+		{
+			State = EState.Disappearing;
+			return;
+		}
+
 		// At or below MinHpForExist of BaseHP, e.g. 0.1*1000 = 100, the state is set to
 		// Disappearing here but then set to Destruction below.
 		var hpLimit = BaseHP*_minHpForExist;
