@@ -160,7 +160,7 @@ public class RailroadSegment
   {
     PreviousPathIndex = index;
     Vector3 startPoint = BaseLineStartPoint = previous.GetBaseLineEndPoint( index );
-    Vector3 previousDirection = previous.GetDirection( 0 );
+    Vector3 previousDirection = previous.GetDirection( index );
     InitSegmentPoints( ref startPoint, ref previousDirection );
 
     // The link back is set only after the points are rebuilt; the previous piece's next slot is
