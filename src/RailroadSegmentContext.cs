@@ -194,6 +194,10 @@ public class RailroadSegmentContext
         {
             next = segment.nextSegmentTree.Length > pathIndex 
                 ? segment.nextSegmentTree[pathIndex] : segment.nextSegmentTree[0];
+            if (next == null)
+            {
+                break;
+            }
             segment = next;
         }
         return segment;
