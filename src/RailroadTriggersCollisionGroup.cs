@@ -98,7 +98,10 @@ public class RailroadTriggersCollisionGroup
             debugObject.transform.position = bounds.center;
             debugObject.transform.localScale = bounds.size;
         }
-        _boundsDebugObject.transform.position = TransformedBounds.center;
+        if (_boundsDebugObject != null)
+        {
+            _boundsDebugObject.transform.position = TransformedBounds.center;
+        }
     }
 
     public IEnumerable<RailroadTriggerCollidersPair> CheckIntersection(RailroadTriggersCollisionGroup group)
