@@ -63,11 +63,11 @@ public abstract class RangeWeapon : Weapon
                     builder.AppendLine("FROM SKILL".Localize() + ": " + ("+" + (skill.DamageCoefficient * BaseDamage - BaseDamage).ToString("###0.##")).SetColor(skillPositive));
                 }
 
-                // AppendLine ends every entry with Environment.NewLine; removing two characters
-                // assumes that is "\r\n" and strips the last break so the tooltip has no trailing
+                // AppendLine ends every entry with Environment.NewLine; removing its length
+                // strips the last break so the tooltip has no trailing
                 // empty line.
                 if (builder.Length > 0)
-                    builder.Remove(builder.Length - 2, 2);
+                    builder.Remove(builder.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
                 data.tooltipText = builder.ToString();
             }
         }
@@ -267,7 +267,7 @@ public abstract class RangeWeapon : Weapon
                 }
 
                 if (builder.Length > 0)
-                    builder.Remove(builder.Length - 2, 2);
+                    builder.Remove(builder.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
                 data.tooltipText = builder.ToString();
             }
         }
