@@ -152,9 +152,8 @@ public class Reputation
 			return 1f - am;
 		}
 		
-		// Divides the dot product by the capped magnitudes, so the value is a true cosine only
-		// when neither exceeds 1.
-		float angleCos = (a.x*b.x + a.y*b.y + a.z*b.z + a.w*b.w + a.t*b.t) / (am*bm);
+		// Divides the dot product by the uncapped magnitudes, so the value is a true cosine.
+		float angleCos = (a.x*b.x + a.y*b.y + a.z*b.z + a.w*b.w + a.t*b.t) / (a.magnitude*b.magnitude);
 		// Equal unit vectors give 1; opposite unit vectors give 1 - 2 = -1.
 		float val = 1f - Mathf.Abs(am - bm*angleCos);
 		return Mathf.Clamp(val, -1f, 1f);
