@@ -47,18 +47,17 @@ public class RevolverAbility : BaseAbility<RevolverSkillLevelModifier>
             storeInfo.Add(new ItemInfo("RANGE".Localize(ELCategory.Person), ("+" + UIHelper.DistanceToString(modifier.abilityRangeDistanceAmplifier)).SetColor(captionColor)));
         }
 
-        // The damage row appears only when the coefficient is above 1, yet the whole coefficient
+        // The damage row appears only when the coefficient is above 1, and the part above 1
         // is printed as a percentage.
         if (modifier.abilityDamageCoefficienf > 1f)
         {
-            storeInfo.Add(new ItemInfo("DAMAGE".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(modifier.abilityDamageCoefficienf, true)).SetColor(captionColor)));
+            storeInfo.Add(new ItemInfo("DAMAGE".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(modifier.abilityDamageCoefficienf - 1f, true)).SetColor(captionColor)));
         }
 
         if (modifier.abilityCriticalChanceAmplifier > 0f)
         {
-            // The crit text reads the stored property, not the modifier argument, so it shows the
-            // level last applied.
-            storeInfo.Add(new ItemInfo("CRIT".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(AbilityCriticalChanceAmplifier, true)).SetColor(captionColor)));
+            // The crit text reads the modifier argument, so it shows the requested level.
+            storeInfo.Add(new ItemInfo("CRIT".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(modifier.abilityCriticalChanceAmplifier, true)).SetColor(captionColor)));
         }
 
         return storeInfo;
@@ -87,7 +86,7 @@ public class RevolverAbility : BaseAbility<RevolverSkillLevelModifier>
         if (damageNotEquals || forceEquals)
         {
             string sign = damage > 0 ? "+" : string.Empty;
-            storeInfo.Add(new ItemInfo("DAMAGE".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(rhs.abilityDamageCoefficienf, true)).SetColor(captionColor), damageNotEquals ? ("(" + sign + UIHelper.PercentToString(damage, true) + ")").SetColor(skillPositive) : string.Empty));
+            storeInfo.Add(new ItemInfo("DAMAGE".Localize(ELCategory.Person), ("+" + UIHelper.PercentToString(rhs.abilityDamageCoefficienf - 1f, true)).SetColor(captionColor), damageNotEquals ? ("(" + sign + UIHelper.PercentToString(damage, true) + ")").SetColor(skillPositive) : string.Empty));
         }
 
         float crit = rhs.abilityCriticalChanceAmplifier - lhs.abilityCriticalChanceAmplifier;
