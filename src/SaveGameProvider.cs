@@ -102,6 +102,7 @@ public class SaveGameProvider
                             messages.Add(mess);
                         }
                         SaveInternal(loadData, slot.Path);
+                        slot.ssd = new SimpleSaveData(loadData) { gameGuid = simpleData.gameGuid };
                     } //if
             }
         }
@@ -680,6 +681,7 @@ public class SaveGameProvider
             // out again by AllocateSlot.
             if (slot.ssd != null)
             {
+                if (slot.ssd.gameGuid == null) slot.ssd.gameGuid = string.Empty;
                 // Slots are grouped by game session guid. One guid can own several slots of
                 // several types.
                 if (_slotMap.ContainsKey(slot.ssd.gameGuid))
@@ -800,7 +802,15 @@ public class SaveGameProvider
             if (type == ESaveType.Current || type == ESaveType.Quick || type == ESaveType.MenuAndCrash)
             {
                 var slot = FindSlot(default(string), type);
-                if (slot != null) return slot;
+                if (slot != null)
+                {
+                    gameGuid = gameGuid ?? string.Empty;
+                    foreach (var list in _slotMap.Values) list.Remove(slot);
+                    if (!_slotMap.ContainsKey(gameGuid)) _slotMap.Add(gameGuid, new List<Slot>());
+                    _slotMap[gameGuid].Add(slot);
+                    if (slot.ssd != null) slot.ssd.gameGuid = gameGuid;
+                    return slot;
+                }
             }
         }
         
