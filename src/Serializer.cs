@@ -21,6 +21,11 @@ public static class Serializer<T> where T : class
                     return null;
                 }
 
+                if (fs.Length == 0)
+                {
+                    return null;
+                }
+
                 using (var reader = new BinaryReader(fs))
                 {
                     var watch = new Stopwatch();
