@@ -25,7 +25,7 @@ public class SetCellAndWaitPersonCondition : SetCellFocusAction
     protected override void UpdateInternal(float dt)
     {
         // Set before the base update so the base logic sees the arrival in the same frame.
-        isClicked = _character.DistanceTo(_cell) <= 0.01f;
+        isClicked = _character != null && _character.DistanceTo(_cell) <= 0.01f;
         base.UpdateInternal(dt);
     }
 
