@@ -38,7 +38,7 @@ public class SetPersonFocusAndWaitSelection : SetFocusAction
                     if (target != null)
                     {
                         _locomotion = target.GetComponent<CameraLocomotion>();
-                        if (_locomotion != null && _person != null)
+                        if (_locomotion != null && _person != null && _person.character != null)
                         {
                             var pos = _person.character.Position;
                             _locomotion.SetTarget(new Vector3(pos.x, Railroad.RailroadYOffset, pos.z));
@@ -74,7 +74,7 @@ public class SetPersonFocusAndWaitSelection : SetFocusAction
 
     protected override void UpdateInternal(float dt)
     {
-        if (_person != null && focusComponent != null)
+        if (_person != null && _person.character != null && focusComponent != null)
         {
             var scale = GetScaleFactor();
             focusComponent.Set(_person.character.Position + offsetVector, radius, radius * 1.25f, scale);
@@ -85,6 +85,6 @@ public class SetPersonFocusAndWaitSelection : SetFocusAction
     {
         // Counting an existing selection as a click lets the fade-out start even when the
         // character was selected without clicking the overlay.
-        return base.HandleClick() || _person.characterController.Selected;
+        return base.HandleClick() || (_person.characterController != null && _person.characterController.Selected);
     }
 }
