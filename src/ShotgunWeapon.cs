@@ -20,7 +20,7 @@ public class ShotgunWeapon : RangeWeapon
 
     /// <summary>
     /// Spawns BulletsPerShot pellets that share one init context. With a dispersion sector, each
-    /// pellet is shuffled from the previous pellet's direction, not from the aimed one. Only the
+    /// pellet is shuffled from the aimed direction, not from the previous pellet's one. Only the
     /// last projectile is returned.
     /// </summary>
     protected override BlockProjectile PrepareAndInsertProjectile(ProjectileInitContext initContext, Vector3 direction)
@@ -28,10 +28,11 @@ public class ShotgunWeapon : RangeWeapon
         BlockProjectile projectile = null;
         for (int i = 0; i < BulletsPerShot; ++i)
         {
+            Vector3 pelletDirection = direction;
             if (DispersionSector > 0)
-                direction = MathHelper.ShuffleDirection(direction, DispersionSector, initContext.Accuracy);
+                pelletDirection = MathHelper.ShuffleDirection(direction, DispersionSector, initContext.Accuracy);
 
-            initContext.Direction = direction;
+            initContext.Direction = pelletDirection;
             projectile = BaseFactory<BlockProjectile, BlockProjectileView, BlockProjectileController, BlockProjectileContext, BlockProjectileHolder, BlockProjectile.Factory>.Instance.CreateModel(ProjectileContext);
             projectile.ApplyModifiers(initContext);
             projectile.DamageDealerData = GetExperienceReceiver();
