@@ -29,6 +29,7 @@ public static class SimpleCharacterMover
             // A huge time step makes the move finish at once instead of animating.
             float dt = 5000;
             model.SetPosition(target.Advance(ref dt));
+            _models.Remove(model);
         }
         else
         {
