@@ -113,7 +113,7 @@ public class SimpleTextureAnimator : MonoBehaviour
             _lastTime = realtimeSinceStartup;
             if (_maxIndex > 0)
             {
-                if ((_currentIndex + 1) >= _maxIndex)
+                if (_currentIndex >= _maxIndex)
                 {
                     _currentIndex = 0;
 
