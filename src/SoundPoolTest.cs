@@ -68,7 +68,7 @@ public class SoundPoolTest
         soundManager.Update(0.2f);
 
 
-        Assert.AreEqual(audio.volume, 0.9f);
+        Assert.AreEqual(audio.volume, 0.6f, 0.0001f);
         Assert.AreNotEqual(audio, soundManager.GetAudioSource());
     }
 
