@@ -62,6 +62,10 @@ public class SoundTrack
 
 	public void Update(float dt)
 	{
+		if (_isPaused)
+		{
+			return;
+		}
 		_timer.Update(dt);
 		if (_isPaused || _source.isPlaying)
 		{
