@@ -276,10 +276,14 @@ public class Station : TypedModel<StationContext, Station>
     }
 
     /// <summary>
-    /// Unlike the turret loader, this method has no check for a null grid.
+    /// Like the turret loader, this method returns without doing anything when grid is null.
     /// </summary>
     private void LoadAndCreateDevices(List<DeviceSaveData> data, Grid grid)
     {
+        if (grid == null)
+        {
+            return;
+        }
         for (int i = 0; i < data.Count; i++)
         {
             DeviceSaveData deviceSaveData = data[i];
