@@ -76,9 +76,9 @@ public class StationArsenal
         // Free slots; zero or negative means the station is full, or over the limit after loading
         // saved data.
         var turretCount = MaxTurretCount - stationTurretsData.Count;
-        // Stock is added only when the roll is at least addTurretRate, so a higher rate means
-        // fewer additions.
-        if (turretCount <= 0 || Holder.addTurretRate > Game.random.Value)
+        // Stock is added only when the roll is below addTurretRate, so a higher rate means
+        // more additions.
+        if (turretCount <= 0 || Holder.addTurretRate <= Game.random.Value)
             return;
 
         // An empty list is passed in, so no existing turrets are passed to the selection; the
