@@ -528,7 +528,7 @@ public class StationCameraController : MonoBehaviour, IInputListener
 		if (_currentMode != EStationMode.ZoomIn || forced)
 		{
 			
-			if (!forced)
+			if (_currentMode != EStationMode.ZoomIn)
 			{
 				_savedMode = _currentMode;
 			}
