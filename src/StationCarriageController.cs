@@ -128,14 +128,14 @@ public class StationCarriageController : BaseController<Carriage, StationCarriag
 
 
         var colider = cellContexes[0].GetComponent<BoxCollider>();
-        // The box centre is offset by the cell's world position, which means the bounds mix local
-        // and world space.
-        Bounds carryBoun = new Bounds(colider.center + cellContexes[0].transform.position, colider.size);
+        // The box centre is taken through the cell's transform into the view's local space, where
+        // the carry collider lives.
+        Bounds carryBoun = new Bounds(view.transform.InverseTransformPoint(cellContexes[0].transform.TransformPoint(colider.center)), colider.size);
 
         for (int i = 1; i < cellContexes.Length; i++)
         {
             colider = cellContexes[i].GetComponent<BoxCollider>();
-            carryBoun.Encapsulate(new Bounds(colider.center + cellContexes[i].transform.position, colider.size));
+            carryBoun.Encapsulate(new Bounds(view.transform.InverseTransformPoint(cellContexes[i].transform.TransformPoint(colider.center)), colider.size));
         }
 
         // init right click visitor

@@ -164,7 +164,7 @@ namespace UnityEngine
             return parentTransform != null ? parentTransform.TransformPoint(inParent) : inParent;
         }
 
-        internal Vector3 InverseTransformPoint(Vector3 p)
+        public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = parentTransform != null ? parentTransform.InverseTransformPoint(p) : p;
             Vector3 v = Quaternion.Inverse(localRot) * (inParent - localPos);
