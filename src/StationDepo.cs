@@ -243,8 +243,6 @@ public class StationDepo
 	public StationDepoModifier GetModifier ()
 	{
 		StationDepoModifier stationDepoModifier = new StationDepoModifier ();
-		// Player list can still be null here when the depo was set up by InitWithContext and never
-		// loaded from a modifier.
 		stationDepoModifier.playerCarriageDataList = ((this._playerCarriageList != null) ? new List<CarriageDataContainer> (this._playerCarriageList) : new List<CarriageDataContainer> ());
 		stationDepoModifier.marketCarriageDataList = new List<CarriageDataContainer> ();
 		foreach (CarriageDepoData carriageDepoData in this._marketCarriageList) {
@@ -257,12 +255,13 @@ public class StationDepo
 	}
 
 	/// <summary>
-	/// Leaves the player list and NextUpdateDate untouched; with the default date the first Update
-	/// runs at once.
+	/// Starts an empty player list and leaves NextUpdateDate untouched; with the default date the
+	/// first Update runs at once.
 	/// </summary>
 	public void InitWithContext (WorldMapTownContext context, WorldMapTown town)
 	{
 		this._town = town;
+		this._playerCarriageList = new List<CarriageDataContainer> ();
 		this.MaxLocomotiveCount = context.maxLocomotiveCount;
 		this.MaxCarriageCount = context.maxCarriageCount;
 		this._marketCarriageList = new List<CarriageDepoData> ();
