@@ -58,9 +58,9 @@ public class TurretHpBar : MonoBehaviour
     {
         // Shown only when Visible and the global HP label switch are both on.
         var localVisible = Visible && Game.showHPLabels;
-        if (gameObject.activeSelf != localVisible)
+        if (mainPanel.enabled != localVisible)
         {
-            gameObject.SetActive(localVisible);
+            mainPanel.enabled = localVisible;
         }
 
         if (Camera.main != null)
