@@ -53,9 +53,9 @@ public class TacticalPointHpBar : MonoBehaviour
 
         // The bar shows only when it is both Visible and HP labels are enabled globally.
         var localVisible = Visible && Game.showHPLabels;
-        // Compares with activeSelf so SetActive is called only when the state actually changes.
-        if (gameObject.activeSelf != localVisible) {
-            gameObject.SetActive(localVisible);
+        // Hides the panel rather than this object, so Update keeps running and shows it again.
+        if (mainPanel.enabled != localVisible) {
+            mainPanel.enabled = localVisible;
         }
 
 
