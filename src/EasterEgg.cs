@@ -51,7 +51,8 @@ public class EasterEgg :MonoBehaviour, IHoverable, ISelectable
     [UsedImplicitly]
     void Start()
     {
-        TappableHolder tappableHolder= gameObject.GetComponent<TappableHolder>() ?? gameObject.AddComponent<TappableHolder>();
+        TappableHolder tappableHolder= gameObject.GetComponent<TappableHolder>();
+        if (tappableHolder == null) tappableHolder = gameObject.AddComponent<TappableHolder>();
         tappableHolder.hoverableItem = this;
         tappableHolder.selectableItem = this;
 
