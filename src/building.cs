@@ -73,7 +73,8 @@ public class Building : MonoBehaviour, IHoverable, IVisitable, ILocalized, IInte
 	private void Start()
 	{
 		// Reuses an existing TappableHolder and routes all input roles to this building.
-		var holder = gameObject.GetComponent<TappableHolder>() ?? gameObject.AddComponent<TappableHolder>();
+		var holder = gameObject.GetComponent<TappableHolder>();
+		if (holder == null) holder = gameObject.AddComponent<TappableHolder>();
 		holder.visitableItem = this;
 		holder.hoverableItem = this;
 		holder.selectableItem = this;
