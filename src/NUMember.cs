@@ -312,9 +312,9 @@ public class NUMember : NUBaseComponent
             },
             () =>
             {
-                // After the perk dialog closes, it reopens while levels are still unspent, so
-                // several pending perks are picked one after another.
-                if (_person.character.GainLevel < _person.character.Level)
+                // After the perk dialog closes, it reopens while enough levels remain unspent for
+                // another perk, so several pending perks are picked one after another.
+                if (_person.character.Level - _person.character.GainLevel >= SpecialModifiersSkills.Context.perkDistributionFrequenzy)
                 {
                     OnPerkButtonClicked();
                 }
