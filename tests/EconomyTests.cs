@@ -53,6 +53,32 @@ public class EconomyTests
         StringAssert.DoesNotContain("NUStatisticDialog(Clone)", report[1]);
     }
 
+    // The property screen's travel time to a town is the same in metric and American units; only the distance differs.
+    [Test]
+    public void PropertyTravelTimeKeepsToTheRouteInEitherUnits()
+    {
+        string[] stuff = { U + "NUPanelTop(Clone)/TrainCargoButton", "run 5", U + "NUPlayerStuff(Clone)/togleShowAllTowns",
+            U + "NUPlayerStuff(Clone)/header/sortByTownName", "run 2", "look" };
+        string metric = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(stuff));
+        string options = "UIManager/NURoot/NUGameOptionsDialog2(Clone)";
+        string american = GameRun.Play(GameRun.NewDataDir(), new[] { "run 3", "click UIManager/NURoot/NUNotesDialog(Clone)/Panel/TRU/closeButton",
+            "click optionsButton", "run 2", "set " + options + "/miscSection/unitsSystemDropdown 1", "click " + options + "/ButtonOk", "run 2" }
+            .Concat(GameRun.NewGame.Skip(2)).Concat(stuff).ToArray());
+        StringAssert.DoesNotContain("Exception", metric + american);
+        const string Row = "NUPlayerStuff(Clone)/table/lineTemplate(Clone)#2/distance/";
+        string[] m = Shown(metric, Row), a = Shown(american, Row);
+        Assert.AreNotEqual(m[0], a[0]);
+        Assert.AreEqual(a[1], m[1]);
+    }
+
+    static string[] Shown(string output, string row)
+    {
+        var value = System.Text.RegularExpressions.Regex.Match(output, System.Text.RegularExpressions.Regex.Escape(row) + "txtValue: (.*)");
+        var time = System.Text.RegularExpressions.Regex.Match(output, System.Text.RegularExpressions.Regex.Escape(row) + "txtTime: (.*)");
+        Assert.IsTrue(value.Success && time.Success, output);
+        return new[] { value.Groups[1].Value.Trim(), time.Groups[1].Value.Trim() };
+    }
+
     // The README's market example: to Salem through the road fight, back to Portland and into its market.
     static string[] InPortlandMarket(params string[] lines)
     {
