@@ -92,4 +92,18 @@ public class CrewTests
         StringAssert.Contains("/value: 11", looks[1]);
         StringAssert.DoesNotContain("Exception", output);
     }
+
+    // Three levels up leave one level after the perk, too few for a second: the perk dialog does not come back.
+    [Test]
+    public void PerkDialogIsNotShownAgainWithOneLevelLeft()
+    {
+        string output = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(
+            "key Q", "run 1", "gui Character", "run 1", "gui Hero", "run 1", "gui Add level", "run 1", "gui Add level", "run 1",
+            "gui Add level", "run 1", "key Q", "run 1", "click UIManager/NURoot/NUCharacterPanel(Clone)/bigMate(Clone)/DialogButton", "run 5",
+            "click " + Mate + "btnLevelUp", "run 5", "click UIManager/NURoot/NUChoosePerkDialog(Clone)/Main/List/template(Clone)", "run 5", "look"));
+        string after = output.Substring(output.LastIndexOf("> click UIManager/NURoot/NUChoosePerkDialog(Clone)", StringComparison.Ordinal));
+        StringAssert.Contains(Mate + "txtLevel: 4", after);
+        StringAssert.DoesNotContain("NUChoosePerkDialog(Clone)/Main/Header/Text", after);
+        StringAssert.DoesNotContain("Exception", output);
+    }
 }
