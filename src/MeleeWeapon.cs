@@ -159,11 +159,10 @@ public abstract class MeleeWeapon : Weapon
 						stringBuilder.AppendLine("FROM STRENGTH".Localize() + ": " + (empty2 + (base.SkillsProvider.MeleeWeaponStrengthDamageCoef * base.BaseDamage - base.BaseDamage).ToString("##0.##")).SetColor((base.SkillsProvider.MeleeWeaponStrengthDamageCoef > 1f) ? Weapon.skillPositive : Weapon.skillNegative));
 					}
 				}
-				// Strips the trailing line break left by the last AppendLine; this assumes a
-				// two-character newline.
+				// Strips the trailing line break left by the last AppendLine.
 				if (stringBuilder.Length > 0)
 				{
-					stringBuilder.Remove(stringBuilder.Length - 2, 2);
+					stringBuilder.Remove(stringBuilder.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
 				}
 				advancedWeaponData.tooltipText = stringBuilder.ToString();
 			}
@@ -243,7 +242,7 @@ public abstract class MeleeWeapon : Weapon
 				}
 				if (stringBuilder.Length > 0)
 				{
-					stringBuilder.Remove(stringBuilder.Length - 2, 2);
+					stringBuilder.Remove(stringBuilder.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
 				}
 				advancedWeaponData.tooltipText = stringBuilder.ToString();
 			}
