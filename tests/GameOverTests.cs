@@ -27,6 +27,19 @@ public class GameOverTests
         StringAssert.DoesNotContain("Exception", output);
     }
 
+    // A second game in the same data folder reuses the first game's autosave slot; its win frees that slot too, so the
+    // main menu again has no game to continue.
+    [Test]
+    public void SecondGamesWinLeavesNoGameToContinue()
+    {
+        string data = GameRun.NewDataDir();
+        GameRun.Play(data, GameRun.NewGame);
+        string output = GameRun.Play(data, GameRun.AfterNewGame(
+            "key Q", "run 1", "gui Win game", "run 605", "key Space", "run 100", "key Escape", "run 230",
+            "click UIManager/NURoot/NULeaderboardDialog(Clone)/Panel/TRU/closeButton", "run 120", "click continueButton"));
+        StringAssert.Contains("> no active Button or Toggle at continueButton", output);
+    }
+
     // The defeat in play: day skips with nobody bidding, each share lot left unbid passes its 2 to 5 shares to the Opponent
     // (30 at the start); the shares dialog that a lost lot opens is closed once its scales have settled (a second). Below
     // half the close ends nothing; at half or more it opens the defeat dialog, whose button ends in the main menu.
