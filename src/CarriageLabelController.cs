@@ -273,9 +273,9 @@ public class CarriageLabelController : MonoBehaviour
                 if (!slot.activeSelf)
                     slot.SetActive(true);
             }
-            else if (_characterPanels[i].portrait.transform.parent.gameObject.activeSelf)
+            else if (slot.activeSelf)
             {
-                _characterPanels[i].portrait.transform.parent.gameObject.SetActive(false);
+                slot.SetActive(false);
             }
         }
     }
