@@ -61,8 +61,9 @@ public class EconomyTests
             U + "NUPlayerStuff(Clone)/header/sortByTownName", "run 2", "look" };
         string metric = GameRun.Play(GameRun.NewDataDir(), GameRun.AfterNewGame(stuff));
         string options = "UIManager/NURoot/NUGameOptionsDialog2(Clone)";
-        string american = GameRun.Play(GameRun.NewDataDir(), new[] { "run 3", "click UIManager/NURoot/NUNotesDialog(Clone)/Panel/TRU/closeButton",
-            "click optionsButton", "run 2", "set " + options + "/miscSection/unitsSystemDropdown 1", "click " + options + "/ButtonOk", "run 2" }
+        // The options set in the main menu, once the first start's notes are closed (NewGame's first two lines).
+        string american = GameRun.Play(GameRun.NewDataDir(), GameRun.NewGame.Take(2).Concat(new[] {
+            "click optionsButton", "run 2", "set " + options + "/miscSection/unitsSystemDropdown 1", "click " + options + "/ButtonOk", "run 2" })
             .Concat(GameRun.NewGame.Skip(2)).Concat(stuff).ToArray());
         StringAssert.DoesNotContain("Exception", metric + american);
         const string Row = "NUPlayerStuff(Clone)/table/lineTemplate(Clone)#2/distance/";

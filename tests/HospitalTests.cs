@@ -74,10 +74,11 @@ public class HospitalTreatmentTests
     const string C = U + "NUCharacterPanel(Clone)/";
     string before, treated, refused;
 
-    static string[] Travel(string town)
+    // The world map, the town's route dialog (the given clicks on it) and the travel.
+    static string[] Travel(string town, params string[] onTheRoute)
     {
-        return new[] { "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/" + town, "run 2",
-            "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400" };
+        return new[] { "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60", "click townObjectRootTr frame/townObjectRootTr/" + town, "run 2" }
+            .Concat(onTheRoute).Concat(new[] { "click " + U + "UIWorldMapRouteDialog(Clone)/TravelButton", "run 400" }).ToArray();
     }
 
     [OneTimeSetUp]
@@ -92,8 +93,7 @@ public class HospitalTreatmentTests
             "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal",
             "click " + U + "NUPanelTop(Clone)/WMTButton", "run 120", "click " + U + "NUPanelTop(Clone)/WMTButton", "run 60")
             .Concat(Travel("Salem").Skip(1)).Concat(new[] { "click " + R + "Say 2", "run 2000", "click " + U + "NUActionSceneStatistic(Clone)/continueButton", "run 200" })
-            .Concat(Travel("Portland")).Concat(Travel("Salem").Take(4)).Concat(new[] { "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal" })
-            .Concat(Travel("Salem").Skip(4)).Concat(hurt).Concat(new[] {
+            .Concat(Travel("Portland")).Concat(Travel("Salem", "click " + U + "UIWorldMapRouteDialog(Clone)/automaticallyBuyCoal")).Concat(hurt).Concat(new[] {
             "click Salem/Hospital", "run 2", "click " + U + "NUInfoDialog(Clone)/noButton", "run 30", "click Salem/Hospital", "run 5",
             "click " + C + "bigMate(Clone)/HealBlock/HealBackground", "run 5", "look",
             "click " + H + "NewPatient/StartButton", "run 5", "click " + H + "NewPatient/StartButton", "run 300", "look",
