@@ -78,7 +78,7 @@ public class StationSceneController : BaseGameScene<StationSceneController>
         Game.wmNodeManager.LastVisitedTownId = town.ParentId;
 
         // _model may be null if creation from the URI fails, and later steps guard for that.
-        // OnUpdateScene does not guard.
+        // OnUpdateScene guards for it as well.
         if (_model != null)
         {
             StationView stationView;
@@ -213,7 +213,8 @@ public class StationSceneController : BaseGameScene<StationSceneController>
             CarriageManager.instance.Update(dt);
             FixManager.instance.Update(dt);
             CharacterManager.instance.Update(dt);
-            _model.Update(dt);
+            if (_model != null)
+                _model.Update(dt);
         }
     }
 
