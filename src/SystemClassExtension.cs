@@ -66,14 +66,14 @@ public static class SystemClassExtension {
         for (int i = 0; i < copyStr.Length; ++i) {
             if (copyStr[i] == '\t') {
                 // A tab advances to the next multiple of tabSize.
-                numTabs += tabSize - (i % tabSize);
+                numTabs += tabSize - (numTabs % tabSize);
             } else {
                 numTabs += 1;
             }
         }
         if (numTabs < num*tabSize) {
-            // This adds at least one tab, e.g. width 10, num 3, tabSize 8: 1 + 14/8 = 2 tabs.
-            int n = 1 + ((num*tabSize) - numTabs)/tabSize;
+            // This adds at least one tab, e.g. width 10, num 3, tabSize 8: 3 - 10/8 = 2 tabs.
+            int n = num - numTabs/tabSize;
             for (int i = 0; i < n; ++i) {
                 str += "\t";
             }
@@ -149,8 +149,8 @@ public static class SystemClassExtension {
         var res = str;
         try {
             // Markup is {mods#text}, e.g. {c2b#Hello} is bold, coloured with the third colour. The
-            // greedy .+ lets one match run to the last closing brace on the line.
-            var regex = new Regex(@"{(\s*[cibsCIBS]+\d*\s*)#(.+)}");
+            // text ends at the first closing brace that no opening brace inside it pairs with.
+            var regex = new Regex(@"{(\s*[cibsCIBS]+\d*\s*)#((?:[^{}\n]|{[^{}\n]*})+)}");
             res = regex.Replace(res, ApplyReachText2);
         } catch (ArgumentException) {
             Debug.LogError("Syntax error in the regular expression: " + str);
@@ -368,8 +368,8 @@ public static class SystemClassExtension {
     }
 
     /// <summary>
-    /// Reads rows of the atlas texture starting at sprite.rect.x and from row 0, without adding
-    /// rect.y. The texture must be readable.
+    /// Reads rows of the atlas texture starting at sprite.rect.x and at row rect.y. The texture
+    /// must be readable.
     /// </summary>
     public static Sprite GrayScaled(this Sprite sprite) {
         Texture2D tex = sprite.texture;
@@ -382,7 +382,7 @@ public static class SystemClassExtension {
         int count = 0;
 
         for (int y = 0, height = h; y != height; ++y) {
-            int pbase = y*tex.width + (int) sprite.rect.x;
+            int pbase = (y + (int) sprite.rect.y)*tex.width + (int) sprite.rect.x;
 
             for (int x = 0, width = w; x != width; ++x) {
                 Color32 t = pixs[pbase];
@@ -397,9 +397,9 @@ public static class SystemClassExtension {
             }
         }
 
-        // No Apply follows SetPixels32, so the GPU copy keeps the initial contents until something
-        // applies it.
+        // Apply uploads the new pixels to the GPU copy.
         texg.SetPixels32(pixg);
+        texg.Apply();
         Sprite ng = Sprite.Create(texg, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
         return ng;
     }
