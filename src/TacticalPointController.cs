@@ -42,7 +42,9 @@ public class TacticalPointController : BaseController<TacticalPoint, TacticalPoi
         for (int i = 0, size = view.wallsGameObjects.Length; i < size; i++)
         {
             GameObject go1 = view.wallsGameObjects[i];
-            targetBounds.Encapsulate( go1.GetComponent<Collider>().bounds );
+            Bounds wallBounds = go1.GetComponent<Collider>().bounds;
+            if (i == 0) targetBounds = wallBounds;
+            targetBounds.Encapsulate( wallBounds );
             // Every wall routes damage to the single Wall model.
             go1.AddComponent<DamageableHolder>().damageableItem = model.Wall;
         }
@@ -72,6 +74,7 @@ public class TacticalPointController : BaseController<TacticalPoint, TacticalPoi
         {
             // This controller and its view are torn down before the stripped view and controller
             // are created from the same model.
+            model.OnHpChanged -= OnHpChanged;
             Destroy();
             View.Destroy();
             TacticalPoint.Factory.Instance.CreateVCFromModel( model, ( int ) ETacticalPointView.Stripped );
