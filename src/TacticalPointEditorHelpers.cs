@@ -171,11 +171,11 @@ public static class TacticalPointEditorHelpers
     }
 
     /// <summary>
-    /// Throws if tp is null; a point counts if any one of its sources is set.
+    /// A null tp is not available; a point counts if any one of its sources is set.
     /// </summary>
     public static bool IsTacticalPointAvailable(WaypointEditorTacticalPoint tp)
     {
         // Available if it has a URI, is generated, is a train exit, or has an object.
-        return !string.IsNullOrEmpty(tp.tacticalPointUri) || tp.isGenerated || tp.isTrainExit || tp.obj != null;
+        return tp != null && (!string.IsNullOrEmpty(tp.tacticalPointUri) || tp.isGenerated || tp.isTrainExit || tp.obj != null);
     }
 }
