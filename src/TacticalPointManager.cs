@@ -37,8 +37,8 @@ public class TacticalPointManager : EntityManager<TacticalPoint, TacticalPointMa
         }
 
         TacticalPoint tp       = GetById(tacticalPointId); 
-        // Throws if the stored id is no longer registered and GetById returns null.
-        return (tp.Kind & kindMask) != 0 ? tp : null;
+        // Returns null if the stored id is no longer registered and GetById returns null.
+        return tp != null && (tp.Kind & kindMask) != 0 ? tp : null;
 
     }
 
@@ -112,7 +112,7 @@ public class TacticalPointManager : EntityManager<TacticalPoint, TacticalPointMa
         {
             TacticalPoint target = GetById(character.TargetId);
             weekest = target;
-            relativeHp = weekest.RelativeHp;
+            relativeHp = weekest != null ? weekest.RelativeHp : 1;
         }
 
 
