@@ -186,6 +186,11 @@ public class TacticalPointView : BaseView<TacticalPoint, TacticalPointContext>
         {
             _viewExtension.OnDestroy(this);
         }
+
+        if (Model != null)
+        {
+            Model.OnHpChanged -= OnHpChanged;
+        }
         
         base.OnDestroyView();
     }
