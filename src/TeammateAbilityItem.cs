@@ -142,9 +142,10 @@ public class TeammateAbilityItem : MonoBehaviour, IPoolable
                         });
                 }
                 break;
-            // Enabled looks like Disabled here but keeps the Active click listener, whose guard
-            // still passes for Enabled; only Disabled blocks selection.
+            // Enabled looks like Disabled here and drops any click listener left by an earlier
+            // Active state; the click guard itself only blocks Disabled.
             case ESkillItemType.Enabled:
+                abilitySelectionButton.onClick.RemoveAllListeners();
                 imgBg.gameObject.SetActive(false);
                 imgBg.color = disabledItemColor;
                 mainBg.color = disabledItemColor;
