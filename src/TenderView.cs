@@ -43,8 +43,8 @@ public class TenderView : BaseView<Tender, TenderContext>
 
     public void Update()
     {
-        // Only growth is shown: the scale never shrinks when coal is used.
-        if( _lastCoalAmount < Model.CoalMass && coalTransform != null)
+        // The scale follows the coal mass, growing when coal is added and shrinking when it is used.
+        if( _lastCoalAmount != Model.CoalMass && coalTransform != null)
         {
             _lastCoalAmount = Model.CoalMass;
             // Stretches the depth only; with 30 of 60 coal the z scale is half its starting value.
