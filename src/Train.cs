@@ -412,11 +412,11 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 
 	    float defaultY = SpecialModifiersTrain.Context.trainDefaultY;
 		// The first carriage sits at _farXPoint, and later ones are placed to its left in negative
-		// x. The first branch advances _farXPoint in world units, but later branches advance it in
-		// cells and scale by CellSize only when placing.
+		// x. Both branches advance _farXPoint in cells, and later branches scale by CellSize only
+		// when placing.
 		if (_carriages.Count == 0) {
 			carriage.Position = new Vector3(_farXPoint, defaultY, 0);
-			_farXPoint -= ((carriage.Length / 2) + 1) * carriage.Grid.CellSize;
+			_farXPoint -= (carriage.Length / 2) + 1;
 		} else {
 			carriage.Position = new Vector3((_farXPoint - carriage.Length / 2) * carriage.Grid.CellSize, defaultY, 0);
 			_farXPoint -= carriage.Length + 1;
