@@ -49,6 +49,7 @@ public class TrainDragVisitor : BaseStationDragVisitor
 			}
 			// Index -1 places the gap before the first carriage; the last argument is true only
 			// when an existing locomotive is there to be displaced.
+			_train.ResetOffsets();
 			_train.PrepareInsert( -1, carriageExceptLength, _train.Locomotive != null );
 		}
 		else
