@@ -148,6 +148,9 @@ public class TrainEngine
         set {
             if ( value ) {
                 IsBraking = false;
+                if ( State == EEngineState.Braking ) {
+                    State = EEngineState.Regular;
+                }
                 PrimaryState = BaseState.Factory.EngineSpeedUp;
                 Faf.Run();
             }
