@@ -431,7 +431,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
         // GetObstacleOnPath stores it in _obstacle, which the AvoidObstacle enter step reads.
         if (_context.detourObstacles && _obstacle == null)
         {
-            if (GetObstacleOnPath(out _obstacle))
+            if (GetObstacleOnPath(out _obstacle) && _obstacle != null)
             {
                 return EState.AvoidObstacle;
             }
@@ -654,7 +654,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             Direction = Vector3.Lerp(Direction, _trainDirection, _deltaTime * RotationSpeed).normalized;
 
             // The horse keeps pace with the train but never goes below the minimum speed limit.
-            _targetSpeed = _trainSpeed > _context.speedLimit.x ? _trainSpeed : _context.speedLimit.x;
+            _targetSpeed = _trainSpeed > _context.speedLimit.x * MileInMeters ? _trainSpeed : _context.speedLimit.x * MileInMeters;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
         state.Transition = () =>
@@ -859,7 +859,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             }
 
             // The horse falls back to train speed divided by 1.2, floored at the minimum limit.
-            _targetSpeed = _trainSpeed > _context.speedLimit.x ? _trainSpeed / 1.2f : _context.speedLimit.x;
+            _targetSpeed = _trainSpeed > _context.speedLimit.x * MileInMeters ? _trainSpeed / 1.2f : _context.speedLimit.x * MileInMeters;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
         state.Transition = () =>
@@ -1005,7 +1005,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
                 if (finalTargetVectorNorm.sqrMagnitude < 0.0001f)
                     finalTargetVectorNorm = carriageDirection;
 
-                var toFin = isOnRightSide || _trainSpeed < _context.speedLimit.x
+                var toFin = isOnRightSide || _trainSpeed < _context.speedLimit.x * MileInMeters
                     ? finalTargetVectorNorm
                     : carriageDirection;
 
