@@ -688,6 +688,7 @@ public List<ItemInfoShort> GetItemInfoShortInternal()
         GridId = gridUID;
 
         InitTransform(position, initialDirection);
+        InitialDirection = initialDirection;
 
         // Cells are looked up with the position as given; slot positions are still local offsets
         // when InitSlots runs on the next steps.
