@@ -141,11 +141,11 @@ public class TurretMoveSession : MoveItemSession {
 			}
 		}
 
-		// With no matching slot the turret is put back at its origin; this can repeat if the
-		// origin slot is also taken.
+		// With no matching slot the turret is put back at its origin, unless this already is the
+		// return to the origin.
 		if (isSetTurret == false) {
 			Debug.LogError("Can't set turret in slot!");
-			Rollback();
+			if (!_isRollingBack) Rollback();
 		}
 		// Runs on every path past the carriage check, including after a rollback.
 		Station.Instance.UpdateTurretsData();
@@ -171,7 +171,13 @@ public class TurretMoveSession : MoveItemSession {
 	public override void Rollback() {
 		var originCell = _originGrid.GetCell(_originCell);
 		if (_originGrid.Id >= 0) {
-			InstallTurretInCarriage(_turret, _originGrid, originCell);
+			_isRollingBack = true;
+			try {
+				InstallTurretInCarriage(_turret, _originGrid, originCell);
+			}
+			finally {
+				_isRollingBack = false;
+			}
 		}
 		else {
 			InstallTurretInGrid(_turret, _originGrid, originCell);
@@ -184,4 +190,5 @@ public class TurretMoveSession : MoveItemSession {
 	private readonly CellPositionContext _originCell;
 	private readonly Grid _originGrid;
 	private bool drawDebug;
+	private bool _isRollingBack;
 }
