@@ -50,7 +50,7 @@ public abstract class TurretWeapon : RangeWeapon
 
         // Goes idle once the reload completes, or when there is nothing to load and bulletTime is
         // zero.
-        if (reduced <= 0f)
+        if (reduced >= 0f)
             PrimaryState = BaseState.Factory.Idle;
 
         return reduced < 0 ? 0 : reduced;
