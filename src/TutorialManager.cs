@@ -185,13 +185,13 @@ public class TutorialManager
 	}
 
 	/// <summary>
-	/// Removes the whole set for that tutorial, not just this component.
+	/// Removes only this component from the set for that tutorial.
 	/// </summary>
 	public void UnregisterComponent(TutorialComponent component)
 	{
 		if (_registeredObjects.ContainsKey(component.tutorialReference))
 		{
-			_registeredObjects.Remove(component.tutorialReference);
+			_registeredObjects[component.tutorialReference].Remove(component);
 		}
 	}
 
