@@ -883,11 +883,11 @@ public class UIManager : MonoBehaviour
             _countdownTime -= dt;
             // CeilToInt keeps the shown digit at 3 for the whole first second. With 3f and dt =
             // 0.016, 2.984 shows "3", 1.999 shows "2" and -0.01 gives 0, which ends the count.
-            int countdown = Mathf.CeilToInt(_countdownTime);
+            int countdown = Mathf.Max(0, Mathf.CeilToInt(_countdownTime));
 
             // The panel is touched, and Resume is called, only when the whole-second value
-            // changes. Game.Resume therefore fires once, on the frame the value first becomes 0.
-            if (countdown != _countdown)
+            // changes or reaches 0. Game.Resume therefore fires once, on the frame it becomes 0.
+            if (countdown != _countdown || countdown == 0)
             {
                 _countdown = countdown;
 
