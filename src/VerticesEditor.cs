@@ -68,6 +68,14 @@ public class VerticesEditor : MonoBehaviour, IMeshableEditor
 
 	public void Restore()
 	{
+		_vertices = (Vector3[])_verticesToRestore.Clone();
+		if ( _handles != null )
+		{
+			for ( int i = 0, count = _vertices.Length; i < count; i++ )
+			{
+				_handles[ i ].transform.localPosition = _vertices[ i ];
+			}
+		}
 		_mesh.vertices = _verticesToRestore;
 		_mesh.RecalculateBounds();
 		_mesh.RecalculateNormals();
