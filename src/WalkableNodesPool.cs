@@ -95,6 +95,7 @@ public static class WalkableNodesPool
                     {
                         Shuffle(i, pos - 1);
                     }
+                    pos--;
                     _availableItemsCount++;
                 }
             }
