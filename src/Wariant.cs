@@ -327,14 +327,14 @@ public class Wariant : ICloneable {
     /// </summary>
     public bool TryToAbsorb(Wariant other) {
         _ensureSynched();
+        other._ensureSynched();
         
         // Each entry of other is taken at most once, so a second same-named local entry is not
         // overwritten from it.
         HashSet<int> skipIndices = new HashSet<int>();
         
         for (int i = 0; i < _realValues.Count; i++) {
-            // Reads other's cache directly, so other must already be synched or this throws on
-            // null.
+            // Reads other's cache directly; it was synched at the start of this method.
             for (int j = 0; j < other._realValues.Count; j++) {
                 bool localFloat = _realValues[i].type == VValue.EType.Float;
                 bool otherFloat = other._realValues[j].type == VValue.EType.Float;
