@@ -100,13 +100,15 @@ public class WariantFList : FancyList<Wariant> {
             if (findWariant != null)
                 break;
         }
+        if (findValue == null && !createIfAbsent)
+            return null;
         if (findWariant == null) {
             findWariant = new Wariant (wariantName);
             this.Add (findWariant);
         }
         if (findValue == null) {
-            // A field that is not found is created even when createIfAbsent is false, and so is a
-            // missing group. The flag has no effect in this method.
+            // A field that is not found is created, and so is a missing group. When
+            // createIfAbsent is false, null is returned above instead.
             findValue = findWariant.AddValue<T> (valueName, true);
         }
         return findValue;
