@@ -258,8 +258,9 @@ public class WaypointNode : IWalkable, IPositionProvider
         RemoveLink(prev, node);
         RemoveLink(next, node);
 
-        // Only this node is rebalanced; the other node's next list is not rebalanced here.
+        // Both nodes are rebalanced, since either next list may have lost a link.
         CorrectionProbability(this);
+        CorrectionProbability(node);
     }
 
     public static void CorrectionProbability(WaypointNode node)
