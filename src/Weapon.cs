@@ -270,11 +270,10 @@ public abstract class Weapon : Item<WeaponContext, Weapon>
             BaseDamage = ProjectileContext.mainEffectContext.damageBlockContext.damage * quality.damageModifier;
             BaseMaxDistance = maxDistance;
             var damageBlockContext = ProjectileContext.mainEffectContext.damageBlockContext;
-            // Critical chance is written back into the shared damage context, so each call
-            // multiplies it again; with chance 0.1 and modifier 1.5 it becomes 0.15, then 0.225.
+            // Critical chance is computed from the unmodified context value and not written back,
+            // so calling this again does not stack the modifier.
             BaseProjectileCriticalChance =
-                damageBlockContext.criticalDamageChance =
-                    damageBlockContext.criticalDamageChance * quality.criticalChanceModifier;
+                damageBlockContext.criticalDamageChance * quality.criticalChanceModifier;
             DispersionSector = dispersion;
         }
     }
@@ -325,7 +324,7 @@ public abstract class Weapon : Item<WeaponContext, Weapon>
             diff = diff > dt ? dt : diff;
         }
 
-        if (diff <= 0)
+        if (diff >= 0)
         {
             PrimaryState = BaseState.Factory.Idle;
         }
