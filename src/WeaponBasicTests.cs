@@ -236,7 +236,7 @@ public class WeaponBasicTests : BaseTest
     public void ShootingDispersionTest()
     {
         //check full reload
-        var dt = 0.1f;
+        var dt = _weapon.BaseReloadTime;
         _weapon.DispersionSector = 20f;
         Assert.AreEqual(_weapon.DispersionSector, 20f);
 
