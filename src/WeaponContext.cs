@@ -64,6 +64,10 @@ public class WeaponContext : ItemContext {
                 projectielPrefab = projectile;
             }
 
+            if (projectielPrefab == null) {
+                return projectileContext;
+            }
+
             var holder = projectielPrefab.GetComponent<BlockProjectileHolder>();
             var retVal = holder.Context;
 
