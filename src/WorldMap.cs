@@ -447,6 +447,10 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
         {
             v = 1 - (v + 0.2f) / 0.8f;
         }
+        else
+        {
+            v = 0f;
+        }
 
         float priseNormalized = Mathf.Lerp(npc.passPriceMin, npc.passPriceMax, v);
         var smHgf = SpecialModifiers.Context;
@@ -972,7 +976,8 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
             go.name = "WorldMapView";
             go.transform.SetParent(BaseGameScene<WorldMapScene>.instance.sceneObjectRootTr, false);
 
-            view = go.GetComponent<WorldMapView>() ?? go.AddComponent<WorldMapView>();
+            view = go.GetComponent<WorldMapView>();
+            if (view == null) view = go.AddComponent<WorldMapView>();
             WorldMapContext context = creationContext ?? GetContextFromUri(model.ContextUri);
             view.InitView(model, context);
             view.Index = index;
