@@ -39,8 +39,8 @@ public class WorldMapRoute
         StartNodeID = savedRoute.startNodeId;
         LastTownNodeID = savedRoute.lastTownNodeId;
 
-        // An empty saved way means the train is standing still; the current node then falls back
-        // to the start node and the destination keeps its default.
+        // An empty saved way means the train is standing still; the current node and the
+        // destination then fall back to the start node.
         if (RouteNodes.Count > 0)
         {
             _currentNodeID = RouteNodes[_currentRouteIndex];
@@ -49,6 +49,7 @@ public class WorldMapRoute
         else
         {
             _currentNodeID = savedRoute.startNodeId;
+            DestinationNodeID = savedRoute.startNodeId;
         }
 
         FillWaypoints();
@@ -123,9 +124,8 @@ public class WorldMapRoute
 
             if (RouteNodes.Count > 1)
             {
-                // This compares the saved index, always 0, with the last node ID, so it is true
-                // unless the last node ID is 0.
-                data.isMoving = data.currentRouteIndex != RouteNodes[RouteNodes.Count - 1];
+                // True while at least one more node follows the current index.
+                data.isMoving = _currentRouteIndex < RouteNodes.Count - 1;
             }
             else
             {
@@ -448,9 +448,22 @@ public class WorldMapRoute
 
             FillWaypoints();
 
-            // Places the train back on the rebuilt path; this gives -1 if the current node is not
-            // on it.
+            // Places the train back on the rebuilt path; if the current node is not on it, the
+            // path is searched again from the current node.
             _currentRouteIndex = RouteNodes.IndexOf(CurrentNodeID);
+
+            if (_currentRouteIndex < 0)
+            {
+                Reset();
+                Route route = WorldMapHelper.GetRoute(Game.wmNodeManager.GetNode(CurrentNodeID), Game.wmNodeManager.GetNode(newDestinationWaypointID), EGraphKind.Bidriectional);
+                if (route != null)
+                {
+                    RouteNodes.AddRange(route.nodes);
+                    DestinationNodeID = (newDestinationWaypointID);
+                }
+                FillWaypoints();
+                _currentRouteIndex = Math.Max(0, RouteNodes.IndexOf(CurrentNodeID));
+            }
 
             if (_drawPath)
             {
