@@ -176,7 +176,7 @@ public class WorldMapScene : BaseGameScene<WorldMapScene>
         UIManager.instance.OnEnterWorldMap();
         // OnStartUI reads _model, so it must run after OnStartScene has created it; in test mode
         // _model is still null here.
-        _model.UpdateLogic();
+        _model?.UpdateLogic();
     }
 
     /**
