@@ -72,6 +72,7 @@ public class WorldMapTownContext : BaseContext
 		townCarriagesData = new List<CarriageDataContainer>();
 		stationTurretsData = new List<TurretSaveData>();
 		stationDevicesData = new List<DeviceSaveData>();
+		stationBuildingsData = new List<BuildingData>();
 		depotServiceContext = new RepairServiceContext();
 		hospitalServiceContext = new RepairServiceContext();
 		economyEntityContext = new EconomyEntityContext();
