@@ -85,6 +85,10 @@ public class WorldObjectLoader : MonoBehaviour
 
                 WorldObjectHolder wh = landObject.GetComponent<WorldObjectHolder>();
                 WorldObject wObject = WorldObject.Factory.Instance.CreateLandscapeObject(wh.Context, parent);
+                if (wObject == null)
+                {
+                    continue;
+                }
 
                 wObject.RailroadMinOffset = wol.railroadMinOffset;
                 wObject.RailroadMaxOffset = wol.railroadMaxOffset;
