@@ -119,8 +119,8 @@ namespace Zallelia.UI
         /// </summary>
         private float GetScaleFactor()
         {
-            float xScale = Screen.width / (float)_baseScreenWidth;
-            float yScale = Screen.height / (float)_baseScreenHeight;
+            float xScale = _width / (float)_baseScreenWidth;
+            float yScale = _height / (float)_baseScreenHeight;
             float scale = Mathf.Min(xScale, yScale);
             return _BaseScaleFactor * scale;
         }
