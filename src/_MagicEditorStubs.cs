@@ -743,8 +743,7 @@ public enum ENextSectionType : int
 };
 
 /// <summary>
-/// ByQuantity is 3, the same as Attitude | TraderSkill, so a bit test for ByQuantity also matches
-/// masks holding both.
+/// Each discount is one bit, so a bit test for one discount matches only masks holding it.
 /// </summary>
 [Flags]
 public enum EDiscountMask
@@ -752,7 +751,7 @@ public enum EDiscountMask
     None = 0,
     Attitude = 1,
     TraderSkill = 2,
-    ByQuantity = 3,
+    ByQuantity = 8,
     Amortization = 4,
 }
 
