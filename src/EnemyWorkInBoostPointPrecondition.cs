@@ -18,10 +18,8 @@ public class EnemyWorkInBoostPointPrecondition : BasePrecondition<EnemyWorkInBoo
     protected override IAction NextActionInternal {
         get {
             if (Singleton<CharacterManager>.instance.GetCharactersBySideCount(_character.Side) > MinAlliesCountToWork) {
-                var tpId = _character.TacticalPointId;
-                
                 // A character already on a boost point just waits there.
-                if (tpId != -1 && Singleton<TacticalPointManager>.instance.GetById(tpId).Kind == ETacticalPointKind.BoostPoint) {
+                if (Singleton<TacticalPointManager>.instance.IsAttachedToTacticalPointOfKind(_character, ETacticalPointKind.BoostPoint) != null) {
                     return Planner.WaitOneFrameAction(_character);
                 }
                 if (Singleton<TacticalPointManager>.instance.AnyAvailableForCharacter(_character, ETacticalPointKind.BoostPoint)) {
