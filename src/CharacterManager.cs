@@ -417,8 +417,8 @@ public class CharacterManager : EntityManager<Character, CharacterManager, Chara
 		if (hasTarget)
 		{
 			Character target = GetById(character.TargetId);
-			// When TargetId is set, GetById must find the character, or this throws.
-			if (!target.IsPreparingToDeath)
+			// A TargetId that is no longer registered gives null and is skipped.
+			if (target != null && !target.IsPreparingToDeath)
 			{
 				result = target;
 				weekestHp = result.RelativeHp;
