@@ -265,6 +265,24 @@ public class TrainEngineTest : BaseTest
     }
 
     [Test]
+    public void BoostReleasesBrakingState()
+    {
+        _train = TestHelper.CreateTrain(500, 2, 7, 3, 1);
+        var eng = _train.Locomotive.Engine;
+        eng.SetPower(0.4f);
+        UpdateTrain(5);
+        _train.SetBraking();
+        UpdateTrain(_dTime);
+        Assert.AreEqual(TrainEngine.EEngineState.Braking, eng.State);
+
+        // The boost releases the brake, so the engine leaves the Braking state too.
+        eng.IsEnabledFastAndFurious = true;
+        UpdateTrain(_dTime);
+        Assert.IsFalse(eng.IsBraking);
+        Assert.AreNotEqual(TrainEngine.EEngineState.Braking, eng.State);
+    }
+
+    [Test]
     public void WhistleTest()
     {
         _train = TestHelper.CreateTrain(500, 2, 7, 3, 1);
