@@ -154,6 +154,8 @@ public class WalkableNodesPoolTest : BaseTest
 		failedNode = WalkableNodesPool.Retain(d, 1, node, false);
 
 		Assert.IsTrue(failedNode != null);
+		// Owner 1's live node stays in the used range and is not handed out again.
+		Assert.AreNotEqual(failedNode, node2);
 		WalkableNodeTest.CheckNodeInited(failedNode, node, d, 1, false, EGraphKind.Bidriectional);
 
 		Assert.AreEqual(WalkableNodesPool.AvailableItemsCount, 1);
