@@ -123,13 +123,11 @@ public class Building : MonoBehaviour, IHoverable, IVisitable, ILocalized, IInte
 				sb.Append("\n\n");
 			}
             sb.Append(def.caption.Localize(ELCategory.Tooltip).SetColor(UIHelper.ClrHighlight));
-            // Passes the whole type, so a combined flag matches neither hotkey case.
-            AddHotKeyText(sb, type);
+            AddHotKeyText(sb, (ETownBuilding) (1 << size));
 			sb.Append(Environment.NewLine);
 			sb.Append(def.desription.Localize(ELCategory.Tooltip));
-			// Is called with the whole type, so every section shows the first defined kind's
-			// hours.
-			string openingHours = OpeningHoursText(type);
+			// Is called with this section's own kind, so each section shows its own hours.
+			string openingHours = OpeningHoursText((ETownBuilding) (1 << size));
 			if (openingHours != null)
 			{
 				sb.Append(Environment.NewLine + openingHours);
