@@ -27,6 +27,7 @@ public class BigTurretMoveSession : MoveItemSession
 	private event Action OnDialogComplete;
 
 	private bool drawDebug = false;
+	private bool _isRollingBack;
 
 	/// <summary>
 	/// Конструктор.
@@ -157,7 +158,7 @@ public class BigTurretMoveSession : MoveItemSession
 				carriage.DeviceSlot.AddItem (turret);
 				cell.Occupy (turret);
 				turret.Init (cell.Position, cell.ActionDirection, grid, carriage.UID);
-			} else {
+			} else if (!_isRollingBack) {
 				Rollback ();
 			}
 		}
@@ -203,7 +204,9 @@ public class BigTurretMoveSession : MoveItemSession
 		Cell cell = _originGrid.GetCell(_originCell);
 		if (_originGrid.Id >= 0)
 		{
+			_isRollingBack = true;
 			InstallBigTurretInCarriage(_turret, _originGrid, cell);
+			_isRollingBack = false;
 		}
 		else
 		{
