@@ -654,7 +654,8 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             Direction = Vector3.Lerp(Direction, _trainDirection, _deltaTime * RotationSpeed).normalized;
 
             // The horse keeps pace with the train but never goes below the minimum speed limit.
-            _targetSpeed = _trainSpeed > _context.speedLimit.x * MileInMeters ? _trainSpeed : _context.speedLimit.x * MileInMeters;
+            var minLimit = _context.speedLimit.x * MileInMeters;
+            _targetSpeed = _trainSpeed > minLimit ? _trainSpeed : minLimit;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
         state.Transition = () =>
@@ -859,7 +860,8 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             }
 
             // The horse falls back to train speed divided by 1.2, floored at the minimum limit.
-            _targetSpeed = _trainSpeed > _context.speedLimit.x * MileInMeters ? _trainSpeed / 1.2f : _context.speedLimit.x * MileInMeters;
+            var minLimit = _context.speedLimit.x * MileInMeters;
+            _targetSpeed = _trainSpeed > minLimit ? _trainSpeed / 1.2f : minLimit;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
         state.Transition = () =>

@@ -123,11 +123,12 @@ public class Building : MonoBehaviour, IHoverable, IVisitable, ILocalized, IInte
 				sb.Append("\n\n");
 			}
             sb.Append(def.caption.Localize(ELCategory.Tooltip).SetColor(UIHelper.ClrHighlight));
-            AddHotKeyText(sb, (ETownBuilding) (1 << size));
+            // This section's own kind, for its hotkey and its hours.
+            ETownBuilding kind = (ETownBuilding) (1 << size);
+            AddHotKeyText(sb, kind);
 			sb.Append(Environment.NewLine);
 			sb.Append(def.desription.Localize(ELCategory.Tooltip));
-			// Is called with this section's own kind, so each section shows its own hours.
-			string openingHours = OpeningHoursText((ETownBuilding) (1 << size));
+			string openingHours = OpeningHoursText(kind);
 			if (openingHours != null)
 			{
 				sb.Append(Environment.NewLine + openingHours);
