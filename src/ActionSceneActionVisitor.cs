@@ -178,7 +178,7 @@ public class ActionSceneActionVisitor : BaseActionVisitor
 		// simply walks to that cell.
 		if (Actor != null && Actor.Model.Hp < Actor.Model.BaseHp)
 		{
-			HandleHealZone(Actor, cellInfo.healZoneСontroller, cellInfo.cell);
+			HandleHealZone(Actor, cellInfo.healZoneController, cellInfo.cell);
 		}
 		else if (Actor != null && Actor.Model.IsConnectedToCarriage)
 		{

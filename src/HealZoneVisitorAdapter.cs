@@ -8,7 +8,7 @@ public class HealZoneSlotCellInfo
 {
     public Cell             cell;
     public int              carriageId;
-    public HealZoneController healZoneСontroller;
+    public HealZoneController healZoneController;
 }
 
 /// <summary>
@@ -25,7 +25,7 @@ public class HealZoneVisitorAdapter : IVisitable, IInteractable
                     {
                         carriageId = carriage.Id,
                         cell = c,
-                        healZoneСontroller = healZone
+                        healZoneController = healZone
                     };
     }
 

@@ -347,7 +347,7 @@ public class MainClickVisitor : BaseClickVisitor
             // cell to move to.
             if (Actor.Model.Hp < Actor.Model.BaseHp)
             {
-                HandleHealZone(cellInfo.healZoneСontroller, cellInfo.cell);
+                HandleHealZone(cellInfo.healZoneController, cellInfo.cell);
             }
             else if (Actor.Model.IsConnectedToCarriage && (cellInfo.cell.cellType & ECellType.Disabled) == ECellType.None)
             {
