@@ -154,7 +154,7 @@ public class BoostPointExtensionLogic : TacticalPointBaseLogicExtension, IBooste
 		if (!this.IsActive) {
 			this.IsActive = true;
 		}
-		Character character = (Character)((object)attachable);
+		Character character = (Character)attachable;
 		character.PrimaryState = BaseState.Factory.Boosting;
 	}
 
@@ -177,7 +177,7 @@ public class BoostPointExtensionLogic : TacticalPointBaseLogicExtension, IBooste
 				this.RemoveBooster (owner);
 			}
 		}
-		Character character = (Character)((object)attachable);
+		Character character = (Character)attachable;
 		character.PrimaryState = BaseState.Factory.None;
 		character.ResetVistedTactcialPoints ();
 	}

@@ -16,7 +16,7 @@ public class HospitalExtensionLogic : TacticalPointBaseLogicExtension
 		for (int i = 0; i < slotsCount; i++) {
 			TacticalPointSlot slot = owner.GetSlot (i);
 			if (slot.Attached != null) {
-				Character character = (Character)((object)slot.Attached);
+				Character character = (Character)slot.Attached;
 				// Scaled by dt, so the refill rate does not depend on frame rate, and capped at
 				// the base value.
 				character.MedkitHp = Mathf.Min (character.MedkitHp + this._medkitChargeSpeed * dt, character.MedkitBaseHp);
@@ -37,13 +37,13 @@ public class HospitalExtensionLogic : TacticalPointBaseLogicExtension
 
 	public override void OnEnterSlot (TacticalPointSlot slot, IAttachable attachable, TacticalPoint owner)
 	{
-		Character character = (Character)((object)attachable);
+		Character character = (Character)attachable;
 		character.PrimaryState = BaseState.Factory.ReloadMedkit;
 	}
 
 	public override void OnLeaveSlot (TacticalPointSlot slot, IAttachable attachable, TacticalPoint owner)
 	{
-		Character character = (Character)((object)attachable);
+		Character character = (Character)attachable;
 		character.PrimaryState = BaseState.Factory.None;
 		character.ResetVistedTactcialPoints ();
 	}
