@@ -34,9 +34,6 @@ using NUnit.Framework;
 
 #endregion Imports
 
-/// <summary>
-/// The fixture is built with a constructor argument of true; the base class decides what it means.
-/// </summary>
 [TestFixture]
 public class MiniGameTacticalPointsLibraryTest : BaseTest
 {

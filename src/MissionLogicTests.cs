@@ -6,7 +6,7 @@ using UnityEngine;
 using GameLogic;
 
 /// <summary>
-/// The fixture runs with the argument true; each test gets a fresh shooter, train and scenario from
+/// Each test gets a fresh shooter, train and scenario from
 /// SetupTest and loses them in FinalizeTest.
 /// </summary>
 [TestFixture]
