@@ -388,13 +388,13 @@ public class NUPersonDialog : NUDialog<NUPersonDialog>
         NUBankPanel panel = this._showBankPanel();
         // Requires bank to be set before the chat asks for credit, deposit or bank operation
         // panels.
-        panel.SetOperation(this.bank, (BankOperation)this.bank.GetCreditOffer());
+        panel.SetOperation(this.bank, this.bank.GetCreditOffer());
     }
 
     public void OnShowDepositPanel()
     {
         NUBankPanel panel = this._showBankPanel();
-        panel.SetOperation(this.bank, (BankOperation)this.bank.GetDepositOffer());
+        panel.SetOperation(this.bank, this.bank.GetDepositOffer());
     }
 
     public void OnShowBankOperations()
