@@ -41,9 +41,9 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
 
             if (!on && IsQuest)
             {
-                Quest item = Game.questManager.QuestById(qid);
-                if (item != null)
-                    item.BlinkingInPanel = false;
+                Quest quest = Game.questManager.QuestById(qid);
+                if (quest != null)
+                    quest.BlinkingInPanel = false;
             }
         }
 
@@ -421,8 +421,8 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
             stepObjs = CreateSteps(newItemGo, quest)
         };
         // set title
-        Text item = newItemRoot.FindChild("Core/TextPanel/Title/CapButton/Text").GetComponent<Text>();
-        item.text = quest.LocalizedName;
+        Text itemText = newItemRoot.FindChild("Core/TextPanel/Title/CapButton/Text").GetComponent<Text>();
+        itemText.text = quest.LocalizedName;
         // and deadline
         Text deadline = newItemRoot.FindChild("Core/TextPanel/Title/Deadline").GetComponent<Text>();
         deadline.text = string.Empty;
@@ -511,8 +511,8 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
 
     public void RemoveEvent(string sguid)
     {
-        List<GameObject> obj = new List<GameObject>(_itemMap.Keys);
-        foreach (GameObject objRef in obj)
+        List<GameObject> objs = new List<GameObject>(_itemMap.Keys);
+        foreach (GameObject objRef in objs)
         {
             QItem info = _itemMap[objRef];
             if (!info.IsEvent)
