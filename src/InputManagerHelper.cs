@@ -125,17 +125,17 @@ public static class InputManagerHelper {
             // A release after movement beyond the threshold is not a click; the drag branches
             // below handle it.
             if (!_isDrag) {
-                var item = false;
+                var isHit = false;
                 RaycastHit hit = new RaycastHit();
                 // Listeners still get the click when nothing is hit, with holder left null and
                 // hitPoint zero.
                 if (_raycaster != null && _raycaster.Raycast(mousePos, ref hit)) {
-                    item = true;
+                    isHit = true;
                 }
                 if (InputListeners.Count > 0) {
                     var mouseEvent = new MouseEvent();
                     mouseEvent.screenPosition = mousePos;
-                    if (item) { 
+                    if (isHit) { 
                         mouseEvent.hitPoint = hit.point;
                         mouseEvent.holder = hit.collider;
                     }
@@ -164,15 +164,15 @@ public static class InputManagerHelper {
             _isRightButtonChecked = false;
             _isRightButtonDown = false;
             if (!_isDrag) {
-                var item = false;
+                var isHit = false;
                 RaycastHit hit = new RaycastHit();
                 if (_raycaster != null && _raycaster.Raycast(mousePos, ref hit)) {
-                    item = true;
+                    isHit = true;
                 }
                 if (InputListeners.Count > 0) {
                     var mouseEvent = new MouseEvent();
                     mouseEvent.screenPosition = mousePos;
-                    if (item) {
+                    if (isHit) {
                         mouseEvent.hitPoint = hit.point;
                         mouseEvent.holder = hit.collider;
                     }
@@ -190,16 +190,16 @@ public static class InputManagerHelper {
         if (_isDrag && !_isDragStarted) {
             if (internalLBProceed || internalRBProceed) {
                 _isDragStarted = true;
-                var item = false;
+                var isHit = false;
                 RaycastHit hit = new RaycastHit();
                 if (_raycaster != null && _raycaster.Raycast(mousePos, ref hit)) {
-                    item = true;
+                    isHit = true;
                 }
                 _lastDragPoint = mousePos;
                 if (InputListeners.Count > 0) {
                     var mouseEvent = new MouseEvent();
                     mouseEvent.screenPosition = mousePos;
-                    if (item) {
+                    if (isHit) {
                         mouseEvent.hitPoint = hit.point;
                         mouseEvent.holder = hit.collider;
                     }
@@ -217,10 +217,10 @@ public static class InputManagerHelper {
         if (_isDragStarted) {
             if (internalLBProceed || internalRBProceed ) {
                 if (_isDrag) {
-                    var item = false;
+                    var isHit = false;
                     RaycastHit hit = new RaycastHit();
                     if (_raycaster != null && _raycaster.Raycast(mousePos, ref hit)) {
-                        item = true;
+                        isHit = true;
                     }
                     
                     // Delta is from the previous drag event, not from the start.
@@ -229,7 +229,7 @@ public static class InputManagerHelper {
                     if (InputListeners.Count > 0) {
                         var mouseEvent = new MouseEvent();
                         mouseEvent.screenPosition = mousePos;
-                        if (item) {
+                        if (isHit) {
                             mouseEvent.hitPoint = hit.point;
                             mouseEvent.holder = hit.collider;
                         }
@@ -255,16 +255,16 @@ public static class InputManagerHelper {
                 _isRightButtonDown = false;
                 _isLeftButtonChecked = false;
                 _isRightButtonChecked = false;
-                var item = false;
+                var isHit = false;
                 RaycastHit hit = new RaycastHit();
                 if (_raycaster != null && _raycaster.Raycast(mousePos, ref hit)) {
-                    item = true;
+                    isHit = true;
                 }
                 
                 if (InputListeners.Count > 0) {
                     var mouseEvent = new MouseEvent();
                     mouseEvent.screenPosition = mousePos;
-                    if (item) {
+                    if (isHit) {
                         mouseEvent.hitPoint = hit.point;
                         mouseEvent.holder = hit.collider;
                     }
