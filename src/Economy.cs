@@ -455,10 +455,10 @@ public class Economy : IPriceProvider
     public float GetStationCompanyMoneyProfit()
     {
         float profit = 0;
-        foreach (StationCompany item in StationCompanyList)
+        foreach (StationCompany company in StationCompanyList)
         {
-            if (item.IsOwnedByPlayer)
-                profit += item.ProfitMoney.IntegerProfit;
+            if (company.IsOwnedByPlayer)
+                profit += company.ProfitMoney.IntegerProfit;
         }
         return profit;
     }
@@ -698,9 +698,9 @@ public class Economy : IPriceProvider
             // Null entries leave that type's goods as they were.
             if (it == null)
                 continue;
-            EconomyGoods item = new EconomyGoods(it.context);
-            item.type = it.type;
-            _goodsList[(int) it.type] = item;
+            EconomyGoods goods = new EconomyGoods(it.context);
+            goods.type = it.type;
+            _goodsList[(int) it.type] = goods;
         }
     }
 
