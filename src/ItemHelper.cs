@@ -216,7 +216,7 @@ public static class ItemHelper
         }
         // Контроллер не найден - создаём новый и добавляем в список существующих
         GameObject itemControllerPrefab = Preloader.LoadGameObject(SlotItemPrefabPath);
-        GameObject itemControllerObject = MonoBehaviour.Instantiate(itemControllerPrefab) as GameObject;
+        GameObject itemControllerObject = MonoBehaviour.Instantiate(itemControllerPrefab);
         ItemUIController result = itemControllerObject.GetComponent<ItemUIController>();
         result.isActive = true;
         // A new controller joins the pool only if the list exists. If it does not, the controller
