@@ -697,12 +697,12 @@ public static class UIHelper {
 
 	public static string ExtendedMassToString(float massKg, bool showDimension = true, Color unitsColor = default(Color), bool showSuffix = false, bool isCeil = false, bool keepInKg = false, bool separator = false, bool convertToLocomotiveKoeff = false ) {
 		if (keepInKg) {
-			string kgValue = (IsAmericanSystem ? massKg * 2.204624f : massKg).ToString(separator ? "#,0" : "0");
+			string kgValue = (IsAmericanSystem ? massKg * MathHelper.CnvKgToPound : massKg).ToString(separator ? "#,0" : "0");
 			return showDimension ? kgValue + Space + MassUnitsKg(unitsColor) : kgValue;
 		}
 		// Rounds to 100 kg before converting, so 1234 kg gives "1.2" tons. Both unit systems show
 		// metric tons. convertToLocomotiveKoeff rounds to 0.1 t as the locomotive's leave check does.
-		massKg = convertToLocomotiveKoeff ? MathHelper.Round(massKg * 0.001f, 1) * 1000f : MathHelper.RoundIntegerPart( massKg, 100f, isCeil );
+		massKg = convertToLocomotiveKoeff ? MathHelper.Round(massKg * MathHelper.CnvKgToTon, 1) * MathHelper.CnvTonToKg : MathHelper.RoundIntegerPart( massKg, 100f, isCeil );
 		float val = IsAmericanSystem ? massKg * 0.001f : massKg * 0.001f;
 		string value = val.ToString(separator ? "#,0.0" : "0.0");
 		if (showDimension == false)
