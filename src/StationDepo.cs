@@ -128,17 +128,17 @@ public class StationDepo
 	/// </summary>
 	private CarriageDepoData FindCarriageForRemove (List<CarriageDepoData> dataList, bool includeLoco, bool includeCarriage)
 	{
-		List<CarriageDepoData> list = new List<CarriageDepoData> ();
+		List<CarriageDepoData> candidates = new List<CarriageDepoData> ();
 		foreach (CarriageDepoData carriage in dataList) {
 			bool hasEngine = carriage.Context.HasEngine ();
 			if ((hasEngine && includeLoco) || (!hasEngine && includeCarriage)) {
-				list.Add (carriage);
+				candidates.Add (carriage);
 			}
 		}
-		if (list.Count <= 0) {
+		if (candidates.Count <= 0) {
 			return null;
 		}
-		return list [Game.random.Range (0, list.Count)];
+		return candidates [Game.random.Range (0, candidates.Count)];
 	}
 
 	/// <summary>
@@ -226,8 +226,8 @@ public class StationDepo
 	{
 		List<CarriageDataContainer> carriagesContainerData = OwnershipHelper.GetCarriagesContainerData (playerCarriageSlider.Carriages);
 		this._playerCarriageList = new List<CarriageDataContainer> ();
-		foreach (CarriageDataContainer item in carriagesContainerData) {
-			this._playerCarriageList.Add (item);
+		foreach (CarriageDataContainer data in carriagesContainerData) {
+			this._playerCarriageList.Add (data);
 		}
 		carriagesContainerData = OwnershipHelper.GetCarriagesContainerData (marketCarriageSlider.Carriages);
 		this._marketCarriageList = new List<CarriageDepoData> ();
