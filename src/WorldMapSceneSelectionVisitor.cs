@@ -40,12 +40,12 @@ public class WorldMapSceneSelectionVisitor : BaseSelectionVisitor
 			// node. Otherwise the existing route is extended to the clicked town.
 			if (route == null || route.RouteNodes.Count == 0)
 			{
-				WorldMapNode node = Game.wmNodeManager.GetNode(Game.player.CurrentNodeId);
-				WorldMapNode node2 = Game.wmNodeManager.GetNode(wmTownController.Model.ParentId);
-				Route route2 = WorldMapHelper.GetRoute(node, node2, EGraphKind.Bidriectional);
-				if (route2 != null)
+				WorldMapNode playerNode = Game.wmNodeManager.GetNode(Game.player.CurrentNodeId);
+				WorldMapNode townNode = Game.wmNodeManager.GetNode(wmTownController.Model.ParentId);
+				Route newRoute = WorldMapHelper.GetRoute(playerNode, townNode, EGraphKind.Bidriectional);
+				if (newRoute != null)
 				{
-					instance.Route = new WorldMapRoute(route2, drawPath: true);
+					instance.Route = new WorldMapRoute(newRoute, drawPath: true);
 				}
 			}
 			else
@@ -62,9 +62,9 @@ public class WorldMapSceneSelectionVisitor : BaseSelectionVisitor
 			}
 			// Clicking the town the player is in creates a zero-length route whose start and
 			// destination are both that node. The dialog is then shown in its hidden state.
-			Route route3 = new Route();
-			route3.startNodeId = (route3.destinationNodeId = wmTownController.Model.ParentId);
-			instance.Route = new WorldMapRoute(route3, drawPath: true);
+			Route zeroLengthRoute = new Route();
+			zeroLengthRoute.startNodeId = (zeroLengthRoute.destinationNodeId = wmTownController.Model.ParentId);
+			instance.Route = new WorldMapRoute(zeroLengthRoute, drawPath: true);
 		}
 		if (instance.Route != null)
 		{
