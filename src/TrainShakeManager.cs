@@ -29,13 +29,13 @@ public class TrainShakeManager : Singleton<TrainShakeManager>
 
   // Shake of a point of the train: the curves are read at the main offset shifted by the point's
   // distance from the locomotive, in train lengths. Returns the position shift along direction;
-  // offset holds the rotation about X, in degrees, kept within MaxInertionAngle.
-  public Vector3 GetOffsetByPosition(Vector3 position, Vector3 direction, float lengthOffset, out Vector3 offset)
+  // rotationOffset holds the rotation about X, in degrees, kept within MaxInertionAngle.
+  public Vector3 GetOffsetByPosition(Vector3 position, Vector3 direction, float lengthOffset, out Vector3 rotationOffset)
   {
     SpecialModifiersTrainContext context = SpecialModifiersTrain.Context;
     float distance = (_locomotive != null ? Vector3.Distance(_locomotive.Position, position) : 0f) + lengthOffset;
     float time = Mathf.Repeat(_mainCurveOffset + distance / _defTrainLength, 1f);
-    offset = new Vector3(Mathf.Clamp(context.rotationXCurve.Evaluate(time), -MaxInertionAngle, MaxInertionAngle), 0f, 0f);
+    rotationOffset = new Vector3(Mathf.Clamp(context.rotationXCurve.Evaluate(time), -MaxInertionAngle, MaxInertionAngle), 0f, 0f);
     return direction.normalized * context.positionXCurve.Evaluate(time);
   }
 }
