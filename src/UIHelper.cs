@@ -687,7 +687,7 @@ public static class UIHelper {
 	}
 
 	public static string MassToString(float massKg, bool showDimension = true, Color unitsColor = default(Color)) {
-		float val = IsAmericanSystem ? massKg * 2.204624f : massKg;
+		float val = IsAmericanSystem ? massKg * MathHelper.CnvKgToPound : massKg;
 		string value = val.ToString("0");
 		if (showDimension == false)
 			return value;
