@@ -154,10 +154,10 @@ public class Equipage : MonoBehaviour
 			}
 
 			// Change Horse state only when SPEED has really changed!
-			float minTrotSpeed = (SpecialModifiers.Context.horseMaxTrotSpeed * 1609.344f / 60.0f / 60.0f);
+			float minTrotSpeed = (SpecialModifiers.Context.horseMaxTrotSpeed * MathHelper.CnvMileToMeter / 60.0f / 60.0f);
 			// Context values are treated as miles per hour; multiplying by 1609.344 and dividing
 			// by 3600 gives m/s, e.g. 10 mph is 4.4704 m/s.
-			float minGallopSpeed = (SpecialModifiers.Context.horseMinGallopSpeed * 1609.344f / 60.0f / 60.0f);
+			float minGallopSpeed = (SpecialModifiers.Context.horseMinGallopSpeed * MathHelper.CnvMileToMeter / 60.0f / 60.0f);
 
 			// Up to 0.05 m/s the horses idle, including negative speeds. Above that they walk up
 			// to the trot threshold, trot up to the gallop threshold, and run beyond it. Only NaN

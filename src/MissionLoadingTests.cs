@@ -144,7 +144,7 @@ public class MissionLoadingTests : BaseTest
 		Assert.IsTrue(mainMission.compositeMissions.Count == 3);
 
 		// Moves the train 3 mi in metres (1609.344 m per mile), beyond the 2 mi target.
-		Train.userTrain.SetOffsetPosition((timeHolder.context.expectedMileDistance + 1f) * 1609.344f);
+		Train.userTrain.SetOffsetPosition((timeHolder.context.expectedMileDistance + 1f) * MathHelper.CnvMileToMeter);
 		// Updates 1 s short of the deadline so the mission completes, not fails.
 		TestHelper.Update(timeHolder.context.maxMissionTime - 1f, false);
 		Singleton<MissionManager>.instance.Update(timeHolder.context.maxMissionTime - 1f);

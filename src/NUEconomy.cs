@@ -191,7 +191,7 @@ public class NUEconomy : NUDialog<NUEconomy>, IEventUpdateable, ILocalized
             if (UIHelper.IsMetricSystem)
             {
                 // Miles to kilometres.
-                distance *= 1.609344f;
+                distance *= MathHelper.CnvMileToKm;
             }
 
             // Distance is truncated to whole units; zero marks the last visited town.

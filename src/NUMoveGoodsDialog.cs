@@ -632,7 +632,7 @@ public class NUMoveGoodsDialog : NUDialog<NUMoveGoodsDialog>
 
             // The constant converts mph to metres per second. The mass text turns red when the
             // resulting top speed falls below the minimum speed for leaving town.
-            float minSpeed = BaseSpecialModifiers<SpecialModifiersTrain, SpecialModifiersTrainContextHolder, SpecialModifiersTrainContext>.Context.minSpeedLeaveTownMph * 0.44704005f;
+            float minSpeed = BaseSpecialModifiers<SpecialModifiersTrain, SpecialModifiersTrainContextHolder, SpecialModifiersTrainContext>.Context.minSpeedLeaveTownMph * MathHelper.CnvMilePerHourToMeterPerSec;
             float maxSpeed = train != null ? train.Movement.GetMaxSpeedByMass(
                 train.Mass + massAfterTrading, false) : minSpeed;
             string maxSpeedColor = (maxSpeed >= minSpeed) ? "#B3AF8D" : "#FF3333";

@@ -116,7 +116,7 @@ public class NUTrainControlPanel : NUBaseObject
         {
             // 2.236936 converts metres per second to miles per hour; the dial covers 0 to 60, at
             // 2.86 degrees each, so 60 puts the needle near -172 degrees.
-            float speed = _train.Speed * 2.236936f;    
+            float speed = _train.Speed * MathHelper.CnvMeterPerSecToMilePerHour;    
             speed = Mathf.Clamp(speed, 0f, 60f);
             _rotation.z = -(speed * 2.86f) + _rndVibrationAngle;
             return _rotation;

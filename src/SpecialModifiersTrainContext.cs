@@ -113,7 +113,7 @@ public class SpecialModifiersTrainContext : BaseSpecialModifiersContext
         {
             if (MathHelper.IsZero(_maxSpeedMetPerSec))
             {
-                _maxSpeedMetPerSec = maxSpeedMph * 0.44704005f;
+                _maxSpeedMetPerSec = maxSpeedMph * MathHelper.CnvMilePerHourToMeterPerSec;
             }
             return _maxSpeedMetPerSec;
         }

@@ -355,7 +355,7 @@ public class TrainMovement
             // Binary search over 0 to 200,000 kg for the heaviest mass whose top speed, ignoring
             // breakage, still exceeds the minimum leave-town speed. 50 halvings shrink the range
             // far below a kilogram. Returns the last midpoint tried, not MinM.
-            float MinSpeedMetsPerSec = BaseSpecialModifiers<SpecialModifiersTrain, SpecialModifiersTrainContextHolder, SpecialModifiersTrainContext>.Context.minSpeedLeaveTownMph * 0.44704005f; 
+            float MinSpeedMetsPerSec = BaseSpecialModifiers<SpecialModifiersTrain, SpecialModifiersTrainContextHolder, SpecialModifiersTrainContext>.Context.minSpeedLeaveTownMph * MathHelper.CnvMilePerHourToMeterPerSec; 
             float MinM = 0;
             float MaxM = 200 * 1000;
 
@@ -406,7 +406,7 @@ public class TrainMovement
 
         string sUnit = IsMeters ? "m/s" : "mph";
         // 1 m/s is about 2.237 mph. Speeds are kept in m/s internally.
-        float RateUnit = IsMeters ? 1f : 2.236936f;
+        float RateUnit = IsMeters ? 1f : MathHelper.CnvMeterPerSecToMilePerHour;
 
         UITextLine.Pos.x = pos.x;
         UITextLine.Pos.y = pos.y;
@@ -436,7 +436,7 @@ public class TrainMovement
         RailroadSegment segment = Singleton<Landscape>.instance.Railroad[train.Locomotive.Data.SegmentId];
         // Segment limits are in mph. The first factor turns them into m/s and RateUnit then
         // converts for display.
-        float RoadSpeedLimit = segment.SpeedLimit * 0.44704005f * RateUnit;
+        float RoadSpeedLimit = segment.SpeedLimit * MathHelper.CnvMilePerHourToMeterPerSec * RateUnit;
         UITextLine.Draw("Road speed limit", RoadSpeedLimit.ToString("0"), sUnit);
 
         float HP = MathHelper.IsNotZero(locomotive.BaseHp)

@@ -36,11 +36,11 @@ public class TrainSpeedCondition : GameAction
         get
         {
             // 2.236936 converts meters per second to miles per hour, so 10 m/s is about 22.4 mph.
-            var speed = _train.Speed * 2.236936f;
+            var speed = _train.Speed * MathHelper.CnvMeterPerSecToMilePerHour;
 
             if (condition == ExpectedPower.GreatOrEqualThan)
             {
-                return _train.Speed * 2.236936f >= expectedValue;
+                return _train.Speed * MathHelper.CnvMeterPerSecToMilePerHour >= expectedValue;
             }
             else if(condition == ExpectedPower.LessThan)
             {

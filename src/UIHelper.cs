@@ -950,7 +950,7 @@ public static class UIHelper {
 	}
 
 	public static string SpeedToString(float meterPerSec, bool showDimension = true, Color unitsColor = default(Color)) {
-		float val = IsAmericanSystem ? meterPerSec * 3.28084f : meterPerSec;
+		float val = IsAmericanSystem ? meterPerSec * MathHelper.CnvMeterToFoot : meterPerSec;
 		string value = val.ToString("0");
 		if (showDimension == false)
 			return value;
@@ -960,7 +960,7 @@ public static class UIHelper {
 
 	public static string ExtendedSpeedToString(float meterPerSec, bool showDimension = true, Color unitsColor = default(Color)) {
 		// Converts m/s to mph (× 2.236936) or to km/h (× 3.6).
-		float val = IsAmericanSystem ? meterPerSec * 2.236936f : meterPerSec * 3.6000102f;
+		float val = IsAmericanSystem ? meterPerSec * MathHelper.CnvMeterPerSecToMilePerHour : meterPerSec * MathHelper.CnvMeterPerSecToKmPerHour;
 		string value = val.ToString("0.0");
 		if (showDimension == false)
 			return value;
@@ -978,7 +978,7 @@ public static class UIHelper {
 	}
 
 	public static string DistanceToString(this float distMeter, bool showDimension = true, Color unitsColor = default(Color)) {
-		float val = IsAmericanSystem ? distMeter * 3.28084f : distMeter;
+		float val = IsAmericanSystem ? distMeter * MathHelper.CnvMeterToFoot : distMeter;
 		// "#" drops a leading zero, so 0.5 gives ".5" and 0 gives an empty string. No Space is put
 		// before the unit.
 		string value = val.ToString("#####.##");
@@ -988,7 +988,7 @@ public static class UIHelper {
 	}
 
 	public static string DistanceToStringFormat(float distMeter, string format, bool showDimension = true, Color unitsColor = default(Color)) {
-		float val = IsAmericanSystem ? distMeter * 3.28084f : distMeter;
+		float val = IsAmericanSystem ? distMeter * MathHelper.CnvMeterToFoot : distMeter;
 		string value = val.ToString(format);
 		if (showDimension == false)
 			return value;
@@ -1012,7 +1012,7 @@ public static class UIHelper {
 	}
 
 	public static string ExtendedDistanceToString(float distMeter, bool showDimension = true, Color unitsColor = default(Color)) {
-		float val = IsAmericanSystem ? distMeter * 0.0006213712f : distMeter * 0.001f;
+		float val = IsAmericanSystem ? distMeter * MathHelper.CnvMeterToMile : distMeter * MathHelper.CnvMeterToKm;
 		string value = val.ToString("0");
 		if (showDimension == false)
 			return value;
@@ -1022,8 +1022,8 @@ public static class UIHelper {
 	public static string ExtendedDistanceToString2(float distMiles) {
 		// The input is taken as miles, turned into metres, and then into yards (1 m = 1.0936 yd)
 		// for American display. Values above zero are rounded up to a multiple of 5.
-		float dist = distMiles * 1609.344f;
-		float val = IsAmericanSystem ? dist * 1.0936133f : dist;
+		float dist = distMiles * MathHelper.CnvMileToMeter;
+		float val = IsAmericanSystem ? dist * MathHelper.CnvMeterToYard : dist;
 
 		// The upper bound is val itself, so this only lifts negatives to zero.
 		val = Mathf.Clamp( val, 0f, val );
@@ -1052,7 +1052,7 @@ public static class UIHelper {
 	public static string CoalConsumptionToString(float kgPerMeter, bool showDimension = true, Color unitsColor = default(Color), string format = "0.0") {
 		// Gives tonnes per 100 km or mi. For 0.05 kg/m: 0.05 / 0.001 = 50 kg/km, and × 0.1 = 5
 		// t/100 km.
-		float val = IsAmericanSystem ? kgPerMeter / 0.0006213712f * 0.1f : kgPerMeter / 0.001f * 0.1f;
+		float val = IsAmericanSystem ? kgPerMeter / MathHelper.CnvMeterToMile * 0.1f : kgPerMeter / MathHelper.CnvMeterToKm * 0.1f;
 		// Consumption of 0.1 or less gives empty text instead of "0.0".
 		if ( Mathf.Abs( val ) <= 0.1f ) {
 			return string.Empty;

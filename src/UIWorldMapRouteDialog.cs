@@ -150,7 +150,7 @@ public class UIWorldMapRouteDialog : NUBaseObject
             _splineDistance = _route.Distance;
             // The route distance is multiplied by 32186.879 to get meters. Coal needed is meters
             // times the engine's kg per meter at the current mass and consumption rate.
-            float metersDistance = _splineDistance * 32186.879f;
+            float metersDistance = _splineDistance * MathHelper.CnvWorldMapLenghtToMeter;
             _requiredCoal = metersDistance * trainEngine.GetSpendedCoalKgPerMeter(userTrain.Mass, userTrain.wmCoalConsumptionRate);
 
             _travelButton.interactable = IsCoalEnough;

@@ -51,7 +51,7 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
             float turboCharge = 0f;
             Train train = Train.userTrain;
             if (train != null)
-                turboCharge = train.Movement.MaxSpeed * 2.236936f / smtHgf.maxSpeedMph;
+                turboCharge = train.Movement.MaxSpeed * MathHelper.CnvMeterPerSecToMilePerHour / smtHgf.maxSpeedMph;
 
             float speedOnMap = smtHgf.trainTokenSpeed * (1f + turboCharge);
             return speedOnMap;
@@ -779,7 +779,7 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
             // The distance on the map is scaled to meters with a fixed factor. The same distMeter
             // then drives time, coal, mileage, achievements and breakages, so they all stay in
             // step.
-            float distMeter = distReal * 32186.879f;
+            float distMeter = distReal * MathHelper.CnvWorldMapLenghtToMeter;
 
             UpdateCurrentDate(distMeter);
 

@@ -30,7 +30,7 @@ public class WorldMapRouteWaypointController : MonoBehaviour
         _nodeId = nodeID;
         // Distance is scaled by 32186.879 before formatting, so an input of 1 is shown as
         // 32186.879 base units.
-        distanceValue.text = UIHelper.ExtendedDistanceToString(distance*32186.879f);
+        distanceValue.text = UIHelper.ExtendedDistanceToString(distance*MathHelper.CnvWorldMapLenghtToMeter);
         _button.onClick.AddListener(OnClick);
         // The last node of the route gets no semaphore, so it cannot be toggled.
         if (_route.RouteNodes[route.RouteNodes.Count-1] == nodeID)
