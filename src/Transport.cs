@@ -68,7 +68,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
     /// multiplied by this before use; for example, 30 mph becomes 13.41 m/s. Speed divides by it to
     /// report mph again.
     /// </summary>
-    private const float MileInMeters = 0.44704005f;
+    private const float MilePerHourToMeterPerSec = 0.44704005f;
 
     private readonly Dictionary<string, Slot> _slots = new Dictionary<string, Slot>();
 
@@ -252,7 +252,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
 
     public float Speed
     {
-        get { return _speed / MileInMeters; }
+        get { return _speed / MilePerHourToMeterPerSec; }
     }
 
     public float OriginalSpeed
@@ -454,7 +454,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
         _context = context;
         Durability = context.durability;
         ParentId = -1;
-        _speed = _context.speedLimit.y * MileInMeters;
+        _speed = _context.speedLimit.y * MilePerHourToMeterPerSec;
         Direction = Vector3.right;
         OnPrimaryStateChanged += OnStateChanged;
         Id = -NextId - 100;
@@ -578,7 +578,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             SwapIfImpacted();
 
             var isInFront = Vector3.Dot(Direction, (_targetPosition - Position).normalized) > 0f;
-            if (_trainSpeed > _context.minTrainSpeedToStrafeBack * MileInMeters && !isInFront)
+            if (_trainSpeed > _context.minTrainSpeedToStrafeBack * MilePerHourToMeterPerSec && !isInFront)
             {
                 // When the train is fast and the target is behind, the horse drops back at 80% of
                 // train speed and aligns with the rails.
@@ -588,8 +588,8 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
                 return;
             }
         
-            var minLimit = _context.speedLimit.x * MileInMeters;
-            var maxLimit = _context.speedLimit.y * MileInMeters;
+            var minLimit = _context.speedLimit.x * MilePerHourToMeterPerSec;
+            var maxLimit = _context.speedLimit.y * MilePerHourToMeterPerSec;
             var direction = _targetPosition - Position;
             var distance = direction.magnitude;
             if (distance < _context.maxSpeedDistance.x)
@@ -654,7 +654,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             Direction = Vector3.Lerp(Direction, _trainDirection, _deltaTime * RotationSpeed).normalized;
 
             // The horse keeps pace with the train but never goes below the minimum speed limit.
-            var minLimit = _context.speedLimit.x * MileInMeters;
+            var minLimit = _context.speedLimit.x * MilePerHourToMeterPerSec;
             _targetSpeed = _trainSpeed > minLimit ? _trainSpeed : minLimit;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
@@ -669,7 +669,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             var isFromFrontToRight = ProvideNextTargetPosition();
             // After wrapping to the last carriage, a slow train makes the horse turn away sideways
             // first.
-            if (isFromFrontToRight && _trainSpeed < _context.minTrainSpeedToStrafeBack * MileInMeters)
+            if (isFromFrontToRight && _trainSpeed < _context.minTrainSpeedToStrafeBack * MilePerHourToMeterPerSec)
             {
                 return EState.WayTrainOff;
             }
@@ -787,7 +787,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
 
             var isFromFrontToRight = ProvideNextTargetPosition();
 
-            if (isFromFrontToRight && _trainSpeed < _context.minTrainSpeedToStrafeBack * MileInMeters)
+            if (isFromFrontToRight && _trainSpeed < _context.minTrainSpeedToStrafeBack * MilePerHourToMeterPerSec)
             {
                 return EState.WayTrainOff;
             }
@@ -860,7 +860,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
             }
 
             // The horse falls back to train speed divided by 1.2, floored at the minimum limit.
-            var minLimit = _context.speedLimit.x * MileInMeters;
+            var minLimit = _context.speedLimit.x * MilePerHourToMeterPerSec;
             _targetSpeed = _trainSpeed > minLimit ? _trainSpeed / 1.2f : minLimit;
             _speed = ProvideSpeed(_speed, _targetSpeed, _deltaTime);
         };
@@ -897,7 +897,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
         {
             _targetSpeed = 0.01f;
             var diff = _speed < _targetSpeed ? _context.acceleration * _deltaTime : -_context.acceleration * _deltaTime;
-            _speed = Mathf.Clamp(_speed + diff, _targetSpeed, _context.speedLimit.y * MileInMeters);
+            _speed = Mathf.Clamp(_speed + diff, _targetSpeed, _context.speedLimit.y * MilePerHourToMeterPerSec);
             // The horse turns back toward its target only after the first second.
             if (fsm.TimeInState > 1)
             {
@@ -1007,7 +1007,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
                 if (finalTargetVectorNorm.sqrMagnitude < 0.0001f)
                     finalTargetVectorNorm = carriageDirection;
 
-                var toFin = isOnRightSide || _trainSpeed < _context.speedLimit.x * MileInMeters
+                var toFin = isOnRightSide || _trainSpeed < _context.speedLimit.x * MilePerHourToMeterPerSec
                     ? finalTargetVectorNorm
                     : carriageDirection;
 
@@ -1054,9 +1054,9 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
                     // Within 4 m the speed blends from 1 toward the minimum speed limit by
                     // distance.
                     if (dist < 4)
-                        targetCarriageSpeedInterpolateCoef = Mathf.Lerp(1f, _context.speedLimit.x * MileInMeters, tVector);
+                        targetCarriageSpeedInterpolateCoef = Mathf.Lerp(1f, _context.speedLimit.x * MilePerHourToMeterPerSec, tVector);
                     else
-                        targetCarriageSpeedInterpolateCoef = _context.speedLimit.x * MileInMeters;
+                        targetCarriageSpeedInterpolateCoef = _context.speedLimit.x * MilePerHourToMeterPerSec;
 
                     _targetSpeed = targetCarriageSpeedInterpolateCoef;
                 }
@@ -1071,7 +1071,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
 
             if (_character == null)
                 nextState = GetPriorityTransition(EState.RunAway);
-            else if (_jumpInCell == null || _trainSpeed > _context.speedLimit.y * MileInMeters)
+            else if (_jumpInCell == null || _trainSpeed > _context.speedLimit.y * MilePerHourToMeterPerSec)
             {
                 _closingPhase = 0;
                 _jumpInPhase = 0;
@@ -1131,7 +1131,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
 
                     Direction = Vector3.Lerp(Direction, dir, _deltaTime * RotationSpeed).normalized;
 
-                    _speed = ProvideSpeed(_speed, _context.speedLimit.y * MileInMeters, _deltaTime);
+                    _speed = ProvideSpeed(_speed, _context.speedLimit.y * MilePerHourToMeterPerSec, _deltaTime);
                 }
             }
         };
@@ -1561,7 +1561,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
         // Turning rate scales with maxSpeed/_speed and is clamped to the base rate. At or below
         // maximum speed it therefore equals rotationSpeed, and it only drops above maximum. At
         // _speed 0 the division gives infinity, which the clamp reduces to rotationSpeed.
-        RotationSpeed = Mathf.Clamp(_context.rotationSpeed * _context.speedLimit.y * MileInMeters / (_speed),
+        RotationSpeed = Mathf.Clamp(_context.rotationSpeed * _context.speedLimit.y * MilePerHourToMeterPerSec / (_speed),
             0, _context.rotationSpeed);
 
         _deltaTime = dTime;
@@ -1586,8 +1586,8 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
 
     private BaseState GetStateBySpeed(float speed)
     {
-        var maxTrotSpeed = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.horseMaxTrotSpeed * MileInMeters;
-        var minGallopSpeed = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.horseMinGallopSpeed * MileInMeters;
+        var maxTrotSpeed = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.horseMaxTrotSpeed * MilePerHourToMeterPerSec;
+        var minGallopSpeed = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.horseMinGallopSpeed * MilePerHourToMeterPerSec;
 
         _animationSpeed = 1f;
 
@@ -1782,7 +1782,7 @@ public class Transport : TypedModel<TransportContext, Transport>, IDamageable, I
         }
 
         // The result always stays between 0 and the maximum speed in m/s.
-        return Mathf.Clamp(currentSpeed + diff, 0f, _context.speedLimit.y * MileInMeters);
+        return Mathf.Clamp(currentSpeed + diff, 0f, _context.speedLimit.y * MilePerHourToMeterPerSec);
     }
 
     private bool ProvideNextTargetPosition()
