@@ -40,9 +40,9 @@ public class WorldMapSwitcher
         IsVisible = false;
     }
 
-    private void FreezeStationScene(bool flag)
+    private void FreezeStationScene(bool freeze)
     {
-        if (flag)
+        if (freeze)
         {
             _gameObjectList.Clear();
             GameObject[] rootGameObjects = SceneManager.GetActiveScene().GetRootGameObjects();
@@ -150,8 +150,8 @@ public class WorldMapSwitcher
 
         // When the player has moved to another node, or no town was entered, the target town's
         // scene is loaded instead of returning to this station.
-        bool flag = LastEnteredTownId == -1 || !(Game.wmNodeManager.CurrentNodeId == LastEnteredTownId);
-        if (flag)
+        bool leftEnteredTown = LastEnteredTownId == -1 || !(Game.wmNodeManager.CurrentNodeId == LastEnteredTownId);
+        if (leftEnteredTown)
         {
             WorldMapTown town = Game.wmNodeManager.GetTown(Game.wmNodeManager.CurrentNodeId);
             if (town != null)
