@@ -15,20 +15,20 @@ public class StatsManager : IStatsManager
 
 	public StatsManager()
 	{
-		List<EStat> list = new List<EStat>((EStat[])Enum.GetValues(typeof(EStat)));
-		foreach (EStat item in list)
+		List<EStat> allStats = new List<EStat>((EStat[])Enum.GetValues(typeof(EStat)));
+		foreach (EStat stat in allStats)
 		{
 			int maxValue = 0;
-			if (item == EStat.COVER_X_MILES)
+			if (stat == EStat.COVER_X_MILES)
 			{
 				maxValue = 1000000;
 			}
-			else if (item == EStat.EARN_X_MONEY)
+			else if (stat == EStat.EARN_X_MONEY)
 			{
 				maxValue = 1000000;
 			}
-			BaseIntStat value = new BaseIntStat(item, maxValue);
-			_stats.Add(item, value);
+			BaseIntStat value = new BaseIntStat(stat, maxValue);
+			_stats.Add(stat, value);
 		}
 	}
 
@@ -76,13 +76,13 @@ public class StatsManager : IStatsManager
 		// Throws KeyNotFoundException after Destroy, which empties the map.
 		BaseIntStat baseIntStat = _stats[stat];
 		baseIntStat.GetValue(out int value);
-		int num = value + delta;
+		int newValue = value + delta;
 		// With a cap of 1000000, a value of 999990 plus 20 stores 1000000.
-		if (baseIntStat.MaxValue != 0 && num > baseIntStat.MaxValue)
+		if (baseIntStat.MaxValue != 0 && newValue > baseIntStat.MaxValue)
 		{
-			num = baseIntStat.MaxValue;
+			newValue = baseIntStat.MaxValue;
 		}
-		baseIntStat.SetValue(num);
+		baseIntStat.SetValue(newValue);
 		_hasChange = true;
 	}
 }
