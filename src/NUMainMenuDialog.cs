@@ -36,20 +36,20 @@ public class NUMainMenuDialog : NUDialog<NUMainMenuDialog>, ILocalized
         return new DialogCustomize("Game Menu".Localize());
     }
 
-    public override void Show(bool flag = true)
+    public override void Show(bool show = true)
     {
         // Returning early here means the menu can never open over the main menu.
         if(Game.IsMainMenu)
             return;
         
-        if (flag)
+        if (show)
         {
             // Labels and button states are refreshed on every open, because the scene type and
             // difficulty may have changed since the last one.
             UpdateInfo();
         }
 
-        base.Show(flag);
+        base.Show(show);
     }
 
     public void OnCloseClicked()
