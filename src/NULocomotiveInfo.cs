@@ -31,14 +31,14 @@ public class NULocomotiveInfo : NUDialog<NULocomotiveInfo>
     /// Opening is refused without a carriage or without a history image; closing still fills the
     /// fields from the last carriage.
     /// </summary>
-    public override void Show(bool flag = true)
+    public override void Show(bool show = true)
     {
-        if (flag && _carriage == null)
+        if (show && _carriage == null)
         {
             return;
         }
 
-        if (flag && _carriage.historyImage == null)
+        if (show && _carriage.historyImage == null)
         {
             return;
         }
@@ -57,7 +57,7 @@ public class NULocomotiveInfo : NUDialog<NULocomotiveInfo>
 
         this.Caption = this._carriage.Name.Localize(ELCategory.Carriage);
 
-        base.Show(flag);
+        base.Show(show);
     }
 
     public void OnClickWiki()
