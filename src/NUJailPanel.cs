@@ -64,11 +64,11 @@ public class NUJailPanel : NUBaseComponent
         SetSecurityDeposit(0.0f);
     }
 
-    private void SetIsJailEmpty(bool flag)
+    private void SetIsJailEmpty(bool hasPrisoners)
     {
         this.txtCaptionEmpty.text = "JAIL IS EMPTY".Localize(ELCategory.GameLogic);
-        this.txtCaptionEmpty.gameObject.SetActive(!flag);
-        this.btnDeposit.gameObject.SetActive(flag);
+        this.txtCaptionEmpty.gameObject.SetActive(!hasPrisoners);
+        this.btnDeposit.gameObject.SetActive(hasPrisoners);
     }
 
     /// <summary>
@@ -122,9 +122,9 @@ public class NUJailPanel : NUBaseComponent
 
     private void SetSecurityDeposit(float money)
     {
-        var text = new System.Text.StringBuilder("Security deposit: {money}".Localize(ELCategory.GameLogic));
-        text.Replace("{money}", UIHelper.MoneyToString(money).SetColor(UIHelper.clrNegative));
-        this.txtButtonDeposit.text = text.ToString();
+        var depositText = new System.Text.StringBuilder("Security deposit: {money}".Localize(ELCategory.GameLogic));
+        depositText.Replace("{money}", UIHelper.MoneyToString(money).SetColor(UIHelper.clrNegative));
+        this.txtButtonDeposit.text = depositText.ToString();
         // Paying is allowed only when something is ticked and the player can afford the sum; money
         // equal to the sum is enough.
         if (MathHelper.IsZero(money) || Game.player.Money < money)
