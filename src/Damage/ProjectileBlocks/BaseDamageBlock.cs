@@ -237,21 +237,19 @@ namespace Damage.ProjectileBlocks
 		{
 			// Projectile and weapon critical chances are added together, so a total of 1 or more
 			// makes every hit critical.
-			bool flag = GameRandom.random.Value < ProjectileCriticalDamageChance + WeaponCriticalDamageChance;
-			return flag;
+			return GameRandom.random.Value < ProjectileCriticalDamageChance + WeaponCriticalDamageChance;
 		}
 
 		protected bool TestEvastion(float evasionValue)
 		{
-			bool flag = GameRandom.random.Value > evasionValue;
-			return flag;
+			return GameRandom.random.Value > evasionValue;
 		}
 
 		protected float DamageWithDispersion(float damage)
 		{
 			// Dispersion scales the damage by a random factor in 1 ± DamageDispersion; a
 			// dispersion of 0.1 on 100 damage gives between 90 and 110.
-			return damage + damage * (float)GameRandom.random.Range(-1f, 1f) * DamageDispersion;
+			return damage + damage * GameRandom.random.Range(-1f, 1f) * DamageDispersion;
 		}
 
 		public void SetDamageDealer(ExpReceiver receiver)
