@@ -258,13 +258,13 @@ public class WorldObject : TypedModel<WorldObjectContext, WorldObject>
 
     public void SetPosition(float distance)
     {
-        int num = 0;
+        int attempts = 0;
         // The show roll is made once; a _probability of 0 never shows the object and 1 always
         // does.
         IsShowing = UnityEngine.Random.value < _probability;
         do
         {
-            if (num++ > 5)
+            if (attempts++ > 5)
             {
                 IsShowing = false;
                 break;
@@ -346,8 +346,8 @@ public class WorldObject : TypedModel<WorldObjectContext, WorldObject>
     bool CheckCollision()
     {
         boundBox.UpdateTransform(Position, eulerAngles, localScale);
-        var list = Singleton<WorldObjectManager>.instance.Entities();
-        foreach (var wo in list)
+        var entities = Singleton<WorldObjectManager>.instance.Entities();
+        foreach (var wo in entities)
         {
             if (wo != this)
             {
