@@ -12,9 +12,9 @@ public class NUPanelTrainCargo : NUBaseObject, IEventUpdateable
 
 	public static NUPanelTrainCargo Create()
 	{
-		GameObject gameObject = Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefTrainCargo);
-		gameObject.transform.SetParent(UIManager.instance.NURoot, false);
-		return gameObject.GetComponent<NUPanelTrainCargo>();
+		GameObject panelGo = Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefTrainCargo);
+		panelGo.transform.SetParent(UIManager.instance.NURoot, false);
+		return panelGo.GetComponent<NUPanelTrainCargo>();
 	}
 
 	[UsedImplicitly]
@@ -43,13 +43,13 @@ public class NUPanelTrainCargo : NUBaseObject, IEventUpdateable
                 // A row is used even when the item has no context, so it stays visible with its
                 // old icon, count and tooltip.
                 GoodsUIItem ui = GetUIItem();
-	            ItemContext item = ItemDataBase.GetItemContext(kvp.Key);
-	            if (item != null)
+	            ItemContext itemContext = ItemDataBase.GetItemContext(kvp.Key);
+	            if (itemContext != null)
 	            {
-					ui.icon.sprite = item.icon;
+					ui.icon.sprite = itemContext.icon;
 					// The count is the number of entries in the list for that item id.
 					ui.count.text = "x " + kvp.Value.Count;
-					ui.tooltip.text = item.name.Localize(ELCategory.Items);
+					ui.tooltip.text = itemContext.name.Localize(ELCategory.Items);
 					ui.tooltip.isLocalized = true;
 	            }
             }
@@ -63,21 +63,21 @@ public class NUPanelTrainCargo : NUBaseObject, IEventUpdateable
 	private GoodsUIItem GetUIItem()
 	{
 		GoodsUIItem go = null;
-		bool flag = false;
+		bool found = false;
 		// Reuses the first free row. A new row is cloned from the template only when none is free,
 		// so the pool never shrinks.
 		for (int i = 0; i < _items.Count; i++)
 		{
 			if (_items[i].isEnabled)
 			{
-				flag = true;
+				found = true;
 				_items[i].gameObject.SetActive(true);
 				_items[i].isEnabled = false;
 				go = _items[i];
 				break;
 			}
 		}
-		if (!flag)
+		if (!found)
 		{
 			go = Instantiate(template).GetComponent<GoodsUIItem>();
 			go.gameObject.transform.SetParent(transform, true);
