@@ -148,13 +148,13 @@ public class NUInfoPanel : NUBaseObject
 		text.text = msg.text;
 		image.sprite = msg.image;
 		image.gameObject.SetActive(image.sprite != null);
-		// Counts the extra lines: "a" + NewLine + "b" splits into 2 parts, giving num 1.
-		int num = msg.text.Split(new string[]
+		// Counts the extra lines: "a" + NewLine + "b" splits into 2 parts, giving extraLines 1.
+		int extraLines = msg.text.Split(new string[]
 		{
 			Environment.NewLine
 		}, StringSplitOptions.None).Length - 1;
 		// Example: visibleTime 3 and rate 0.2 with 2 extra lines gives 3 * 1.4 = 4.2 seconds.
-		VisibleTime = visibleTime * (1f + visibleTimePerLineRate * num);
+		VisibleTime = visibleTime * (1f + visibleTimePerLineRate * extraLines);
 		_state = NUInfoPanel.EState.HideToVisible;
 		_timer.Duration = appearanceTime;
 		_timer.Enable = true;
@@ -174,7 +174,7 @@ public class NUInfoPanel : NUBaseObject
 		_buffer = null;
 	}
 
-	public void AddText(string str, bool buffering = false)
+	public void AddText(string message, bool buffering = false)
 	{
 		// Messages past 100 queued entries are dropped.
 		if (_messageQueue.Count > 100)
@@ -185,7 +185,7 @@ public class NUInfoPanel : NUBaseObject
 		{
 			// Buffered calls join onto pending text one line at a time; nothing is queued until
 			// Update or FlushBuffer.
-			_buffer = _buffer + ((_buffer != null) ? Environment.NewLine : string.Empty) + str;
+			_buffer = _buffer + ((_buffer != null) ? Environment.NewLine : string.Empty) + message;
 			_lastBufferredTime = Time.realtimeSinceStartup;
 		}
 		else
@@ -194,17 +194,17 @@ public class NUInfoPanel : NUBaseObject
 			// kept.
 			if (_buffer != null)
 			{
-				_buffer = _buffer + Environment.NewLine + str;
+				_buffer = _buffer + Environment.NewLine + message;
 			}
 			else
 			{
-				_buffer = str;
+				_buffer = message;
 			}
 			Enqueue(_buffer, null);
 		}
 	}
 	
-	public void AddTextWithImage(string str, Sprite image)
+	public void AddTextWithImage(string message, Sprite image)
 	{
 		if (_messageQueue.Count > 100)
 		{
@@ -212,11 +212,11 @@ public class NUInfoPanel : NUBaseObject
 		}
 		if (_buffer != null)
 		{
-			_buffer = _buffer + Environment.NewLine + str;
+			_buffer = _buffer + Environment.NewLine + message;
 		}
 		else
 		{
-			_buffer = str;
+			_buffer = message;
 		}
 		Enqueue(_buffer, image);
 	}
@@ -229,11 +229,11 @@ public class NUInfoPanel : NUBaseObject
 		}
 	}
 
-	private void Enqueue(string str, Sprite image = null)
+	private void Enqueue(string message, Sprite image = null)
 	{
 		_messageQueue.Enqueue(new Msg
 		{
-			text = str,
+			text = message,
 			image = image
 		});
 		// Enqueue always clears the buffer, so text that has been queued is never sent a second
