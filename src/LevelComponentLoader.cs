@@ -67,8 +67,8 @@ public class LevelComponentLoader
                         if (checkAreal)
                         {                            
                             // A prefab without the flag loads for every landscape.
-                            var flag = go.GetComponent<ObjectArealFlag>();
-                            if (flag != null && flag.landscapeType != landscape)
+                            var arealFlag = go.GetComponent<ObjectArealFlag>();
+                            if (arealFlag != null && arealFlag.landscapeType != landscape)
                                 continue;
                         }
 
@@ -85,10 +85,10 @@ public class LevelComponentLoader
                             }
                         }
 
-                        var obj = (GameObject) Object.Instantiate(go);
+                        var copy = (GameObject) Object.Instantiate(go);
                         // Keeps the prefab name, without the "(Clone)" suffix.
-                        obj.name = go.name;
-                        _loadedComponents.Add(obj);
+                        copy.name = go.name;
+                        _loadedComponents.Add(copy);
                     }
                 }
             }
