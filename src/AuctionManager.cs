@@ -21,17 +21,17 @@ public class AuctionManager
 
         /// <summary>
         /// The list is new, but the modifiers are the same objects, not copies;
-        /// obj.companyAuctionList must not be null.
+        /// other.companyAuctionList must not be null.
         /// </summary>
-        public Data( Data obj )
+        public Data( Data other )
         {
             this.companyAuctionList = new List<AuctionCompanyModifier>();
-            foreach ( var v in obj.companyAuctionList )
+            foreach ( var v in other.companyAuctionList )
             {
                 this.companyAuctionList.Add( v );
             }
-            this.nextCompanyAuctionDate = obj.nextCompanyAuctionDate;
-            this.nextShareAuctionDate = obj.nextShareAuctionDate;
+            this.nextCompanyAuctionDate = other.nextCompanyAuctionDate;
+            this.nextShareAuctionDate = other.nextShareAuctionDate;
         }
     }
 
@@ -175,31 +175,31 @@ public class AuctionManager
     /// </summary>
     private void RemoveFinishedAuctions()
     {
-        bool flag = false;
+        bool anyFinished = false;
         foreach ( var auction in AuctionList )
         {
             if ( auction.IsFinished )
             {
-                flag = true;
+                anyFinished = true;
                 break;
             }
         }
 
-        if ( !flag )
+        if ( !anyFinished )
         {
             return;
         }
 
         // Works on a copy because Finish may remove the auction from AuctionList while the loop
         // runs.
-        var list = new List<AuctionBase>( AuctionList );
-        foreach ( var auction2 in list )
+        var auctionsCopy = new List<AuctionBase>( AuctionList );
+        foreach ( var auction in auctionsCopy )
         {
-            if ( auction2.IsFinished )
+            if ( auction.IsFinished )
             {
                 // Idle with price 0 marks an expiry with no bid from the player, so neither result
                 // branch in Finish runs.
-                auction2.Finish( NUAuction.EState.Idle, 0.0f );
+                auction.Finish( NUAuction.EState.Idle, 0.0f );
             }
         }
     }
@@ -228,15 +228,15 @@ public class AuctionManager
     public void RemoveShareAuctions()
     {
         // Collected first, then removed, so AuctionList is not changed while it is being iterated.
-        var list = new List<AuctionBase>();
+        var shareAuctions = new List<AuctionBase>();
         foreach ( var auction in AuctionList )
         {
             if ( auction.Type == EAuctionType.Share )
             {
-                list.Add( auction );
+                shareAuctions.Add( auction );
             }
         }
-        foreach ( var auction in list )
+        foreach ( var auction in shareAuctions )
         {
             Remove( auction );
             Game.historyEventManager.RemoveAuctionEvent( auction );
@@ -313,7 +313,7 @@ public class AuctionManager
 
     private AuctionCompany CreateAuctionCompany()
     {
-        var list = new List<Tuple<StationCompany, int>>();
+        var candidates = new List<Tuple<StationCompany, int>>();
 
         var townList = Game.wmNodeManager.TownList;
         foreach ( var town in townList )
@@ -329,19 +329,19 @@ public class AuctionManager
                 {
                     // The town's ParentId is stored as the town id, matching the id Company later
                     // passes to GetTown.
-                    list.Add( new Tuple<StationCompany, int>( stationCompany, town.ParentId ) );
+                    candidates.Add( new Tuple<StationCompany, int>( stationCompany, town.ParentId ) );
                 }
             }
         }
 
-        if ( list.Count == 0 )
+        if ( candidates.Count == 0 )
         {
             return null;
         }
 
         // Every eligible business across all towns has an equal chance, so towns with more
         // eligible businesses get more auctions.
-        Tuple<StationCompany, int> tuple = list[ Game.random.Range( 0, list.Count ) ];
+        Tuple<StationCompany, int> tuple = candidates[ Game.random.Range( 0, candidates.Count ) ];
         if ( tuple.First == null )
         {
             return null;
