@@ -151,10 +151,10 @@ public class WorldMapNodeEditorView : MonoBehaviour
         }
     }
 
-    private void ShowSimpleNode(bool flag)
+    private void ShowSimpleNode(bool show)
     {
         if (context.townHolder != null)
-            flag = false;
+            show = false;
     }
 
 
