@@ -18,22 +18,22 @@ public class WMNpcAreaEditor : MonoBehaviour
 				return;
 			}
 			WMNpcAreaEditor wMNpcAreaEditor = instance;
-			GameObject gameObject = GameObject.CreatePrimitive(PrimitiveType.Capsule);
-			WMNpcAreaEditorView wMNpcAreaEditorView = gameObject.AddComponent<WMNpcAreaEditorView>();
+			GameObject capsule = GameObject.CreatePrimitive(PrimitiveType.Capsule);
+			WMNpcAreaEditorView wMNpcAreaEditorView = capsule.AddComponent<WMNpcAreaEditorView>();
 			wMNpcAreaEditor.wmEntityEditorViewList.Add(wMNpcAreaEditorView);
 			// The counter is static and never reset, so names keep increasing across uses within
 			// the same session.
-			gameObject.name = "WMNpcArea_" + counter++;
-			CapsuleCollider component = gameObject.GetComponent<CapsuleCollider>();
-			if (component != null)
+			capsule.name = "WMNpcArea_" + counter++;
+			CapsuleCollider capsuleCollider = capsule.GetComponent<CapsuleCollider>();
+			if (capsuleCollider != null)
 			{
-				Object.DestroyImmediate(component);
+				Object.DestroyImmediate(capsuleCollider);
 			}
-			gameObject.transform.parent = wMNpcAreaEditor.gameObject.transform;
-			gameObject.transform.localScale = Vector3.one * 0.3f;
+			capsule.transform.parent = wMNpcAreaEditor.gameObject.transform;
+			capsule.transform.localScale = Vector3.one * 0.3f;
 			pos.x += 1f;
 			pos.z += 1f;
-			gameObject.transform.position = pos;
+			capsule.transform.position = pos;
 		}
 	}
 
@@ -63,8 +63,8 @@ public class WMNpcAreaEditor : MonoBehaviour
 	public int GetNextId()
 	{
 		// This always returns 1.
-		int num = 0;
-		return num + 1;
+		int lastId = 0;
+		return lastId + 1;
 	}
 
 	public void UpdateWMEntityViewList()
