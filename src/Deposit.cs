@@ -43,11 +43,11 @@ public class Deposit : BankOperation
 	{
 		Game.player.ChangeMoney(DealFinishPayment, EPayment.None, playSFX: false, updatePanels: false);
 		Game.economyManager.UpdateStatistic(DealProfit, EPayment.BankDepositPercents);
-		int num = 1000;
+		int achievementThreshold = 1000;
 		BankManager bankManager = Game.economyManager.bankManager;
 		// The achievement fires only on the deposit whose interest first brings the total to 1000:
 		// a total of 900 plus 150 unlocks it, and later deposits don't.
-		if (bankManager.ProfitByDeposit < num && bankManager.ProfitByDeposit + DealProfit >= (float)num)
+		if (bankManager.ProfitByDeposit < achievementThreshold && bankManager.ProfitByDeposit + DealProfit >= achievementThreshold)
 		{
 			SALManager.UnlockAchievement(EAchievement.ECONOMY_EARN_MONEY_FROM_DEPOSIT);
 		}
