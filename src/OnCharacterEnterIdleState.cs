@@ -25,8 +25,8 @@ public class OnCharacterEnterIdleState : StateMachineBehaviour
 			// With the default chance of 0.4, the value is 0 about 40% of the time. Otherwise it
 			// is one of 0, 0.2, 0.4, 0.6, 0.8 or 1.0, because the int Range excludes its upper
 			// bound, 6.
-			bool flag = UnityEngine.Random.value > customAnimationChance;
-			if(flag)
+			bool pickForce = UnityEngine.Random.value > customAnimationChance;
+			if(pickForce)
 			{
 				value = UnityEngine.Random.Range(0, switchBetweenCount + 1)*step;
 			}
