@@ -35,17 +35,17 @@ public class Route
 	}
 	public List<int> GetSimpleNodeList()
 	{
-		List<int> list = new List<int>(this.nodes);
+		List<int> simpleNodes = new List<int>(this.nodes);
 		// List.Remove drops only the first match, so a repeated end id stays in the result.
-		list.Remove(this.startNodeId);
-		list.Remove(this.destinationNodeId);
-		return list;
+		simpleNodes.Remove(this.startNodeId);
+		simpleNodes.Remove(this.destinationNodeId);
+		return simpleNodes;
 	}
 	public void Reverse()
 	{
-		int num = this.startNodeId;
+		int oldStartNodeId = this.startNodeId;
 		this.startNodeId = this.destinationNodeId;
-		this.destinationNodeId = num;
+		this.destinationNodeId = oldStartNodeId;
 		this.nodes.Reverse();
 	}
 	/// <summary>
