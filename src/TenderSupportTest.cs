@@ -111,8 +111,8 @@ public class TenderSupportTest : BaseTest
     /// </summary>
     private void UpdateTrain(float dt)
     {
-        float num = dt / 0.02f;
-        for (int i = 0; i < num; i++)
+        float ticks = dt / 0.02f;
+        for (int i = 0; i < ticks; i++)
         {
             Train.userTrain.Locomotive.Engine.Update(0.02f);
             Train.userTrain.Update(0.02f);
