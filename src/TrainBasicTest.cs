@@ -138,8 +138,8 @@ public class TrainBasicTest : BaseTest
     private static void UpdateTrain(float dt, bool enableAddCoal = true)
     {
         Train train = Train.userTrain;
-        float num = dt / 0.02f;
-        for (int i = 0; i < num; i++)
+        float ticks = dt / 0.02f;
+        for (int i = 0; i < ticks; i++)
         {
             if (enableAddCoal)
             {
