@@ -14,9 +14,9 @@ public class NUPersonPortrait : NUBaseComponent
         personLevel.text = string.Empty;
     }
 
-    public void ShowAddButton(bool flag)
+    public void ShowAddButton(bool show)
     {
-        btnAdd.gameObject.SetActive(flag);
+        btnAdd.gameObject.SetActive(show);
     }    
 
     public void SetPerson(Person person)
