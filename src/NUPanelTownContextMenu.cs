@@ -41,11 +41,11 @@ public class NUPanelTownContextMenu : NUBaseObject, IEventUpdateable, ILocalized
 	/// </summary>
 	public static NUPanelTownContextMenu Create()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(SpecialModifiersGUI.Context.PrefNUPanelTownContext);
-		if (gameObject != null)
+		GameObject menuGo = UnityEngine.Object.Instantiate(SpecialModifiersGUI.Context.PrefNUPanelTownContext);
+		if (menuGo != null)
 		{
-			gameObject.transform.SetParent(UIManager.instance.NURoot, false);
-			return gameObject.GetComponent<NUPanelTownContextMenu>();
+			menuGo.transform.SetParent(UIManager.instance.NURoot, false);
+			return menuGo.GetComponent<NUPanelTownContextMenu>();
 		}
 		return null;
 	}
@@ -89,15 +89,15 @@ public class NUPanelTownContextMenu : NUBaseObject, IEventUpdateable, ILocalized
 		imgFlag.sprite = org.Icon;
 		// The attitude is shown as a percentage. For example, 0.25 becomes 25 with its sign,
 		// followed by the attitude text.
-		float num = org.Attitude(0);
+		float attitude = org.Attitude(0);
 		txtAttitudeCaption.text = "Attitude".Localize(ELCategory.GameLogic);
-		txtAttitude.text = UIHelper.NumberWithSignToString(num * 100f, "0") + " " + UIHelper.AttitudeToText(num, default(Color), default(Color), default(Color), true);
-		string text = Contraband.WantedPersonNames(_town.government);
-		if (!string.IsNullOrEmpty(text))
+		txtAttitude.text = UIHelper.NumberWithSignToString(attitude * 100f, "0") + " " + UIHelper.AttitudeToText(attitude, default(Color), default(Color), default(Color), true);
+		string wantedNames = Contraband.WantedPersonNames(_town.government);
+		if (!string.IsNullOrEmpty(wantedNames))
 		{
 			panelWanted.SetActive(true);
 			txtWantedCaption.text = "Wanted".Localize(ELCategory.GameLogic);
-			txtWanted.text = text;
+			txtWanted.text = wantedNames;
 		}
 		else
 		{
@@ -119,8 +119,8 @@ public class NUPanelTownContextMenu : NUBaseObject, IEventUpdateable, ILocalized
 			int i = 0;
 			for (int count = contrabandGoods.Count; i < count; i++)
 			{
-				EEconomyGoodsType eEconomyGoodsType = contrabandGoods[i];
-				stringBuilder.Append(eEconomyGoodsType.ToString().Localize(ELCategory.GameLogic));
+				EEconomyGoodsType goodsType = contrabandGoods[i];
+				stringBuilder.Append(goodsType.ToString().Localize(ELCategory.GameLogic));
 				// The separator goes only between entries, never after the last one.
 				if (i < count - 1)
 				{
@@ -179,9 +179,9 @@ public class NUPanelTownContextMenu : NUBaseObject, IEventUpdateable, ILocalized
 	/// </summary>
 	public override void Show(bool showState = true)
 	{
-		if (((Component)this).gameObject.activeSelf != showState)
+		if (gameObject.activeSelf != showState)
 		{
-			((Component)this).gameObject.SetActive(showState);
+			gameObject.SetActive(showState);
 		}
 	}
 }
