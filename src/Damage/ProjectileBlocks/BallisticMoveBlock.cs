@@ -29,11 +29,10 @@ namespace Damage.ProjectileBlocks
 			if (!base.MoveComplete)
 			{
 				_lastPosition = base.Position;
-				Vector3 vector = trainVelocity;
 				// Train velocity builds up as an offset that is taken away from the path; with a
 				// coefficient of 1 the offset stays zero.
-				float num = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.projRelativeTrainSpeedCoefficient - 1f;
-				_trainOffsetPosition += vector * num;
+				float offsetCoefficient = BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.projRelativeTrainSpeedCoefficient - 1f;
+				_trainOffsetPosition += trainVelocity * offsetCoefficient;
 				_totalTime += dTime;
 				// Position is computed in closed form from the total elapsed time and the launch
 				// direction and angle, not built up step by step, so frame rate does not change
@@ -43,11 +42,11 @@ namespace Damage.ProjectileBlocks
 				base.Direction = (base.Position - _lastPosition).normalized;
 				base.Distance = (base.Position - _lastPosition).magnitude;
 				base.MaxDistance -= base.Distance;
-				RaycastHit[] array;
+				RaycastHit[] hits;
 				// The collision check reaches one and a half steps ahead, so a fast shell cannot
 				// pass through thin objects between frames.
-				base.Damageables = Singleton<BlockProjectileManager>.instance.BaseCollisionPhysics.CheckForCollision(base.Distance + base.Distance / 2f, base.Direction, base.Position, base.OriginPosition, hitMask, out array);
-				base.HitObjects = array;
+				base.Damageables = Singleton<BlockProjectileManager>.instance.BaseCollisionPhysics.CheckForCollision(base.Distance + base.Distance / 2f, base.Direction, base.Position, base.OriginPosition, hitMask, out hits);
+				base.HitObjects = hits;
 				base.MoveComplete = (base.HitObjects != null && base.HitObjects.Length > 0) || (base.Damageables != null && base.Damageables.Length > 0);
 			}
 		}
