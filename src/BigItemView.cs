@@ -36,9 +36,9 @@ public class BigItemView : ItemView<BigItem, BigItemContext>
 			if (model != null && Model.IsExplodable && !string.IsNullOrEmpty(Model.ExplosionEffectURI))
 			{
 				// Example: 4 to 8 effects, each within ±4 on x and ±2 on z around the last pose.
-				var num = Random.Range(4, 9);
+				var explosionCount = Random.Range(4, 9);
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < explosionCount; i++)
 				{
 					var pos = new Vector3(Random.Range(-4f, 4f), 0, Random.Range(-2f, 2f));
 					Singleton<ParticlePool>.instance.Play(Model.ExplosionEffectURI, lastPosition + lastRotation * pos, Random.rotation);
