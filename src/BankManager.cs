@@ -31,9 +31,9 @@ public class BankManager
 	/// </summary>
 	public void Update()
 	{
-		foreach (Bank value in _bankMap.Values)
+		foreach (Bank bank in _bankMap.Values)
 		{
-			value.UpdateState();
+			bank.UpdateState();
 		}
 	}
 
@@ -51,11 +51,11 @@ public class BankManager
 	/// </summary>
 	public BankRef GetBankId(Bank bank)
 	{
-		foreach (KeyValuePair<BankRef, Bank> item in _bankMap)
+		foreach (KeyValuePair<BankRef, Bank> entry in _bankMap)
 		{
-			if (item.Value == bank)
+			if (entry.Value == bank)
 			{
-				return item.Key;
+				return entry.Key;
 			}
 		}
 		return null;
@@ -68,34 +68,34 @@ public class BankManager
 	{
 		totalCredit = 0f;
 		totalDeposit = 0f;
-		foreach (Bank value in _bankMap.Values)
+		foreach (Bank bank in _bankMap.Values)
 		{
-			if (value.CurrentCredit != null)
+			if (bank.CurrentCredit != null)
 			{
-				totalCredit += value.CurrentCredit.DealMoney;
+				totalCredit += bank.CurrentCredit.DealMoney;
 			}
-			if (value.CurrentDeposit != null)
+			if (bank.CurrentDeposit != null)
 			{
-				totalDeposit += value.CurrentDeposit.DealMoney;
+				totalDeposit += bank.CurrentDeposit.DealMoney;
 			}
 		}
 	}
 
 	public List<BankOperation> GetCurrentBankOperationList()
 	{
-		List<BankOperation> list = new List<BankOperation>();
-		foreach (Bank value in _bankMap.Values)
+		List<BankOperation> operations = new List<BankOperation>();
+		foreach (Bank bank in _bankMap.Values)
 		{
-			if (value.CurrentCredit != null)
+			if (bank.CurrentCredit != null)
 			{
-				list.Add(value.CurrentCredit);
+				operations.Add(bank.CurrentCredit);
 			}
-			if (value.CurrentDeposit != null)
+			if (bank.CurrentDeposit != null)
 			{
-				list.Add(value.CurrentDeposit);
+				operations.Add(bank.CurrentDeposit);
 			}
 		}
-		return list;
+		return operations;
 	}
 
 	/// <summary>
@@ -168,8 +168,8 @@ public class BankManager
 			BankRef bankRef = _bankMap.Keys.ToList().Find((BankRef bref) => bref.Id == bcRef.Id);
 			if (bankRef == null)
 			{
-				Bank value = new Bank(bank.organization);
-				_bankMap.Add(bcRef, value);
+				Bank newBank = new Bank(bank.organization);
+				_bankMap.Add(bcRef, newBank);
 			}
 		}
 	}
