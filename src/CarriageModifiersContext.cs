@@ -46,9 +46,9 @@ public class CarriageModifiersContext : BaseModifiersContext
 
         fixPointData = new List<CellPositionContext>();
 
-        foreach (CellPositionContext item in reference.fixPointData ?? new List<CellPositionContext>())
+        foreach (CellPositionContext cellPosition in reference.fixPointData ?? new List<CellPositionContext>())
         {
-            fixPointData.Add(new CellPositionContext(item));               
+            fixPointData.Add(new CellPositionContext(cellPosition));               
         }
 
         // Slots stay in the same order, and empty slots stay null, so index i still maps to turret
