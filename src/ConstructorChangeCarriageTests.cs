@@ -110,11 +110,11 @@ public class ConstructorChangeCarriageTests : BaseTest
 
         // The slider starts with two candidates, which the start-condition asserts check as
         // ValuesCount == 2.
-        var list = new System.Collections.Generic.LinkedList<Carriage>();
-        list.AddFirst(_newLocomotive);
-        list.AddLast(_newCargo);
+        var candidates = new System.Collections.Generic.LinkedList<Carriage>();
+        candidates.AddFirst(_newLocomotive);
+        candidates.AddLast(_newCargo);
 
-        _carriageSlider.Init(list);
+        _carriageSlider.Init(candidates);
 
 
         _ownershipProvider = new OwnershipCallbackProvider(_carriageSlider);
