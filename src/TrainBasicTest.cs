@@ -114,7 +114,7 @@ public class TrainBasicTest : BaseTest
         {
             // The limit is in km/h; multiplying by 1/3.6 gives m/s. For example, 36 km/h becomes
             // 10 m/s.
-            float speedLimitToMs = speedLimit * 0.277777f;
+            float speedLimitToMs = speedLimit * MathHelper.CnvKmPerHourToMeterPerSec;
             float speedDiff = train.Speed - speedLimitToMs;
             // A zero limit would make the overspeed ratio divide by zero.
             if (MathHelper.AreFloatsEqual(speedLimitToMs, 0))
