@@ -104,14 +104,14 @@ public class StatisticManager : ITimeDayUpdateable
 
 	public void UpdateAttitude()
 	{
-		OrganizationRef orgRef = Game.orgManager.OrgByName("U.S.").GetRef();
-		OrganizationRef orgRef2 = Game.orgManager.OrgByName("C.S.").GetRef();
-		OrganizationRef orgRef3 = Game.orgManager.OrgByName("Bandits").GetRef();
-		OrganizationRef orgRef4 = Game.orgManager.OrgByName("Indians").GetRef();
-		CheckAttitude(_attitudeUSList, orgRef);
-		CheckAttitude(_attitudeConfederateList, orgRef2);
-		CheckAttitude(_attitudeBanditsList, orgRef3);
-		CheckAttitude(_attitudeIndiansList, orgRef4);
+		OrganizationRef usOrgRef = Game.orgManager.OrgByName("U.S.").GetRef();
+		OrganizationRef confederateOrgRef = Game.orgManager.OrgByName("C.S.").GetRef();
+		OrganizationRef banditsOrgRef = Game.orgManager.OrgByName("Bandits").GetRef();
+		OrganizationRef indiansOrgRef = Game.orgManager.OrgByName("Indians").GetRef();
+		CheckAttitude(_attitudeUSList, usOrgRef);
+		CheckAttitude(_attitudeConfederateList, confederateOrgRef);
+		CheckAttitude(_attitudeBanditsList, banditsOrgRef);
+		CheckAttitude(_attitudeIndiansList, indiansOrgRef);
 	}
 
 	private void CheckAttitude(ICollection<string> attitudeList, OrganizationRef orgRef)
@@ -119,14 +119,14 @@ public class StatisticManager : ITimeDayUpdateable
 		// Event values are the attitude word with its "Attitude_" prefix removed.
 		StringBuilder stringBuilder = new StringBuilder(Organization.AttitudeWord(orgRef.Attitude(0)));
 		stringBuilder.Replace("Attitude_", string.Empty);
-		string text = stringBuilder.ToString();
+		string attitude = stringBuilder.ToString();
 		// Each distinct attitude is sent at most once per organization; the list is saved, so
 		// repeats stay suppressed after loading.
-		if (!attitudeList.Contains(text))
+		if (!attitudeList.Contains(attitude))
 		{
-			attitudeList.Add(text);
+			attitudeList.Add(attitude);
 			string statKey = "Attitude " + orgRef.Name;
-			SendEvent(statKey, text);
+			SendEvent(statKey, attitude);
 		}
 	}
 
@@ -222,12 +222,12 @@ public class StatisticManager : ITimeDayUpdateable
 			List<DateTime> timeCheckGameType = _timeCheckGameType;
 			// Backwards loop so removing a passed date keeps the remaining indexes valid; a date
 			// equal to today counts as reached.
-			for (int num = timeCheckGameType.Count - 1; num >= 0; num--)
+			for (int i = timeCheckGameType.Count - 1; i >= 0; i--)
 			{
-				if (!(timeCheckGameType[num] > date))
+				if (!(timeCheckGameType[i] > date))
 				{
 					SendEvent(EStatKey.GameType, Game.Instance.IsSandBox ? "SandBox" : "StoryLine");
-					timeCheckGameType.RemoveAt(num);
+					timeCheckGameType.RemoveAt(i);
 				}
 			}
 		}
@@ -238,14 +238,14 @@ public class StatisticManager : ITimeDayUpdateable
 		List<DateTime> timeCheckList = _timeCheckList;
 		// Milestone dates are checked only in sandbox; each reached one sends a full snapshot
 		// named by time since start and is then dropped.
-		for (int num = timeCheckList.Count - 1; num >= 0; num--)
+		for (int i = timeCheckList.Count - 1; i >= 0; i--)
 		{
-			DateTime dateTime = timeCheckList[num];
+			DateTime dateTime = timeCheckList[i];
 			if (!(dateTime > currentDate))
 			{
-				string text = UIHelper.TimeSpanToString(dateTime - GameTimeLine.startDate);
-				SendBigStatistic(text);
-				timeCheckList.RemoveAt(num);
+				string timeSinceStart = UIHelper.TimeSpanToString(dateTime - GameTimeLine.startDate);
+				SendBigStatistic(timeSinceStart);
+				timeCheckList.RemoveAt(i);
 			}
 		}
 	}
@@ -257,8 +257,8 @@ public class StatisticManager : ITimeDayUpdateable
 		for (int i = (int)startIndex; i <= (int)finishIndex; i++)
 		{
 			ETotalStatKey key = (ETotalStatKey)i;
-			int value = (_totalStatisticDict.ContainsKey(key) ? _totalStatisticDict[key] : 0);
-			dict.Add(key.ToString(), value);
+			int count = (_totalStatisticDict.ContainsKey(key) ? _totalStatisticDict[key] : 0);
+			dict.Add(key.ToString(), count);
 		}
 	}
 
@@ -289,10 +289,10 @@ public class StatisticManager : ITimeDayUpdateable
 		{
 			// Story-line snapshots get an "SL " prefix and extra share, time and language fields.
 			statKey = "SL " + statKey;
-			int value = Game.economyManager.shareManager.WalterShares();
-			int value2 = Game.economyManager.shareManager.EnemyShares();
-			dict.Add("Walter shares", value);
-			dict.Add("Enemy shares", value2);
+			int walterShares = Game.economyManager.shareManager.WalterShares();
+			int enemyShares = Game.economyManager.shareManager.EnemyShares();
+			dict.Add("Walter shares", walterShares);
+			dict.Add("Enemy shares", enemyShares);
 			dict.Add("Months in game", Game.timeLine.MonthsInGame);
 			dict.Add("Language", LocalizationHelper.LanguageCode);
 			dict.Add("Hours in game", HoursInGame);
@@ -348,13 +348,13 @@ public class StatisticManager : ITimeDayUpdateable
 		AnalyticsResult analyticsResult = Analytics.CustomEvent(eventName.ToUpper(), dict);
 		// Zero is AnalyticsResult.Ok; any other result logs the event with its payload as an
 		// error.
-		if (analyticsResult != 0)
+		if (analyticsResult != AnalyticsResult.Ok)
 		{
-			StringBuilder stringBuilder2 = new StringBuilder();
-			stringBuilder2.AppendLine("Can't send analytic event: " + eventName);
-			stringBuilder2.AppendLine("Operation result: " + analyticsResult);
-			PrintDictToStringBuilder(stringBuilder2, dict);
-			Debug.LogError(stringBuilder2.ToString());
+			StringBuilder errorText = new StringBuilder();
+			errorText.AppendLine("Can't send analytic event: " + eventName);
+			errorText.AppendLine("Operation result: " + analyticsResult);
+			PrintDictToStringBuilder(errorText, dict);
+			Debug.LogError(errorText.ToString());
 		}
 		else if (BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.newGameStatisticDebugInfo)
 		{
@@ -372,20 +372,20 @@ public class StatisticManager : ITimeDayUpdateable
 
 	public static Data GetInitData(Difficulties difficulties = null)
 	{
-		Data obj = new Data
+		Data data = new Data
 		{
 			totalMoney = Player.GetStartMoney(difficulties),
 			gameSessionTimeSec = 0f,
 			cheatType = ECheatType.None
 		};
-		obj.attitudeUSList = new List<string>();
-		obj.attitudeConfederateList = new List<string>();
-		obj.attitudeIndiansList = new List<string>();
-		obj.attitudeBanditsList = new List<string>();
+		data.attitudeUSList = new List<string>();
+		data.attitudeConfederateList = new List<string>();
+		data.attitudeIndiansList = new List<string>();
+		data.attitudeBanditsList = new List<string>();
 		DateTime startDate = GameTimeLine.startDate;
 		// Snapshot milestones at 1, 2, 3, 6 and 9 months and 1, 2, 3 and 5 years after the start
 		// date.
-		List<DateTime> timeCheckList = (obj.timeCheckList = new List<DateTime>());
+		List<DateTime> timeCheckList = (data.timeCheckList = new List<DateTime>());
 		timeCheckList.Add(startDate.AddMonths(1));
 		timeCheckList.Add(startDate.AddMonths(2));
 		timeCheckList.Add(startDate.AddMonths(3));
@@ -395,11 +395,11 @@ public class StatisticManager : ITimeDayUpdateable
 		timeCheckList.Add(startDate.AddYears(2));
 		timeCheckList.Add(startDate.AddYears(3));
 		timeCheckList.Add(startDate.AddYears(5));
-		List<DateTime> timeCheckGameType = (obj.timeCheckGameType = new List<DateTime>());
+		List<DateTime> timeCheckGameType = (data.timeCheckGameType = new List<DateTime>());
 		// The game-type event fires once, 14 days after the start.
 		timeCheckGameType.Add(startDate.AddDays(14.0));
-		obj.totalStatisticDict = new Dictionary<ETotalStatKey, int>();
-		return obj;
+		data.totalStatisticDict = new Dictionary<ETotalStatKey, int>();
+		return data;
 	}
 
 	public Data GetSaveData()
@@ -442,16 +442,16 @@ public class StatisticManager : ITimeDayUpdateable
 	{
 		// Returns the bucket holding the value, e.g. 750 gives "500 - 1000" and under 100 gives "0
 		// - 100"; 100000 or more gives "> 100000", with amounts in UIHelper.MoneyToString format.
-		float num = 0f;
+		float lowerBound = 0f;
 		int i = 0;
 		for (int count = _moneyRangeList.Count; i < count; i++)
 		{
-			float num2 = _moneyRangeList[i];
-			if (money < num2)
+			float upperBound = _moneyRangeList[i];
+			if (money < upperBound)
 			{
-				return UIHelper.MoneyToString(num, true, false, false) + " - " + UIHelper.MoneyToString(num2, true, false, false);
+				return UIHelper.MoneyToString(lowerBound, true, false, false) + " - " + UIHelper.MoneyToString(upperBound, true, false, false);
 			}
-			num = num2;
+			lowerBound = upperBound;
 		}
 		return "> " + UIHelper.MoneyToString(_moneyRangeList[_moneyRangeList.Count - 1], true, false, false);
 	}
