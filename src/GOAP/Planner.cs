@@ -270,8 +270,8 @@ namespace GOAP
 				// position, or Default if there is no slot there.
 				if (!character.IsEnemy)
 				{
-					Carriage carriage2 = Singleton<CarriageManager>.instance.GetById(character.ParentId);
-					BaseSlot[] slotsForPos = carriage2.GetSlotsForPos(character.Position);
+					Carriage parentCarriage = Singleton<CarriageManager>.instance.GetById(character.ParentId);
+					BaseSlot[] slotsForPos = parentCarriage.GetSlotsForPos(character.Position);
 					if (slotsForPos != null && slotsForPos.Length > 0)
 					{
 						character.Behavior = slotsForPos[0].Behavior;
@@ -717,15 +717,15 @@ namespace GOAP
 		{
 			// The state reset is appended after the caller's callbacks, so it runs after them on
 			// both completion and cancel.
-			OnActionCompleteDelegate onComplete2 = onComplete + new OnActionCompleteDelegate(delegate(Character c)
+			OnActionCompleteDelegate onHealComplete = onComplete + new OnActionCompleteDelegate(delegate(Character c)
 			{
 				c.PrimaryState = BaseState.Factory.None;
 			});
-			OnActionCompleteDelegate onCancel2 = onCancel + new OnActionCompleteDelegate(delegate(Character c)
+			OnActionCompleteDelegate onHealCancel = onCancel + new OnActionCompleteDelegate(delegate(Character c)
 			{
 				c.PrimaryState = BaseState.Factory.None;
 			});
-			Heal heal = GOAP.Heal.Instantiate(character, patient, onComplete2, onCancel2);
+			Heal heal = GOAP.Heal.Instantiate(character, patient, onHealComplete, onHealCancel);
 			heal.AddCondition(IsDeadCondition.Instantiate(character));
 			heal.AddCondition(IsDeadCondition.Instantiate(patient));
 			heal.AddCondition(IsMedKitEmptyCondition.Instantiate(character));
@@ -949,8 +949,7 @@ namespace GOAP
 		{
 			// Nothing is planned, and the current chain is kept, when the turret refuses this
 			// operator.
-			bool flag = turret.CheckAllowOperator(character);
-			if (flag)
+			if (turret.CheckAllowOperator(character))
 			{
 				IAction action = Planner.UseTurretAction(character, turret, onComplete);
 				this.AddAction(character, action);
@@ -1085,24 +1084,24 @@ namespace GOAP
 		/// </summary>
 		private IAction NextAction(IAction action)
 		{
-			int num = 0;
+			int depth = 0;
 			IAction preconditionAction;
-			IAction preconditionAction2;
-			for (preconditionAction = action.PreconditionAction; preconditionAction != null; preconditionAction = preconditionAction2)
+			IAction nextPrecondition;
+			for (preconditionAction = action.PreconditionAction; preconditionAction != null; preconditionAction = nextPrecondition)
 			{
 				// The chain is expected to be shallow. More than 10 links only logs an error and
 				// does not stop the walk.
-				if (num++ > 10)
+				if (depth++ > 10)
 				{
 					Debug.LogError("[GOAP]Something went wrong internal");
 				}
-				preconditionAction2 = preconditionAction.PreconditionAction;
-				if (preconditionAction2 == null)
+				nextPrecondition = preconditionAction.PreconditionAction;
+				if (nextPrecondition == null)
 				{
 					// Stops at the last link so that link is returned rather than released.
 					break;
 				}
-				preconditionAction2.OnParentActionCancel += preconditionAction.OnActionCancel;
+				nextPrecondition.OnParentActionCancel += preconditionAction.OnActionCancel;
 				preconditionAction.Release();
 			}
 			return preconditionAction;
@@ -1125,105 +1124,105 @@ namespace GOAP
 			this._toRemove.Clear();
 			foreach (KeyValuePair<Character, Planner.ActionState> keyValuePair in this._actionsMap)
 			{
-				Planner.ActionState value = keyValuePair.Value;
-				float num = dt;
-				int num2 = 0;
+				Planner.ActionState actionState = keyValuePair.Value;
+				float timeLeft = dt;
+				int iterations = 0;
 				// Leftover time passes to the next action in the same frame. For example, with dt
 				// 0.05, if a rotate uses 0.02 and returns 0.03, the next step in the chain runs
 				// with 0.03.
-				while (num > 0f)
+				while (timeLeft > 0f)
 				{
-					if (value.rootAction != null)
+					if (actionState.rootAction != null)
 					{
 						// A step that was interrupted in the previous iteration is cancelled,
 						// unlinked from its parent and released before the chain is walked again,
 						// so a step can't be left half-run.
-						if (value.lastAction != null)
+						if (actionState.lastAction != null)
 						{
-							value.lastAction.Cancel();
-							value.lastAction.CancelParent();
-							value.lastAction.Release();
-							value.lastAction = null;
+							actionState.lastAction.Cancel();
+							actionState.lastAction.CancelParent();
+							actionState.lastAction.Release();
+							actionState.lastAction = null;
 						}
 						// The deepest pending precondition runs first. The root only runs once
 						// every precondition under it has resolved to nothing.
-						IAction rootAction = this.NextAction(value.rootAction);
+						IAction rootAction = this.NextAction(actionState.rootAction);
 						if (rootAction == null)
 						{
-							num = value.rootAction.Run(num);
+							timeLeft = actionState.rootAction.Run(timeLeft);
 							// A positive remainder means the root finished within the time given.
 							// It is released, and the null root makes the code below pick an idle
 							// behaviour.
-							if (num > 0f)
+							if (timeLeft > 0f)
 							{
-								value.rootAction.Release();
-								value.rootAction = null;
+								actionState.rootAction.Release();
+								actionState.rootAction = null;
 							}
 						}
 						else
 						{
-							num = rootAction.Run(num);
+							timeLeft = rootAction.Run(timeLeft);
 							// A finished precondition is cancelled toward its parent and released,
 							// and lastAction is set to null. A step that is still running is kept
 							// in lastAction and reached again next iteration.
-							if (num > 0f)
+							if (timeLeft > 0f)
 							{
 								rootAction.CancelParent();
 								rootAction.Release();
 								rootAction = null;
 							}
-							value.lastAction = rootAction;
+							actionState.lastAction = rootAction;
 						}
 					}
 					// Counts the iterations for one character in one frame, so a chain whose
 					// actions finish instantly every time can't spin forever.
-					num2++;
-					if (num2 > 30)
+					iterations++;
+					if (iterations > 30)
 					{
 						// The error is logged only once, at iteration 33, so the log is not
 						// flooded while iterations 31 to 35 run out.
-						if (num2 == 33)
+						if (iterations == 33)
 						{
 							Debug.LogError(string.Concat(new object[]
 							{
-								num2,
+								iterations,
 								". [GOAP]Something went wrong external for ",
-								(value.rootAction == null) ? "NULL ACTION" : string.Concat(new object[]
+								(actionState.rootAction == null) ? "NULL ACTION" : string.Concat(new object[]
 								{
-									value.rootAction.Character.Name,
+									actionState.rootAction.Character.Name,
 									" ",
-									value.rootAction.Character.Id,
+									actionState.rootAction.Character.Id,
 									" in ",
-									value.rootAction.GetType(),
+									actionState.rootAction.GetType(),
 									" Last precondition: ",
-									value.rootAction.PreconditionAction
+									actionState.rootAction.PreconditionAction
 								}),
 								": \n"
 							}));
 						}
 						// After 35 iterations the character is put back to idle and the whole
 						// Update returns. Characters later in the map are skipped for this frame.
-						if (num2 > 35)
+						if (iterations > 35)
 						{
-							if (value.rootAction != null)
+							if (actionState.rootAction != null)
 							{
-								this.Idle(value.rootAction.Character);
+								this.Idle(actionState.rootAction.Character);
 							}
 							return;
 						}
 					}
 					// An empty chain is refilled with the default behaviour at once, unless idling
 					// is turned off or the character is waiting to be removed.
-					if (value.rootAction == null)
+					if (actionState.rootAction == null)
 					{
-						Character key2 = keyValuePair.Key;
+						Character character = keyValuePair.Key;
 						// Without this check a character queued in Remove during this frame would
 						// get a new idle action just before its entry is dropped.
-						if (!enableIdle || this._toRemove.Contains(key2))
+						if (!enableIdle || this._toRemove.Contains(character))
 						{
 							break;
 						}
-						this.Idle(key2);
+						this.Idle(character);
 					}
 				}
 			}
