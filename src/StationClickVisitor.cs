@@ -132,9 +132,9 @@ public class StationClickVisitor : BaseClickVisitor
                     Carriage carriage = CarriageManager.instance.GetById(cellInfo.grid.Id);
                     // The facing direction is computed before EnterCharacter changes the actor's
                     // position, and crew data is saved afterwards.
-                    Vector3 vector = (cellInfo.cell.Position - actor.Model.Position).normalized;
+                    Vector3 direction = (cellInfo.cell.Position - actor.Model.Position).normalized;
                     carriage.EnterCharacter(actor.Model, cellInfo.cell);
-                    actor.Model.Direction = vector;
+                    actor.Model.Direction = direction;
                     Singleton<StationCrewManager>.instance.SaveData();
                 }
             }
@@ -147,9 +147,9 @@ public class StationClickVisitor : BaseClickVisitor
                     Cell cellForPos = Station.Instance.PlayerGrid.GetCellForPos(actor.Model.Position, false);
                     cellForPos.Release(actor.Model);
                     cellInfo.cell.Occupy(actor.Model);
-                    Vector3 vector2 = (cellInfo.cell.Position - actor.Model.Position).normalized;
+                    Vector3 direction = (cellInfo.cell.Position - actor.Model.Position).normalized;
                     actor.Model.Position = cellInfo.cell.Position;
-                    actor.Model.Direction = vector2;
+                    actor.Model.Direction = direction;
                 }
                 else
                 {
@@ -219,8 +219,8 @@ public class StationClickVisitor : BaseClickVisitor
                 }
                 else
                 {
-                    Conversation component = building.gameObject.GetComponent<Conversation>();
-                    if (component == null)
+                    Conversation conversation = building.gameObject.GetComponent<Conversation>();
+                    if (conversation == null)
                     {
                         Debug.LogError("No ConversationData on building");
                     }
@@ -232,7 +232,7 @@ public class StationClickVisitor : BaseClickVisitor
                         {
                             person.SpawnCharacter(false);
                         }
-                        person.character.Position = building.gameObject.transform.position + component.data.zoomOffset;
+                        person.character.Position = building.gameObject.transform.position + conversation.data.zoomOffset;
                         // Town hall and post office persons with no organisation (id -1) are
                         // assigned to the town government before the dialog opens.
                         if ((building.type & ETownBuilding.TownHall) != ETownBuilding.None)
@@ -260,10 +260,10 @@ public class StationClickVisitor : BaseClickVisitor
                         else if (building.type == ETownBuilding.Bank)
                         {
                             // A bank without a BankHolder component opens no dialog at all.
-                            var component2 = building.gameObject.GetComponent<BankHolder>();
-                            if (component2 != null)
+                            var bankHolder = building.gameObject.GetComponent<BankHolder>();
+                            if (bankHolder != null)
                             {
-                                var bankContext = component2.context;
+                                var bankContext = bankHolder.context;
                                 var bank = Game.economyManager.bankManager.GetBank(bankContext.bank);
                                 person.org = new OrganizationRef(bank.Owner);
                                 UIManager.instance.PersonDialog.bank = bank;
@@ -289,12 +289,12 @@ public class StationClickVisitor : BaseClickVisitor
             {
                 bool isMarketGrid = ItemManager.IsMarketGrid(item.GridId);
                 var goodsType = item.goodsType;
-                List<int> list = Game.itemManager.ItemsInTrain(goodsType);
+                List<int> trainItems = Game.itemManager.ItemsInTrain(goodsType);
                 // Goods on the market grid are offered for purchase; anything else is offered for
                 // sale.
                 NUMoveGoodsDialog.Type type = (!isMarketGrid) ? NUMoveGoodsDialog.Type.PlayerSellsFromTrain : NUMoveGoodsDialog.Type.PlayerBuysToPlatform;
                 Economy economy = Game.wmNodeManager.CurrentTown.Economy;
-                UIManager.instance.MoveGoodsDialog.Show(list, type, economy, delegate (bool dialogResult, int quantityResult)
+                UIManager.instance.MoveGoodsDialog.Show(trainItems, type, economy, delegate (bool dialogResult, int quantityResult)
                 {
                     if (dialogResult)
                     {
@@ -303,15 +303,15 @@ public class StationClickVisitor : BaseClickVisitor
                         // goes to SellFromPlayerToTown.
                         if (type == NUMoveGoodsDialog.Type.PlayerBuysToTrain)
                         {
-                            int num;
-                            Game.economyManager.BuyFromTownToPlayer(goodsType, quantityResult, out num, true, null, null, false);
+                            int consumed;
+                            Game.economyManager.BuyFromTownToPlayer(goodsType, quantityResult, out consumed, true, null, null, false);
                         }
                         else
                         {
                             // A quantity of exactly one sells this specific item by id; larger
                             // quantities pass -1 for the id.
                             bool isUnique = quantityResult == 1;
-                            var goodsId = isUnique ? item.Id : -1;
+                            var goodsId = isUnique ? item.Id : DefaultConstants.InvalidItemId;
                             Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, true, goodsId, null);
                         }
                     }
@@ -338,12 +338,12 @@ public class StationClickVisitor : BaseClickVisitor
                     {
                         if (type == NUMoveGoodsDialog.Type.PlayerBuysToTrain || type == NUMoveGoodsDialog.Type.PlayerBuysToPlatform)
                         {
-                            int num;
-                            Game.economyManager.BuyFromTownToPlayer(goodsType, quantityResult, out num, true, null, null, false);
+                            int consumed;
+                            Game.economyManager.BuyFromTownToPlayer(goodsType, quantityResult, out consumed, true, null, null, false);
                         }
                         else
                         {
-                            Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, false, -1, null);
+                            Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, false, DefaultConstants.InvalidItemId, null);
                         }
                     }
                 });
