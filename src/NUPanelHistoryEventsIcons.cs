@@ -32,7 +32,7 @@ public class NUPanelHistoryEventsIcons : ILocalized
       this._rootTable = this._rootGO.transform.FindChild("Main/Panel");
     }
     this._town = town;
-    LocalizationHelper.RegisterLocalized((ILocalized) this);
+    LocalizationHelper.RegisterLocalized(this);
     if (!IntoStation)
       return;
     town.IsDirty = true;
@@ -49,42 +49,42 @@ public class NUPanelHistoryEventsIcons : ILocalized
   {
     if (this._isShowInStation)
       this._town = Game.wmNodeManager.GetTown(Game.player.CurrentNodeId);
-    else if ((double) Vector3.SqrMagnitude(this._rootGO.position - pos) > 9.99999974737875E-05)
+    else if (Vector3.SqrMagnitude(this._rootGO.position - pos) > DefaultConstants.SqrDistanceTollerance)
       this._rootGO.position = pos;
     if (this._lastUpdateDateTime.Date < Game.timeLine.Date.Date)
     {
       this._lastUpdateDateTime = Game.timeLine.Date;
-      int index1 = 0;
-      for (int count = this._uiItemList.Count; index1 < count; ++index1)
-        this._uiItemList[index1].UpdateTooltip();
+      int i = 0;
+      for (int count = this._uiItemList.Count; i < count; ++i)
+        this._uiItemList[i].UpdateTooltip();
     }
     if (this._town == null || !this._town.IsDirty)
       return;
     List<string> historyEventList = this._town.historyEventList;
-    int index = 0;
-    for (int count = historyEventList.Count; index < count; ++index)
+    int eventIndex = 0;
+    for (int count = historyEventList.Count; eventIndex < count; ++eventIndex)
     {
-      string sguid = historyEventList[index];
-      if (this._uiItemList.FindIndex((Predicate<NUPanelHistoryEventsIcons.NUHistoryEventIcon>) (x => x.sguid == sguid)) == -1)
+      string sguid = historyEventList[eventIndex];
+      if (this._uiItemList.FindIndex(x => x.sguid == sguid) == -1)
       {
         NUPanelHistoryEventsIcons.NUHistoryEventIcon historyEventIcon = NUPanelHistoryEventsIcons.NUHistoryEventIcon.Create(this._rootTable, sguid);
         if (historyEventIcon != null)
           this._uiItemList.Add(historyEventIcon);
       }
     }
-    List<NUPanelHistoryEventsIcons.NUHistoryEventIcon> historyEventIconList = new List<NUPanelHistoryEventsIcons.NUHistoryEventIcon>();
-    int index2 = 0;
-    for (int count = this._uiItemList.Count; index2 < count; ++index2)
+    List<NUPanelHistoryEventsIcons.NUHistoryEventIcon> removedIcons = new List<NUPanelHistoryEventsIcons.NUHistoryEventIcon>();
+    int iconIndex = 0;
+    for (int count = this._uiItemList.Count; iconIndex < count; ++iconIndex)
     {
-      NUPanelHistoryEventsIcons.NUHistoryEventIcon uiItem = this._uiItemList[index2];
-      if (historyEventList.FindIndex((Predicate<string>) (x => x == uiItem.sguid)) == -1)
-        historyEventIconList.Add(uiItem);
+      NUPanelHistoryEventsIcons.NUHistoryEventIcon uiItem = this._uiItemList[iconIndex];
+      if (historyEventList.FindIndex(x => x == uiItem.sguid) == -1)
+        removedIcons.Add(uiItem);
     }
-    int index3 = 0;
-    for (int count = historyEventIconList.Count; index3 < count; ++index3)
+    int removedIndex = 0;
+    for (int count = removedIcons.Count; removedIndex < count; ++removedIndex)
     {
-      this._uiItemList.Remove(historyEventIconList[index3]);
-      historyEventIconList[index3].Clear();
+      this._uiItemList.Remove(removedIcons[removedIndex]);
+      removedIcons[removedIndex].Clear();
     }
     this._rootGO.gameObject.SetActive(this._uiItemList.Count != 0);
   }
@@ -97,9 +97,9 @@ public class NUPanelHistoryEventsIcons : ILocalized
 
   public void Destroy()
   {
-    if ((UnityEngine.Object) this._rootGO != (UnityEngine.Object) null)
-      UnityEngine.Object.Destroy((UnityEngine.Object) this._rootGO.gameObject);
-    LocalizationHelper.UnregisterLocalized((ILocalized) this);
+    if (this._rootGO != null)
+      UnityEngine.Object.Destroy(this._rootGO.gameObject);
+    LocalizationHelper.UnregisterLocalized(this);
   }
 
   private class NUHistoryEventIcon
@@ -115,13 +115,13 @@ public class NUPanelHistoryEventsIcons : ILocalized
       this._rootGO.name = "item";
       this._rootGO.transform.SetParent(parent, false);
       this._rootGO.transform.localScale = Vector3.one;
-      Image component1 = this._rootGO.transform.FindChild("img").GetComponent<Image>();
-      Image component2 = this._rootGO.transform.FindChild("imgBack").GetComponent<Image>();
-      component2.color = UIHelper.clrNegativeDarkBG;
-      component1.sprite = historyEvent.Icon;
-      component2.color = historyEvent.Color;
+      Image icon = this._rootGO.transform.FindChild("img").GetComponent<Image>();
+      Image background = this._rootGO.transform.FindChild("imgBack").GetComponent<Image>();
+      background.color = UIHelper.clrNegativeDarkBG;
+      icon.sprite = historyEvent.Icon;
+      background.color = historyEvent.Color;
       Button button = this._rootGO.AddComponent<Button>();
-      button.onClick.AddListener((UnityAction) (() =>
+      button.onClick.AddListener(() =>
       {
         if (historyEvent.Type == EHistoryEventType.Auction)
         {
@@ -132,19 +132,19 @@ public class NUPanelHistoryEventsIcons : ILocalized
         }
         else
           UIManager.instance.JournalDialog.ShowSelectedHistoryEvent(historyEvent.strGuid);
-      }));
+      });
       this.UpdateTooltip();
     }
 
     public void Clear()
     {
-      UnityEngine.Object.Destroy((UnityEngine.Object) this._rootGO);
+      UnityEngine.Object.Destroy(this._rootGO);
     }
 
     public static NUPanelHistoryEventsIcons.NUHistoryEventIcon Create(Transform parent, string guid)
     {
       HistoryEvent historyEventByGuid = Game.historyEventManager.GetHistoryEventByGuid(guid);
-      return historyEventByGuid == null ? (NUPanelHistoryEventsIcons.NUHistoryEventIcon) null : new NUPanelHistoryEventsIcons.NUHistoryEventIcon(parent, historyEventByGuid);
+      return historyEventByGuid == null ? null : new NUPanelHistoryEventsIcons.NUHistoryEventIcon(parent, historyEventByGuid);
     }
 
     public void UpdateTooltip()
@@ -152,7 +152,7 @@ public class NUPanelHistoryEventsIcons : ILocalized
       HistoryEvent historyEventByGuid = Game.historyEventManager.GetHistoryEventByGuid(this.sguid);
       if (historyEventByGuid == null)
         return;
-      if ((UnityEngine.Object) this._toolTip == (UnityEngine.Object) null)
+      if (this._toolTip == null)
         this._toolTip = this._rootGO.AddComponent<NUToolTip>();
       this._toolTip.text = historyEventByGuid.ToolTipText;
     }
