@@ -53,12 +53,12 @@ public class ShareManager
         var items = Game.player.HeroChest.Items;
         for (var i = 0; i < items.Count; i++)
         {
-            var item1 = Game.itemManager.ItemById(items[i]);
-            if (item1 != null)
+            var item = Game.itemManager.ItemById(items[i]);
+            if (item != null)
             {
-                if (item1.BaseTypeID == _shareItem.itemTypeUID)
+                if (item.BaseTypeID == _shareItem.itemTypeUID)
                 {
-                    result += item1.Count;
+                    result += item.Count;
                 }
             }
         }
@@ -88,11 +88,11 @@ public class ShareManager
         {
             if (Game.economyManager.auctionManager.AuctionList.Count > 0)
             {
-                foreach (var item in Game.economyManager.auctionManager.AuctionList)
+                foreach (var auction in Game.economyManager.auctionManager.AuctionList)
                 {
-                    if (item.Type == EAuctionType.Share)
+                    if (auction.Type == EAuctionType.Share)
                     {
-                        UIManager.instance.AuctionDialog.Show(true, item);
+                        UIManager.instance.AuctionDialog.Show(true, auction);
                     }
                 }
             }
