@@ -133,8 +133,8 @@ public class RandomShooter : MonoBehaviour
 		}
 
     Vector3 position;
-    Vector3 vector;
-    RailroadHelper.GetRailroadTransform(BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.worldLengthHor / 2, out position, out vector);
+    Vector3 direction;
+    RailroadHelper.GetRailroadTransform(BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.worldLengthHor / 2, out position, out direction);
 	
     if ((instance.spawnEnable == false) || (Train.userTrain.Locomotive == null))
 		{
@@ -151,15 +151,15 @@ public class RandomShooter : MonoBehaviour
       _roadObstacleMillage += GetRoadObstacleMillage(false);
       if ((roadObstacles.Length > 0))
       {
-	    Vector3 position2;
-	    Vector3 vector2;
-        RailroadHelper.GetRailroadTransform(onlyOnce ? 0 : BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.worldLengthHor / 2, out position2, out vector2);
+	    Vector3 spawnPosition;
+	    Vector3 spawnDirection;
+        RailroadHelper.GetRailroadTransform(onlyOnce ? 0 : BaseSpecialModifiers<SpecialModifiers, SpecialModifiersContextHolder, SpecialModifiersContext>.Context.worldLengthHor / 2, out spawnPosition, out spawnDirection);
   
         _miniGame = MiniGame.Factory.Instance.CreateModelFromPrefab(miniGamePrefab);
         MiniGame.Factory.Instance.CreateVCFromModel(_miniGame);
         Singleton<MiniGameManager>.instance.Add(_miniGame);
-        _miniGame.Position = position2;
-        _miniGame.Direction = vector2;
+        _miniGame.Position = spawnPosition;
+        _miniGame.Direction = spawnDirection;
         _miniGame.GenerateMiniGameObjectsScheme();
         _miniGame.CreateMiniGameObjects(true);
         _miniGame.UpdateBounds(); 
@@ -168,8 +168,8 @@ public class RandomShooter : MonoBehaviour
         if (!_miniGame.IsDynamic)
         {
      		RailroadObstacle ro = RailroadObstacle.Factory.Instance.CreateModel(roadObstacles[UnityEngine.Random.Range(0, roadObstacles.Length)].Context);
-      		ro.Position = position2;
-      		ro.ObstacleRailroadDirection = vector2;       	
+      		ro.Position = spawnPosition;
+      		ro.ObstacleRailroadDirection = spawnDirection;       	
       		RailroadObstacle.Factory.Instance.CreateVCFromModel(ro);
         }
       }
@@ -183,7 +183,7 @@ public class RandomShooter : MonoBehaviour
 		{
 			worldObject.Created = true;
 			
-			if ((bool) worldObject.contextHolder)
+			if (worldObject.contextHolder)
 			{
 				BaseContext context = worldObject.contextHolder.GetComponent<IBaseHolder>().GetContext();
 				context.InstantiateMVC();
