@@ -32,14 +32,14 @@ public class NUMissionManager : NUBaseObject
 	/// </summary>
 	public static NUMissionManager Create()
 	{
-		GameObject gameObject = Preloader.LoadGameObject("Database/System/DialogSystem/NewGUI/NUMissionManager", false);
-		if (gameObject != null)
+		GameObject prefab = Preloader.LoadGameObject("Database/System/DialogSystem/NewGUI/NUMissionManager", false);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = Object.Instantiate(gameObject);
-			if (gameObject2 != null)
+			GameObject instance = Object.Instantiate(prefab);
+			if (instance != null)
 			{
-				gameObject2.transform.SetParent(UIManager.instance.NURoot, false);
-				return gameObject2.GetComponent<NUMissionManager>();
+				instance.transform.SetParent(UIManager.instance.NURoot, false);
+				return instance.GetComponent<NUMissionManager>();
 			}
 		}
 		Debug.LogError("Can't create NUMissionManager from prefab: Database/System/DialogSystem/NewGUI/NUMissionManager");
@@ -91,11 +91,11 @@ public class NUMissionManager : NUBaseObject
 		{
 			return;
 		}
-		GameObject gameObject = Object.Instantiate(template);
-		NUMissionView component = gameObject.GetComponent<NUMissionView>();
-		((Component)component).transform.SetParent(field);
-		((Component)component).transform.localScale = Vector3.one;
-		Image missionIcon = component.missionIcon;
+		GameObject missionObject = Object.Instantiate(template);
+		NUMissionView missionView = missionObject.GetComponent<NUMissionView>();
+		missionView.transform.SetParent(field);
+		missionView.transform.localScale = Vector3.one;
+		Image missionIcon = missionView.missionIcon;
 		Sprite icon = mission.Icon;
 		// A mission's own icon takes priority. Otherwise the icon is chosen by type, and other
 		// types keep the template's sprite.
@@ -117,9 +117,9 @@ public class NUMissionManager : NUBaseObject
 				break;
 			}
 		}
-		component.Init(mission);
-		((Component)component).gameObject.SetActive(true);
-		_missionList.Add(component);
+		missionView.Init(mission);
+		missionView.gameObject.SetActive(true);
+		_missionList.Add(missionView);
 		UpdateCaption();
 	}
 
@@ -128,10 +128,10 @@ public class NUMissionManager : NUBaseObject
 		// Only the first view tied to the mission is removed.
 		for (int i = 0; i < _missionList.Count; i++)
 		{
-			NUMissionView nUMissionView = _missionList[i];
-			if (nUMissionView.mission == mission)
+			NUMissionView missionView = _missionList[i];
+			if (missionView.mission == mission)
 			{
-				Object.Destroy(((Component)nUMissionView).gameObject);
+				Object.Destroy(missionView.gameObject);
 				_missionList.RemoveAt(i);
 				break;
 			}
@@ -143,10 +143,10 @@ public class NUMissionManager : NUBaseObject
 	{
 		for (int i = 0; i < _missionList.Count; i++)
 		{
-			NUMissionView nUMissionView = _missionList[i];
-			if (nUMissionView.mission != null)
+			NUMissionView missionView = _missionList[i];
+			if (missionView.mission != null)
 			{
-				nUMissionView.missionDescription.text = nUMissionView.mission.MissionCaption;
+				missionView.missionDescription.text = missionView.mission.MissionCaption;
 			}
 		}
 	}
@@ -157,11 +157,11 @@ public class NUMissionManager : NUBaseObject
 		{
 			for (int i = 0; i < _missionList.Count; i++)
 			{
-				NUMissionView nUMissionView = _missionList[i];
+				NUMissionView missionView = _missionList[i];
 				// Unity's null check skips views that are already destroyed.
-				if (nUMissionView != null)
+				if (missionView != null)
 				{
-					Object.Destroy(((Component)nUMissionView).gameObject);
+					Object.Destroy(missionView.gameObject);
 				}
 			}
 			_missionList.Clear();
