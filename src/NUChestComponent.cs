@@ -65,29 +65,27 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 	{
 		// There is always one spare row. For example, 10 items in 5 columns gives 3 rows. The
 		// count never drops below the initial row count.
-		int num = _itemsCount() / _colCount + 1;
-		if (num < _initialRows)
+		int rowCount = _itemsCount() / _colCount + 1;
+		if (rowCount < _initialRows)
 		{
-			num = _initialRows;
+			rowCount = _initialRows;
 		}
 		// The layout, the slot markers and the scroll position are left alone while the row count
 		// is unchanged.
-		if (_rowCount == num)
+		if (_rowCount == rowCount)
 		{
 			return;
 		}
-		_rowCount = num;
+		_rowCount = rowCount;
 		SpecialModifiersGUIContext context = SpecialModifiersGUI.Context;
-		LayoutElement obj = layout;
 		// Size is 64 of padding plus the cells plus the gaps between them. For example, 5 columns
 		// of 64 with an offset of 4 gives 64+320+16=400.
-		float preferredWidth = 64f + (float)_colCount * context.itemSize.x + (float)(_colCount - 1) * context.itemOffset;
-		layout.preferredWidth = preferredWidth;
-		obj.minWidth = preferredWidth;
-		LayoutElement obj2 = layout;
-		preferredWidth = 64f + (float)_rowCount * context.itemSize.y + (float)(_rowCount - 1) * context.itemOffset;
-		layout.preferredHeight = preferredWidth;
-		obj2.minHeight = preferredWidth;
+		float preferredSize = 64f + _colCount * context.itemSize.x + (_colCount - 1) * context.itemOffset;
+		layout.preferredWidth = preferredSize;
+		layout.minWidth = preferredSize;
+		preferredSize = 64f + _rowCount * context.itemSize.y + (_rowCount - 1) * context.itemOffset;
+		layout.preferredHeight = preferredSize;
+		layout.minHeight = preferredSize;
 		// Slot markers are recreated only when the cell count changes.
 		if (_gridMarkItems.Count != _colCount * _rowCount)
 		{
@@ -95,12 +93,12 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 			_gridMarkItems.Clear();
 			for (int i = 0; i < _colCount * _rowCount; i++)
 			{
-				GameObject gameObject = Object.Instantiate(slotPrefab);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.position = Vector3.zero;
-				gameObject.transform.SetParent(((Component)grid).transform, false);
-				gameObject.SetActive(true);
-				_gridMarkItems.Add(gameObject);
+				GameObject slot = Object.Instantiate(slotPrefab);
+				slot.transform.localScale = Vector3.one;
+				slot.transform.position = Vector3.zero;
+				slot.transform.SetParent(grid.transform, false);
+				slot.SetActive(true);
+				_gridMarkItems.Add(slot);
 			}
 		}
 		ScrollRect scrollRect = null;
@@ -108,7 +106,7 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 		// This walks up the parents to the nearest ScrollRect and scrolls it to the top.
 		while (transform != null && scrollRect == null)
 		{
-			scrollRect = ((Component)transform).GetComponent<ScrollRect>();
+			scrollRect = transform.GetComponent<ScrollRect>();
 			transform = transform.parent;
 		}
 		if (scrollRect != null)
@@ -135,14 +133,14 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 	/// </summary>
 	private int _itemsCount()
 	{
-		int num = 0;
+		int count = 0;
 		// When every filter is off, this is treated as no filter, and all items are shown.
-		bool flag = !_showRanged && !_showMelee && !_showPotions && !_showThrowables && !_showQuestItems;
+		bool showAll = !_showRanged && !_showMelee && !_showPotions && !_showThrowables && !_showQuestItems;
 		for (int i = 0; i < _container.Items.Count; i++)
 		{
-			int num2 = _container.Items[i];
-			IItemable itemable = Game.itemManager.ItemById(num2);
-			if (!flag)
+			int itemId = _container.Items[i];
+			IItemable itemable = Game.itemManager.ItemById(itemId);
+			if (!showAll)
 			{
 				if (!_showRanged && itemable.Type == EItemType.RangeWeapon)
 				{
@@ -165,9 +163,9 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 					continue;
 				}
 			}
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	public void Rebuild()
@@ -184,12 +182,12 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 			// stable, so items with equal prices may swap places.
 			_container.Items.Sort(PriceComparator);
 		}
-		bool flag = !_showRanged && !_showMelee && !_showPotions && !_showThrowables && !_showQuestItems;
+		bool showAll = !_showRanged && !_showMelee && !_showPotions && !_showThrowables && !_showQuestItems;
 		for (int j = 0; j < _container.Items.Count; j++)
 		{
-			int num = _container.Items[j];
-			IItemable itemable = Game.itemManager.ItemById(num);
-			if (!flag)
+			int itemId = _container.Items[j];
+			IItemable itemable = Game.itemManager.ItemById(itemId);
+			if (!showAll)
 			{
 				if (!_showRanged && itemable.Type == EItemType.RangeWeapon)
 				{
@@ -222,18 +220,18 @@ public class NUChestComponent : NUBaseComponent, IEventSystemHandler, IItemDropH
 
 	private static int PriceComparator(int lhsID, int rhsID)
 	{
-		IItemable itemable = Game.itemManager.ItemById(lhsID);
-		IItemable itemable2 = Game.itemManager.ItemById(rhsID);
+		IItemable lhs = Game.itemManager.ItemById(lhsID);
+		IItemable rhs = Game.itemManager.ItemById(rhsID);
 		// If either item is unknown, the pair compares as equal.
-		if (itemable == null || itemable2 == null)
+		if (lhs == null || rhs == null)
 		{
 			return 0;
 		}
-		if (itemable.BasePrice < itemable2.BasePrice)
+		if (lhs.BasePrice < rhs.BasePrice)
 		{
 			return -1;
 		}
-		return (!(itemable.BasePrice > itemable2.BasePrice)) ? 0 : 1;
+		return (!(lhs.BasePrice > rhs.BasePrice)) ? 0 : 1;
 	}
 
 	/// <summary>
