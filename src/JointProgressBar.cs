@@ -23,17 +23,17 @@ public class JointProgressBar : MonoBehaviour
 
 	public static JointProgressBar Create(Transform parent)
 	{
-		GameObject gameObject = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/JointProgressBar", string.Empty, true);
-		if (gameObject != null)
+		GameObject prefab = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/JointProgressBar", string.Empty, true);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-			if (gameObject2 != null)
+			GameObject instance = UnityEngine.Object.Instantiate(prefab);
+			if (instance != null)
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
-				return gameObject2.GetComponent<JointProgressBar>();
+				return instance.GetComponent<JointProgressBar>();
 			}
 		}
 		return null;
@@ -61,7 +61,7 @@ public class JointProgressBar : MonoBehaviour
 	/// </summary>
 	public void UpdateBar(float fillAmount, string value, bool updateColor = false, float showTime = 1f)
 	{
-		if ((bool)Camera.main)
+		if (Camera.main)
 		{
 			mainCanvas.transform.forward = Camera.main.transform.forward;
 		}
