@@ -20,17 +20,17 @@ public class ItemHpBar : MonoBehaviour
 	/// </summary>
 	public static ItemHpBar Create(Transform parent = null)
 	{
-		GameObject gameObject = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/ItemHpBar", string.Empty, true);
-		if (gameObject != null)
+		GameObject prefab = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/ItemHpBar", string.Empty, true);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-			if (gameObject2 != null)
+			GameObject instance = UnityEngine.Object.Instantiate(prefab);
+			if (instance != null)
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
-				return gameObject2.GetComponent<ItemHpBar>();
+				return instance.GetComponent<ItemHpBar>();
 			}
 		}
 		return null;
@@ -54,13 +54,13 @@ public class ItemHpBar : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		bool flag = Visible && Game.showHPLabels;
-		if (_shown != flag)
+		bool shown = Visible && Game.showHPLabels;
+		if (_shown != shown)
 		{
-			_shown = flag;
+			_shown = shown;
 			foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
 			{
-				graphic.enabled = flag;
+				graphic.enabled = shown;
 			}
 		}
 	}
