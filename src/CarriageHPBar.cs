@@ -20,17 +20,17 @@ public class CarriageHPBar : MonoBehaviour
 	/// </summary>
 	public static CarriageHPBar Create(Transform parent = null)
 	{
-		GameObject gameObject = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/CarriageHpBar", string.Empty, true);
-		if (gameObject != null)
+		GameObject prefab = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/CarriageHpBar", string.Empty, true);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-			if (gameObject2 != null)
+			GameObject instance = UnityEngine.Object.Instantiate(prefab);
+			if (instance != null)
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
-				return gameObject2.GetComponent<CarriageHPBar>();
+				return instance.GetComponent<CarriageHPBar>();
 			}
 		}
 		return null;
@@ -54,13 +54,13 @@ public class CarriageHPBar : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		bool flag = Game.showHPLabels;
-		if (_labelsShown != flag)
+		bool showLabels = Game.showHPLabels;
+		if (_labelsShown != showLabels)
 		{
-			_labelsShown = flag;
+			_labelsShown = showLabels;
 			foreach (Graphic graphic in GetComponentsInChildren<Graphic>(true))
 			{
-				graphic.enabled = flag;
+				graphic.enabled = showLabels;
 			}
 		}
 	}
