@@ -54,17 +54,17 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 
 	public static CharacterHpBar Create(Transform parent = null)
 	{
-		GameObject gameObject = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/CharacterHpBar", string.Empty, true);
-		if (gameObject != null)
+		GameObject prefab = Preloader.LoadPrefab("Database/System/DialogSystem/NewGUI/HPBars/CharacterHpBar", string.Empty, true);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = (GameObject)Object.Instantiate(gameObject);
-			if (gameObject2 != null)
+			GameObject instance = Object.Instantiate(prefab);
+			if (instance != null)
 			{
 				if (parent != null)
 				{
-					gameObject2.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
 				}
-				return gameObject2.GetComponent<CharacterHpBar>();
+				return instance.GetComponent<CharacterHpBar>();
 			}
 		}
 		return null;
@@ -102,8 +102,8 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		mainIcon.color = Color.black;
 		// Rounding up makes any fractional HP show one higher, e.g. 3.2 shows 4, so
 		// a living character never reads 0.
-		int num = Mathf.CeilToInt(_properties.character.Hp);
-		hpCountText.text = num.ToString();
+		int shownHp = Mathf.CeilToInt(_properties.character.Hp);
+		hpCountText.text = shownHp.ToString();
 		// Hover start then end puts the name panel into its resting state for the current flags.
 		LocalizationChanged();
 		OnHoverStart();
@@ -139,8 +139,8 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		if (characterHpBar != null && characterHpBar.gameObject.activeSelf && characterHpBar.fillAmount.AreFloatsNotEqual(relativeHp))
 		{
 			characterHpBar.fillAmount = relativeHp;
-			int num = Mathf.CeilToInt(_properties.character.Hp);
-			hpCountText.text = num.ToString();
+			int shownHp = Mathf.CeilToInt(_properties.character.Hp);
+			hpCountText.text = shownHp.ToString();
 		}
 		if (characterMoraleBar != null && characterMoraleBar.fillAmount.AreFloatsNotEqual(relativeMorale))
 		{
@@ -164,12 +164,12 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		}
 		// Skipped without a main camera; the thresholds avoid rewriting the transform for
 		// negligible changes.
-		if ((bool)Camera.main)
+		if (Camera.main)
 		{
-			Vector3 vector = base.gameObject.transform.position + BaseInputManager.CameraFlatForward * offsetPosition;
-			if ((mainPanel.transform.position - vector).sqrMagnitude > 1E-06f)
+			Vector3 panelPosition = base.gameObject.transform.position + BaseInputManager.CameraFlatForward * offsetPosition;
+			if ((mainPanel.transform.position - panelPosition).sqrMagnitude > 1E-06f)
 			{
-				mainPanel.transform.position = vector;
+				mainPanel.transform.position = panelPosition;
 			}
 			if (Vector3.Dot(mainPanel.transform.forward, Camera.main.transform.forward) < 0.999999f)
 			{
@@ -206,10 +206,10 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 		if (person != null)
 		{
 			_person = person;
-			string[] array = _properties.character.Name.Split(' ');
-			if (!string.IsNullOrEmpty(array[0]))
+			string[] nameParts = _properties.character.Name.Split(' ');
+			if (!string.IsNullOrEmpty(nameParts[0]))
 			{
-				namePanelText.text = UIHelper.LocalizedPersonName(array[0]);
+				namePanelText.text = UIHelper.LocalizedPersonName(nameParts[0]);
 				UpdateNameColor(forced: true);
 			}
 		}
