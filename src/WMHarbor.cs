@@ -50,14 +50,14 @@ public class WMHarbor
 	{
 		this.Name = mod.name;
 		this.NextSpawnTime = mod.nextSpawnTime;
-		foreach (WMShipModifier current in mod.shipModifierList)
+		foreach (WMShipModifier shipModifier in mod.shipModifierList)
 		{
-			WMShipContext contextByType = WMShipManager.Holder.GetContextByType(current.type);
+			WMShipContext contextByType = WMShipManager.Holder.GetContextByType(shipModifier.type);
 			if (contextByType != null)
 			{
-				WMShip wMShip = new WMShip(this, contextByType);
-				wMShip.ApplyModifier(current);
-				this.ShipList.Add(wMShip);
+				WMShip ship = new WMShip(this, contextByType);
+				ship.ApplyModifier(shipModifier);
+				this.ShipList.Add(ship);
 			}
 		}
 	}
@@ -66,15 +66,15 @@ public class WMHarbor
 	/// </summary>
 	public WMHarborModifier GetMofirier()
 	{
-		WMHarborModifier wMHarborModifier = new WMHarborModifier();
-		wMHarborModifier.name = this.Name;
-		wMHarborModifier.nextSpawnTime = this.NextSpawnTime;
-		wMHarborModifier.shipModifierList = new List<WMShipModifier>();
-		foreach (WMShip current in this.ShipList)
+		WMHarborModifier modifier = new WMHarborModifier();
+		modifier.name = this.Name;
+		modifier.nextSpawnTime = this.NextSpawnTime;
+		modifier.shipModifierList = new List<WMShipModifier>();
+		foreach (WMShip ship in this.ShipList)
 		{
-			wMHarborModifier.shipModifierList.Add(current.GetModifier());
+			modifier.shipModifierList.Add(ship.GetModifier());
 		}
-		return wMHarborModifier;
+		return modifier;
 	}
 	public void Init()
 	{
@@ -92,12 +92,11 @@ public class WMHarbor
 				WMShipContext rndContext = holder.GetRndContext();
 				if (rndContext != null)
 				{
-					WMShip wMShip = new WMShip(this, rndContext);
-					wMShip.SetRndDirection();
-					bool flag = wMShip.SetRndPosition(WMShipManager.startShipPositionList);
-					if (flag)
+					WMShip ship = new WMShip(this, rndContext);
+					ship.SetRndDirection();
+					if (ship.SetRndPosition(WMShipManager.startShipPositionList))
 					{
-						this.ShipList.Add(wMShip);
+						this.ShipList.Add(ship);
 					}
 				}
 			}
@@ -111,16 +110,16 @@ public class WMHarbor
 		{
 			return;
 		}
-		WMShip wMShip = new WMShip(this, rndContext);
+		WMShip ship = new WMShip(this, rndContext);
 		// Even chance of sailing out from the harbor or back from the target.
-		wMShip.IsMoveFromHarbor = (Game.random.Value > 0.5f);
-		wMShip.Position = ((!wMShip.IsMoveFromHarbor) ? this.TargetPosition : this.BasePosition);
-		this.ShipList.Add(wMShip);
+		ship.IsMoveFromHarbor = (Game.random.Value > 0.5f);
+		ship.Position = ((!ship.IsMoveFromHarbor) ? this.TargetPosition : this.BasePosition);
+		this.ShipList.Add(ship);
 		// A view is made only when the world map is shown; otherwise FillShipViewList creates it
 		// later.
 		if (Game.IsWorldMap)
 		{
-			this.ShipViewList.Add(new WMShipView(wMShip));
+			this.ShipViewList.Add(new WMShipView(ship));
 		}
 	}
 	public void Update(float dt)
@@ -134,17 +133,17 @@ public class WMHarbor
 			// Reset only after a spawn, so a full harbor spawns as soon as a slot frees.
 			this.NextSpawnTime = WMShipManager.Holder.NextShipSpawnTime;
 		}
-		bool flag = false;
+		bool anyFinished = false;
 		int i = 0;
 		int count = this.ShipList.Count;
 		while (i < count)
 		{
 			// Every ship updates each frame; a true result means it finished, and removal waits
 			// until the loop ends so the list is not changed mid-iteration.
-			flag |= this.ShipList[i].Update(dt);
+			anyFinished |= this.ShipList[i].Update(dt);
 			i++;
 		}
-		if (flag)
+		if (anyFinished)
 		{
 			this.RemoveFinishedShips();
 		}
@@ -155,27 +154,27 @@ public class WMHarbor
 	/// </summary>
 	private void RemoveFinishedShips()
 	{
-		List<WMShip> list = new List<WMShip>();
-		foreach (WMShip current in this.ShipList)
+		List<WMShip> remainingShips = new List<WMShip>();
+		foreach (WMShip ship in this.ShipList)
 		{
-			if (!current.IsFinished)
+			if (!ship.IsFinished)
 			{
-				list.Add(current);
+				remainingShips.Add(ship);
 			}
 		}
-		this.ShipList = list;
-		List<WMShipView> list2 = new List<WMShipView>();
-		foreach (WMShipView current2 in this.ShipViewList)
+		this.ShipList = remainingShips;
+		List<WMShipView> remainingViews = new List<WMShipView>();
+		foreach (WMShipView view in this.ShipViewList)
 		{
-			if (!current2.ShipModel.IsFinished)
+			if (!view.ShipModel.IsFinished)
 			{
-				list2.Add(current2);
+				remainingViews.Add(view);
 			}
 			else
 			{
-				current2.Clear();
+				view.Clear();
 			}
 		}
-		this.ShipViewList = list2;
+		this.ShipViewList = remainingViews;
 	}
 }
