@@ -124,13 +124,12 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 		Deselect();
 		if (!building.IsOpened)
 		{
-			string text = Building.OpeningHoursText(building.type);
+			string openingHoursText = Building.OpeningHoursText(building.type);
 			// The skip-time button depends on a feature flag that defaults to true. Choosing the
 			// button at index 0 advances time until the next office open or close event.
-			bool flag = Game.featureManager.FeatureValue(new CustomWhatKey("SkipTime_Button_In_InfoDialog"), true);
-			if (flag)
+			if (Game.featureManager.FeatureValue(new CustomWhatKey("SkipTime_Button_In_InfoDialog"), true))
 			{
-				UIManager.instance.InfoDialog.Show("Information".Localize(ELCategory.GameLogic), null, text, "Continue".Localize(ELCategory.GameLogic), "Skip Time To Opening".Localize(ELCategory.GameLogic), null, delegate(bool result, int value)
+				UIManager.instance.InfoDialog.Show("Information".Localize(ELCategory.GameLogic), null, openingHoursText, "Continue".Localize(ELCategory.GameLogic), "Skip Time To Opening".Localize(ELCategory.GameLogic), null, delegate(bool result, int value)
 				{
 					if (result && value == 0)
 					{
@@ -140,7 +139,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 			}
 			else
 			{
-				UIManager.messagePool.AddMessage("Information".Localize(ELCategory.GameLogic), text, "Continue".Localize(ELCategory.GameLogic), null, null);
+				UIManager.messagePool.AddMessage("Information".Localize(ELCategory.GameLogic), openingHoursText, "Continue".Localize(ELCategory.GameLogic), null, null);
 			}
 			return;
 		}
@@ -158,8 +157,8 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 		}
 		else
 		{
-			Conversation component = building.gameObject.GetComponent<Conversation>();
-			if (component == null)
+			Conversation conversation = building.gameObject.GetComponent<Conversation>();
+			if (conversation == null)
 			{
 				Debug.LogError("No ConversationData on building");
 				return;
@@ -172,16 +171,16 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 			{
 				person.SpawnCharacter(isEnemy: false);
 			}
-			person.character.Position = building.transform.position + component.data.zoomOffset;
+			person.character.Position = building.transform.position + conversation.data.zoomOffset;
 			// Building dialog data is applied only when the person has no dialog yet, so it is not
 			// reapplied on later visits.
 			if (person.dialog.IsEmpty())
 			{
-				Game.personPool.ApplyBuildingData(person, component.data, building);
+				Game.personPool.ApplyBuildingData(person, conversation.data, building);
 			}
 			// TownHall and PostOffice are tested as bit flags, while Haunt, Bank and Hospital are
 			// compared for exact equality.
-			if ((building.type & ETownBuilding.TownHall) != 0)
+			if ((building.type & ETownBuilding.TownHall) != ETownBuilding.None)
 			{
 				// An org id of -1 means the person has no organization, so they are assigned the
 				// town government.
@@ -192,7 +191,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 				UIManager.instance.PersonDialog.TownHallVisit = true;
 				UIManager.instance.PersonDialog.Show(person, building.type, null);
 			}
-			else if ((building.type & ETownBuilding.PostOffice) != 0)
+			else if ((building.type & ETownBuilding.PostOffice) != ETownBuilding.None)
 			{
 				if (person.org.id == -1)
 				{
@@ -207,10 +206,10 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 			}
 			else if (building.type == ETownBuilding.Bank)
 			{
-				BankHolder component2 = building.gameObject.GetComponent<BankHolder>();
-				if (component2 != null)
+				BankHolder bankHolder = building.gameObject.GetComponent<BankHolder>();
+				if (bankHolder != null)
 				{
-					BankContext context = component2.context;
+					BankContext context = bankHolder.context;
 					Bank bank = Game.economyManager.bankManager.GetBank(context.bank);
 					// At a bank, the person's org is always replaced with the bank owner. If the
 					// building has no BankHolder, no dialog opens.
@@ -255,7 +254,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 						// Selling exactly 1 unit sells this specific item by Id. Any other
 						// quantity passes -1 and is not tied to this item.
 						bool exact = quantityResult == 1;
-						Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: true, exact ? model.Id : (-1));
+						Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: true, exact ? model.Id : DefaultConstants.InvalidItemId);
 					}
 				}
 			});
@@ -290,7 +289,7 @@ public class StationSceneSelectionVisitor : BaseSelectionVisitor
 				}
 				else
 				{
-					Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: false, -1);
+					Game.economyManager.SellFromPlayerToTown(goodsType, quantityResult, fromTrainFirst: false, DefaultConstants.InvalidItemId);
 				}
 			}
 		});
