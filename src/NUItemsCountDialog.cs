@@ -70,9 +70,9 @@ public class NUItemsCountDialog : NUDialog<NUItemsCountDialog>
 		slider.minValue = _minimumSliderValue;
 		slider.maxValue = maxCount;
 		SliderValue = currentCount;
-		string text2 = "How many {itemName} do you want to give?";
-		text2 = text2.Localize(ELCategory.GameLogic).Replace("{itemName}", itemContext.name.Localize(ELCategory.Items).SetColor(UIHelper.ClrHighlight));
-		Description = text2;
+		string description = "How many {itemName} do you want to give?";
+		description = description.Localize(ELCategory.GameLogic).Replace("{itemName}", itemContext.name.Localize(ELCategory.Items).SetColor(UIHelper.ClrHighlight));
+		Description = description;
 		UpdateValues();
 		base.Show(true);
 	}
