@@ -84,22 +84,22 @@ public class MiniGameDatabaseTest : BaseTest
 		Assert.IsNull(MiniGameDatabase.instance);
 		string[] names = MiniGameDatabaseEditorHelper.Names;
 		string[] guids = MiniGameDatabaseEditorHelper.Guids;
-		int num = this._entires.Length;
-		Assert.AreEqual((float)num, (float)EntriesCount);
+		int entryCount = this._entires.Length;
+		Assert.AreEqual((float)entryCount, (float)EntriesCount);
 		// Index 0 is a "None" placeholder with an empty guid, so each list is one longer than the
 		// entries.
-		Assert.AreEqual((float)names.Length, (float)(num + 1));
-		Assert.AreEqual((float)guids.Length, (float)(num + 1));
+		Assert.AreEqual((float)names.Length, (float)(entryCount + 1));
+		Assert.AreEqual((float)guids.Length, (float)(entryCount + 1));
 		Assert.AreEqual(names[0], "None");
 		Assert.AreEqual(guids[0], string.Empty);
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < entryCount; i++)
 		{
-			int num2 = i + 1;
+			int listIndex = i + 1;
 			MiniGameDatabaseEntry miniGameDatabaseEntry = this._entires[i];
 			string miniGameUri = miniGameDatabaseEntry.miniGameUri;
 			// Names are the last segment of each URI.
-			Assert.AreEqual(names[num2], miniGameUri.Substring(miniGameUri.LastIndexOf('/') + 1));
-			Assert.AreEqual(guids[num2], miniGameDatabaseEntry.miniGameGuid);
+			Assert.AreEqual(names[listIndex], miniGameUri.Substring(miniGameUri.LastIndexOf('/') + 1));
+			Assert.AreEqual(guids[listIndex], miniGameDatabaseEntry.miniGameGuid);
 		}
 		Assert.IsNull(MiniGameDatabase.instance);
 		// This re-initialises the database so later tests find an instance.
