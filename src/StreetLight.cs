@@ -44,8 +44,8 @@ public class StreetLight : MonoBehaviour
 		// Base intensities are cached because blinking overwrites intensity on every update.
 		_intenses = new float[myLights.Length];
 		int i = 0;
-		int num = myLights.Length;
-		while (i != num)
+		int count = myLights.Length;
+		while (i != count)
 		{
 			_intenses[i] = myLights[i].intensity;
 			i++;
@@ -56,8 +56,8 @@ public class StreetLight : MonoBehaviour
 	{
 		float dayTime = Game.timeLine.DayTime01;
 		// The night window wraps midnight, so either test alone means night.
-		bool flag = dayTime > _on || dayTime < _off;
-		_intenseKoeff = (flag ? 1f : 0.3f);
+		bool isNight = dayTime > _on || dayTime < _off;
+		_intenseKoeff = (isNight ? 1f : 0.3f);
 		if (blinking)
 		{
 			// A blink runs from _blinkStart to _blinkEnd seconds into the cycle, then phase,
@@ -78,11 +78,11 @@ public class StreetLight : MonoBehaviour
 			}
 		}
 		int i = 0;
-		int num = myLights.Length;
-		while (i != num)
+		int lightCount = myLights.Length;
+		while (i != lightCount)
 		{
 			// Blinking lights stay enabled by day, at 0.3 of their base intensity.
-			myLights[i].enabled = (flag || blinking);
+			myLights[i].enabled = (isNight || blinking);
 			myLights[i].shadows = (Options.UseRealtimeShadows ? LightShadows.Soft : LightShadows.None);
 			if (blinking)
 			{
@@ -92,10 +92,10 @@ public class StreetLight : MonoBehaviour
 			i++;
 		}
 		int j = 0;
-		int num2 = onModels.Length;
-		while (j != num2)
+		int modelCount = onModels.Length;
+		while (j != modelCount)
 		{
-			onModels[j].SetActive(flag);
+			onModels[j].SetActive(isNight);
 			j++;
 		}
 	}
