@@ -75,10 +75,10 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 		PowerCoeff = 0.3f;
 		// Includes inactive children; only the first animator found is driven, and it gets a
 		// LocomotiveAnimationListener attached.
-		Animator[] componentsInChildren = base.transform.GetComponentsInChildren<Animator>(true);
-		if (componentsInChildren.Length > 0)
+		Animator[] animators = base.transform.GetComponentsInChildren<Animator>(true);
+		if (animators.Length > 0)
 		{
-			_carriageAnimator = componentsInChildren[0];
+			_carriageAnimator = animators[0];
 			_carriageAnimator.gameObject.AddComponent<LocomotiveAnimationListener>();
 		}
 		StationCarriageViewManager.Instance.RegisterCarriageview(this);
@@ -87,10 +87,10 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 	public override void InitView(Carriage carriage, CarriageContext context)
 	{
 		_model = carriage;
-		CarriageView component = base.transform.GetComponent<CarriageView>();
-		if (component != null && component.particlePrefab != null)
+		CarriageView carriageView = base.transform.GetComponent<CarriageView>();
+		if (carriageView != null && carriageView.particlePrefab != null)
 		{
-			_particleControllerView = UnityEngine.Object.Instantiate(component.particlePrefab).GetComponent<ParticleControllerView>();
+			_particleControllerView = UnityEngine.Object.Instantiate(carriageView.particlePrefab).GetComponent<ParticleControllerView>();
 			_particleControllerView.transform.parent = base.transform;
 			_particleControllerView.transform.forward = base.transform.forward;
 			_particleControllerView.transform.localPosition = Vector3.zero;
@@ -106,8 +106,8 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 			int count = carriage.enumeratedUpgrades.Count;
 			for (; i < count; i++)
 			{
-				ICarriageUpgrade icarriageUpgrade = carriage.enumeratedUpgrades[i];
-				icarriageUpgrade.OnUpgrade = (Action<ECarriageUpgrade, int>)Delegate.Combine(icarriageUpgrade.OnUpgrade, new Action<ECarriageUpgrade, int>(_upgradeViewsHolder.OnCarriageUpgrade));
+				ICarriageUpgrade upgrade = carriage.enumeratedUpgrades[i];
+				upgrade.OnUpgrade = (Action<ECarriageUpgrade, int>)Delegate.Combine(upgrade.OnUpgrade, new Action<ECarriageUpgrade, int>(_upgradeViewsHolder.OnCarriageUpgrade));
 			}
 			// Applies the current upgrade state once, since the OnUpgrade handlers only react to
 			// later changes.
@@ -137,20 +137,20 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 	{
 		if (_carriageAnimator != null && _carriageAnimator.enabled && _carriageAnimator.runtimeAnimatorController != null)
 		{
-			float num = Mathf.Abs(TrainSpeed);
+			float absSpeed = Mathf.Abs(TrainSpeed);
 			// Converts train speed into an animator playback rate: at |speed| 3.2044 the clip
 			// plays at 1x, at 6.4 about 2x, so wheels match ground speed.
-			float num2 = num / 3.2044249f;
-			bool flag = false;
+			float playbackRate = absSpeed / AnimationMovementSpeed;
+			bool isReverseMoving = false;
 			if (_model != null)
 			{
-				flag = _model.MovingForce < 0f;
+				isReverseMoving = _model.MovingForce < 0f;
 			}
 			// Multiplying by Time.timeScale keeps the wheel animation in step with scaled game
 			// time.
-			_carriageAnimator.speed = Time.timeScale * num2;
-			_carriageAnimator.SetBool("IsReverseMoving", flag);
-			_carriageAnimator.SetFloat(_speed, num);
+			_carriageAnimator.speed = Time.timeScale * playbackRate;
+			_carriageAnimator.SetBool("IsReverseMoving", isReverseMoving);
+			_carriageAnimator.SetFloat(_speed, absSpeed);
 		}
 		if (_particleControllerView != null)
 		{
@@ -190,8 +190,8 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 						}
 						else
 						{
-							Cell cell2 = base.Model.Grid.GetCell(base.Model.TurretSlots[j].CellPosition);
-							UnityEngine.Debug.DrawRay(cell2.Position, Vector3.up * 8f, Color.red);
+							Cell slotCell = base.Model.Grid.GetCell(base.Model.TurretSlots[j].CellPosition);
+							UnityEngine.Debug.DrawRay(slotCell.Position, Vector3.up * 8f, Color.red);
 						}
 					}
 				}
@@ -207,10 +207,10 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 					}
 					else
 					{
-						Cell cell3 = base.Model.Grid.GetCell(base.Model.DeviceSlot.CellPosition);
-						if (cell3 != null)
+						Cell deviceCell = base.Model.Grid.GetCell(base.Model.DeviceSlot.CellPosition);
+						if (deviceCell != null)
 						{
-							UnityEngine.Debug.DrawRay(cell3.Position, Vector3.up * 8f, Color.red);
+							UnityEngine.Debug.DrawRay(deviceCell.Position, Vector3.up * 8f, Color.red);
 						}
 					}
 				}
@@ -227,8 +227,7 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 			Vector3 direction = base.Model.Direction;
 			// Rotates the model direction 90 degrees about the up axis: (x, y, z) becomes (-z, y,
 			// x), e.g. (1, 0, 0) becomes (0, 0, 1).
-			Vector3 vector = new Vector3(0f - direction.z, direction.y, direction.x);
-			direction = vector;
+			direction = new Vector3(0f - direction.z, direction.y, direction.x);
 			// The comparison reads the parent's forward while the assignment sets this transform's
 			// forward.
 			if (Vector3.SqrMagnitude(base.transform.parent.forward - direction) > 0f)
@@ -250,38 +249,37 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 
 	public void OnShowItemViews(bool show)
 	{
-		List<int> list = Game.itemManager.ItemsInCarriage(base.Model);
-		if (list.Count > 0)
+		List<int> itemIds = Game.itemManager.ItemsInCarriage(base.Model);
+		if (itemIds.Count > 0)
 		{
 			// Iterates backwards so RemoveAt does not skip the element after a removed one.
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int i = itemIds.Count - 1; i >= 0; i--)
 			{
-				IItemable itemable = Game.itemManager.ItemById(list[num]);
+				IItemable itemable = Game.itemManager.ItemById(itemIds[i]);
 				// Turrets and big turrets are excluded; only other items are spawned or dismissed
 				// here.
 				if (itemable.Type == EItemType.BigTurret || itemable.Type == EItemType.Turret)
 				{
-					list.RemoveAt(num);
+					itemIds.RemoveAt(i);
 				}
 			}
 		}
 		if (show)
 		{
-			Game.itemManager.SpawnViewsForItems(list, base.transform);
+			Game.itemManager.SpawnViewsForItems(itemIds, base.transform);
 		}
 		else
 		{
-			Game.itemManager.DismissViewsForItems(list);
+			Game.itemManager.DismissViewsForItems(itemIds);
 		}
 	}
 
 	public void SetParent(Carriage carriage)
 	{
 		_parent = carriage;
-		Carriage parent = _parent;
 		// Destroying the parent carriage also destroys this view; the handler is removed again on
 		// destroy.
-		parent.OnDestroy = (Action)Delegate.Combine(parent.OnDestroy, new Action(Destroy));
+		_parent.OnDestroy = (Action)Delegate.Combine(_parent.OnDestroy, new Action(Destroy));
 	}
 
 	protected override void OnDestroyUIInternal()
@@ -296,10 +294,10 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 			_gridMarker.OnGridDestroy(base.Model.Grid);
 			_gridMarker = null;
 		}
-		Carriage obj = base.Model;
+		Carriage carriage = base.Model;
 		// Delegate.Remove matches by target and method, so a new delegate instance removes the one
 		// added in InitView.
-		obj.OnSpawnFixPoint = (Action<FixPoint, Vector3, bool>)Delegate.Remove(obj.OnSpawnFixPoint, new Action<FixPoint, Vector3, bool>(OnSpawnFixPoint));
+		carriage.OnSpawnFixPoint = (Action<FixPoint, Vector3, bool>)Delegate.Remove(carriage.OnSpawnFixPoint, new Action<FixPoint, Vector3, bool>(OnSpawnFixPoint));
 		base.Model.OnShowItemViews -= OnShowItemViews;
 		if (_upgradeViewsHolder != null)
 		{
@@ -307,14 +305,13 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 			int count = base.Model.enumeratedUpgrades.Count;
 			for (; i < count; i++)
 			{
-				ICarriageUpgrade icarriageUpgrade = base.Model.enumeratedUpgrades[i];
-				icarriageUpgrade.OnUpgrade = (Action<ECarriageUpgrade, int>)Delegate.Remove(icarriageUpgrade.OnUpgrade, new Action<ECarriageUpgrade, int>(_upgradeViewsHolder.OnCarriageUpgrade));
+				ICarriageUpgrade upgrade = base.Model.enumeratedUpgrades[i];
+				upgrade.OnUpgrade = (Action<ECarriageUpgrade, int>)Delegate.Remove(upgrade.OnUpgrade, new Action<ECarriageUpgrade, int>(_upgradeViewsHolder.OnCarriageUpgrade));
 			}
 		}
 		if (_parent != null)
 		{
-			Carriage parent = _parent;
-			parent.OnDestroy = (Action)Delegate.Remove(parent.OnDestroy, new Action(Destroy));
+			_parent.OnDestroy = (Action)Delegate.Remove(_parent.OnDestroy, new Action(Destroy));
 		}
 		// Cleanup runs before the base teardown while Model is still reachable.
 		base.OnDestroyUIInternal();
