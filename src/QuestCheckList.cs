@@ -23,8 +23,8 @@ public class QuestCheckList {
             emptyValue = other.emptyValue;
             if ( other.checkList != null )
                 for ( int i = 0, count = other.checkList.Count; i < count; ++i ) {
-                    var item1 = other.checkList[ i ];
-                    checkList.Add( new QuestCheck( item1 ) );
+                    var check = other.checkList[ i ];
+                    checkList.Add( new QuestCheck( check ) );
                 }
         }
     }
