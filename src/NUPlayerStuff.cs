@@ -569,8 +569,8 @@ public class NUPlayerStuff : NUDialog<NUPlayerStuff>, ILocalized
 									{
 										int uid = cargoList[0];
 										cargoList.RemoveAt(0);
-										IItemable item1 = Game.itemManager.ItemById(uid);
-										Game.itemManager.Remove(item1);
+										IItemable discardedItem = Game.itemManager.ItemById(uid);
+										Game.itemManager.Remove(discardedItem);
 									}
 
 									// After removal the train mass, this dialog and the train
