@@ -49,11 +49,10 @@ public class NUCylinderReloader : MonoBehaviour
 				{
 					// Progress 0..1 turns the cylinder 0..300 degrees; at 0.5 it sits at 150
 					// degrees, showing bullets 1 and 2 beside bullet 0.
-					float num = Mathf.Lerp(0f, 300f, _reloadingProgress);
-					Quaternion localRotation = Quaternion.AngleAxis(num, Vector3.forward);
-					bulletHolder.localRotation = localRotation;
-					float num2 = num / 60f;
-					for (int j = 0; j < (int)num2; j++)
+					float angle = Mathf.Lerp(0f, 300f, _reloadingProgress);
+					bulletHolder.localRotation = Quaternion.AngleAxis(angle, Vector3.forward);
+					float sectors = angle / 60f;
+					for (int j = 0; j < (int)sectors; j++)
 					{
 						ShowBullet(j + 1);
 					}
