@@ -55,14 +55,14 @@ namespace Damage.ProjectileBlocks
 			{
 				DmgAfterAbsorbtion = (1f - wall.Absorbtion) * base.BaseDamage;
 				bool criticalDamage = IsCriticalDamage();
-				float num = DmgAfterAbsorbtion * (1f - wall.ArmorCoeff);
+				float wallDamage = DmgAfterAbsorbtion * (1f - wall.ArmorCoeff);
 				// Damage to walls and floors uses the non-living coefficient and falls off by
 				// distance from the impact point.
-				float damage = DamageWithDispersion(num) * ((!criticalDamage) ? 1f : base.CriticalDamageMult) * base.DamageNonliveCoeff * ProjectileHelper.GetDamageCoefficient(wall, Radius, lastPosition, DamagePerDistCoefficient);
+				float damage = DamageWithDispersion(wallDamage) * ((!criticalDamage) ? 1f : base.CriticalDamageMult) * base.DamageNonliveCoeff * ProjectileHelper.GetDamageCoefficient(wall, Radius, lastPosition, DamagePerDistCoefficient);
 				// Damage is split evenly between the damageables that share this wall's parent, so
 				// one object hit through several parts takes the damage only once in total.
 				int damageableCountForParent = GetDamageableCountForParent(wall.Parent);
-				wall.AcceptDamage(damage / (float)damageableCountForParent, criticalDamage, lastPosition, DamageProvider);
+				wall.AcceptDamage(damage / damageableCountForParent, criticalDamage, lastPosition, DamageProvider);
 			}
 			_damageVisitedCount++;
 			OnVisitComplete();
@@ -74,10 +74,10 @@ namespace Damage.ProjectileBlocks
 			{
 				DmgAfterAbsorbtion = (1f - floor.Absorbtion) * base.BaseDamage;
 				bool criticalDamage = IsCriticalDamage();
-				float num = DmgAfterAbsorbtion * (1f - floor.ArmorCoeff);
-				float damage = DamageWithDispersion(num) * ((!criticalDamage) ? 1f : base.CriticalDamageMult) * base.DamageNonliveCoeff * ProjectileHelper.GetDamageCoefficient(floor, Radius, lastPosition, DamagePerDistCoefficient);
+				float floorDamage = DmgAfterAbsorbtion * (1f - floor.ArmorCoeff);
+				float damage = DamageWithDispersion(floorDamage) * ((!criticalDamage) ? 1f : base.CriticalDamageMult) * base.DamageNonliveCoeff * ProjectileHelper.GetDamageCoefficient(floor, Radius, lastPosition, DamagePerDistCoefficient);
 				int damageableCountForParent = GetDamageableCountForParent(floor.Parent);
-				floor.AcceptDamage(damage / (float)damageableCountForParent, criticalDamage, lastPosition, DamageProvider);
+				floor.AcceptDamage(damage / damageableCountForParent, criticalDamage, lastPosition, DamageProvider);
 			}
 			_damageVisitedCount++;
 			OnVisitComplete();
@@ -126,15 +126,15 @@ namespace Damage.ProjectileBlocks
 
 		private int GetDamageableCountForParent(object parent)
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < _damageables.Length; i++)
 			{
 				if (_damageables[i].Parent == parent)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 }
