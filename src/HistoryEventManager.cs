@@ -578,22 +578,22 @@ public class HistoryEventManager : ITimeDayUpdateable
 
             if (!firstLine)
             {
-                string str2 = historyEvent.EconomyInfoToString();
+                string economyInfo = historyEvent.EconomyInfoToString();
 
                 UIHelper.CurrentGuiStyle.alignment = TextAnchor.MiddleLeft;
 
-                string str3 = historyEvent.NpcInfoToString();
+                string npcInfo = historyEvent.NpcInfoToString();
 
                 UIHelper.CurrentGuiStyle.alignment = TextAnchor.MiddleLeft;
 
-                info = str2;
+                info = economyInfo;
 
                 if (!string.IsNullOrEmpty(info))
                 {
                     info += " ";
                 }
 
-                info += str3;
+                info += npcInfo;
             }
             else
             {
