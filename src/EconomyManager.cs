@@ -139,20 +139,20 @@ public class EconomyManager : ITimeDayUpdateable
 		if (this.CompanyPaymentDate.IsTheSameDay(Game.timeLine.Date))
 			return 0.0f;
 		this.CompanyPaymentDate = Game.timeLine.Date;
-		var num = 0.0f;
+		var totalProfit = 0.0f;
 		foreach (var wmTown in Game.wmNodeManager.TownList)
 		{
 			var profit = wmTown.Economy.GetStationCompanyMoneyProfit();
 			// Only positive profits count; losses are neither summed nor shown.
 			if (profit > 0.0f)
 			{
-				num += profit;
+				totalProfit += profit;
 				// The floating money text is only added while the world map is shown.
 				if (Game.IsWorldMap)
 					wmTown.TownEffectList.Add(new NUTownEffect(UIHelper.MoneyToString(profit, true), null));
 			}
 		}
-		return num;
+		return totalProfit;
 	}
 	public float GetSubscriptionPricePerMonth(EStationType stationType = EStationType.SmallStation)
 	{
@@ -502,14 +502,14 @@ public class EconomyManager : ITimeDayUpdateable
 	/// Moves items from the train and warehouse to the market and pays the current sell price for
 	/// each item moved. The quantity-1 path with an item id moves that exact item.
 	/// </summary>
-	public int SellFromPlayerToTown(EEconomyGoodsType goodsType, int quantity, bool fromTrainFirst = true, int singleItemId = -1, Cell targetCell = null)
+	public int SellFromPlayerToTown(EEconomyGoodsType goodsType, int quantity, bool fromTrainFirst = true, int singleItemId = DefaultConstants.InvalidItemId, Cell targetCell = null)
 	{
 		var type = (int)goodsType;
 		var goods = this.TownEconomy[type];
 		var moveItemIDs = new List<int>();
 		if (fromTrainFirst)
 		{
-			if (quantity == 1 && singleItemId != -1)
+			if (quantity == 1 && singleItemId != DefaultConstants.InvalidItemId)
 			{
 				var item = Game.itemManager.ItemById(singleItemId);
 				Game.itemManager.MoveItemFromTrain(item as EconomyItem, ItemManager.MarketGrid);
