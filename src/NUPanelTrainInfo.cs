@@ -34,12 +34,12 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
   /// </summary>
   public static NUPanelTrainInfo Create()
   {
-    UnityEngine.GameObject gameObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(SpecialModifiersGUI.Context.PrefTrainInfoPanel);
-    gameObject.transform.SetParent((UnityEngine.Transform) UIManager.instance.NURoot, false);
+    UnityEngine.GameObject panelObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(SpecialModifiersGUI.Context.PrefTrainInfoPanel);
+    panelObject.transform.SetParent(UIManager.instance.NURoot, false);
     // Scale is reset after reparenting so the panel shows at scale one whatever the parent's scale
     // is.
-    gameObject.transform.localScale = UnityEngine.Vector3.one;
-    return gameObject.GetComponent<NUPanelTrainInfo>();
+    panelObject.transform.localScale = UnityEngine.Vector3.one;
+    return panelObject.GetComponent<NUPanelTrainInfo>();
   }
 
   /// <summary>
@@ -51,8 +51,8 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
   {
     // Subscriptions made here are undone in OnDestroy; if the two are not kept in pairs, the
     // manager keeps calling into a destroyed panel.
-    UIManager.instance.SubscribeForUpdate((IEventUpdateable) this);
-    LocalizationHelper.RegisterLocalized((ILocalized) this);
+    UIManager.instance.SubscribeForUpdate(this);
+    LocalizationHelper.RegisterLocalized(this);
   }
 
   public override void Show(bool showState = true)
@@ -84,10 +84,10 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
       // locomotives of 120 and a train of 300 gives 180/380.
       float maxAdditionalMass = userTrain.Movement.MaxMassLeaveStation - locomotiveMass;
       massToLeaveStation -= locomotiveMass;
-      bool flag = userTrain.Movement.CanLeaveStation(massToLeaveStation, maxAdditionalMass);
+      bool canLeaveStation = userTrain.Movement.CanLeaveStation(massToLeaveStation, maxAdditionalMass);
       // The load is shown in red when the train cannot leave the station with it.
-      string str = flag ? UIHelper.ExtendedMassToString(massToLeaveStation, keepInKg: false, separator: true, convertToLocomotiveKoeff: true) : UIHelper.ExtendedMassToString(massToLeaveStation, keepInKg: false, separator: true, convertToLocomotiveKoeff: true).SetColor(UnityEngine.Color.red);
-      this.mass.text = str + "/" + UIHelper.ExtendedMassToString(maxAdditionalMass, separator: true, convertToLocomotiveKoeff: true);
+      string loadText = canLeaveStation ? UIHelper.ExtendedMassToString(massToLeaveStation, keepInKg: false, separator: true, convertToLocomotiveKoeff: true) : UIHelper.ExtendedMassToString(massToLeaveStation, keepInKg: false, separator: true, convertToLocomotiveKoeff: true).SetColor(UnityEngine.Color.red);
+      this.mass.text = loadText + "/" + UIHelper.ExtendedMassToString(maxAdditionalMass, separator: true, convertToLocomotiveKoeff: true);
     }
     else
     {
@@ -167,7 +167,7 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
 
   private void UpdateCoal()
   {
-    Tender tender = Train.userTrain == null ? (Tender) null : Train.userTrain.Tender;
+    Tender tender = Train.userTrain == null ? null : Train.userTrain.Tender;
     if (tender == null)
     {
       this.coal.text = SpecialModifiersGUI.Context.labelEmptyText;
@@ -189,10 +189,10 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
     // Capacity that cargo can use right now: free space plus the space already taken. When this is
     // below the maximum, it is drawn in dark red. For example, 10 carried and 5 free out of 20
     // shows "10/15".
-    int num = Train.userTrain.FreeCargoSpace + cargoInTrainQuantity;
+    int usableCargoSpace = Train.userTrain.FreeCargoSpace + cargoInTrainQuantity;
     this.cargo.text = cargoInTrainQuantity.ToString() + "/";
-    if (num < maxCargoSpace)
-      this.cargo.text += num.ToString().SetColor("#880000");
+    if (usableCargoSpace < maxCargoSpace)
+      this.cargo.text += usableCargoSpace.ToString().SetColor("#880000");
     else
       this.cargo.text += maxCargoSpace.ToString();
   }
@@ -202,9 +202,9 @@ public class NUPanelTrainInfo : NUBaseObject, IEventUpdateable, ILocalized
   {
     // Unregistering happens first and does not depend on the UI manager, which may already be gone
     // at teardown. That is why only the unsubscribe is guarded.
-    LocalizationHelper.UnregisterLocalized((ILocalized) this);
+    LocalizationHelper.UnregisterLocalized(this);
     if (!UIManager.IsAlive)
       return;
-    UIManager.instance.UnSubscribeForUpdate((IEventUpdateable) this);
+    UIManager.instance.UnSubscribeForUpdate(this);
   }
 }
