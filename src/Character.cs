@@ -1444,9 +1444,9 @@ public class Character : TypedModel<CharacterContext, Character>,
         if (distance < throwable.MaxDistance) {
             float maxSpeed = MathHelper.GetMaxSpeedForDistance(distance);
             throwable.MaxSpeed = maxSpeed;
-            bool flag;
-            throwDirection = MathHelper.GetThrowDirection(thrower, targetPos + SpecialModifiersCharacter.Context.defaultBallisticWeaponTargetOffset, maxSpeed, out flag, false);
-            if (!flag)
+            bool validCalc;
+            throwDirection = MathHelper.GetThrowDirection(thrower, targetPos + SpecialModifiersCharacter.Context.defaultBallisticWeaponTargetOffset, maxSpeed, out validCalc, false);
+            if (!validCalc)
                 throwDirection = MathHelper.GetThrowDirection((targetPos - Position).normalized, 45f);
         } else {
             throwDirection = MathHelper.GetThrowDirection((targetPos - Position).normalized, 45f);
@@ -3689,12 +3689,12 @@ public class Character : TypedModel<CharacterContext, Character>,
             }
 
             //use redundant experience
-            int skillId2 = Game.random.Range(0, activeSkills.Count);
+            int activeSkillIndex = Game.random.Range(0, activeSkills.Count);
             // Experience goes into one active skill up to its next level. If that skill has no
             // room, it counts toward the character level alone.
-            float availableSpace = Mathf.Min(activeSkills[skillId2].NextLevelExperience - activeSkills[skillId2].AccumulatedExperience, leftOver);
+            float availableSpace = Mathf.Min(activeSkills[activeSkillIndex].NextLevelExperience - activeSkills[activeSkillIndex].AccumulatedExperience, leftOver);
             if (availableSpace > 0) {
-                GainExperience(availableSpace, activeSkills[skillId2].SkillKind);
+                GainExperience(availableSpace, activeSkills[activeSkillIndex].SkillKind);
             } else {
                 GainExperience(leftOver, ESkillKind.None);
             }
