@@ -208,7 +208,7 @@ public class WalkableTargetTest : BaseTest
                 Assert.AreEqual((float)miniGameData.CurrentNodeId, -1.0f);
                 Assert.AreEqual((float)miniGameData.PreviousNodeId, (float)prevWalkable.Id);
                 Assert.AreEqual((float)miniGameData.NextNodeId, (float)nextWalkable.Id);
-                Assert.IsTrue((double)Mathf.Abs(miniGameData.PassedSegmentPart - 0.5f) < 0.00999999977648258);
+                Assert.IsTrue(Mathf.Abs(miniGameData.PassedSegmentPart - 0.5f) < 0.01f);
                 Assert.IsTrue(Mathf.Approximately((nextWalkable.GetDummyWorldPosition() - prevWalkable.GetDummyWorldPosition()).magnitude, miniGameData.DistanceBetweenNodes));
                 Assert.IsTrue(Mathf.Approximately((nextWalkable.GetDummyWorldPosition() - miniGameData.NextNodePosition).magnitude, 0.0f));
                 Assert.IsTrue(Mathf.Approximately((prevWalkable.GetDummyWorldPosition() - miniGameData.PreviousNodePosition).magnitude, 0.0f));
@@ -219,7 +219,7 @@ public class WalkableTargetTest : BaseTest
                 Assert.AreEqual((float)miniGameData.CurrentNodeId, -1.0f);
                 Assert.AreEqual((float)miniGameData.PreviousNodeId, (float)nextWalkable.Id);
                 Assert.AreEqual((float)miniGameData.NextNodeId, (float)walkable.Id);
-                Assert.IsTrue((double)Mathf.Abs(0.01f - miniGameData.PassedSegmentPart) < 0.00999999977648258);
+                Assert.IsTrue(Mathf.Abs(0.01f - miniGameData.PassedSegmentPart) < 0.01f);
                 Assert.IsTrue(Mathf.Approximately((walkable.GetDummyWorldPosition() - nextWalkable.GetDummyWorldPosition()).magnitude, miniGameData.DistanceBetweenNodes));
                 Assert.IsTrue(Mathf.Approximately((walkable.GetDummyWorldPosition() - miniGameData.NextNodePosition).magnitude, 0.0f));
                 Assert.IsTrue(Mathf.Approximately((nextWalkable.GetDummyWorldPosition() - miniGameData.PreviousNodePosition).magnitude, 0.0f));
@@ -230,7 +230,7 @@ public class WalkableTargetTest : BaseTest
                 Assert.AreEqual((float)miniGameData.CurrentNodeId, (float)nextWalkable.Id);
                 Assert.AreEqual((float)miniGameData.PreviousNodeId, -1f);
                 Assert.AreEqual((float)miniGameData.NextNodeId, (float)nextWalkable.Id);
-                Assert.IsTrue((double)Mathf.Abs(1f - miniGameData.PassedSegmentPart) < 0.00999999977648258);
+                Assert.IsTrue(Mathf.Abs(1f - miniGameData.PassedSegmentPart) < 0.01f);
                 Assert.IsTrue(Mathf.Approximately(0.0f, miniGameData.DistanceBetweenNodes));
                 Assert.IsTrue(Mathf.Approximately((nextWalkable.GetDummyWorldPosition() - miniGameData.NextNodePosition).magnitude, 0.0f));
                 Assert.IsTrue(Mathf.Approximately((prevWalkable.GetDummyWorldPosition() - miniGameData.PreviousNodePosition).magnitude, 0.0f));
