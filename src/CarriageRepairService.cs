@@ -50,15 +50,15 @@ public class CarriageRepairService : BaseRepairService
     public string GetRepairTime(Carriage carriage)
     {
         string result = "Expected repair time".Localize(ELCategory.Tooltip) + ": ";
-        int num = (int)(carriage.BaseHp - carriage.Hp);
-        int num2 = Mathf.CeilToInt(num / HpAmountPerHour);
+        int missingHp = (int)(carriage.BaseHp - carriage.Hp);
+        int hours = Mathf.CeilToInt(missingHp / HpAmountPerHour);
         for (int i = 0; i < carriage.Breakage.BreakageList.Count; i++)
         {
-            int num3 = carriage.Breakage.BreakageList[i];
-            CarriageBreakageContext carriageBreakageContext = CarriageBreakage.GetBreakageContextList(carriage.IsLocomotive)[num3];
-            num2 += carriageBreakageContext.FixTimeHours;
+            int breakageIndex = carriage.Breakage.BreakageList[i];
+            CarriageBreakageContext carriageBreakageContext = CarriageBreakage.GetBreakageContextList(carriage.IsLocomotive)[breakageIndex];
+            hours += carriageBreakageContext.FixTimeHours;
         }
-        result += UIHelper.HoursShortToString(num2);
+        result += UIHelper.HoursShortToString(hours);
         return result;
     }
 
@@ -67,17 +67,17 @@ public class CarriageRepairService : BaseRepairService
     /// </summary>
     public void RegisterCarriage(RepairCarriageTransaction transaction)
     {
-        bool flag = false;
+        bool alreadyRegistered = false;
         for (int i = 0; i < _entities.Count; i++)
         {
             RepairEntityData repairEntityData = _entities[i];
             if (repairEntityData.entityUID == transaction.Carriage.UID)
             {
-                flag = true;
+                alreadyRegistered = true;
                 break;
             }
         }
-        if (!flag)
+        if (!alreadyRegistered)
         {
             _entities.Add(new RepairEntityData(transaction));
             return;
@@ -103,17 +103,17 @@ public class CarriageRepairService : BaseRepairService
     /// </summary>
     public int GetRemaindHours(int uid)
     {
-        int num = 0;
+        int hours = 0;
         RepairEntityData repairEntityData = _entities.Find((RepairEntityData x) => x.entityUID == uid);
         if (repairEntityData != null)
         {
-            num += repairEntityData.serviceTimeLeft;
+            hours += repairEntityData.serviceTimeLeft;
             foreach (BreakageSerializeData breakageSerializeData in repairEntityData.breakageSerializeList)
             {
-                num += breakageSerializeData.timeHours;
+                hours += breakageSerializeData.timeHours;
             }
         }
-        return num;
+        return hours;
     }
 
     public void UnregisterCarriage(int uid, bool forced = false)
@@ -136,11 +136,11 @@ public class CarriageRepairService : BaseRepairService
             Game.timeLine.RaiseEventFlags(ETimeEventFlags.HealingOrRepairComplete);
             if (UIManager.IsAlive)
             {
-                string text = "Carriage";
-                var byUID2 = Singleton<CarriageManager>.instance.GetByUID(entityUID);
-                if (byUID2 != null)
+                string carriageName = "Carriage";
+                var carriage = Singleton<CarriageManager>.instance.GetByUID(entityUID);
+                if (carriage != null)
                 {
-                    text = byUID2.Name;
+                    carriageName = carriage.Name;
                 }
                 else
                 {
@@ -154,17 +154,17 @@ public class CarriageRepairService : BaseRepairService
                             if (carriageData.modifiersContext.uid == entityUID)
                             {
                                 ItemContext itemContext = ItemDataBase.GetItemContext(carriageData.carriageSaveData.itemTypeUID);
-                                text = itemContext.name;
+                                carriageName = itemContext.name;
                                 break;
                             }
                         }
                     }
                 }
-                string text2 = forced ? "{carriage} repair in {town} stopped" : "{carriage} repair in {town} complete";
-                text2 = text2.Localize(ELCategory.Carriage);
-                text2 = text2.Replace("{carriage}", text.Localize(ELCategory.Name).SetColor(UIHelper.ClrHighlight));
-                text2 = text2.Replace("{town}", TownName.Localize(ELCategory.Name).SetColor(UIHelper.ClrHighlight));
-                UIManager.instance.InfoPanel.AddText(text2, false);
+                string message = forced ? "{carriage} repair in {town} stopped" : "{carriage} repair in {town} complete";
+                message = message.Localize(ELCategory.Carriage);
+                message = message.Replace("{carriage}", carriageName.Localize(ELCategory.Name).SetColor(UIHelper.ClrHighlight));
+                message = message.Replace("{town}", TownName.Localize(ELCategory.Name).SetColor(UIHelper.ClrHighlight));
+                UIManager.instance.InfoPanel.AddText(message, false);
                 return;
             }
         }
@@ -182,9 +182,9 @@ public class CarriageRepairService : BaseRepairService
         List<RepairEntityData> list = new List<RepairEntityData>(_entities);
         for (int i = 0; i < list.Count; i++)
         {
-            bool flag = false;
+            bool repaired = false;
             RepairEntityData repairEntityData = list[i];
-            int num = hours;
+            int hoursLeft = hours;
             // A live carriage is only used while the station of this service's town is loaded.
             // Otherwise repairs are applied to the depot save data.
             var carriage = !Game.IsStation || Station.Instance.CurrentTown.ParentId != Game.player.CurrentNodeId ? null : Singleton<CarriageManager>.instance.GetByUID(repairEntityData.entityUID);
@@ -215,14 +215,14 @@ public class CarriageRepairService : BaseRepairService
                 while (breakageSerializeList.Count > 0)
                 {
                     BreakageSerializeData breakageSerializeData = breakageSerializeList[0];
-                    if (breakageSerializeData.timeHours > num)
+                    if (breakageSerializeData.timeHours > hoursLeft)
                     {
-                        breakageSerializeData.timeHours -= num;
+                        breakageSerializeData.timeHours -= hoursLeft;
                         break;
                     }
                     else
                     {
-                        num -= breakageSerializeData.timeHours;
+                        hoursLeft -= breakageSerializeData.timeHours;
                         breakageSerializeList.Remove(breakageSerializeData);
                         if (carriage != null)
                         {
@@ -241,49 +241,48 @@ public class CarriageRepairService : BaseRepairService
             {
                 // A positive serviceTimeLeft caps the HP hours. When the time is 0 already, all
                 // leftover hours are used.
-                num = Mathf.Min(num, repairEntityData.serviceTimeLeft);
+                hoursLeft = Mathf.Min(hoursLeft, repairEntityData.serviceTimeLeft);
             }
-            repairEntityData.serviceTimeLeft = Mathf.Clamp(repairEntityData.serviceTimeLeft -= num, 0, repairEntityData.serviceTimeLeft);
-            float num2 = num * HpAmountPerHour;
+            repairEntityData.serviceTimeLeft = Mathf.Clamp(repairEntityData.serviceTimeLeft -= hoursLeft, 0, repairEntityData.serviceTimeLeft);
+            float hpAmount = hoursLeft * HpAmountPerHour;
             if (carriage != null)
             {
-                if (MathHelper.IsNotZero(num2))
+                if (MathHelper.IsNotZero(hpAmount))
                 {
-                    carriage.AcceptFix(num2, null);
-                    flag = (carriage.Hp >= carriage.BaseHp);
+                    carriage.AcceptFix(hpAmount, null);
+                    repaired = (carriage.Hp >= carriage.BaseHp);
                 }
             }
             else
             {
-                var carriageLoaded = carriageData;
-                if (carriageLoaded != null && MathHelper.IsNotZero(num2))
+                if (carriageData != null && MathHelper.IsNotZero(hpAmount))
                 {
                     // Base HP of 1000 is used when the item type cannot be found.
-                    float num4 = 1000f;
-                    var itemByTypeUID = ItemDataBase.GetItem<CarriageHolder, CarriageContext>(carriageLoaded.carriageSaveData.itemTypeUID);
+                    float baseHp = 1000f;
+                    var itemByTypeUID = ItemDataBase.GetItem<CarriageHolder, CarriageContext>(carriageData.carriageSaveData.itemTypeUID);
                     if (itemByTypeUID != null)
                     {
-                        num4 = itemByTypeUID.Context.hp;
+                        baseHp = itemByTypeUID.Context.hp;
                     }
                     else
                     {
-                        Debug.LogError("Can't load carriage from item database with type UID: " + carriageLoaded.carriageSaveData.itemTypeUID);
+                        Debug.LogError("Can't load carriage from item database with type UID: " + carriageData.carriageSaveData.itemTypeUID);
                     }
                     // Saved HP is stored as a fraction of base HP. For example, 0.5 of 1000 plus
                     // 100 repaired becomes 0.6.
-                    float num5 = carriageLoaded.modifiersContext.hpModifier * num4;
-                    num5 += num2;
-                    num5 = Mathf.Clamp(num5, 0f, num4);
-                    carriageLoaded.modifiersContext.hpModifier = Mathf.Clamp01(num5 / num4);
-                    if (carriageLoaded.modifiersContext.hpModifier >= 1f)
+                    float hp = carriageData.modifiersContext.hpModifier * baseHp;
+                    hp += hpAmount;
+                    hp = Mathf.Clamp(hp, 0f, baseHp);
+                    carriageData.modifiersContext.hpModifier = Mathf.Clamp01(hp / baseHp);
+                    if (carriageData.modifiersContext.hpModifier >= 1f)
                     {
-                        flag = true;
+                        repaired = true;
                     }
                 }
             }
             // The carriage leaves the service when it reaches full HP or when its service time
             // runs out.
-            if (flag || repairEntityData.serviceTimeLeft == 0)
+            if (repaired || repairEntityData.serviceTimeLeft == 0)
             {
                 UnregisterCarriage(repairEntityData.entityUID, false);
             }
