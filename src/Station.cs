@@ -256,7 +256,7 @@ public class Station : TypedModel<StationContext, Station>
             // On the station grid, -12, turrets fill the turret cells in order and ignore their
             // saved positions. With 3 cells and 4 turrets, the fourth one falls back to its saved
             // position.
-            if (grid.Id == -12 && cells.Count > 0)
+            if (grid.Id == StationGridId && cells.Count > 0)
             {
                 cell = cells[0];
                 cells.RemoveAt(0);
@@ -389,11 +389,11 @@ public class Station : TypedModel<StationContext, Station>
             }
             if (carriage.DeviceSlot != null && carriage.DeviceSlot.Current is Turret)
             {
-                Turret turret2 = (Turret)carriage.DeviceSlot.Current;
-                if (turret2.IsNeedRecharge)
+                Turret bigTurret = (Turret)carriage.DeviceSlot.Current;
+                if (bigTurret.IsNeedRecharge)
                 {
-                    turret2.RechargeAmmo();
-                    UIManager.instance.InfoPanel.AddText(turret2.Name.Localize(ELCategory.Items).SetColor(UIHelper.ClrHighlight) + " " + "RECHARGE_BIG_TURRET_NOTIFICATION".Localize(ELCategory.GameLogic), false);
+                    bigTurret.RechargeAmmo();
+                    UIManager.instance.InfoPanel.AddText(bigTurret.Name.Localize(ELCategory.Items).SetColor(UIHelper.ClrHighlight) + " " + "RECHARGE_BIG_TURRET_NOTIFICATION".Localize(ELCategory.GameLogic), false);
                 }
             }
             if (carriage.HealZone != null && carriage.HealZone.RelativeRepairKitHp < 1f)
@@ -448,7 +448,7 @@ public class Station : TypedModel<StationContext, Station>
         stationContext.stationGridColCount = 1;
         stationContext.stationGridRowCount = 1;
         CellContext cellContext = new CellContext();
-        cellContext.cellSize = 2f;
+        cellContext.cellSize = DefaultStationCellSize;
         stationContext.stationGridCells[0] = cellContext;
         Instance.Context = stationContext;
         Instance.CreateGrids(stationContext);
@@ -460,15 +460,15 @@ public class Station : TypedModel<StationContext, Station>
     /// </summary>
     private void CreateGrids(StationContext context)
     {
-        float cellSize = 2f;
+        float cellSize = DefaultStationCellSize;
         if (context.playerGridCells != null && context.playerGridCells.Length > 0)
         {
             cellSize = context.playerGridCells[0].cellSize;
-			PlayerGrid = new Grid(context.playerGridCells, context.playerGridColCount, context.playerGridRowCount, -11, 0, cellSize);
+			PlayerGrid = new Grid(context.playerGridCells, context.playerGridColCount, context.playerGridRowCount, PlayerGridId, 0, cellSize);
         }
         if (context.stationGridCells != null)
         {
-			StationGrid = new Grid(context.stationGridCells, context.stationGridColCount, context.stationGridRowCount, -12, 0, cellSize);
+			StationGrid = new Grid(context.stationGridCells, context.stationGridColCount, context.stationGridRowCount, StationGridId, 0, cellSize);
         }
     }
 
@@ -511,70 +511,70 @@ public class Station : TypedModel<StationContext, Station>
     /// </summary>
     public void UpdateTurretsData()
     {
-        List<TurretSaveData> list = new List<TurretSaveData>();
-        List<int> list2 = Game.itemManager.ItemsByGridId(StationGridId);
-        for (int i = 0; i < list2.Count; i++)
+        List<TurretSaveData> turretsData = new List<TurretSaveData>();
+        List<int> stationItemIds = Game.itemManager.ItemsByGridId(StationGridId);
+        for (int i = 0; i < stationItemIds.Count; i++)
         {
-            IItemable item = Game.itemManager.ItemById(list2[i]);
+            IItemable item = Game.itemManager.ItemById(stationItemIds[i]);
             if (item.Type == EItemType.Turret)
             {
                 Turret turret = (Turret)item;
                 TurretSaveData turretSaveData = new TurretSaveData(turret);
                 Cell cellForPos = StationGrid.GetCellForPos(turret.Position, false);
                 turretSaveData.position = new CellPositionContext(cellForPos);
-                list.Add(turretSaveData);
+                turretsData.Add(turretSaveData);
             }
         }
-        CurrentTown.Arsenal.ApplyTurretSaveData(list);
-        list = new List<TurretSaveData>();
-        List<int> list3 = Game.itemManager.ItemsByGridId(PlayerGridId);
-        for (int l = 0; l < list3.Count; l++)
+        CurrentTown.Arsenal.ApplyTurretSaveData(turretsData);
+        turretsData = new List<TurretSaveData>();
+        List<int> playerItemIds = Game.itemManager.ItemsByGridId(PlayerGridId);
+        for (int l = 0; l < playerItemIds.Count; l++)
         {
-            IItemable item2 = Game.itemManager.ItemById(list3[l]);
-            if (item2.Type == EItemType.Turret)
+            IItemable item = Game.itemManager.ItemById(playerItemIds[l]);
+            if (item.Type == EItemType.Turret)
             {
-                Turret turret2 = (Turret)item2;
-                TurretSaveData turretSaveData2 = new TurretSaveData(turret2);
-                Cell cellForPos2 = PlayerGrid.GetCellForPos(turret2.Position, false);
-                turretSaveData2.position = new CellPositionContext(cellForPos2);
-                list.Add(turretSaveData2);
+                Turret turret = (Turret)item;
+                TurretSaveData turretSaveData = new TurretSaveData(turret);
+                Cell cellForPos = PlayerGrid.GetCellForPos(turret.Position, false);
+                turretSaveData.position = new CellPositionContext(cellForPos);
+                turretsData.Add(turretSaveData);
             }
         }
-        CurrentTown.Arsenal.playerTurretsData = list;
+        CurrentTown.Arsenal.playerTurretsData = turretsData;
     }
 
     public void UpdateDevicesData()
     {
-        List<DeviceSaveData> list = new List<DeviceSaveData>();
-        List<int> list2 = Game.itemManager.ItemsByGridId(StationGridId);
-        for (int i = 0; i < list2.Count; i++)
+        List<DeviceSaveData> devicesData = new List<DeviceSaveData>();
+        List<int> stationItemIds = Game.itemManager.ItemsByGridId(StationGridId);
+        for (int i = 0; i < stationItemIds.Count; i++)
         {
-            IItemable item = Game.itemManager.ItemById(list2[i]);
+            IItemable item = Game.itemManager.ItemById(stationItemIds[i]);
             if (item.Type == EItemType.BigTurret)
             {
                 Turret turret = (Turret)item;
                 DeviceSaveData deviceSaveData = new DeviceSaveData(turret);
                 Cell cellForPos = StationGrid.GetCellForPos(turret.Position, false);
                 deviceSaveData.position = new CellPositionContext(cellForPos);
-                list.Add(deviceSaveData);
+                devicesData.Add(deviceSaveData);
             }
         }
-        CurrentTown.Arsenal.stationDevicesData = list;
-        list = new List<DeviceSaveData>();
-        List<int> list3 = Game.itemManager.ItemsByGridId(PlayerGridId);
-        for (int l = 0; l < list3.Count; l++)
+        CurrentTown.Arsenal.stationDevicesData = devicesData;
+        devicesData = new List<DeviceSaveData>();
+        List<int> playerItemIds = Game.itemManager.ItemsByGridId(PlayerGridId);
+        for (int l = 0; l < playerItemIds.Count; l++)
         {
-            IItemable item2 = Game.itemManager.ItemById(list3[l]);
-            if (item2.Type == EItemType.BigTurret)
+            IItemable item = Game.itemManager.ItemById(playerItemIds[l]);
+            if (item.Type == EItemType.BigTurret)
             {
-                Turret turret2 = (Turret)item2;
-                DeviceSaveData deviceSaveData2 = new DeviceSaveData(turret2);
-                Cell cellForPos2 = PlayerGrid.GetCellForPos(turret2.Position, false);
-                deviceSaveData2.position = new CellPositionContext(cellForPos2);
-                list.Add(deviceSaveData2);
+                Turret turret = (Turret)item;
+                DeviceSaveData deviceSaveData = new DeviceSaveData(turret);
+                Cell cellForPos = PlayerGrid.GetCellForPos(turret.Position, false);
+                deviceSaveData.position = new CellPositionContext(cellForPos);
+                devicesData.Add(deviceSaveData);
             }
         }
-        CurrentTown.Arsenal.playerDevicesData = list;
+        CurrentTown.Arsenal.playerDevicesData = devicesData;
     }
 
     public override void Update(float dt)
