@@ -54,8 +54,8 @@ public abstract class MeleeWeapon : Weapon
 			// Skill and strength coefficients are both multipliers around 1, so they are added
 			// with one 1 taken off: a skill coefficient of 1.2 and strength of 1.1 give 1.3, so a
 			// base damage of 50 becomes 65 before the perk bonus is added.
-			float num = weaponSkill.DamageCoefficient + base.SkillsProvider.MeleeWeaponStrengthDamageCoef - 1f;
-			projectileInitContext.Damage = base.BaseDamage * num + base.SkillsProvider.MeleeWeaponPerksModifiers.weaponDamageAmplifier;
+			float damageCoefficient = weaponSkill.DamageCoefficient + base.SkillsProvider.MeleeWeaponStrengthDamageCoef - 1f;
+			projectileInitContext.Damage = base.BaseDamage * damageCoefficient + base.SkillsProvider.MeleeWeaponPerksModifiers.weaponDamageAmplifier;
 			// The summed critical chance is clamped to the 0..1 range here, but the booster
 			// multiplier applied later in InternalShot is not clamped again.
 			projectileInitContext.CriticalDamageChance = Mathf.Clamp01(base.BaseProjectileCriticalChance + weaponSkill.CriticalDamageChanceAmplifier + base.SkillsProvider.IntellectCriticalChanceAmplifier + base.SkillsProvider.MeleeWeaponPerksModifiers.weaponCriticalDamageChanceAmplifier);
@@ -126,15 +126,15 @@ public abstract class MeleeWeapon : Weapon
 		if (drawBase)
 		{
 			advancedWeaponData.baseValue = base.BaseDamage.ToString("##0.##").SetColor(Weapon.baseColor);
-			float num = initContext.Damage - base.BaseDamage;
-			if (MathHelper.IsFloatNotNull(num))
+			float damageDifference = initContext.Damage - base.BaseDamage;
+			if (MathHelper.IsFloatNotNull(damageDifference))
 			{
-				string empty = string.Empty;
-				if (num > 0f)
+				string sign = string.Empty;
+				if (damageDifference > 0f)
 				{
-					empty = "+";
+					sign = "+";
 				}
-				advancedWeaponData.skillValue = (empty + num.ToString("##0.##")).SetColor((num > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
+				advancedWeaponData.skillValue = (sign + damageDifference.ToString("##0.##")).SetColor((damageDifference > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				// This reads the skills provider before the null check below, so this branch
 				// relies on drawBase being true only when a provider exists.
@@ -151,12 +151,12 @@ public abstract class MeleeWeapon : Weapon
 					}
 					if (MathHelper.AreFloatsNotEqual(base.SkillsProvider.MeleeWeaponStrengthDamageCoef, 1f))
 					{
-						string empty2 = string.Empty;
+						string strengthSign = string.Empty;
 						if (base.SkillsProvider.MeleeWeaponStrengthDamageCoef > 1f)
 						{
-							empty2 = "+";
+							strengthSign = "+";
 						}
-						stringBuilder.AppendLine("FROM STRENGTH".Localize() + ": " + (empty2 + (base.SkillsProvider.MeleeWeaponStrengthDamageCoef * base.BaseDamage - base.BaseDamage).ToString("##0.##")).SetColor((base.SkillsProvider.MeleeWeaponStrengthDamageCoef > 1f) ? Weapon.skillPositive : Weapon.skillNegative));
+						stringBuilder.AppendLine("FROM STRENGTH".Localize() + ": " + (strengthSign + (base.SkillsProvider.MeleeWeaponStrengthDamageCoef * base.BaseDamage - base.BaseDamage).ToString("##0.##")).SetColor((base.SkillsProvider.MeleeWeaponStrengthDamageCoef > 1f) ? Weapon.skillPositive : Weapon.skillNegative));
 					}
 				}
 				// Strips the trailing line break left by the last AppendLine.
@@ -167,7 +167,7 @@ public abstract class MeleeWeapon : Weapon
 				advancedWeaponData.tooltipText = stringBuilder.ToString();
 			}
 		}
-		advancedWeaponData.captionTooltip = "Melee Weapon damage".Localize(ELCategory.Tooltip);
+		advancedWeaponData.captionTooltip = WeaponDamageTooltipString.Localize(ELCategory.Tooltip);
 		itemInfo.Add(new ItemInfo("DAMAGE".Localize(), advancedWeaponData));
 	}
 
@@ -178,26 +178,26 @@ public abstract class MeleeWeapon : Weapon
 	protected virtual void CollectSpeedInfo(ProjectileInitContext initContext, ref List<ItemInfo> itemInfo, bool drawBase)
 	{
 		AdvancedWeaponData advancedWeaponData = new AdvancedWeaponData();
-		float num = 1f;
+		float shootTimeModifier = 1f;
 		IWeaponSkill weaponSkill = GetWeaponSkill(base.SkillsProvider);
 		if (weaponSkill != null)
 		{
-			num = weaponSkill.ShootTimeModifier;
+			shootTimeModifier = weaponSkill.ShootTimeModifier;
 		}
 		float baseShotTime = base.BaseShotTime;
-		float num2 = baseShotTime / num;
-		advancedWeaponData.totalValue = UIHelper.TimeToStringAdv(num2, true);
+		float shotTime = baseShotTime / shootTimeModifier;
+		advancedWeaponData.totalValue = UIHelper.TimeToStringAdv(shotTime, true);
 		if (drawBase)
 		{
 			advancedWeaponData.baseValue = UIHelper.TimeToStringAdv(baseShotTime, true).SetColor(Weapon.baseColor);
-			if (MathHelper.AreFloatsNotEqual(num, 1f))
+			if (MathHelper.AreFloatsNotEqual(shootTimeModifier, 1f))
 			{
-				float num3 = num2 - baseShotTime;
-				advancedWeaponData.skillValue = UIHelper.TimeToStringAdv(num3, true).SetColor(Weapon.skillPositive);
-				advancedWeaponData.tooltipText = "FROM SKILL".Localize() + ": " + UIHelper.TimeToStringAdv(num3, true).SetColor(Weapon.skillPositive);
+				float shotTimeDifference = shotTime - baseShotTime;
+				advancedWeaponData.skillValue = UIHelper.TimeToStringAdv(shotTimeDifference, true).SetColor(Weapon.skillPositive);
+				advancedWeaponData.tooltipText = "FROM SKILL".Localize() + ": " + UIHelper.TimeToStringAdv(shotTimeDifference, true).SetColor(Weapon.skillPositive);
 			}
 		}
-		advancedWeaponData.captionTooltip = "Weapon shooting time".Localize(ELCategory.Tooltip);
+		advancedWeaponData.captionTooltip = ShotTimeTooltipString.Localize(ELCategory.Tooltip);
 		itemInfo.Add(new ItemInfo("HIT TIME".Localize(), advancedWeaponData));
 	}
 
@@ -212,15 +212,15 @@ public abstract class MeleeWeapon : Weapon
 		if (drawBase)
 		{
 			advancedWeaponData.baseValue = UIHelper.PercentToStringFormat(base.BaseProjectileCriticalChance, "##0.##").SetColor(Weapon.baseColor);
-			float num = initContext.CriticalDamageChance - base.BaseProjectileCriticalChance;
-			if (MathHelper.AreFloatsNotEqual(num, 0f))
+			float chanceDifference = initContext.CriticalDamageChance - base.BaseProjectileCriticalChance;
+			if (MathHelper.AreFloatsNotEqual(chanceDifference, 0f))
 			{
-				string empty = string.Empty;
-				if (num > 0f)
+				string sign = string.Empty;
+				if (chanceDifference > 0f)
 				{
-					empty = "+";
+					sign = "+";
 				}
-				advancedWeaponData.skillValue = (empty + UIHelper.PercentToStringFormat(num, "##0.##")).SetColor((num > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
+				advancedWeaponData.skillValue = (sign + UIHelper.PercentToStringFormat(chanceDifference, "##0.##")).SetColor((chanceDifference > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				if (MathHelper.AreFloatsNotEqual(base.SkillsProvider.MeleeWeaponPerksModifiers.weaponCriticalDamageChanceAmplifier, 0f))
 				{
@@ -228,12 +228,12 @@ public abstract class MeleeWeapon : Weapon
 				}
 				if (MathHelper.AreFloatsNotEqual(base.SkillsProvider.IntellectCriticalChanceAmplifier, 0f))
 				{
-					string empty2 = string.Empty;
+					string intellectSign = string.Empty;
 					if (base.SkillsProvider.IntellectCriticalChanceAmplifier > 0f)
 					{
-						empty2 = "+";
+						intellectSign = "+";
 					}
-					stringBuilder.AppendLine("FROM INTELLECT".Localize() + ": " + (empty2 + UIHelper.PercentToStringFormat(base.SkillsProvider.IntellectCriticalChanceAmplifier, "##0.##")).SetColor((base.SkillsProvider.IntellectCriticalChanceAmplifier > 0f) ? Weapon.skillPositive : Weapon.skillNegative));
+					stringBuilder.AppendLine("FROM INTELLECT".Localize() + ": " + (intellectSign + UIHelper.PercentToStringFormat(base.SkillsProvider.IntellectCriticalChanceAmplifier, "##0.##")).SetColor((base.SkillsProvider.IntellectCriticalChanceAmplifier > 0f) ? Weapon.skillPositive : Weapon.skillNegative));
 				}
 				IWeaponSkill weaponSkill = GetWeaponSkill(base.SkillsProvider);
 				if (weaponSkill.CriticalDamageChanceAmplifier > 0f)
@@ -247,7 +247,7 @@ public abstract class MeleeWeapon : Weapon
 				advancedWeaponData.tooltipText = stringBuilder.ToString();
 			}
 		}
-		advancedWeaponData.captionTooltip = "Weapon critical hit chance".Localize(ELCategory.Tooltip);
+		advancedWeaponData.captionTooltip = CriticalChanceTooltipString.Localize(ELCategory.Tooltip);
 		itemInfo.Add(new ItemInfo("CRITICAL CHANCE".Localize(), advancedWeaponData));
 	}
 
@@ -257,7 +257,7 @@ public abstract class MeleeWeapon : Weapon
 	/// </summary>
 	protected override List<ItemInfo> GetItemInfoInternal()
 	{
-		List<ItemInfo> list = new List<ItemInfo>();
+		List<ItemInfo> itemInfo = new List<ItemInfo>();
 		ProjectileInitContext initContext = GetProjectileInitContext();
 		bool drawBase = base.SkillsProvider != null;
 		AdvancedWeaponData data = new AdvancedWeaponData();
@@ -267,11 +267,11 @@ public abstract class MeleeWeapon : Weapon
 			data.baseValue = "BASE".Localize().SetColor(Weapon.captionColor);
 			data.skillValue = "OWNER".Localize().SetColor(Weapon.captionColor);
 		}
-		list.Add(new ItemInfo(string.Empty, data));
-		CollectDamageInfo(initContext, ref list, drawBase);
-		CollectSpeedInfo(initContext, ref list, drawBase);
-		CollectCriticalChanceInfo(initContext, ref list, drawBase);
-		return list;
+		itemInfo.Add(new ItemInfo(string.Empty, data));
+		CollectDamageInfo(initContext, ref itemInfo, drawBase);
+		CollectSpeedInfo(initContext, ref itemInfo, drawBase);
+		CollectCriticalChanceInfo(initContext, ref itemInfo, drawBase);
+		return itemInfo;
 	}
 
 	/// <summary>
@@ -279,73 +279,73 @@ public abstract class MeleeWeapon : Weapon
 	/// </summary>
 	public override List<ItemInfo> Compare(Weapon comparedWeapon)
 	{
-		List<ItemInfo> list = new List<ItemInfo>();
+		List<ItemInfo> itemInfo = new List<ItemInfo>();
 		if (comparedWeapon != null && comparedWeapon.IsMeleeWeapon())
 		{
 			AdvancedWeaponData advancedWeaponData = new AdvancedWeaponData();
 			advancedWeaponData.totalValue = "CURR".Localize().SetColor(Weapon.captionColor);
 			advancedWeaponData.skillValue = "DIFF".Localize().SetColor(Weapon.captionColor);
-			list.Add(new ItemInfo(string.Empty, advancedWeaponData));
-			IWeaponSkillProvider skillsProvider = base.SkillsProvider;
-			IWeaponSkillProvider skillsProvider2 = comparedWeapon.SkillsProvider;
+			itemInfo.Add(new ItemInfo(string.Empty, advancedWeaponData));
+			IWeaponSkillProvider ownSkillsProvider = base.SkillsProvider;
+			IWeaponSkillProvider comparedSkillsProvider = comparedWeapon.SkillsProvider;
 			// This weapon takes the compared weapon's skills provider for the moment, so both
 			// weapons are measured with the same owner; both providers are put back at the end.
 			base.SkillsProvider = comparedWeapon.SkillsProvider;
 			ProjectileInitContext projectileInitContext = GetProjectileInitContext();
-			ProjectileInitContext projectileInitContext2 = comparedWeapon.GetProjectileInitContext();
-			AdvancedWeaponData advancedWeaponData2 = new AdvancedWeaponData();
-			advancedWeaponData2.totalValue = projectileInitContext.Damage.ToString("##0.##");
-			float num = projectileInitContext.Damage - projectileInitContext2.Damage;
-			if (MathHelper.IsFloatNotNull(num))
+			ProjectileInitContext comparedInitContext = comparedWeapon.GetProjectileInitContext();
+			AdvancedWeaponData damageData = new AdvancedWeaponData();
+			damageData.totalValue = projectileInitContext.Damage.ToString("##0.##");
+			float damageDifference = projectileInitContext.Damage - comparedInitContext.Damage;
+			if (MathHelper.IsFloatNotNull(damageDifference))
 			{
-				string empty = string.Empty;
-				if (num > 0f)
+				string damageSign = string.Empty;
+				if (damageDifference > 0f)
 				{
-					empty = "+";
+					damageSign = "+";
 				}
-				advancedWeaponData2.skillValue = (empty + num.ToString("##0.##")).SetColor((num > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
+				damageData.skillValue = (damageSign + damageDifference.ToString("##0.##")).SetColor((damageDifference > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
 			}
-			advancedWeaponData2.captionTooltip = "Melee Weapon damage".Localize(ELCategory.Tooltip);
-			list.Add(new ItemInfo("DAMAGE".Localize(), advancedWeaponData2));
-			AdvancedWeaponData advancedWeaponData3 = new AdvancedWeaponData();
+			damageData.captionTooltip = WeaponDamageTooltipString.Localize(ELCategory.Tooltip);
+			itemInfo.Add(new ItemInfo("DAMAGE".Localize(), damageData));
+			AdvancedWeaponData hitTimeData = new AdvancedWeaponData();
 			IWeaponSkill weaponSkill = WeaponSkill;
-			IWeaponSkill weaponSkill2 = comparedWeapon.WeaponSkill;
+			IWeaponSkill comparedWeaponSkill = comparedWeapon.WeaponSkill;
 			// Hit time is worked out from WeaponSkill rather than from the provider that was
 			// swapped in.
-			float num2 = base.BaseShotTime / weaponSkill.ShootTimeModifier;
-			advancedWeaponData3.totalValue = UIHelper.TimeToStringAdv(num2, true);
-			float num3 = comparedWeapon.BaseShotTime / weaponSkill2.ShootTimeModifier;
-			float num4 = num2 - num3;
-			if (MathHelper.IsFloatNotNull(num4))
+			float shotTime = base.BaseShotTime / weaponSkill.ShootTimeModifier;
+			hitTimeData.totalValue = UIHelper.TimeToStringAdv(shotTime, true);
+			float comparedShotTime = comparedWeapon.BaseShotTime / comparedWeaponSkill.ShootTimeModifier;
+			float shotTimeDifference = shotTime - comparedShotTime;
+			if (MathHelper.IsFloatNotNull(shotTimeDifference))
 			{
-				string empty2 = string.Empty;
-				if (num4 > 0f)
+				string shotTimeSign = string.Empty;
+				if (shotTimeDifference > 0f)
 				{
-					empty2 = "+";
+					shotTimeSign = "+";
 				}
 				// For hit time a negative difference means a faster weapon, so here the colours
 				// are reversed compared with the damage and critical rows.
-				advancedWeaponData3.skillValue = (empty2 + UIHelper.TimeToStringAdv(num4, true)).SetColor((num4 < 0f) ? Weapon.skillPositive : Weapon.skillNegative);
+				hitTimeData.skillValue = (shotTimeSign + UIHelper.TimeToStringAdv(shotTimeDifference, true)).SetColor((shotTimeDifference < 0f) ? Weapon.skillPositive : Weapon.skillNegative);
 			}
-			advancedWeaponData3.captionTooltip = "Weapon shooting time".Localize(ELCategory.Tooltip);
-			list.Add(new ItemInfo("HIT TIME".Localize(), advancedWeaponData3));
-			AdvancedWeaponData advancedWeaponData4 = new AdvancedWeaponData();
-			advancedWeaponData4.totalValue = UIHelper.PercentToStringFormat(projectileInitContext.CriticalDamageChance, "##0.##");
-			float num5 = projectileInitContext.CriticalDamageChance - projectileInitContext2.CriticalDamageChance;
-			if (MathHelper.IsFloatNotNull(num5))
+			hitTimeData.captionTooltip = ShotTimeTooltipString.Localize(ELCategory.Tooltip);
+			itemInfo.Add(new ItemInfo("HIT TIME".Localize(), hitTimeData));
+			AdvancedWeaponData criticalChanceData = new AdvancedWeaponData();
+			criticalChanceData.totalValue = UIHelper.PercentToStringFormat(projectileInitContext.CriticalDamageChance, "##0.##");
+			float criticalChanceDifference = projectileInitContext.CriticalDamageChance - comparedInitContext.CriticalDamageChance;
+			if (MathHelper.IsFloatNotNull(criticalChanceDifference))
 			{
-				string empty3 = string.Empty;
-				if (num5 > 0f)
+				string criticalChanceSign = string.Empty;
+				if (criticalChanceDifference > 0f)
 				{
-					empty3 = "+";
+					criticalChanceSign = "+";
 				}
-				advancedWeaponData4.skillValue = (empty3 + UIHelper.PercentToStringFormat(num5, "##0.##")).SetColor((num5 > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
+				criticalChanceData.skillValue = (criticalChanceSign + UIHelper.PercentToStringFormat(criticalChanceDifference, "##0.##")).SetColor((criticalChanceDifference > 0f) ? Weapon.skillPositive : Weapon.skillNegative);
 			}
-			advancedWeaponData4.captionTooltip = "Weapon critical hit chance".Localize(ELCategory.Tooltip);
-			list.Add(new ItemInfo("CRITICAL CHANCE".Localize(), advancedWeaponData4));
-			base.SkillsProvider = skillsProvider;
-			comparedWeapon.SkillsProvider = skillsProvider2;
+			criticalChanceData.captionTooltip = CriticalChanceTooltipString.Localize(ELCategory.Tooltip);
+			itemInfo.Add(new ItemInfo("CRITICAL CHANCE".Localize(), criticalChanceData));
+			base.SkillsProvider = ownSkillsProvider;
+			comparedWeapon.SkillsProvider = comparedSkillsProvider;
 		}
-		return list;
+		return itemInfo;
 	}
 }
