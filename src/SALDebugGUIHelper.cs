@@ -23,26 +23,26 @@ public class SALDebugGUIHelper
 	public void OnGUI()
 	{
 		GUILayout.BeginVertical();
-		if (GUILayout.Button("Request", GUILayout.MaxWidth(200f)))
+		if (GUILayout.Button("Request", GUILayout.MaxWidth(MaxButtonWidth)))
 		{
-			bool flag = Singleton<SALManager>.instance.Request();
-			Debug.Log("Is request sent: " + flag);
+			bool requestSent = Singleton<SALManager>.instance.Request();
+			Debug.Log("Is request sent: " + requestSent);
 		}
-		if (GUILayout.Button("Store", GUILayout.MaxWidth(200f)))
+		if (GUILayout.Button("Store", GUILayout.MaxWidth(MaxButtonWidth)))
 		{
-			bool flag2 = Singleton<SALManager>.instance.Store();
-			Debug.Log("Is store sent: " + flag2);
+			bool storeSent = Singleton<SALManager>.instance.Store();
+			Debug.Log("Is store sent: " + storeSent);
 		}
-		if (GUILayout.Button("Reset all", GUILayout.MaxWidth(200f)))
+		if (GUILayout.Button("Reset all", GUILayout.MaxWidth(MaxButtonWidth)))
 		{
-			bool flag3 = Singleton<SALManager>.instance.DebugResetAll();
-			Debug.Log("Is reset sent: " + flag3);
+			bool resetSent = Singleton<SALManager>.instance.DebugResetAll();
+			Debug.Log("Is reset sent: " + resetSent);
 		}
-		if (GUILayout.Button("Show/Hide achievements", GUILayout.MaxWidth(200f)))
+		if (GUILayout.Button("Show/Hide achievements", GUILayout.MaxWidth(MaxButtonWidth)))
 		{
 			_showAchievements = !_showAchievements;
 		}
-		if (GUILayout.Button("Show/Hide stats", GUILayout.MaxWidth(200f)))
+		if (GUILayout.Button("Show/Hide stats", GUILayout.MaxWidth(MaxButtonWidth)))
 		{
 			_showStats = !_showStats;
 		}
@@ -58,22 +58,22 @@ public class SALDebugGUIHelper
 				{
 					GUILayout.BeginHorizontal();
 					GUILayout.Label(string.Format("Achievemet {0} {1} {2} {3}", achievement.StringId, achievement.IsAchieved(), achievement.IsChanged(), achievement.GetType().Name));
-					if (GUILayout.Button("Unlock", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Unlock", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
-						bool flag4 = achievement.Unlock();
-						Debug.Log("Is unlock sent: " + flag4);
+						bool unlockSent = achievement.Unlock();
+						Debug.Log("Is unlock sent: " + unlockSent);
 					}
 					// The cast only succeeds while the manager uses the stub backend; with any
 					// other backend it throws InvalidCastException.
-					if (GUILayout.Button("Unlock by callback", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Unlock by callback", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						((StubSALManagerImpl)Singleton<SALManager>.instance.GetImpl()).OnAchievementStored(achievement.StringId, 0u, 0u);
 					}
-					if (GUILayout.Button("Reset changed", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Reset changed", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						achievement.ResetChanged();
 					}
-					if (GUILayout.Button("Reset", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Reset", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						achievement.Reset();
 					}
@@ -86,51 +86,51 @@ public class SALDebugGUIHelper
 				foreach (BaseIntStat stat in statsManager.Stats)
 				{
 					GUILayout.BeginHorizontal();
-					string text = string.Empty;
+					string valueText = string.Empty;
 					// Only the GetValue overload matching the kind is implemented; the other one
 					// throws NotImplementedException from BaseStat.
 					if (stat.GetKind() == EStatKind.INT)
 					{
 						// The out call always overwrites -1.
-						int value = -1;
-						stat.GetValue(out value);
-						text = value.ToString();
+						int intValue = -1;
+						stat.GetValue(out intValue);
+						valueText = intValue.ToString();
 					}
 					else
 					{
-						float value2 = -1f;
-						stat.GetValue(out value2);
-						text = value2.ToString();
+						float floatValue = -1f;
+						stat.GetValue(out floatValue);
+						valueText = floatValue.ToString();
 					}
-					GUILayout.Label($"Stat {stat.StringId} {text} {stat.IsChanged()} {stat.GetType().Name}");
+					GUILayout.Label($"Stat {stat.StringId} {valueText} {stat.IsChanged()} {stat.GetType().Name}");
 					// Goes through SetValue, so it saves and flags the stat. It skips
 					// StatsManager's max clamp and change flag.
-					if (GUILayout.Button("Add value", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Add value", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						if (stat.GetKind() == EStatKind.INT)
 						{
-							int value3 = -1;
-							stat.GetValue(out value3);
-							stat.SetValue(value3 + 1);
+							int intValue = -1;
+							stat.GetValue(out intValue);
+							stat.SetValue(intValue + 1);
 						}
 						else
 						{
-							float value4 = -1f;
-							stat.GetValue(out value4);
-							stat.SetValue(value4 + 1f);
+							float floatValue = -1f;
+							stat.GetValue(out floatValue);
+							stat.SetValue(floatValue + 1f);
 						}
 					}
 					// Sets only the stat's own flag. SALManager stores on StatsManager's flag, so
 					// this alone triggers no store.
-					if (GUILayout.Button("Set changed", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Set changed", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						stat.SetChanged();
 					}
-					if (GUILayout.Button("Reset changed", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Reset changed", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						stat.ResetChanged();
 					}
-					if (GUILayout.Button("Reset", GUILayout.MaxWidth(200f)))
+					if (GUILayout.Button("Reset", GUILayout.MaxWidth(MaxButtonWidth)))
 					{
 						stat.Reset();
 					}
