@@ -142,9 +142,9 @@ public class NUItemInfoComponent : NUBaseComponent
 					_objectsPool.Add(AddInfoValue(valueHolder, new DrawOptions(itemInfo.value, defaultValueColor, TextAnchor.MiddleLeft, string.Empty, false)));
 					// When the comparison result is 0 the comparison text is left blank, so equal
 					// stats show nothing.
-					string str = itemInfo.comparationResult == 0 ? string.Empty : itemInfo.comparationValue;
-					Color defaultColor = itemInfo.comparationResult > 0 ? BaseSpecialModifiers<SpecialModifiersWeapon, SpecialModifiersWeaponContextHolder, SpecialModifiersWeaponContext>.Context.comparationPositiveColor : BaseSpecialModifiers<SpecialModifiersWeapon, SpecialModifiersWeaponContextHolder, SpecialModifiersWeaponContext>.Context.comparationNegativeColor;
-					DrawOptions option = new DrawOptions(str, defaultColor, TextAnchor.MiddleRight, string.Empty, false);
+					string comparationText = itemInfo.comparationResult == 0 ? string.Empty : itemInfo.comparationValue;
+					Color comparationColor = itemInfo.comparationResult > 0 ? BaseSpecialModifiers<SpecialModifiersWeapon, SpecialModifiersWeaponContextHolder, SpecialModifiersWeaponContext>.Context.comparationPositiveColor : BaseSpecialModifiers<SpecialModifiersWeapon, SpecialModifiersWeaponContextHolder, SpecialModifiersWeaponContext>.Context.comparationNegativeColor;
+					DrawOptions option = new DrawOptions(comparationText, comparationColor, TextAnchor.MiddleRight, string.Empty, false);
 					_objectsPool.Add(AddInfoValue(comparationHolder, option));
 				}
 				else
@@ -165,21 +165,21 @@ public class NUItemInfoComponent : NUBaseComponent
 				// Placed right after the hidden template so it takes the template's spot in the
 				// layout.
 				_activeButton.transform.SetSiblingIndex(buttonTemplate.transform.GetSiblingIndex() + 1);
-				Text component = _activeButton.transform.GetTransformInChildren("Text").GetComponent<Text>();
-				if (component != null)
+				Text buttonText = _activeButton.transform.GetTransformInChildren("Text").GetComponent<Text>();
+				if (buttonText != null)
 				{
-					component.text = itemInfo.caption;
+					buttonText.text = itemInfo.caption;
 				}
-				Button component2 = _activeButton.GetComponent<Button>();
-				if (component2 != null)
+				Button button = _activeButton.GetComponent<Button>();
+				if (button != null)
 				{
 					// A button with no click handler is still shown, but it cannot be pressed.
-					component2.onClick.RemoveAllListeners();
+					button.onClick.RemoveAllListeners();
 					if (itemInfo.onButtonClick != null)
 					{
-						component2.onClick.AddListener(itemInfo.onButtonClick.Invoke);
+						button.onClick.AddListener(itemInfo.onButtonClick.Invoke);
 					}
-					component2.interactable = (itemInfo.onButtonClick != null);
+					button.interactable = (itemInfo.onButtonClick != null);
 				}
 				_activeButton.SetActive(true);
 			}
@@ -198,23 +198,23 @@ public class NUItemInfoComponent : NUBaseComponent
 
 	private static GameObject AddValue(GameObject template, string value, string tooltipText = "", Color color = default(Color))
 	{
-		GameObject gameObject = Instantiate(template);
-		Text component = gameObject.GetComponent<Text>();
+		GameObject valueObject = Instantiate(template);
+		Text valueText = valueObject.GetComponent<Text>();
 		if (color != default(Color))
 		{
-			component.color = color;
+			valueText.color = color;
 		}
 		if (!string.IsNullOrEmpty(tooltipText))
 		{
-			NUToolTip nutoolTip = gameObject.GetComponent<NUToolTip>() ?? gameObject.AddComponent<NUToolTip>();
+			NUToolTip nutoolTip = valueObject.GetComponent<NUToolTip>() ?? valueObject.AddComponent<NUToolTip>();
 			nutoolTip.text = tooltipText;
 			nutoolTip.isLocalized = true;
 		}
-		component.text = value;
-		gameObject.transform.SetParent(template.transform.parent, true);
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.SetActive(true);
-		return gameObject;
+		valueText.text = value;
+		valueObject.transform.SetParent(template.transform.parent, true);
+		valueObject.transform.localScale = Vector3.one;
+		valueObject.SetActive(true);
+		return valueObject;
 	}
 
 	private static void OnConsumeClick(IConsumable item)
@@ -255,9 +255,9 @@ public class NUItemInfoComponent : NUBaseComponent
 					{
 						// Pop takes quantity units off the stack; the remainder goes back to the
 						// market holder.
-						IItemable item2 = ((IStackable)item).Pop(quantity);
+						IItemable boughtItem = ((IStackable)item).Pop(quantity);
 						holder.AddItem(item);
-						heroChest.AddItem(item2);
+						heroChest.AddItem(boughtItem);
 					}
 					else
 					{
@@ -287,9 +287,9 @@ public class NUItemInfoComponent : NUBaseComponent
 					holder.RemoveItem(item, -1, false);
 					if (item.Count > quantity)
 					{
-						IItemable item2 = ((IStackable)item).Pop(quantity);
+						IItemable soldItem = ((IStackable)item).Pop(quantity);
 						holder.AddItem(item);
-						inventory.AddItem(item2);
+						inventory.AddItem(soldItem);
 					}
 					else
 					{
@@ -306,7 +306,7 @@ public class NUItemInfoComponent : NUBaseComponent
 	private DrawData GetDrawData(IItemable item)
 	{
 		List<ItemInfo> info = null;
-		string original = string.IsNullOrEmpty(item.QualityPrefix) ? string.Empty : (item.QualityPrefix.Localize(ELCategory.Items) + " ");
+		string qualityPrefix = string.IsNullOrEmpty(item.QualityPrefix) ? string.Empty : (item.QualityPrefix.Localize(ELCategory.Items) + " ");
 		// Melee weapons are compared with the secondary weapon and ranged weapons with the
 		// primary; a weapon is never compared with itself.
 		if (item.Type == EItemType.MeleeWeapon && NUPersonEquipped.comparableSecondaryWeapon != null)
@@ -319,10 +319,10 @@ public class NUItemInfoComponent : NUBaseComponent
 		}
 		else if (item.Type == EItemType.RangeWeapon && NUPersonEquipped.comparablePrimaryWeapon != null)
 		{
-			Weapon weapon2 = item as Weapon;
-			if (weapon2 != null && weapon2 != NUPersonEquipped.comparablePrimaryWeapon)
+			Weapon weapon = item as Weapon;
+			if (weapon != null && weapon != NUPersonEquipped.comparablePrimaryWeapon)
 			{
-				info = weapon2.Compare(NUPersonEquipped.comparablePrimaryWeapon);
+				info = weapon.Compare(NUPersonEquipped.comparablePrimaryWeapon);
 			}
 		}
 		if (info == null)
@@ -333,7 +333,7 @@ public class NUItemInfoComponent : NUBaseComponent
 		if (item is IConsumable && !shopping && item.Holder != null && item.Holder.HolderType == EItemHolderType.Slot)
 		{
 			IConsumable consumable = item as IConsumable;
-			ItemInfo item2 = new ItemInfo("Consume".Localize(ELCategory.UGUI), string.Empty, ItemInfo.Type.Basic)
+			ItemInfo consumeInfo = new ItemInfo("Consume".Localize(ELCategory.UGUI), string.Empty, ItemInfo.Type.Basic)
 			{
 				itemInfoType = ItemInfo.Type.Button,
 				onButtonClick = delegate()
@@ -341,30 +341,30 @@ public class NUItemInfoComponent : NUBaseComponent
 					OnConsumeClick(consumable);
 				}
 			};
-			info.Add(item2);
+			info.Add(consumeInfo);
 		}
 		if (shopping && item.Holder != null)
 		{
 			Person priceProvider = UIManager.instance.PersonDialog.TalkingPerson;
 			// Items whose Id is -2 never get a trade button.
-			if (item.Id != -2 && priceProvider != null)
+			if (item.Id != DefaultConstants.DefaultSecondaryWeaponId && priceProvider != null)
 			{
 				IItemHoldable holder = item.Holder;
 				// A market chest holder means the player is buying; any other holder means the
 				// player is selling.
 				bool isBuy = holder.HolderType == EItemHolderType.MarketChest;
 				Inventory inventory = priceProvider.character.Inventory;
-				bool flag = !isBuy && inventory != null && inventory.Accepts(item);
+				bool inventoryAccepts = !isBuy && inventory != null && inventory.Accepts(item);
 				// Price is for the whole stack, while CanBuy checks a single unit.
-				float num = isBuy ? priceProvider.BuyPrice(item, item.Count) : priceProvider.SellPrice(item, item.Count);
+				float price = isBuy ? priceProvider.BuyPrice(item, item.Count) : priceProvider.SellPrice(item, item.Count);
 				// A price of zero shows no button; a sell also needs the trader's inventory to
 				// accept the item.
-				if (MathHelper.IsNotZero(num) && (isBuy || flag))
+				if (MathHelper.IsNotZero(price) && (isBuy || inventoryAccepts))
 				{
 					string caption = isBuy ? "Buy {price}".Localize(ELCategory.GameLogic) : "Sell {price}".Localize(ELCategory.GameLogic);
 					string color = (!isBuy) ? "#004000" : "#440000";
-					caption = caption.Replace("{price}", UIHelper.MoneyToString(num, true, false, false).SetColor(color));
-					ItemInfo item3 = new ItemInfo(caption, string.Empty, ItemInfo.Type.Basic)
+					caption = caption.Replace("{price}", UIHelper.MoneyToString(price, true, false, false).SetColor(color));
+					ItemInfo tradeInfo = new ItemInfo(caption, string.Empty, ItemInfo.Type.Basic)
 					{
 						itemInfoType = ItemInfo.Type.Button,
 						onButtonClick = null
@@ -375,7 +375,7 @@ public class NUItemInfoComponent : NUBaseComponent
 						// cannot be pressed.
 						if (Game.player.CanBuy(priceProvider, item, 1))
 						{
-							item3.onButtonClick = delegate()
+							tradeInfo.onButtonClick = delegate()
 							{
 								OnBuyClick(item);
 							};
@@ -383,16 +383,16 @@ public class NUItemInfoComponent : NUBaseComponent
 					}
 					else
 					{
-						item3.onButtonClick = delegate()
+						tradeInfo.onButtonClick = delegate()
 						{
 							OnSellClick(item);
 						};
 					}
-					info.Add(item3);
+					info.Add(tradeInfo);
 				}
 			}
 		}
-		return new DrawData(original + item.Name.Localize(ELCategory.Items), item.Description.Localize(ELCategory.Items), info);
+		return new DrawData(qualityPrefix + item.Name.Localize(ELCategory.Items), item.Description.Localize(ELCategory.Items), info);
 	}
 
 	private void OnDisable()
