@@ -298,21 +298,21 @@ public class NUTeammate : NUBaseComponent
 		btnHeal.interactable = enableHealButton;
 		// Tooltip components are added only when absent, so repeated UpdateInfo calls reuse one
 		// tooltip per object instead of stacking them.
-		NUToolTip component = btnHeal.gameObject.GetComponent<NUToolTip>();
-		if (component == null)
+		NUToolTip healTooltip = btnHeal.gameObject.GetComponent<NUToolTip>();
+		if (healTooltip == null)
 		{
-			component = btnHeal.gameObject.AddComponent<NUToolTip>();
+			healTooltip = btnHeal.gameObject.AddComponent<NUToolTip>();
 		}
-		component.text = "Heal button".Localize(ELCategory.Tooltip);
-		component.isLocalized = true;
-		component.setPointAtEndOfString = false;
+		healTooltip.text = "Heal button".Localize(ELCategory.Tooltip);
+		healTooltip.isLocalized = true;
+		healTooltip.setPointAtEndOfString = false;
 
 		imgHpIcon.color = enableHealButton ? Color.red : Color.gray;
 
-		NUToolTip component2 = hpHolder.gameObject.GetComponent<NUToolTip>();
-		if (component2 == null)
+		NUToolTip hpTooltip = hpHolder.gameObject.GetComponent<NUToolTip>();
+		if (hpTooltip == null)
 		{
-			component2 = hpHolder.gameObject.AddComponent<NUToolTip>();
+			hpTooltip = hpHolder.gameObject.AddComponent<NUToolTip>();
 		}
 		StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append("Current health points / maximal health points".Localize(ELCategory.UGUI));
@@ -346,8 +346,8 @@ public class NUTeammate : NUBaseComponent
                 break;
             }
         }
-		component2.text = stringBuilder.ToString();
-		component2.isLocalized = true;
+		hpTooltip.text = stringBuilder.ToString();
+		hpTooltip.isLocalized = true;
 	}
 
 	void FillExp(Person person)
@@ -384,24 +384,24 @@ public class NUTeammate : NUBaseComponent
 			levelUpButton.StopBlink();
 		}
 
-		NUToolTip component = btnLevelUp.gameObject.GetComponent<NUToolTip>();
-		if (component == null)
+		NUToolTip levelUpTooltip = btnLevelUp.gameObject.GetComponent<NUToolTip>();
+		if (levelUpTooltip == null)
 		{
-			component = btnLevelUp.gameObject.AddComponent<NUToolTip>();
+			levelUpTooltip = btnLevelUp.gameObject.AddComponent<NUToolTip>();
 		}
-		component.text = "Level up button".Localize(ELCategory.Tooltip);
-		component.isLocalized = true;
-		component.setPointAtEndOfString = false;
+		levelUpTooltip.text = "Level up button".Localize(ELCategory.Tooltip);
+		levelUpTooltip.isLocalized = true;
+		levelUpTooltip.setPointAtEndOfString = false;
 
-		NUToolTip component2 = expHolder.gameObject.GetComponent<NUToolTip>();
-		if (component2 == null)
+		NUToolTip expTooltip = expHolder.gameObject.GetComponent<NUToolTip>();
+		if (expTooltip == null)
 		{
-			component2 = expHolder.gameObject.AddComponent<NUToolTip>();
+			expTooltip = expHolder.gameObject.AddComponent<NUToolTip>();
 		}
 		StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append("Current experience / next level".Localize(ELCategory.UGUI));
-		component2.text = stringBuilder.ToString();
-		component2.isLocalized = true;
+		expTooltip.text = stringBuilder.ToString();
+		expTooltip.isLocalized = true;
 	}
 
 	public void OnPerkButtonClicked()
