@@ -14,20 +14,19 @@ public static class DialogPhrases
 	static DialogPhrases()
 	{
 		_phraseMap = new Dictionary<string, List<Phrase>>();
-		GameObject gameObject = Preloader.LoadGameObject("Database/System/DialogSystem/DialogPhrases", false);
-		if (gameObject == null)
+		GameObject prefab = Preloader.LoadGameObject(dialogPhrasesPrefab, false);
+		if (prefab == null)
 		{
 			Debug.LogError("Can't load prefab: Database/System/DialogSystem/DialogPhrases");
 			return;
 		}
-		DialogPhrasesHolder component = gameObject.GetComponent<DialogPhrasesHolder>();
-		if (component == null)
+		DialogPhrasesHolder holder = prefab.GetComponent<DialogPhrasesHolder>();
+		if (holder == null)
 		{
 			Debug.LogError("Invalid prefab: Database/System/DialogSystem/DialogPhrases");
 			return;
 		}
-		PhraseSet[] array = component.vocabulary;
-		foreach (PhraseSet phraseSet in array)
+		foreach (PhraseSet phraseSet in holder.vocabulary)
 		{
 			// Sets sharing an id are merged into one list, so duplicate ids pool their phrases
 			// instead of throwing.
@@ -35,8 +34,7 @@ public static class DialogPhrases
 			{
 				_phraseMap.Add(phraseSet.id, new List<Phrase>());
 			}
-			Phrase[] array2 = phraseSet.phrases;
-			foreach (Phrase phrase in array2)
+			foreach (Phrase phrase in phraseSet.phrases)
 			{
 				// Phrases are copied so later edits to the prefab data do not change the loaded
 				// lists.
@@ -56,19 +54,19 @@ public static class DialogPhrases
 		{
 			return string.Empty;
 		}
-		List<Phrase> list = _phraseMap[id];
-		float num = 0f;
+		List<Phrase> phrases = _phraseMap[id];
+		float totalProbability = 0f;
 		int i = 0;
-		for (int count = list.Count; i < count; i++)
+		for (int count = phrases.Count; i < count; i++)
 		{
-			num += list[i].probability;
+			totalProbability += phrases[i].probability;
 		}
-		float num2 = Game.random.Value;
+		float roll = Game.random.Value;
 		Phrase phrase = null;
-		foreach (Phrase item in list)
+		foreach (Phrase item in phrases)
 		{
-			num2 -= item.probability / num;
-			if (num2 <= 0f)
+			roll -= item.probability / totalProbability;
+			if (roll <= 0f)
 			{
 				phrase = item;
 				break;
@@ -94,11 +92,11 @@ public static class DialogPhrases
 	/// </summary>
 	public static string ApplyPhrases(string text)
 	{
-		string text2 = text;
+		string result = text;
 		foreach (KeyValuePair<string, List<Phrase>> item in _phraseMap)
 		{
-			text2 = text2.Replace("[" + item.Key + "]", LocalizedPhrase(item.Key));
+			result = result.Replace("[" + item.Key + "]", LocalizedPhrase(item.Key));
 		}
-		return text2;
+		return result;
 	}
 }
