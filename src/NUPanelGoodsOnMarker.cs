@@ -57,18 +57,18 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
 
   public static NUPanelGoodsOnMarker Create()
   {
-    GameObject gameObject = GameObject.Instantiate<GameObject>(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefPanelGoodsOnMarket);
-    gameObject.transform.SetParent(UIManager.instance.NURoot, false);
-    NUPanelGoodsOnMarker component = gameObject.GetComponent<NUPanelGoodsOnMarker>();
-    component.rootGo.SetActive(false);
-    return component;
+    GameObject panelObject = GameObject.Instantiate<GameObject>(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefPanelGoodsOnMarket);
+    panelObject.transform.SetParent(UIManager.instance.NURoot, false);
+    NUPanelGoodsOnMarker panel = panelObject.GetComponent<NUPanelGoodsOnMarker>();
+    panel.rootGo.SetActive(false);
+    return panel;
   }
 
   [UsedImplicitly]
   private void Awake()
   {
-    UIManager.instance.SubscribeForUpdate((IEventUpdateable) this);
-    LocalizationHelper.RegisterLocalized((ILocalized) this);
+    UIManager.instance.SubscribeForUpdate(this);
+    LocalizationHelper.RegisterLocalized(this);
   }
 
   private void FillContent()
@@ -80,27 +80,27 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
         this._contentItemList.Add(new NUPanelGoodsOnMarker.ContentItem(town));
     }
     this._viewItemList = new List<NUPanelGoodsOnMarker.ViewItem>();
-    for (int index = 0; (UnityEngine.Object) this.lineRootGo.transform.FindChild("lineItem (" + (object) index + ")") != (UnityEngine.Object) null; ++index)
-      this._viewItemList.Add(new NUPanelGoodsOnMarker.ViewItem(this.lineRootGo.transform.FindChild("lineItem (" + (object) index + ")").gameObject));
+    for (int index = 0; this.lineRootGo.transform.FindChild("lineItem (" + index + ")") != null; ++index)
+      this._viewItemList.Add(new NUPanelGoodsOnMarker.ViewItem(this.lineRootGo.transform.FindChild("lineItem (" + index + ")").gameObject));
     this.SelectGoods(NUPanelGoodsOnMarker.selectedGoodsType);
-    Button[] componentsInChildren = this.buttonsTableRootGo.GetComponentsInChildren<Button>();
-    int num = 0;
-    int index1 = 0;
-    for (int count = ArrayHelper.Count<Button>(componentsInChildren); index1 < count; ++index1)
+    Button[] goodsButtons = this.buttonsTableRootGo.GetComponentsInChildren<Button>();
+    int goodsIndex = 0;
+    int buttonIndex = 0;
+    for (int count = ArrayHelper.Count<Button>(goodsButtons); buttonIndex < count; ++buttonIndex)
     {
-      EEconomyGoodsType goodsType = (EEconomyGoodsType) num;
-      Button button = componentsInChildren[index1];
+      EEconomyGoodsType goodsType = (EEconomyGoodsType) goodsIndex;
+      Button button = goodsButtons[buttonIndex];
       button.onClick = new Button.ButtonClickedEvent();
-      button.onClick.AddListener((UnityAction) (() => this.SelectGoods(goodsType)));
-      NUToolTip component = button.GetComponent<NUToolTip>();
-      component.text = goodsType.ToString().Localize(ELCategory.Items);
-      component.isLocalized = true;
-      bool flag = EconomyGoods.AllowedInGame(goodsType);
-      button.gameObject.SetActive(flag);
-      ++num;
+      button.onClick.AddListener(() => this.SelectGoods(goodsType));
+      NUToolTip toolTip = button.GetComponent<NUToolTip>();
+      toolTip.text = goodsType.ToString().Localize(ELCategory.Items);
+      toolTip.isLocalized = true;
+      bool allowed = EconomyGoods.AllowedInGame(goodsType);
+      button.gameObject.SetActive(allowed);
+      ++goodsIndex;
     }
     this.SetProduceIcons();
-    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.Open ? new Vector2(0.0f, 520f) : new Vector2(760f, 520f);
+    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.Open ? new Vector2(0.0f, posY) : new Vector2(posHide, posY);
   }
 
   private void SetProduceIcons()
@@ -111,22 +111,22 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
     int index = 0;
     for (int count = ArrayHelper.Count<Image>(this.goodsButtonArray); index != count; ++index)
     {
-      Image component = ((Component) this.goodsButtonArray[index].transform.FindChild("imgArrow")).GetComponent<Image>();
-      if (!((UnityEngine.Object) component == (UnityEngine.Object) null))
+      Image arrowImage = this.goodsButtonArray[index].transform.FindChild("imgArrow").GetComponent<Image>();
+      if (!(arrowImage == null))
       {
         EconomyGoods economyGoods = currentTown.Economy[index];
         if (economyGoods.IsMinorUsing || !Game.economyManager.TradingClues)
-          component.gameObject.SetActive(false);
+          arrowImage.gameObject.SetActive(false);
         else
-          component.sprite = economyGoods.IsProduced ? this.imgArrowUp : this.imgArrowDown;
+          arrowImage.sprite = economyGoods.IsProduced ? this.imgArrowUp : this.imgArrowDown;
       }
     }
   }
 
   public void SetParentForHeroImage(Transform t)
   {
-    ((Component) this.heroImage).transform.SetParent(t, false);
-    ((Component) this.heroImage).gameObject.SetActive(true);
+    this.heroImage.transform.SetParent(t, false);
+    this.heroImage.gameObject.SetActive(true);
   }
 
   private void OnTimer()
@@ -147,7 +147,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
   private void OnTimerOpenPanel()
   {
     this._openState = this._openState == NUPanelGoodsOnMarker.EOpenState.OpenToClose ? NUPanelGoodsOnMarker.EOpenState.Close : NUPanelGoodsOnMarker.EOpenState.Open;
-    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.Open ? new Vector2(0.0f, 520f) : new Vector2(760f, 520f);
+    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.Open ? new Vector2(0.0f, posY) : new Vector2(posHide, posY);
     this.buttonHide.sprite = this._openState == NUPanelGoodsOnMarker.EOpenState.Open ? this.buttonHideRight : this.buttonHideLeft;
   }
 
@@ -214,7 +214,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
       this.rootGo.SetActive(true);
       this.canvasGroup.alpha = 0.0f;
       this.UpdateInfo();
-      this.rectTransform.anchoredPosition = new Vector2(this.rectTransform.anchoredPosition.x, 520f);
+      this.rectTransform.anchoredPosition = new Vector2(this.rectTransform.anchoredPosition.x, posY);
     }
   }
 
@@ -233,7 +233,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
     if (!this._timerShowHideInternalPanel.Enable)
       return;
     float progress = this._timerShowHideInternalPanel.Progress;
-    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.CloseToOpen ? new Vector2(760f * (1f - progress), 520f) : new Vector2(760f * progress, 520f);
+    this.rectTransform.anchoredPosition = this._openState == NUPanelGoodsOnMarker.EOpenState.CloseToOpen ? new Vector2(posHide * (1f - progress), posY) : new Vector2(posHide * progress, posY);
   }
 
   public void OpenPanel()
@@ -296,7 +296,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
     foreach (NUPanelGoodsOnMarker.ContentItem contentItem in this._contentItemList)
       contentItem.Update();
     this.Sort(NUPanelGoodsOnMarker._sortType);
-    ((Component) this.heroImage).gameObject.SetActive(false);
+    this.heroImage.gameObject.SetActive(false);
     int index = 0;
     for (int count = this._viewItemList.Count; index < count; ++index)
       this._viewItemList[index].UpdateContent(this._contentItemList[index]);
@@ -314,7 +314,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
   {
     if (MathHelper.AreFloatsEqual(itemA.distance, itemB.distance))
       return 0;
-    return (double) itemA.distance > (double) itemB.distance ? 1 : -1;
+    return itemA.distance > itemB.distance ? 1 : -1;
   }
 
   private static int ComparisonByName(
@@ -353,11 +353,11 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
 
   private void Sort(NUPanelGoodsOnMarker.ESortType sortType)
   {
-    List<NUPanelGoodsOnMarker.ContentItem> contentItemList = new List<NUPanelGoodsOnMarker.ContentItem>();
-    List<NUPanelGoodsOnMarker.ContentItem> contentItemList1 = new List<NUPanelGoodsOnMarker.ContentItem>();
+    List<NUPanelGoodsOnMarker.ContentItem> sortedItems = new List<NUPanelGoodsOnMarker.ContentItem>();
+    List<NUPanelGoodsOnMarker.ContentItem> unvisitedItems = new List<NUPanelGoodsOnMarker.ContentItem>();
     if (sortType == NUPanelGoodsOnMarker.ESortType.TownName || sortType == NUPanelGoodsOnMarker.ESortType.Distance)
     {
-      contentItemList = this._contentItemList;
+      sortedItems = this._contentItemList;
     }
     else
     {
@@ -367,42 +367,42 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
         if (town != null)
         {
           if (town.IsVisited)
-            contentItemList.Add(contentItem);
+            sortedItems.Add(contentItem);
           else
-            contentItemList1.Add(contentItem);
+            unvisitedItems.Add(contentItem);
         }
       }
     }
     switch (sortType)
     {
       case NUPanelGoodsOnMarker.ESortType.Distance:
-        contentItemList.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByDistance));
+        sortedItems.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByDistance));
         break;
       case NUPanelGoodsOnMarker.ESortType.TownName:
-        contentItemList.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByName));
+        sortedItems.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByName));
         break;
       case NUPanelGoodsOnMarker.ESortType.Quantity:
-        contentItemList.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByQuantity));
+        sortedItems.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByQuantity));
         break;
       case NUPanelGoodsOnMarker.ESortType.BuyPrice:
-        contentItemList.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByBuyPrice));
+        sortedItems.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonByBuyPrice));
         break;
       case NUPanelGoodsOnMarker.ESortType.SellPrice:
-        contentItemList.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonBySellPrice));
+        sortedItems.Sort(new Comparison<NUPanelGoodsOnMarker.ContentItem>(NUPanelGoodsOnMarker.ComparisonBySellPrice));
         break;
     }
-    this._contentItemList = contentItemList;
-    foreach (NUPanelGoodsOnMarker.ContentItem contentItem in contentItemList1)
+    this._contentItemList = sortedItems;
+    foreach (NUPanelGoodsOnMarker.ContentItem contentItem in unvisitedItems)
       this._contentItemList.Add(contentItem);
   }
 
   [UsedImplicitly]
   private void OnDestroy()
   {
-    LocalizationHelper.UnregisterLocalized((ILocalized) this);
+    LocalizationHelper.UnregisterLocalized(this);
     if (!UIManager.IsAlive)
       return;
-    UIManager.instance.UnSubscribeForUpdate((IEventUpdateable) this);
+    UIManager.instance.UnSubscribeForUpdate(this);
   }
 
   private enum EState
@@ -480,10 +480,10 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
         this.sellPrice = (int) economyGoods.SellPrice;
         this.quantity = economyGoods.Quantity;
       }
-      bool flag = !this._hasSubscription;
+      bool showSubscriptionToolTip = !this._hasSubscription;
       if (town.ParentId == Game.player.CurrentNodeId || !town.IsVisited)
-        flag = false;
-      this.toolTipText = flag ? economy.SubscriptionToolTipText : string.Empty;
+        showSubscriptionToolTip = false;
+      this.toolTipText = showSubscriptionToolTip ? economy.SubscriptionToolTipText : string.Empty;
     }
 
     public override string ToString()
@@ -510,15 +510,15 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
     public ViewItem(GameObject go)
     {
       Transform transform = go.transform;
-      this.txtDistance = ((Component) transform.FindChild("distance/txtDistance")).GetComponent<Text>();
-      this.imgFraction = ((Component) transform.FindChild("town/img")).GetComponent<Image>();
-      this.txtTownName = ((Component) transform.FindChild("town/txtTown")).GetComponent<Text>();
-      this.imgClock = ((Component) transform.FindChild("town/imgClock")).GetComponent<Image>();
-      this.clockToolTip = ((Component) transform.FindChild("town/panelToolTip")).GetComponent<NUToolTip>();
-      this.imgContraband = ((Component) transform.FindChild("goods/imgContraband")).GetComponent<Image>();
-      this.txtQuantity = ((Component) transform.FindChild("goods/txtQuantity")).GetComponent<Text>();
-      this.txtPriceBuy = ((Component) transform.FindChild("goods/txtPriceBuy")).GetComponent<Text>();
-      this.txtPriceSell = ((Component) transform.FindChild("goods/txtPriceSell")).GetComponent<Text>();
+      this.txtDistance = transform.FindChild("distance/txtDistance").GetComponent<Text>();
+      this.imgFraction = transform.FindChild("town/img").GetComponent<Image>();
+      this.txtTownName = transform.FindChild("town/txtTown").GetComponent<Text>();
+      this.imgClock = transform.FindChild("town/imgClock").GetComponent<Image>();
+      this.clockToolTip = transform.FindChild("town/panelToolTip").GetComponent<NUToolTip>();
+      this.imgContraband = transform.FindChild("goods/imgContraband").GetComponent<Image>();
+      this.txtQuantity = transform.FindChild("goods/txtQuantity").GetComponent<Text>();
+      this.txtPriceBuy = transform.FindChild("goods/txtPriceBuy").GetComponent<Text>();
+      this.txtPriceSell = transform.FindChild("goods/txtPriceSell").GetComponent<Text>();
       this.clockToolTip.isLocalized = true;
     }
 
@@ -548,8 +548,8 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
         this.txtPriceBuy.text = this.txtPriceBuy.text.SetColor(UIHelper.clrDarkGray);
         this.txtPriceSell.text = this.txtPriceSell.text.SetColor(UIHelper.clrDarkGray);
       }
-      bool flag = town.Economy.Town.ParentId == Game.player.CurrentNodeId;
-      if (flag)
+      bool isCurrentTown = town.Economy.Town.ParentId == Game.player.CurrentNodeId;
+      if (isCurrentTown)
       {
         this.txtDistance.text = string.Empty;
         UIManager.instance.MarketGoodsPanel.SetParentForHeroImage(this.txtDistance.transform);
@@ -561,7 +561,7 @@ public class NUPanelGoodsOnMarker : NUBaseObject, IEventUpdateable, ILocalized
         this.txtPriceSell.text =  "-";
         this.imgClock.gameObject.SetActive(false);
       }
-      ((Component) this.imgContraband).gameObject.SetActive(economyGoods.isContraband);
+      this.imgContraband.gameObject.SetActive(economyGoods.isContraband);
     }
   }
 
