@@ -83,8 +83,8 @@ public class TrainEngineTest : BaseTest
         UpdateTrain(2);
         // The loop starts at 1, so it counts one increment fewer than the number of ticks run: for
         // 2 s, 99 increments over 100 ticks.
-        int num = (int) (2 / _dTime);
-        for (int i = 1; i < num; i++)
+        int ticks = (int) (2 / _dTime);
+        for (int i = 1; i < ticks; i++)
         {
             expected += eng.PowerAcceleration * _dTime;
         }
@@ -97,8 +97,8 @@ public class TrainEngineTest : BaseTest
         eng.SetPower(0.35f);
         expected = eng.Power;
         UpdateTrain(0.5f);
-        num = (int) (0.5f / _dTime);
-        for (int i = 1; i < num; i++)
+        ticks = (int) (0.5f / _dTime);
+        for (int i = 1; i < ticks; i++)
         {
             // Powering down is slower or faster than powering up by the context's
             // PowerDownAccelerationRatio, and again with one tick fewer.
@@ -115,9 +115,9 @@ public class TrainEngineTest : BaseTest
         eng.IsBraking = true;
         expected = eng.Power;
         UpdateTrain(0.5f);
-        num = (int) (0.5f / _dTime);
+        ticks = (int) (0.5f / _dTime);
         // Braking drains PowerLoss on every tick, including the first, so this loop starts at 0.
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < ticks; i++)
         {
             expected -= eng.PowerLoss * _dTime;
         }
@@ -143,15 +143,13 @@ public class TrainEngineTest : BaseTest
         // curve; the test first checks it matches GetCoalToPower.
         float converter = eng.CoalToPower * context.coalToPowerCurve.Evaluate(eng.RelativePower01);
         Assert.IsTrue(MathHelper.AreFloatsEqual(converter, eng.GetCoalToPower()));
-        var secondContext =
-            BaseSpecialModifiers<SpecialModifiersTrain, SpecialModifiersTrainContextHolder, SpecialModifiersTrainContext>.Context;
         for (int i = 0; i < 15.0f / _dTime; i++)
         {
             converter = eng.CoalToPower * context.coalToPowerCurve.Evaluate(eng.RelativePower01);
             var addCoal = eng.ExpectedPower * converter;
             // Burn never drops below minCoalBurnRatio × CoalTransferMax, even at low power.
-            if (addCoal < eng.CoalTransferMax * secondContext.minCoalBurnRatio)
-                addCoal = eng.CoalTransferMax * secondContext.minCoalBurnRatio; 
+            if (addCoal < eng.CoalTransferMax * context.minCoalBurnRatio)
+                addCoal = eng.CoalTransferMax * context.minCoalBurnRatio; 
             // Only half of the rate scaled by the tick is taken from the furnace each tick. For
             // example, with a burn rate of 2 this removes 2 × 0.02 / 2 = 0.02 per tick.
             coal -= addCoal * _dTime / 2f;
@@ -318,8 +316,8 @@ public class TrainEngineTest : BaseTest
     {
         Train userTrain = Train.userTrain;
         // The tick count is a float, so a dt that is not a multiple of 0.02 gets one extra tick.
-        float num = dt / _dTime;
-        for (int i = 0; i < num; i++)
+        float ticks = dt / _dTime;
+        for (int i = 0; i < ticks; i++)
         {
             if (enableAddCoal)
             {
