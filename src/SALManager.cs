@@ -152,15 +152,15 @@ public class SALManager : Singleton<SALManager>
 	public bool DebugResetAll()
 	{
 		_resetsCount++;
-		bool num = _salManagerImpl.Reset();
-		if (num)
+		bool isReset = _salManagerImpl.Reset();
+		if (isReset)
 		{
 			_areStatsValid = false;
 			_achievements.DebugReset();
 			_stats.Reset();
 			_areStatsRequested = false;
 		}
-		return num;
+		return isReset;
 	}
 
 	private void StatsAchievementsCleanUp()
@@ -193,10 +193,10 @@ public class SALManager : Singleton<SALManager>
 		{
 			// Score as a truncated percentage of the day mark: score 45, dayMark 60 gives 75. A
 			// result of 0 is not submitted.
-			int num = (int)((double)scoreBoard.score / (double)scoreBoard.dayMark * 100.0);
-			if (num != 0)
+			int scorePercent = (int)((double)scoreBoard.score / scoreBoard.dayMark * 100.0);
+			if (scorePercent != 0)
 			{
-				Singleton<SALManager>.instance.GetLeaderboardManager().SubmitScore(scoreBoard.id, num);
+				Singleton<SALManager>.instance.GetLeaderboardManager().SubmitScore(scoreBoard.id, scorePercent);
 			}
 		}
 	}
