@@ -77,7 +77,7 @@ public class Character : TypedModel<CharacterContext, Character>,
         PerkModifiers = new CharacterPerkModifiers();
 
         ItemSaveData it = new ItemSaveData(ItemDataBase.Instance.defaultSecondaryWeapon);
-        it.id = -2;
+        it.id = DefaultConstants.DefaultSecondaryWeaponId;
         _defaultSecondaryWeapon = ItemManager.CreateItem(it) as Weapon;
 
         PrimaryWeaponItemHolder = new ItemSlotHolder(EItemType.RangeWeapon);

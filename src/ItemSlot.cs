@@ -28,7 +28,7 @@ public class ItemSlot : MonoBehaviour, IEventSystemHandler, IItemDropHandler
 	public ITransaction OnDropItem(IItemable item, IItemHoldable origin)
 	{
 		// A current item with Id -2 counts as an empty slot, the same as null.
-		if (_holder.Current != null && _holder.Current.Id != -2)
+		if (_holder.Current != null && _holder.Current.Id != DefaultConstants.DefaultSecondaryWeaponId)
 		{
 			// Dropping from a market chest onto a filled slot is always a buy-and-replace,
 			// whatever the stack count.

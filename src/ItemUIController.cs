@@ -151,7 +151,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
     /// </summary>
     private bool CheckPermission()
     {
-        return _allowToDrag && _originHolder.AllowsRemoval(null) && _item.Id != -2 
+        return _allowToDrag && _originHolder.AllowsRemoval(null) && _item.Id != DefaultConstants.DefaultSecondaryWeaponId 
             && (NUPersonEquipped.currentCharacter == null || NUPersonEquipped.currentCharacter.IsCrewMember);
     }
 

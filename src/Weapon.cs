@@ -593,7 +593,7 @@ public abstract class Weapon : Item<WeaponContext, Weapon>
                 resultModel = Instance.CreateModel(holder.Context, saveData);
                 resultModel.SetParentId(saveData.parentId);
                 // Models whose Id is -2 are not registered with the item manager.
-                if (Game.itemManager != null && resultModel.Id != -2)
+                if (Game.itemManager != null && resultModel.Id != DefaultConstants.DefaultSecondaryWeaponId)
                 {
                     Game.itemManager.RegisterItem(resultModel);
                 }
