@@ -233,12 +233,12 @@ public class OrganizationManager : IAnnouncer, ITimeHourUpdateable, ITimeDayUpda
             Reset();
         }
 
-        if (oid == -1 || oid==-3)
+        if (oid == -1 || oid==Organization.AnyOrgId)
         {
             return null;
         }
 
-        if (oid == -2)
+        if (oid == Organization.CurrentTownId)
         {
             var town = Game.wmNodeManager.CurrentTown;
             if (town == null)
@@ -665,7 +665,7 @@ public class OrganizationRef
         {
             // -2 would resolve to the current town's organization, so it is short-circuited to no
             // icon.
-            if (id == -2) // towns don't have ref to their own org, so we return null
+            if (id == Organization.CurrentTownId) // towns don't have ref to their own org, so we return null
             {
                 return null;
             }
