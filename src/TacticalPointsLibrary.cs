@@ -84,8 +84,8 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 
 	public int[] GetDifficultiesIndicesOfKind(ETacticalPointKind kind)
 	{
-		int[] result;
-		return TacticalPointsLibrary.GetDifficultiesIndices(this._indices, kind, out result);
+		int[] difficultiesAdjacency;
+		return TacticalPointsLibrary.GetDifficultiesIndices(this._indices, kind, out difficultiesAdjacency);
 	}
 
 	/// <summary>
@@ -98,27 +98,27 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 		{
 			return null;
 		}
-		int num = innerIndices.Length;
-		// The upper bound is num - 1, so the last slot can only be reached through the increment
+		int count = innerIndices.Length;
+		// The upper bound is count - 1, so the last slot can only be reached through the increment
 		// at line 97, which depends on Range's own bounds rule.
-		int num2 = GameRandom.random.Range(0, num - 1);
+		int pick = GameRandom.random.Range(0, count - 1);
 		int index = TacticalPointsLibrary.GetIndex(kind);
 		// This avoids repeating the previous pick by moving one step, downward at the end of the
 		// list. With only one point, a repeat is allowed.
-		if (num2 == this._lastGeneratedIndexByKind[index] && num > 1)
+		if (pick == this._lastGeneratedIndexByKind[index] && count > 1)
 		{
-			if (num2 == num - 1)
+			if (pick == count - 1)
 			{
-				num2--;
+				pick--;
 			}
 			else
 			{
-				num2++;
+				pick++;
 			}
 		}
 		// The stored value is a position inside this kind's list, not a global URI index.
-		this._lastGeneratedIndexByKind[index] = num2;
-		return this._uris[innerIndices[num2]];
+		this._lastGeneratedIndexByKind[index] = pick;
+		return this._uris[innerIndices[pick]];
 	}
 
 	public int GetIndexByUri(string uri)
@@ -174,39 +174,37 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 	public static void InsertIndicesForTacticalPoint(TacticalPoint tp, int index, List<int>[] indicesToAdd, int[][] difficultIndicesToAdd = null)
 	{
 		int kindIndex = tp.KindIndex;
-		List<int> list;
-		List<int> list2 = list = indicesToAdd[tp.KindIndex];
-		if (list == null)
+		List<int> kindIndices = indicesToAdd[tp.KindIndex];
+		if (kindIndices == null)
 		{
-			list2 = (indicesToAdd[kindIndex] = new List<int>());
+			kindIndices = (indicesToAdd[kindIndex] = new List<int>());
 		}
-		List<int> list3 = list2;
-		if (!list3.Contains(index))
+		if (!kindIndices.Contains(index))
 		{
-			list3.Add(index);
+			kindIndices.Add(index);
 		}
 		if (difficultIndicesToAdd != null)
 		{
-			int[] array = difficultIndicesToAdd[kindIndex];
-			if (array == null)
+			int[] difficultyBounds = difficultIndicesToAdd[kindIndex];
+			if (difficultyBounds == null)
 			{
 				// Two ints per difficulty hold the lowest and highest global index seen. Both
 				// start at -1, meaning empty.
-				array = (difficultIndicesToAdd[kindIndex] = new int[TacticalPointsLibrary._difficultiesNamesCount * 2]);
-				ArrayHelper.Fill<int>(array, -1, 0);
+				difficultyBounds = (difficultIndicesToAdd[kindIndex] = new int[TacticalPointsLibrary._difficultiesNamesCount * 2]);
+				ArrayHelper.Fill<int>(difficultyBounds, -1, 0);
 			}
 			int difficulty = tp.Difficulty;
-			int num = array[difficulty * 2];
-			int num2 = array[difficulty * 2 + 1];
-			// num < 0 means the slot is still empty, so the first index fills both ends. Adding 7,
+			int lowest = difficultyBounds[difficulty * 2];
+			int highest = difficultyBounds[difficulty * 2 + 1];
+			// lowest < 0 means the slot is still empty, so the first index fills both ends. Adding 7,
 			// then 3, gives (3, 7).
-			if (index < num || num < 0)
+			if (index < lowest || lowest < 0)
 			{
-				array[difficulty * 2] = index;
+				difficultyBounds[difficulty * 2] = index;
 			}
-			if (index > num2 || num2 < 0)
+			if (index > highest || highest < 0)
 			{
-				array[difficulty * 2 + 1] = index;
+				difficultyBounds[difficulty * 2 + 1] = index;
 			}
 		}
 	}
@@ -217,11 +215,9 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 	/// </summary>
 	public string GetRandomTpUriOfKind(ETacticalPointKind kind, int fromLevel, int toLevel)
 	{
-		int[] array;
-		int[] array2;
-		// Here the names are swapped: array holds the difficulty indices and array2 holds the
-		// adjacency.
-		int tpCountByKind = this.GetTpCountByKind(kind, fromLevel, toLevel, out array, out array2);
+		int[] difficultiesIndices;
+		int[] difficultiesAdjacency;
+		int tpCountByKind = this.GetTpCountByKind(kind, fromLevel, toLevel, out difficultiesIndices, out difficultiesAdjacency);
 		if (tpCountByKind <= 0)
 		{
 			return null;
@@ -229,47 +225,46 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 		int index = TacticalPointsLibrary.GetIndex(kind);
 		// The last-pick slot is shared with the overload without levels, even though positions
 		// here count along the difficulty chain.
-		int num = GameRandom.random.Range(0, tpCountByKind - 1);
-		if (num == this._lastGeneratedIndexByKind[index] && tpCountByKind > 1)
+		int pick = GameRandom.random.Range(0, tpCountByKind - 1);
+		if (pick == this._lastGeneratedIndexByKind[index] && tpCountByKind > 1)
 		{
-			if (num == tpCountByKind - 1)
+			if (pick == tpCountByKind - 1)
 			{
-				num--;
+				pick--;
 			}
 			else
 			{
-				num++;
+				pick++;
 			}
 		}
-		this._lastGeneratedIndexByKind[index] = num;
-		int num2 = fromLevel;
-		int num3 = 0;
-		int num4 = 0;
-		int num5 = num2 * 2;
+		this._lastGeneratedIndexByKind[index] = pick;
+		int runningCount = 0;
+		int levelStartCount = 0;
+		int pairIndex = fromLevel * 2;
 		// This walks the chain in steps of two. adjacency[i] is the next pair's start (negative
-		// ends it) and adjacency[i+1] is that level's count. It maps num to an offset inside the
-		// level whose running total goes past num.
-		while (num5 >= 0)
+		// ends it) and adjacency[i+1] is that level's count. It maps pick to an offset inside the
+		// level whose running total goes past pick.
+		while (pairIndex >= 0)
 		{
-			num3 += array2[num5 + 1];
-			if (num3 > num)
+			runningCount += difficultiesAdjacency[pairIndex + 1];
+			if (runningCount > pick)
 			{
-				int num6 = num - num4;
+				int offset = pick - levelStartCount;
 				// This assumes each level's points are contiguous, starting at
-				// difficultiesIndices[num5].
-				return this._uris[array[num5] + num6];
+				// difficultiesIndices[pairIndex].
+				return this._uris[difficultiesIndices[pairIndex] + offset];
 			}
-			num5 = array2[num5];
-			num4 = num3;
+			pairIndex = difficultiesAdjacency[pairIndex];
+			levelStartCount = runningCount;
 		}
 		return null;
 	}
 
 	public int GetTpCountByKind(ETacticalPointKind kind, int fromLevel, int toLevel)
 	{
-		int[] array;
-		int[] array2;
-		return this.GetTpCountByKind(kind, fromLevel, toLevel, out array, out array2);
+		int[] difficultiesIndices;
+		int[] difficultiesAdjacency;
+		return this.GetTpCountByKind(kind, fromLevel, toLevel, out difficultiesIndices, out difficultiesAdjacency);
 	}
 
 	public void GetDifficultiesAndAdjacencyIndices(ETacticalPointKind kind, out int[] difficultiesIndices, out int[] difficultiesAdjacency)
@@ -284,20 +279,20 @@ public class TacticalPointsLibrary : ITacticalPointsProvider
 		{
 			return 0;
 		}
-		int num = fromLevel * 2;
-		int num2 = toLevel * 2;
-		int num3 = 0;
+		int fromPair = fromLevel * 2;
+		int toPair = toLevel * 2;
+		int count = 0;
 		// Starts at fromLevel and follows the adjacency links until the link turns negative or
 		// passes toLevel. The counts are added up along the way. Levels with no link are skipped.
-		for (int i = num; i >= 0; i = difficultiesAdjacency[i])
+		for (int i = fromPair; i >= 0; i = difficultiesAdjacency[i])
 		{
-			if (i > num2)
+			if (i > toPair)
 			{
 				break;
 			}
-			num3 += difficultiesAdjacency[i + 1];
+			count += difficultiesAdjacency[i + 1];
 		}
-		return num3;
+		return count;
 	}
 
 	private readonly string[] _uris;
