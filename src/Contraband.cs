@@ -54,10 +54,10 @@ public class Contraband
 		{
 			return;
 		}
-		Dictionary<Carriage, float> dictionary = new Dictionary<Carriage, float>();
+		Dictionary<Carriage, float> contrabandShareByCarriage = new Dictionary<Carriage, float>();
 		Dictionary<Carriage, List<int>> cargoInTrainDict = Game.itemManager.CargoInTrainDict;
 		// Scans the town's goods table linearly; a type the table doesn't list counts as legal.
-		Func<Economy, EEconomyGoodsType, bool> func = delegate(Economy e, EEconomyGoodsType type)
+		Func<Economy, EEconomyGoodsType, bool> isContraband = delegate(Economy e, EEconomyGoodsType type)
 		{
 			int i = 0;
 			for (int goodsKindQuantity = Economy.GoodsKindQuantity; i < goodsKindQuantity; i++)
@@ -72,13 +72,13 @@ public class Contraband
 		// Fine and goods are reset here, so they always describe only the latest check.
 		fee = 0f;
 		goods.Clear();
-		foreach (KeyValuePair<Carriage, List<int>> item in cargoInTrainDict)
+		foreach (KeyValuePair<Carriage, List<int>> carriageCargo in cargoInTrainDict)
 		{
-			int num = 0;
-			int num2 = 0;
-			foreach (int item2 in item.Value)
+			int contrabandCount = 0;
+			int legalCount = 0;
+			foreach (int itemId in carriageCargo.Value)
 			{
-				IItemable itemable = Game.itemManager.ItemById(item2);
+				IItemable itemable = Game.itemManager.ItemById(itemId);
 				// Non-cargo items are skipped and count toward neither share.
 				if (itemable.Type != EItemType.EconomyItem)
 				{
@@ -87,9 +87,9 @@ public class Contraband
 				EconomyItem economyItem = itemable as EconomyItem;
 				if (!(economyItem == null))
 				{
-					if (func(economy, economyItem.goodsType))
+					if (isContraband(economy, economyItem.goodsType))
 					{
-						num++;
+						contrabandCount++;
 						// Each contraband unit adds one buy price to the fine, so two units of a
 						// type worth 50 give 100 before the fee rate.
 						fee += economy[(int)economyItem.goodsType].BuyPrice;
@@ -104,28 +104,28 @@ public class Contraband
 					}
 					else
 					{
-						num2++;
+						legalCount++;
 					}
 				}
 			}
-			int num3 = num + num2;
+			int cargoCount = contrabandCount + legalCount;
 			// Contraband share of a carriage's cargo: 3 contraband among 4 cargo items gives 0.75.
-			float num4 = ((num3 == 0) ? 0f : ((float)num / (float)num3));
+			float contrabandShare = ((cargoCount == 0) ? 0f : ((float)contrabandCount / (float)cargoCount));
 			// Carriages with no contraband are left out, so they don't lower the average below.
-			if (MathHelper.IsNotZero(num4))
+			if (MathHelper.IsNotZero(contrabandShare))
 			{
-				dictionary.Add(item.Key, num4);
+				contrabandShareByCarriage.Add(carriageCargo.Key, contrabandShare);
 			}
 		}
-		float num5 = 0f;
-		foreach (KeyValuePair<Carriage, float> item3 in dictionary)
+		float shareSum = 0f;
+		foreach (KeyValuePair<Carriage, float> carriageShare in contrabandShareByCarriage)
 		{
-			num5 += item3.Value;
+			shareSum += carriageShare.Value;
 		}
 		// The average is taken over carriages with contraband only: shares 0.75 and 0.25 give 0.5,
 		// whatever the number of clean carriages.
-		float num6 = ((dictionary.Count != 0) ? (num5 / (float)dictionary.Count) : 0f);
-		goodsProbability = Mathf.Clamp01(num6);
+		float averageShare = ((contrabandShareByCarriage.Count != 0) ? (shareSum / contrabandShareByCarriage.Count) : 0f);
+		goodsProbability = Mathf.Clamp01(averageShare);
 		// Clamped before and after the train rate, so the result stays in [0,1] even if the rate
 		// is above 1.
 		goodsProbability *= Train.userTrain.ContrabandDetectionRate;
@@ -134,12 +134,12 @@ public class Contraband
 		GoodsDetected = Game.random.Value < goodsProbability;
 		// The fee rate is applied after the fine is summed and after the goods roll, so it never
 		// changes the chance.
-		fee *= (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).contrabandFeeRate;
-		int count = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), economy.Town.government, OrganizationManager.options.wantedRange.max).Count;
-		int count2 = Game.personPool.PersonsInTrain().Count;
+		fee *= BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.contrabandFeeRate;
+		int wantedCount = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), economy.Town.government, OrganizationManager.options.wantedRange.max).Count;
+		int personCount = Game.personPool.PersonsInTrain().Count;
 		// Wanted share of everyone on the train: 1 wanted among 4 gives 0.25; an empty train gives
 		// 0.
-		wantedProbability = ((count2 > 0) ? ((float)count / (float)count2) : 0f);
+		wantedProbability = ((personCount > 0) ? ((float)wantedCount / (float)personCount) : 0f);
 		WantedDetected = Game.random.Value < wantedProbability;
 		// Set to -1 here; the node overload stamps the real id afterwards.
 		NodeId = -1;
@@ -168,15 +168,15 @@ public class Contraband
 	public static string WantedPersonNames(OrganizationRef org)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		List<Person> list = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), org, OrganizationManager.options.wantedRange.max);
-		if (list.Count == 0)
+		List<Person> wantedPersons = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), org, OrganizationManager.options.wantedRange.max);
+		if (wantedPersons.Count == 0)
 		{
 			return null;
 		}
-		foreach (Person item in list)
+		foreach (Person person in wantedPersons)
 		{
 			stringBuilder.Append((stringBuilder.Length == 0) ? string.Empty : ", ");
-			stringBuilder.Append(item.LocalizedName);
+			stringBuilder.Append(person.LocalizedName);
 		}
 		return stringBuilder.ToString();
 	}
@@ -187,17 +187,17 @@ public class Contraband
 	/// </summary>
 	public void RemoveContrabandGoods(List<string> goodsNameList)
 	{
-		foreach (KeyValuePair<EEconomyGoodsType, int> good3 in goods)
+		foreach (KeyValuePair<EEconomyGoodsType, int> seizedGoods in goods)
 		{
-			EEconomyGoodsType key = good3.Key;
-			int value = good3.Value;
-			EconomyItemContext economyItemContext = (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).GetEconomyItemContext(key);
+			EEconomyGoodsType goodsType = seizedGoods.Key;
+			int quantity = seizedGoods.Value;
+			EconomyItemContext economyItemContext = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.GetEconomyItemContext(goodsType);
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append(economyItemContext.name.Localize(ELCategory.Items));
 			stringBuilder.Append(" x ");
-			stringBuilder.Append(value.ToString());
+			stringBuilder.Append(quantity.ToString());
 			goodsNameList.Add(stringBuilder.ToString().SetColor(UIHelper.ClrHighlight));
-			Game.player.DeleteGoods(key, value, true, true);
+			Game.player.DeleteGoods(goodsType, quantity, true, true);
 		}
 	}
 
@@ -210,10 +210,10 @@ public class Contraband
 		Contraband contraband = Game.economyManager.contraband;
 		contraband.CalculateProbability(nodeId);
 		WorldMapTown town = Game.wmNodeManager.GetTown(nodeId);
-		string text = ((town != null) ? WantedPersonNames(town.government) : string.Empty);
-		bool flag = contraband.goods.Count > 0 && contraband.goodsProbability > 0f;
-		bool flag2 = !string.IsNullOrEmpty(text) && contraband.wantedProbability > 0f;
-		return flag || flag2;
+		string wantedNames = ((town != null) ? WantedPersonNames(town.government) : string.Empty);
+		bool goodsAtRisk = contraband.goods.Count > 0 && contraband.goodsProbability > 0f;
+		bool wantedAtRisk = !string.IsNullOrEmpty(wantedNames) && contraband.wantedProbability > 0f;
+		return goodsAtRisk || wantedAtRisk;
 	}
 
 	/// <summary>
@@ -224,13 +224,13 @@ public class Contraband
 	{
 		Contraband contraband = Game.economyManager.contraband;
 		WorldMapTown town = Game.wmNodeManager.GetTown(nodeId);
-		string arg = ((town != null) ? WantedPersonNames(town.government) : string.Empty);
-		bool flag = contraband.goods.Count > 0 && contraband.goodsProbability > 0f;
-		bool flag2 = !string.IsNullOrEmpty(arg) && contraband.wantedProbability > 0f;
-		bool flag3 = flag || flag2;
+		string wantedNames = ((town != null) ? WantedPersonNames(town.government) : string.Empty);
+		bool goodsAtRisk = contraband.goods.Count > 0 && contraband.goodsProbability > 0f;
+		bool wantedAtRisk = !string.IsNullOrEmpty(wantedNames) && contraband.wantedProbability > 0f;
+		bool anyAtRisk = goodsAtRisk || wantedAtRisk;
 		// A check rolled for another node is never shown. A check for this node with nothing to
 		// warn about is dropped so it can't act on entry.
-		if (contraband.NodeId != nodeId || !flag3)
+		if (contraband.NodeId != nodeId || !anyAtRisk)
 		{
 			if (contraband.NodeId == nodeId)
 			{
@@ -243,11 +243,11 @@ public class Contraband
 		StringBuilder stringBuilder = new StringBuilder();
 		// The builder is still empty here, so this replace has no effect.
 		stringBuilder.Replace("{townName}", WorldMap.TownNameById(nodeId).Localize(ELCategory.Name));
-		if (flag)
+		if (goodsAtRisk)
 		{
-			string text = "In {townName} the following products are contraband:".Localize(ELCategory.GameLogic);
-			text = text.Replace("{townName}", WorldMap.TownNameById(nodeId).Localize(ELCategory.Name));
-			stringBuilder.Append(text);
+			string goodsText = "In {townName} the following products are contraband:".Localize(ELCategory.GameLogic);
+			goodsText = goodsText.Replace("{townName}", WorldMap.TownNameById(nodeId).Localize(ELCategory.Name));
+			stringBuilder.Append(goodsText);
 			stringBuilder.Append(" ");
 			List<string> contrabandGoodsNames = economy.ContrabandGoodsNames;
 			int i = 0;
@@ -260,9 +260,9 @@ public class Contraband
 				}
 			}
 			stringBuilder.AppendLine(string.Empty);
-			string text2 = "Probability contraband detection is: {probability}.".Localize(ELCategory.GameLogic);
-			text2 = text2.Replace("{probability}", UIHelper.PercentToString(contraband.goodsProbability).SetColor(UIHelper.clrNegativeDarkBG));
-			stringBuilder.Append(text2);
+			string goodsProbabilityText = "Probability contraband detection is: {probability}.".Localize(ELCategory.GameLogic);
+			goodsProbabilityText = goodsProbabilityText.Replace("{probability}", UIHelper.PercentToString(contraband.goodsProbability).SetColor(UIHelper.clrNegativeDarkBG));
+			stringBuilder.Append(goodsProbabilityText);
 		}
 		// Puts a line break between the goods and wanted sections only when the goods text was
 		// written.
@@ -270,15 +270,15 @@ public class Contraband
 		{
 			stringBuilder.AppendLine(string.Empty);
 		}
-		if (flag2)
+		if (wantedAtRisk)
 		{
 			stringBuilder.Append("The following persons are wanted in this town:".Localize(ELCategory.GameLogic));
 			stringBuilder.AppendLine(string.Empty);
-			stringBuilder.Append(arg.SetColor(UIHelper.ClrHighlight));
+			stringBuilder.Append(wantedNames.SetColor(UIHelper.ClrHighlight));
 			stringBuilder.AppendLine(string.Empty);
-			string text3 = "The probability they will be busted is {probability}.".Localize(ELCategory.GameLogic);
-			text3 = text3.Replace("{probability}", UIHelper.PercentToString(contraband.wantedProbability).SetColor(UIHelper.clrNegativeDarkBG));
-			stringBuilder.Append(text3);
+			string wantedProbabilityText = "The probability they will be busted is {probability}.".Localize(ELCategory.GameLogic);
+			wantedProbabilityText = wantedProbabilityText.Replace("{probability}", UIHelper.PercentToString(contraband.wantedProbability).SetColor(UIHelper.clrNegativeDarkBG));
+			stringBuilder.Append(wantedProbabilityText);
 		}
 		stringBuilder.AppendLine(string.Empty);
 		stringBuilder.Append("Are you sure you want to enter the town?".Localize(ELCategory.GameLogic));
@@ -308,33 +308,33 @@ public class Contraband
 
 	public void RemoveWantedPersonsFromTrain(Organization organization, float minAttitude)
 	{
-		List<Person> list = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), organization.GetRef(), minAttitude);
+		List<Person> wantedPersons = Game.personPool.WantedPersonsIn(Game.personPool.PersonsInTrain(), organization.GetRef(), minAttitude);
 		// No dialog is shown when the hero is the only person caught.
-		if (list.Count != 1 || list[0] != Game.personPool.Hero())
+		if (wantedPersons.Count != 1 || wantedPersons[0] != Game.personPool.Hero())
 		{
 			string labelOrCaption = "Town Authority".Localize(ELCategory.GameLogic);
 			string message = "The following persons were busted".Localize(ELCategory.GameLogic);
-			UIManager.instance.DisplayPersonDialog.Show(list, labelOrCaption, message, isPrisoners: true);
+			UIManager.instance.DisplayPersonDialog.Show(wantedPersons, labelOrCaption, message, isPrisoners: true);
 		}
-		foreach (Person item in list)
+		foreach (Person person in wantedPersons)
 		{
-			if (item == Game.personPool.Hero())
+			if (person == Game.personPool.Hero())
 			{
 				// The hero goes to jail for a term set by attitude. Teammates get a fixed 60, and
 				// anyone else is destroyed.
-				Game.jailManager.ImprisonHero(item, organization, JailManager.AttitudeToTerm());
+				Game.jailManager.ImprisonHero(person, organization, JailManager.AttitudeToTerm());
 				continue;
 			}
-			item.Untrain();
-			item.IsPlayerControlled = false;
-			item.RemoveView();
-			if (item.IsTeammate)
+			person.Untrain();
+			person.IsPlayerControlled = false;
+			person.RemoveView();
+			if (person.IsTeammate)
 			{
-				Game.jailManager.ImprisonPerson(item, 60f);
+				Game.jailManager.ImprisonPerson(person, 60f);
 			}
 			else
 			{
-				Game.personPool.DestroyPerson(item.UID);
+				Game.personPool.DestroyPerson(person.UID);
 			}
 		}
 	}
@@ -345,13 +345,13 @@ public class Contraband
 	/// </summary>
 	private void SelectContrabandOwner(Organization organization, StringBuilder sb, float fee)
 	{
-		List<Person> list = Game.personPool.TeamInTrain();
+		List<Person> team = Game.personPool.TeamInTrain();
 		float term = JailManager.MoneyToTerm(fee);
 		sb.AppendLine("You need to pay additional fee {money}".Localize(ELCategory.GameLogic));
 		sb.Replace("{money}", UIHelper.MoneyToString(fee).SetColor(UIHelper.clrNegativeDarkBG));
 		sb.AppendLine("Please select the owner of the contraband goods.".Localize(ELCategory.GameLogic));
 		sb.AppendLine("This person will be imprisoned for {days}.".Localize(ELCategory.GameLogic).Replace("{days}", UIHelper.DaysHoursToString(term)));
-		UIManager.instance.SelectPersonDialog.Show(list, delegate(Person person)
+		UIManager.instance.SelectPersonDialog.Show(team, delegate(Person person)
 		{
 			PayFee(fee, organization.LocalizedName);
 			if (person == Game.personPool.Hero())
@@ -393,25 +393,24 @@ public class Contraband
 		if (WantedDetected)
 		{
 			RemoveWantedPersonsFromTrain(organization, OrganizationManager.options.wantedRange.max);
-			float num = (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).roadWantedBustedAttitudeFee;
-			organization.ChangeAttitude(num);
+			organization.ChangeAttitude(BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.roadWantedBustedAttitudeFee);
 		}
 		if (GoodsDetected)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			List<string> list = new List<string>();
-			RemoveContrabandGoods(list);
+			List<string> lostGoodsNames = new List<string>();
+			RemoveContrabandGoods(lostGoodsNames);
 			stringBuilder.Append("All prohibited goods were confiscated. You lost:".Localize(ELCategory.GameLogic));
 			stringBuilder.AppendLine(string.Empty);
 			int i = 0;
-			for (int count = list.Count; i < count; i++)
+			for (int count = lostGoodsNames.Count; i < count; i++)
 			{
-				stringBuilder.AppendLine(list[i]);
+				stringBuilder.AppendLine(lostGoodsNames[i]);
 			}
-			float num2 = (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).roadContrabandAttitudeFee;
-			organization.ChangeAttitude(num2);
+			float attitudeFee = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.roadContrabandAttitudeFee;
+			organization.ChangeAttitude(attitudeFee);
 			stringBuilder.AppendLine("Attitude has been changed {attitude}".Localize(ELCategory.GameLogic));
-			stringBuilder.Replace("{attitude}", (num2 * 100f).ToString().SetColor(UIHelper.ClrHighlight));
+			stringBuilder.Replace("{attitude}", (attitudeFee * 100f).ToString().SetColor(UIHelper.ClrHighlight));
 			SelectContrabandOwner(organization, stringBuilder, fee);
 		}
 		WantedDetected = false;
@@ -443,25 +442,24 @@ public class Contraband
 		if (WantedDetected)
 		{
 			RemoveWantedPersonsFromTrain(org, OrganizationManager.options.wantedRange.max);
-			float num = (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).townWantedBustedAttitudeFee;
-			org.ChangeAttitude(num);
+			org.ChangeAttitude(BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.townWantedBustedAttitudeFee);
 		}
 		if (GoodsDetected)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			List<string> list = new List<string>();
-			RemoveContrabandGoods(list);
+			List<string> lostGoodsNames = new List<string>();
+			RemoveContrabandGoods(lostGoodsNames);
 			stringBuilder.Append("All prohibited goods were confiscated. You lost:".Localize(ELCategory.GameLogic));
 			stringBuilder.AppendLine(string.Empty);
 			int i = 0;
-			for (int count = list.Count; i < count; i++)
+			for (int count = lostGoodsNames.Count; i < count; i++)
 			{
-				stringBuilder.AppendLine(list[i]);
+				stringBuilder.AppendLine(lostGoodsNames[i]);
 			}
-			float num2 = (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).townContrabandAttitudeFee;
+			float attitudeFee = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.townContrabandAttitudeFee;
 			// Attitude is changed through the town government, not through org as the wanted
 			// branch does.
-			town.government.ChangeAttitude(num2);
+			town.government.ChangeAttitude(attitudeFee);
 			SelectContrabandOwner(org, stringBuilder, fee);
 		}
 		WantedDetected = false;
@@ -472,17 +470,16 @@ public class Contraband
 
 	public static Data GetInitData()
 	{
-		Data result = new Data
+		return new Data
 		{
 			lastCheckedNodeId = -1,
 			goods = new Dictionary<EEconomyGoodsType, int>()
 		};
-		return result;
 	}
 
 	public Data GetSaveData()
 	{
-		Data result = new Data
+		return new Data
 		{
 			isDetectGoods = GoodsDetected,
 			isDetectWanted = WantedDetected,
@@ -492,7 +489,6 @@ public class Contraband
 			goods = new Dictionary<EEconomyGoodsType, int>(goods),
 			fee = fee
 		};
-		return result;
 	}
 
 	public void Load(Data data)
