@@ -123,81 +123,81 @@ public class ExpressionCalculator
 	/// </summary>
 	public Lexem Calculate()
 	{
-		List<Lexem> list = new List<Lexem>();
-		List<int> list2 = new List<int>();
-		int num = 0;
+		List<Lexem> lexems = new List<Lexem>();
+		List<int> priorities = new List<int>();
+		int index = 0;
 		string inp = _expression;
 		while (true)
 		{
 			inp = NextLexem(inp, out var op);
-			list.Add(op);
-			if (num == 0)
+			lexems.Add(op);
+			if (index == 0)
 			{
 				if (op.IsValue || op.type == ELexemType.Open)
 				{
-					list2.Add(1);
+					priorities.Add(1);
 				}
 				else
 				{
-					list2.Add(0);
+					priorities.Add(0);
 				}
 			}
 			else
 			{
-				int num2 = list2[num - 1];
+				int priority = priorities[index - 1];
 				if (op.IsValue || op.type == ELexemType.Open)
 				{
-					num2++;
+					priority++;
 				}
 				else if (op.type == ELexemType.Multiplication || op.type == ELexemType.Division)
 				{
-					Lexem lexem = list[num - 1];
-					list2[num - 1] = num2 + 1;
-					if (lexem.type == ELexemType.Close)
+					Lexem previous = lexems[index - 1];
+					priorities[index - 1] = priority + 1;
+					if (previous.type == ELexemType.Close)
 					{
-						int num3 = 0;
-						for (int num4 = num - 2; num4 >= 0; num4--)
+						int depth = 0;
+						for (int j = index - 2; j >= 0; j--)
 						{
-							Lexem lexem2 = list[num4];
-							list2[num4]++;
-							if (lexem2.type == ELexemType.Open)
+							Lexem earlier = lexems[j];
+							priorities[j]++;
+							if (earlier.type == ELexemType.Open)
 							{
-								if (num3 == 0)
+								if (depth == 0)
 								{
 									break;
 								}
-								num3--;
+								depth--;
 							}
-							else if (lexem2.type == ELexemType.Close)
+							else if (earlier.type == ELexemType.Close)
 							{
-								num3++;
+								depth++;
 							}
 						}
 					}
 				}
 				else if (op.type == ELexemType.Close)
 				{
-					int num5 = 0;
-					int num6;
-					for (num6 = num - 1; num6 >= 0; num6--)
+					int depth = 0;
+					int openIndex;
+					for (openIndex = index - 1; openIndex >= 0; openIndex--)
 					{
-						Lexem lexem3 = list[num6];
-						if (lexem3.type == ELexemType.Open)
+						Lexem earlier = lexems[openIndex];
+						if (earlier.type == ELexemType.Open)
 						{
-							if (num5 == 0)
+							if (depth == 0)
 							{
 								break;
 							}
-							num5--;
+							depth--;
 						}
-						else if (lexem3.type == ELexemType.Close)
+						else if (earlier.type == ELexemType.Close)
 						{
-							num5++;
+							depth++;
 						}
 					}
-					if (num6 >= 0)
+					if (openIndex >= 0)
 					{
-						num2 = list2[num6];
+						priority = priorities[openIndex];
 					}
 					else
 					{
@@ -206,15 +206,15 @@ public class ExpressionCalculator
 				}
 				else
 				{
-					num2--;
+					priority--;
 				}
 				// A negative priority means an operator with no left operand.
-				if (num2 < 0)
+				if (priority < 0)
 				{
 					Debug.LogError("Invalid expression: '" + _expression + "'");
 					break;
 				}
-				list2.Add(num2);
+				priorities.Add(priority);
 			}
 			// The empty lexem returned at end of input is still appended, so the list always ends
 			// with an Invalid entry.
@@ -222,9 +222,9 @@ public class ExpressionCalculator
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
-		return Convolution(list, list2, _expression);
+		return Convolution(lexems, priorities, _expression);
 	}
 
 	/// <summary>
@@ -233,115 +233,115 @@ public class ExpressionCalculator
 	/// </summary>
 	private Lexem Convolution(List<Lexem> ops, List<int> pri, string expr)
 	{
-		Lexem lexem = new Lexem();
+		Lexem result = new Lexem();
 		while (true)
 		{
-			int num = 0;
+			int top = 0;
 			for (int i = 1; i < pri.Count; i++)
 			{
-				if (pri[i] > pri[num])
+				if (pri[i] > pri[top])
 				{
-					num = i;
+					top = i;
 				}
 			}
 			// The highest priority must land on a value; otherwise the input is malformed.
-			if (!ops[num].IsValue)
+			if (!ops[top].IsValue)
 			{
 				Debug.LogError("Invalid expression: '" + expr + "'");
 				return new Lexem();
 			}
-			ELexemType type = ((num > 0) ? ops[num - 1].type : ELexemType.Invalid);
-			ELexemType eLexemType = ((num < ops.Count - 1) ? ops[num + 1].type : ELexemType.Invalid);
-			ELexemType eLexemType2 = ((num < ops.Count - 2) ? ops[num + 2].type : ELexemType.Invalid);
-			bool flag = false;
+			ELexemType prevType = ((top > 0) ? ops[top - 1].type : ELexemType.Invalid);
+			ELexemType nextType = ((top < ops.Count - 1) ? ops[top + 1].type : ELexemType.Invalid);
+			ELexemType afterNextType = ((top < ops.Count - 2) ? ops[top + 2].type : ELexemType.Invalid);
+			bool reduced = false;
 			// The right operand must share the left one's priority, so a tighter-binding right
 			// side is reduced first.
-			if ((eLexemType == ELexemType.Addition || eLexemType == ELexemType.Subtraction || eLexemType == ELexemType.Multiplication || eLexemType == ELexemType.Division || eLexemType == ELexemType.And || eLexemType == ELexemType.Or) && (eLexemType2 == ELexemType.BoolValue || eLexemType2 == ELexemType.IntValue || eLexemType2 == ELexemType.FloatValue) && pri[num + 2] == pri[num])
+			if ((nextType == ELexemType.Addition || nextType == ELexemType.Subtraction || nextType == ELexemType.Multiplication || nextType == ELexemType.Division || nextType == ELexemType.And || nextType == ELexemType.Or) && (afterNextType == ELexemType.BoolValue || afterNextType == ELexemType.IntValue || afterNextType == ELexemType.FloatValue) && pri[top + 2] == pri[top])
 			{
-				Lexem lexem2 = ops[num];
-				Lexem other = ops[num + 2];
-				Lexem item;
-				switch (eLexemType)
+				Lexem left = ops[top];
+				Lexem other = ops[top + 2];
+				Lexem combined;
+				switch (nextType)
 				{
 				case ELexemType.And:
-					item = lexem2.And(other);
+					combined = left.And(other);
 					break;
 				case ELexemType.Or:
-					item = lexem2.Or(other);
+					combined = left.Or(other);
 					break;
 				case ELexemType.Addition:
-					item = lexem2.Add(other);
+					combined = left.Add(other);
 					break;
 				case ELexemType.Subtraction:
-					item = lexem2.Add(other.Minus());
+					combined = left.Add(other.Minus());
 					break;
 				case ELexemType.Multiplication:
-					item = lexem2.Multiply(other);
+					combined = left.Multiply(other);
 					// Lowering the result's priority after * or / returns it to the level of the
 					// surrounding + and - terms.
-					pri[num]--;
+					pri[top]--;
 					break;
 				case ELexemType.Division:
 					// Division is done as multiplication by the reciprocal; dividing by zero gives
 					// infinity rather than an error.
 					other.value = 1f / other.value;
-					item = lexem2.Multiply(other);
-					pri[num]--;
+					combined = left.Multiply(other);
+					pri[top]--;
 					break;
 				default:
-					item = new Lexem();
+					combined = new Lexem();
 					break;
 				}
-				ops.RemoveRange(num + 1, 2);
-				pri.RemoveRange(num + 1, 2);
-				ops[num] = item;
-				flag = true;
+				ops.RemoveRange(top + 1, 2);
+				pri.RemoveRange(top + 1, 2);
+				ops[top] = combined;
+				reduced = true;
 			}
-			eLexemType = ((num < ops.Count - 1) ? ops[num + 1].type : ELexemType.Invalid);
-			if (type == ELexemType.Open && eLexemType == ELexemType.Close)
+			nextType = ((top < ops.Count - 1) ? ops[top + 1].type : ELexemType.Invalid);
+			if (prevType == ELexemType.Open && nextType == ELexemType.Close)
 			{
-				ops[num - 1] = ops[num];
-				ops.RemoveRange(num, 2);
-				pri.RemoveRange(num, 2);
-				num--;
-				flag = true;
+				ops[top - 1] = ops[top];
+				ops.RemoveRange(top, 2);
+				pri.RemoveRange(top, 2);
+				top--;
+				reduced = true;
 			}
-			type = ((num > 0) ? ops[num - 1].type : ELexemType.Invalid);
-			ELexemType type2 = ((num > 1) ? ops[num - 2].type : ELexemType.Invalid);
+			prevType = ((top > 0) ? ops[top - 1].type : ELexemType.Invalid);
+			ELexemType beforePrevType = ((top > 1) ? ops[top - 2].type : ELexemType.Invalid);
 			// A sign counts as unary at the start or after "(", * or /; otherwise it is a binary
 			// operator handled above.
-			if ((type == ELexemType.Subtraction || type == ELexemType.Addition) && (type2 == ELexemType.Open || type2 == ELexemType.Multiplication || type2 == ELexemType.Division || type2 == ELexemType.Invalid))
+			if ((prevType == ELexemType.Subtraction || prevType == ELexemType.Addition) && (beforePrevType == ELexemType.Open || beforePrevType == ELexemType.Multiplication || beforePrevType == ELexemType.Division || beforePrevType == ELexemType.Invalid))
 			{
-				if (type == ELexemType.Subtraction)
+				if (prevType == ELexemType.Subtraction)
 				{
-					ops[num].value = 0f - ops[num].value;
+					ops[top].value = 0f - ops[top].value;
 				}
-				ops[num - 1] = ops[num];
-				pri[num - 1] = pri[num];
-				ops.RemoveRange(num, 1);
-				pri.RemoveRange(num, 1);
-				num--;
-				flag = true;
+				ops[top - 1] = ops[top];
+				pri[top - 1] = pri[top];
+				ops.RemoveRange(top, 1);
+				pri.RemoveRange(top, 1);
+				top--;
+				reduced = true;
 			}
-			if (!flag)
+			if (!reduced)
 			{
 				if (ops.Count == 1)
 				{
-					lexem = ops[num];
+					result = ops[top];
 					break;
 				}
 				// With nothing reducible, the current value's priority drops one step so it can
 				// meet operands at a lower level.
-				if (pri[num] > 0)
+				if (pri[top] > 0)
 				{
-					pri[num]--;
+					pri[top]--;
 					continue;
 				}
 				Debug.LogError("Invalid expression: '" + expr + "'");
 				break;
 			}
 		}
-		return lexem;
+		return result;
 	}
 
 	private string NextLexem(string inp, out Lexem op)
@@ -360,14 +360,14 @@ public class ExpressionCalculator
 		for (i = 0; i < inp.Length && (char.IsLetterOrDigit(inp[i]) || char.IsWhiteSpace(inp[i]) || inp[i] == '_' || inp[i] == '.'); i++)
 		{
 		}
-		string text = inp.Substring(0, i);
-		if (text.Length != 0)
+		string token = inp.Substring(0, i);
+		if (token.Length != 0)
 		{
-			op = Value(text);
+			op = Value(token);
 			return inp.Substring(i);
 		}
 		char c = inp[0];
-		string result = inp.Substring(1);
+		string rest = inp.Substring(1);
 		switch (c)
 		{
 		case '(':
@@ -423,7 +423,7 @@ public class ExpressionCalculator
 			op = new Lexem();
 			break;
 		}
-		return result;
+		return rest;
 	}
 
 	/// <summary>
