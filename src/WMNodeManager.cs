@@ -42,15 +42,15 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 			if (this._townList == null)
 			{
 				this._townList = new List<WorldMapTown>();
-				foreach (WorldMapTown current in this._allTownList)
+				foreach (WorldMapTown town in this._allTownList)
 				{
-					if (current.IsEnabled)
+					if (town.IsEnabled)
 					{
-						this._townList.Add(current);
+						this._townList.Add(town);
 					}
 					else
 					{
-						Debug.Log("Town " + current.Name + " is disabled");
+						Debug.Log("Town " + town.Name + " is disabled");
 					}
 				}
 			}
@@ -148,10 +148,10 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	}
 	public WorldMapTown GetLastVisitedTown()
 	{
-		int num = WorldMap.TownIdByName(this.LastVisitedStationSceneName);
-		if (num != -1)
+		int townId = WorldMap.TownIdByName(this.LastVisitedStationSceneName);
+		if (townId != -1)
 		{
-			return this.GetTown(num);
+			return this.GetTown(townId);
 		}
 		return null;
 	}
@@ -159,24 +159,24 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	{
 		get
 		{
-			List<string> list = new List<string>();
-			foreach (WorldMapTown current in this.TownList)
+			List<string> names = new List<string>();
+			foreach (WorldMapTown town in this.TownList)
 			{
-				list.Add(current.Name);
+				names.Add(town.Name);
 			}
-			return list;
+			return names;
 		}
 	}
 	public List<int> TownIds
 	{
 		get
 		{
-			List<int> list = new List<int>();
-			foreach (WorldMapTown current in this.TownList)
+			List<int> ids = new List<int>();
+			foreach (WorldMapTown town in this.TownList)
 			{
-				list.Add(current.ParentId);
+				ids.Add(town.ParentId);
 			}
-			return list;
+			return ids;
 		}
 	}
 	public static int ComparisonByTownName(WorldMapTown itemA, WorldMapTown itemB)
@@ -195,10 +195,10 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 		}
 		// Key packs the ordered pair, e.g. 12 and 34 give 12000034; unique only while nodeB stays
 		// under 1000000. Order matters, so A→B and B→A cache apart.
-		int num = nodeA * 1000000 + nodeB;
-		if (this._spansMap.ContainsKey(num))
+		int key = nodeA * 1000000 + nodeB;
+		if (this._spansMap.ContainsKey(key))
 		{
-			return this._spansMap[num];
+			return this._spansMap[key];
 		}
 		Route route = WorldMap.RouteMatrix.GetRoute(nodeA, nodeB);
 		if (route == null)
@@ -206,33 +206,33 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 			Debug.LogError("Unknown node id used");
 			return -1;
 		}
-		int num2 = 0;
-		int num3 = -1;
-		foreach (int current in route.nodes)
+		int spans = 0;
+		int lastTownId = -1;
+		foreach (int routeNodeId in route.nodes)
 		{
-			WorldMapNode node = this.GetNode(current);
-			// Ways are looked up only between consecutive real towns; num3 tracks the last one.
-			if (num3 != -1)
+			WorldMapNode node = this.GetNode(routeNodeId);
+			// Ways are looked up only between consecutive real towns; lastTownId tracks the last one.
+			if (lastTownId != -1)
 			{
-				WayCellData wayCellData = this.WaysData.Get(num3, current);
+				WayCellData wayCellData = this.WaysData.Get(lastTownId, routeNodeId);
 				if (wayCellData != null && !wayCellData.isUnlockAllowed)
 				{
-					num2 = -1;
+					spans = -1;
 					break;
 				}
 				if (node.IsRealTown)
 				{
-					num2++;
+					spans++;
 				}
 			}
 			if (node.IsRealTown)
 			{
-				num3 = current;
+				lastTownId = routeNodeId;
 			}
 		}
 		// Failed results (-1) are cached too, so they persist until Load.
-		this._spansMap.Add(num, num2);
-		return num2;
+		this._spansMap.Add(key, spans);
+		return spans;
 	}
 	/// <summary>
 	/// Returns the real towns just before and after nodeId on a route that holds it; a node that is
@@ -240,49 +240,49 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	/// </summary>
 	public List<int> NearestTowns(int nodeId)
 	{
-		List<int> list = new List<int>();
+		List<int> towns = new List<int>();
 		Route routeContainNode = WorldMap.RouteMatrix.GetRouteContainNode(nodeId);
 		if (routeContainNode == null)
 		{
 			Debug.LogError("No route found containing node id " + nodeId);
-			return list;
+			return towns;
 		}
-		int num = -1;
-		bool flag = false;
-		int i = -1;
-		foreach (int current in routeContainNode.nodes)
+		int townBefore = -1;
+		bool nodePassed = false;
+		int townAfter = -1;
+		foreach (int routeNodeId in routeContainNode.nodes)
 		{
-			WorldMapNode node = this.GetNode(current);
+			WorldMapNode node = this.GetNode(routeNodeId);
 			if (node.IsRealTown)
 			{
-				if (!flag)
+				if (!nodePassed)
 				{
-					num = current;
+					townBefore = routeNodeId;
 				}
 				else
 				{
-					i = current;
+					townAfter = routeNodeId;
 					break;
 				}
 			}
-			if (current == nodeId)
+			if (routeNodeId == nodeId)
 			{
-				flag = true;
+				nodePassed = true;
 				if (node.IsRealTown)
 				{
 					break;
 				}
 			}
 		}
-		if (num != -1)
+		if (townBefore != -1)
 		{
-			list.Add(num);
+			towns.Add(townBefore);
 		}
-		if (i != -1)
+		if (townAfter != -1)
 		{
-			list.Add(i);
+			towns.Add(townAfter);
 		}
-		return list;
+		return towns;
 	}
 	public float DistanceBetweenTownsInMiles(int nodeA, int nodeB)
 	{
@@ -297,7 +297,7 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 			return -1f;
 		}
 		// Route distance units times 20, e.g. 3.5 gives 70 miles.
-		return route.distance * 20f;
+		return route.distance * MathHelper.CnvWorldMapLenghtToMile;
 	}
 	/// <summary>
 	/// Towns whose hop count lies in minRadius..maxRadius; minRadius 0 also includes nodeId.
@@ -305,26 +305,26 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	/// </summary>
 	public List<int> TownsByRadius(int nodeId, int maxRadius, int minRadius = 1)
 	{
-		List<int> list = new List<int>();
+		List<int> towns = new List<int>();
 		if (maxRadius < minRadius)
 		{
-			return list;
+			return towns;
 		}
 		if (minRadius <= 0)
 		{
-			list.Add(nodeId);
+			towns.Add(nodeId);
 		}
 		List<int> townIds = this.TownIds;
 		townIds.Remove(nodeId);
-		foreach (int current in townIds)
+		foreach (int townId in townIds)
 		{
-			int num = this.SpansBetween(nodeId, current);
-			if (num >= minRadius && num <= maxRadius)
+			int spans = this.SpansBetween(nodeId, townId);
+			if (spans >= minRadius && spans <= maxRadius)
 			{
-				list.Add(current);
+				towns.Add(townId);
 			}
 		}
-		return list;
+		return towns;
 	}
 	public int RndTown
 	{
@@ -365,33 +365,33 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	public static int GetNextId()
 	{
 		GameObject rootNodeEditor = WorldMapEditor.instance.rootNodeEditor;
-		int num = 0;
+		int maxId = 0;
 		int childCount = rootNodeEditor.transform.childCount;
 		for (int i = 0; i < childCount; i++)
 		{
-			WorldMapNodeEditorView component = rootNodeEditor.transform.GetChild(i).GetComponent<WorldMapNodeEditorView>();
-			if (component != null && num < component.context.id)
+			WorldMapNodeEditorView nodeView = rootNodeEditor.transform.GetChild(i).GetComponent<WorldMapNodeEditorView>();
+			if (nodeView != null && maxId < nodeView.context.id)
 			{
-				num = component.context.id;
+				maxId = nodeView.context.id;
 			}
 		}
-		return ++num;
+		return ++maxId;
 	}
 	public void UpdateAllCaptionState(int playerNodeId)
 	{
 		// Scales the train's maximum distance by this constant before passing it to each town
 		// caption.
-		float num = Train.userTrain.MaxPosibleDistance * 3.106856E-05f;
-		foreach (WorldMapTown current in this.TownList)
+		float maxWorldMapDistance = Train.userTrain.MaxPosibleDistance * MathHelper.CnvMeterToWorldMapLenght;
+		foreach (WorldMapTown town in this.TownList)
 		{
-			current.UpdateCaption(playerNodeId, num);
+			town.UpdateCaption(playerNodeId, maxWorldMapDistance);
 		}
 	}
 	public void DestroyViewControllers()
 	{
-		foreach (KeyValuePair<int, WorldMapNode> current in this.NodeMap)
+		foreach (KeyValuePair<int, WorldMapNode> entry in this.NodeMap)
 		{
-			current.Value.DestroyViewController();
+			entry.Value.DestroyViewController();
 		}
 	}
 	public void CreateNpcTown(int nodeId, WMNpcContext npcContext)
@@ -433,9 +433,9 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	}
 	public void OnDayUpdate(int days)
 	{
-		foreach (WorldMapTown current in this.TownList)
+		foreach (WorldMapTown town in this.TownList)
 		{
-			current.Update();
+			town.Update();
 		}
 	}
 	public void OnFeatureInit(FeatureRef key, bool value)
@@ -466,52 +466,52 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 		bool showDebugInfoRndGoodsPermutation = BaseSpecialModifiers<SpecialModifiersDebugFlags, SpecialModifiersDebugFlagsHolder, SpecialModifiersDebugFlagsContext>.Context.ShowDebugInfoRndGoodsPermutation;
 		if (showDebugInfoRndGoodsPermutation)
 		{
-			WMNodeManager._streamWriterDebugInfo = new StreamWriter("EconomyDebugInfo.txt");
+			WMNodeManager._streamWriterDebugInfo = new StreamWriter(WMNodeManager.debugInfoFileName);
 			WMNodeManager._streamWriterDebugInfo.WriteLine(DateTime.Now);
 			WMNodeManager._streamWriterDebugInfo.WriteLine("RateByMaxQuantityInTown: {0}\n", context.rateByMaxQuantityInTown);
 		}
 		List<WorldMapNodeContext> nodeContextList = WorldMap.NodeContextList;
-		List<WorldMapNode> list = new List<WorldMapNode>();
-		List<WorldMapNode> list2 = new List<WorldMapNode>();
-		foreach (WorldMapNodeContext current in nodeContextList)
+		List<WorldMapNode> nodes = new List<WorldMapNode>();
+		List<WorldMapNode> townNodes = new List<WorldMapNode>();
+		foreach (WorldMapNodeContext nodeContext in nodeContextList)
 		{
-			WorldMapNode worldMapNode = WorldMapNode.Factory.Instance.CreateModel(current);
-			list.Add(worldMapNode);
+			WorldMapNode worldMapNode = WorldMapNode.Factory.Instance.CreateModel(nodeContext);
+			nodes.Add(worldMapNode);
 			if (worldMapNode.IsRealTown)
 			{
-				list2.Add(worldMapNode);
+				townNodes.Add(worldMapNode);
 			}
 		}
 		// Coal-main towns are chosen before FillStationCompanyList reads them.
-		List<int> rndTownIdListForCoalMain = WMNodeManager.GetRndTownIdListForCoalMain(list2);
-		foreach (WorldMapNode current2 in list2)
+		List<int> rndTownIdListForCoalMain = WMNodeManager.GetRndTownIdListForCoalMain(townNodes);
+		foreach (WorldMapNode townNode in townNodes)
 		{
-			Economy economy = current2.Town.Economy;
+			Economy economy = townNode.Town.Economy;
 			economy.Randomize(difficulties.Koef01);
-			bool isTownCoalMain = rndTownIdListForCoalMain.Contains(current2.Id);
+			bool isTownCoalMain = rndTownIdListForCoalMain.Contains(townNode.Id);
 			economy.FillStationCompanyList(isTownCoalMain);
 		}
-		List<WorldMapNode> list3 = new List<WorldMapNode>();
-		foreach (WorldMapNode current3 in list2)
+		List<WorldMapNode> jailTownNodes = new List<WorldMapNode>();
+		foreach (WorldMapNode townNode in townNodes)
 		{
-			if (current3.Town.IsJailPresent)
+			if (townNode.Town.IsJailPresent)
 			{
-				list3.Add(current3);
+				jailTownNodes.Add(townNode);
 			}
 		}
-		MathHelper.RndPermutation(list3);
+		MathHelper.RndPermutation(jailTownNodes);
 		// Jails go to a random subset of towns able to host one, capped at countJailInGame.
-		int num = Mathf.Min(list3.Count, JailManager.Holder.countJailInGame);
-		for (int i = 0; i < num; i++)
+		int jailCount = Mathf.Min(jailTownNodes.Count, JailManager.Holder.countJailInGame);
+		for (int i = 0; i < jailCount; i++)
 		{
-			WorldMapTown town = list3[i].Town;
+			WorldMapTown town = jailTownNodes[i].Town;
 			town.CreateJail(null);
 		}
-		foreach (WorldMapNode current4 in list)
+		foreach (WorldMapNode node in nodes)
 		{
-			data.nodeModifierList.Add(current4.GetModifier());
+			data.nodeModifierList.Add(node.GetModifier());
 			// Nodes are temporary here; only their modifiers survive into the data.
-			current4.Destroy();
+			node.Destroy();
 		}
 		if (showDebugInfoRndGoodsPermutation && WMNodeManager._streamWriterDebugInfo != null)
 		{
@@ -526,9 +526,9 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	{
 		// Rerolls a whole new game and copies only the DLC towns' town modifiers onto the live
 		// towns.
-		List<WorldMapTown> list = this.TownList.FindAll((WorldMapTown town) => (town.ContentFlag & EGameContentFlags.Dlc1) != EGameContentFlags.None).ToList<WorldMapTown>();
+		List<WorldMapTown> dlc1Towns = this.TownList.FindAll((WorldMapTown town) => (town.ContentFlag & EGameContentFlags.Dlc1) != EGameContentFlags.None).ToList<WorldMapTown>();
 		WMNodeManager.Data initData = WMNodeManager.GetInitData(Game.player.Difficulties, this.LastVisitedStationSceneName);
-		foreach (WorldMapTown onlyDLC1Primitive in list)
+		foreach (WorldMapTown onlyDLC1Primitive in dlc1Towns)
 		{
 			WorldMapNodeModifiersContext worldMapNodeModifiersContext = initData.nodeModifierList.Find((WorldMapNodeModifiersContext m) => m.id == onlyDLC1Primitive.ParentId);
 			if (worldMapNodeModifiersContext != null)
@@ -543,22 +543,22 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 	/// </summary>
 	public static List<int> GetRndTownIdListForCoalMain(IEnumerable<WorldMapNode> nodeList)
 	{
-		List<int> list = new List<int>();
-		foreach (WorldMapNode current in nodeList)
+		List<int> townIds = new List<int>();
+		foreach (WorldMapNode node in nodeList)
 		{
-			list.Add(current.Id);
+			townIds.Add(node.Id);
 		}
-		MathHelper.RndPermutation(list);
-		List<int> list2 = new List<int>();
+		MathHelper.RndPermutation(townIds);
+		List<int> coalMainTownIds = new List<int>();
 		SpecialModifiersEconomyContext context = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context;
 		int i = 0;
 		int maxCoalMainCompanyInGame = context.maxCoalMainCompanyInGame;
 		while (i < maxCoalMainCompanyInGame)
 		{
-			list2.Add(list[i]);
+			coalMainTownIds.Add(townIds[i]);
 			i++;
 		}
-		return list2;
+		return coalMainTownIds;
 	}
 	public WMNodeManager.Data GetSaveData()
 	{
@@ -577,9 +577,9 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 		data.waysData = this.WaysData;
 		data.repeatConversationInNode = this.RepeatConversationInNode;
 		data.nodeModifierList = new List<WorldMapNodeModifiersContext>();
-		foreach (KeyValuePair<int, WorldMapNode> current in this.NodeMap)
+		foreach (KeyValuePair<int, WorldMapNode> entry in this.NodeMap)
 		{
-			data.nodeModifierList.Add(current.Value.GetModifier());
+			data.nodeModifierList.Add(entry.Value.GetModifier());
 		}
 		return data;
 	}
@@ -589,31 +589,31 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 		this._spansMap.Clear();
 		if (this.NodeMap != null)
 		{
-			foreach (WorldMapNode current in this.NodeMap.Values)
+			foreach (WorldMapNode node in this.NodeMap.Values)
 			{
-				current.Destroy();
+				node.Destroy();
 			}
 		}
 		WMNodeManager.Data wmNodeManagerData = saveData.wmNodeManagerData;
 		List<WorldMapNodeContext> nodeContextList = WorldMap.NodeContextList;
-		Dictionary<int, WorldMapNodeModifiersContext> dictionary = new Dictionary<int, WorldMapNodeModifiersContext>();
-		foreach (WorldMapNodeModifiersContext current2 in wmNodeManagerData.nodeModifierList)
+		Dictionary<int, WorldMapNodeModifiersContext> modifiersById = new Dictionary<int, WorldMapNodeModifiersContext>();
+		foreach (WorldMapNodeModifiersContext modifier in wmNodeManagerData.nodeModifierList)
 		{
 			// On duplicate ids the first modifier wins.
-			if (!dictionary.ContainsKey(current2.id))
+			if (!modifiersById.ContainsKey(modifier.id))
 			{
-				dictionary.Add(current2.id, current2);
+				modifiersById.Add(modifier.id, modifier);
 			}
 		}
 		this._allTownList = new List<WorldMapTown>();
 		this._townList = null;
 		this.NodeMap = new Dictionary<int, WorldMapNode>();
-		foreach (WorldMapNodeContext current3 in nodeContextList)
+		foreach (WorldMapNodeContext nodeContext in nodeContextList)
 		{
-			WorldMapNode worldMapNode = WorldMapNode.Factory.Instance.CreateModel(current3);
-			if (dictionary.ContainsKey(current3.id))
+			WorldMapNode worldMapNode = WorldMapNode.Factory.Instance.CreateModel(nodeContext);
+			if (modifiersById.ContainsKey(nodeContext.id))
 			{
-				worldMapNode.ApplyModifiers(dictionary[current3.id]);
+				worldMapNode.ApplyModifiers(modifiersById[nodeContext.id]);
 			}
 			this.NodeMap.Add(worldMapNode.Id, worldMapNode);
 			if (worldMapNode.IsRealTown)
@@ -632,14 +632,13 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 		// Reconciles saved ways with current defaults: prices and usage come from defaults,
 		// missing ways are added, ways no longer defined are removed.
 		WorldMapWaysData initData = WorldMapWaysData.GetInitData();
-		foreach (WayCellData current4 in initData.cellListData)
+		foreach (WayCellData currentCell in initData.cellListData)
 		{
-			WayCellData currentCell = current4;
-			WayCellData wayCellData = this.WaysData.cellListData.Find((WayCellData cellData) => cellData.name == currentCell.name);
-			if (wayCellData != null)
+			WayCellData savedCell = this.WaysData.cellListData.Find((WayCellData cellData) => cellData.name == currentCell.name);
+			if (savedCell != null)
 			{
-				wayCellData.unlockPrice = currentCell.unlockPrice;
-				wayCellData.usage = new GameUsage(currentCell.usage);
+				savedCell.unlockPrice = currentCell.unlockPrice;
+				savedCell.usage = new GameUsage(currentCell.usage);
 			}
 			else
 			{
@@ -647,19 +646,18 @@ public class WMNodeManager : IFeatureToggleObserver, ITimeDayUpdateable
 			}
 		}
 		// Removal is collected first because the list cannot change while it is iterated.
-		List<WayCellData> list = new List<WayCellData>();
-		foreach (WayCellData current5 in this.WaysData.cellListData)
+		List<WayCellData> removedCells = new List<WayCellData>();
+		foreach (WayCellData currentCell in this.WaysData.cellListData)
 		{
-			WayCellData currentCell = current5;
-			WayCellData wayCellData2 = initData.cellListData.Find((WayCellData cellData) => cellData.name == currentCell.name);
-			if (wayCellData2 == null)
+			WayCellData initCell = initData.cellListData.Find((WayCellData cellData) => cellData.name == currentCell.name);
+			if (initCell == null)
 			{
-				list.Add(currentCell);
+				removedCells.Add(currentCell);
 			}
 		}
-		foreach (WayCellData current6 in list)
+		foreach (WayCellData cell in removedCells)
 		{
-			this.WaysData.cellListData.Remove(current6);
+			this.WaysData.cellListData.Remove(cell);
 		}
 		this.WaysData.Reset();
 	}
