@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using NUnit.Framework;
 
-// Contraband and wanted (issue 19): tobacco bought in Portland is contraband in Salem. The route (the README's: Salem
+// Contraband and wanted: tobacco bought in Portland is contraband in Salem. The route (the README's: Salem
 // through the road fight and back to Portland, auto-buy switched off for the way back, so the tender is light enough
 // for a freight car) is played once; each test continues a copy of that game.
 [TestFixture]
