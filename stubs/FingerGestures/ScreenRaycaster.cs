@@ -22,7 +22,7 @@ public class ScreenRaycaster : MonoBehaviour
     public bool Raycast(Vector2 screenPos, out RaycastHit hit)
     {
         hit = new RaycastHit();
-        return Raycast((Vector3)screenPos, ref hit);
+        return Raycast(screenPos, ref hit);
     }
 
     public bool Raycast(Vector3 screenPos, ref RaycastHit hit)
