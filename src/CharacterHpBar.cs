@@ -62,7 +62,7 @@ public class CharacterHpBar : MonoBehaviour, ILocalized
 			{
 				if (parent != null)
 				{
-					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, worldPositionStays: false);
 				}
 				return instance.GetComponent<CharacterHpBar>();
 			}

@@ -28,7 +28,7 @@ public class ItemHpBar : MonoBehaviour
 			{
 				if (parent != null)
 				{
-					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, worldPositionStays: false);
 				}
 				return instance.GetComponent<ItemHpBar>();
 			}

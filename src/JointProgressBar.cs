@@ -31,7 +31,7 @@ public class JointProgressBar : MonoBehaviour
 			{
 				if (parent != null)
 				{
-					instance.transform.SetParent(parent, instantiateInWorldSpace: false);
+					instance.transform.SetParent(parent, worldPositionStays: false);
 				}
 				return instance.GetComponent<JointProgressBar>();
 			}

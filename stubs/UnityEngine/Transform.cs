@@ -55,8 +55,8 @@ namespace UnityEngine
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
-        // The flag keeps the world position, rotation and scale; named as the game's callers name it.
-        public virtual void SetParent(Transform p, bool instantiateInWorldSpace)
+        // The flag keeps the world position, rotation and scale.
+        public virtual void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == this) return;
             for (Transform t = p; t != null; t = t.parentTransform)
@@ -67,7 +67,7 @@ namespace UnityEngine
             bool wasActive = gameObject.activeInHierarchy;
             if (wasActive && p != null && !p.gameObject.activeInHierarchy) EngineLoop.Deactivate(gameObject);
             SetParentRaw(p);
-            if (instantiateInWorldSpace)
+            if (worldPositionStays)
             {
                 position = pos;
                 rotation = rot;
