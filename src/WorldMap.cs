@@ -45,15 +45,15 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
     {
         get
         {
-            var smtHgf = SpecialModifiersTrain.Context;
+            var trainModifiers = SpecialModifiersTrain.Context;
 
             // Turbo charge the train speed based on the locomotive's max speed in mph
             float turboCharge = 0f;
             Train train = Train.userTrain;
             if (train != null)
-                turboCharge = train.Movement.MaxSpeed * MathHelper.CnvMeterPerSecToMilePerHour / smtHgf.maxSpeedMph;
+                turboCharge = train.Movement.MaxSpeed * MathHelper.CnvMeterPerSecToMilePerHour / trainModifiers.maxSpeedMph;
 
-            float speedOnMap = smtHgf.trainTokenSpeed * (1f + turboCharge);
+            float speedOnMap = trainModifiers.trainTokenSpeed * (1f + turboCharge);
             return speedOnMap;
         }
     }
@@ -348,14 +348,14 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
 
     private void ReachNodeNpc(int nodeId)
     {
-        var smdfHgf = SpecialModifiersDebugFlags.Context;
+        var debugFlags = SpecialModifiersDebugFlags.Context;
 
-        if (smdfHgf.ShowWorldMapDebugInfo)
+        if (debugFlags.ShowWorldMapDebugInfo)
         {
             Debug.Log("Visited node " + nodeId);
         }
 
-        if (smdfHgf.DisableStopInNpcNode)
+        if (debugFlags.DisableStopInNpcNode)
         {
             ContinueMoving(true);
             return;
@@ -731,11 +731,11 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
 
     private void UpdateAchievementMileage(float meters)
     {
-        var smtHgf = SpecialModifiersTrain.Context;
+        var trainModifiers = SpecialModifiersTrain.Context;
 
         const float METERS_TO_MILES = 0.0006213712f;
 
-        float MILES_TO_LET_SPEND = smtHgf.checkMileageValue;
+        float MILES_TO_LET_SPEND = trainModifiers.checkMileageValue;
 
         // Mileage builds up in miles across frames. Each time it passes checkMileageValue, one
         // whole chunk is reported and the rest carries over. With a threshold of 10, 12.5 reports
@@ -756,7 +756,7 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
             {
                 // Carriage mileage is multiplied by 0.001 before it is compared with the moon
                 // distance in km.
-                bool isVeryFarAway = (c.Mileage * 0.001f) >= smtHgf.distanceToTheMoonKm;
+                bool isVeryFarAway = (c.Mileage * MathHelper.CnvMeterToKm) >= trainModifiers.distanceToTheMoonKm;
                 if (c.IsLocomotive && isVeryFarAway)
                     SALManager.UnlockAchievement(EAchievement.TRAIN_COVER_380K_KM_BY_ONE_LOCO);
             }
@@ -810,8 +810,8 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
 
     private static void EnterToTown(int nodeID)
     {
-        var smdfHgf = SpecialModifiersDebugFlags.Context;
-        if (smdfHgf.worldMapTest)
+        var debugFlags = SpecialModifiersDebugFlags.Context;
+        if (debugFlags.worldMapTest)
         {
             WorldMapSwitcher.Instance.IsVisible = false;
         }
