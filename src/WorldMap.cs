@@ -453,11 +453,11 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
         }
 
         float priseNormalized = Mathf.Lerp(npc.passPriceMin, npc.passPriceMax, v);
-        var smHgf = SpecialModifiers.Context;
+        var modifiers = SpecialModifiers.Context;
         // The price grows by passPriceStepPerLevel per game level. With a step of 0.1 at level 3,
         // a normalized price of 200 becomes 260.
-        float passPrise = priseNormalized * (1.0f + smHgf.passPriceStepPerLevel * GameLevel.CurrentLevel);
-        float passPriceHard = passPrise * smHgf.passPriceHardKoeff;
+        float passPrise = priseNormalized * (1.0f + modifiers.passPriceStepPerLevel * GameLevel.CurrentLevel);
+        float passPriceHard = passPrise * modifiers.passPriceHardKoeff;
 
         // Integer division drops the remainder, so both prices round down to a multiple of ten.
         // For example, 237.9 becomes 230 and 9.5 becomes 0.
@@ -470,7 +470,7 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
         }
         var dlgParams = person.dialogWArgs;
 
-        var fps = smHgf.dlgAttitudeParams;
+        var fps = modifiers.dlgAttitudeParams;
         // A default is used if no faction entry matches the NPC's organization. The first matching
         // entry wins.
         var atitude = new DlgAttitudeParams();
@@ -651,8 +651,8 @@ public class WorldMap : TypedModel<WorldMapContext, WorldMap>
         var currentTown = currentNode.Town;
         if (currentTown == null) return;
 
-        var smHgf = SpecialModifiers.Context;
-        var skipTime = currentTown.IsNpcTown ? smHgf.skipTimeInNpcTown : smHgf.skipTimeInRealTown;
+        var modifiers = SpecialModifiers.Context;
+        var skipTime = currentTown.IsNpcTown ? modifiers.skipTimeInNpcTown : modifiers.skipTimeInRealTown;
         // The skip settings are in hours and are turned into days for the timeline.
         float skipTimeInDays = skipTime / (float)MathHelper.CnvDaysToHours;
         Game.timeLine.AddDays(skipTimeInDays);
