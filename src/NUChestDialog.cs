@@ -40,10 +40,10 @@ public class NUChestDialog : NUDialog<NUChestDialog>
 		{
 			_chestComponent = componentsInChildren[0];
 		}
-		ItemDropHandler itemDropHandler = ((Component)_chestComponent).gameObject.GetComponent<ItemDropHandler>();
+		ItemDropHandler itemDropHandler = _chestComponent.gameObject.GetComponent<ItemDropHandler>();
 		if (itemDropHandler == null)
 		{
-			itemDropHandler = ((Component)_chestComponent).gameObject.AddComponent<ItemDropHandler>();
+			itemDropHandler = _chestComponent.gameObject.AddComponent<ItemDropHandler>();
 		}
 		itemDropHandler.handler = _chestComponent;
 	}

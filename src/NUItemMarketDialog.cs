@@ -14,7 +14,7 @@ public class NUItemMarketDialog : NUDialog<NUItemMarketDialog>
 		{
 			_chestComponent = componentsInChildren[0];
 		}
-		((Component)this).transform.gameObject.AddComponent<ItemDropHandler>().handler = _chestComponent;
+		this.transform.gameObject.AddComponent<ItemDropHandler>().handler = _chestComponent;
 		DialogCustomize result = base.Customize();
 		result.caption = "Market";
 		return result;
