@@ -352,7 +352,7 @@ public class CharacterStateTest : BaseTest
         Assert.IsTrue(partPosition == target.Position);
 
         // Убедимся, что поставили игрока на подходящее место для лечения
-        var distance = _character.DistanceTo((IPositionProvider)target);
+        var distance = _character.DistanceTo(target);
         // After the update the healer has to be within the heal range from the context.
         Assert.IsTrue(distance <= SpecialModifiersCharacter.Context.minDistanceToHeal);
 

@@ -125,7 +125,7 @@ public class ProjectileDamageTest : BaseTest
         Assert.IsTrue(projectile.DamageBlock.Penetration > structure.Wall.ArmorCoeff);
         // checkHp is taken before Visit, because Visit changes structure.Hp.
         float checkHp = structure.Hp - structureDamage;
-        ((IDamageableVisitor)projectile.DamageBlock).Visit(structure.Wall);
+        projectile.DamageBlock.Visit(structure.Wall);
         Assert.AreEqual(wallDamage, projectile.DamageBlock.Damage);
         Assert.AreEqual(structure.Hp, checkHp);
 
@@ -137,7 +137,7 @@ public class ProjectileDamageTest : BaseTest
         float wallPenetration = _projectile.DamageBlock.Penetration - _carriage.Floor.ArmorCoeff;
         float wallDamage = baseDamage * wallPenetration;
         float structureDamage = baseDamage - wallDamage;
-        ((IDamageableVisitor)_projectile.DamageBlock).Visit(_carriage.Floor);
+        _projectile.DamageBlock.Visit(_carriage.Floor);
         Assert.AreEqual(wallDamage, _projectile.DamageBlock.Damage);
         // The floor hit is charged to the carriage's own Hp, measured from BaseHp.
         Assert.AreEqual(_carriage.Hp, _carriage.BaseHp - structureDamage);
@@ -206,7 +206,7 @@ public class ProjectileDamageTest : BaseTest
         // E.g. baseDamage 80 and ArmorCoeff 0.4 give 48 to the structure; an evaded hit gives 0.
         float wallDamage = isEvading? 0 :baseDamage * (1 - structure.Wall.ArmorCoeff);
         float checkHp = structure.Hp - wallDamage;
-        ((IDamageableVisitor)projectile.DamageBlock).Visit(structure.Wall);
+        projectile.DamageBlock.Visit(structure.Wall);
         Assert.IsTrue(isEvading ||Mathf.Approximately(projectile.DamageBlock.Damage, 0));
         // A tolerance is used instead of AreEqual because of float rounding in the Hp subtraction.
         Assert.IsTrue(Mathf.Abs(structure.Hp - checkHp) < 0.000001f);
@@ -236,8 +236,8 @@ public class ProjectileDamageTest : BaseTest
         {
             checkHp = 0;
         }
-        ((IDamageableVisitor)projectile.DamageBlock).Visit(structure.Wall);
-        ((IDamageableVisitor)projectile.DamageBlock).Visit(character);
+        projectile.DamageBlock.Visit(structure.Wall);
+        projectile.DamageBlock.Visit(character);
         Assert.AreEqual(character.Hp, checkHp);
     }
 
@@ -288,7 +288,7 @@ public class ProjectileDamageTest : BaseTest
             floorCoeff = 1
         };
         var carriage = TestHelper.CreateCarriage("carriageforFix", 200, 7, 3, false, false, carriageContext);
-        ((IDamageableVisitor)projectile.DamageBlock).Visit(carriage.Wall);
+        projectile.DamageBlock.Visit(carriage.Wall);
         var fixPoints = FixManager.instance.Entities(carriage.Id);
         Assert.IsTrue(fixPoints.Count >= 1);
         // The carriage is removed by hand because it was not added to the shared train.

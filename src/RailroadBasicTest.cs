@@ -137,7 +137,7 @@ public class RailroadBasicTest : BaseTest
         // radius 5.
         var arcCurve = new RailroadSegmentArcCurve(5f, 180f*(10/(Mathf.PI*5)));
         var lineCurve = new RailroadSegmentLineCurve(10);
-        var curves = new[] {lineCurve as RailroadSegmentBaseCurve, arcCurve as RailroadSegmentBaseCurve};
+        var curves = new[] {lineCurve, arcCurve as RailroadSegmentBaseCurve};
         // On a composite curve each angle is the turn of that sub-curve; AddSegmentTest adds
         // GetAngle(0), here 5, to the segment's connection angle.
         var curvesAngles = new float[] {5, 14};
@@ -429,7 +429,7 @@ public class RailroadBasicTest : BaseTest
     {
         var arcCurve = new RailroadSegmentArcCurve(5f, 180f*(10/(Mathf.PI*5)));
         var lineCurve = new RailroadSegmentLineCurve(10f);
-        var curves = new[] {lineCurve as RailroadSegmentBaseCurve, arcCurve as RailroadSegmentBaseCurve};
+        var curves = new[] {lineCurve, arcCurve as RailroadSegmentBaseCurve};
         var curvesAngles = new float[2];
         var curvesFlips = new bool[2];
         float offset = 5;
@@ -444,7 +444,7 @@ public class RailroadBasicTest : BaseTest
 
         arcCurve = new RailroadSegmentArcCurve(5f, 180f*(10/(Mathf.PI*5)));
         lineCurve = new RailroadSegmentLineCurve(10f);
-        curves = new[] {lineCurve as RailroadSegmentBaseCurve, arcCurve as RailroadSegmentBaseCurve};
+        curves = new[] {lineCurve, arcCurve as RailroadSegmentBaseCurve};
 
         curvesAngles = new[] {15f, 10f};
 
@@ -460,7 +460,7 @@ public class RailroadBasicTest : BaseTest
         var arcCurve1 = new RailroadSegmentArcCurve(12f, 30f);
         curves = new[]
         {
-            arcCurve as RailroadSegmentBaseCurve, lineCurve as RailroadSegmentBaseCurve,
+            arcCurve, lineCurve,
             arcCurve1 as RailroadSegmentBaseCurve
         };
 
@@ -886,7 +886,7 @@ public class RailroadBasicTest : BaseTest
     {
         var arcCurve = new RailroadSegmentArcCurve(5f, 65f);
         var lineCurve = new RailroadSegmentLineCurve(10f);
-        var curves = new[] {lineCurve as RailroadSegmentBaseCurve, arcCurve as RailroadSegmentBaseCurve};
+        var curves = new[] {lineCurve, arcCurve as RailroadSegmentBaseCurve};
         var curvesAngles = new[] {15f, 10f};
         var curvesFlips = new bool[2];
 

@@ -46,7 +46,7 @@ public class TacticalPointBasicTest : BaseTest
 
 		// Kind values are powers of two, so KindIndex is the bit position; for example a Kind of 8
 		// gives index 3.
-		Assert.AreEqual( (int)point.KindIndex, (int)Mathf.Log( (int)point.Kind, 2f ) );
+		Assert.AreEqual(point.KindIndex, (int)Mathf.Log( (int)point.Kind, 2f ) );
 
 		CheckRotation( point, point.Angle, Vector3.forward );
 		Assert.IsTrue( Mathf.Approximately( point.Hp, context.hp ) );

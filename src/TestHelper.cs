@@ -221,10 +221,10 @@ public static class TestHelper
 		var character = Character.Factory.Instance.CreateModel(ctx);
 		// Enemies get their fists and revolver added to the weapon holders here.
 		// CreateAllyCharacter only names these items in the context.
-		var meleeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.meleeWeaponItem) as Weapon;
+		var meleeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.meleeWeaponItem);
 		character.SecondaryWeaponItemHolder.AddItem(meleeWeapon);
 
-		var rangeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.rangeWeaponItem) as Weapon;
+		var rangeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.rangeWeaponItem);
 		character.PrimaryWeaponItemHolder.AddItem(rangeWeapon);
 		// The enemy flag is set after creation; the context only marks the character as
 		// AI-controlled.
@@ -267,10 +267,10 @@ public static class TestHelper
 		};
 
 		var character = Character.Factory.Instance.CreateModel(ctx);
-		var meleeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.meleeWeaponItem) as Weapon;
+		var meleeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.meleeWeaponItem);
 		character.SecondaryWeaponItemHolder.AddItem(meleeWeapon);
 
-		var rangeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.rangeWeaponItem) as Weapon;
+		var rangeWeapon = Weapon.Factory.Instance.CreateWeaponItem(ctx.rangeWeaponItem);
 		character.PrimaryWeaponItemHolder.AddItem(rangeWeapon);
 		return character;
 	}

@@ -31,16 +31,16 @@ public class WalkableTargetTest : BaseTest
         // Both dummies default to the origin, so this path has zero-length segments.
         IWalkable[] path = new IWalkable[]
       {
-       (IWalkable) new WalkableTargetTest.DummyWalkable(),
-       (IWalkable) new WalkableTargetTest.DummyWalkable()
+       new WalkableTargetTest.DummyWalkable(),
+       new WalkableTargetTest.DummyWalkable()
       };
-        CreateAndCheckTarget(path, (IMovable)this._movable);
+        CreateAndCheckTarget(path, this._movable);
         path = CreateRandomPath(10, -10f, 10f);
-        CreateAndCheckTarget(path, (IMovable)this._movable);
-        CreateAndCheckTarget(path, (IMovable)this._movable, distance: 15.5f);
+        CreateAndCheckTarget(path, this._movable);
+        CreateAndCheckTarget(path, this._movable, distance: 15.5f);
         // DummyMovable is only compared by reference here. Its MiniGameData throws, so it must not
         // reach Advance as a holder.
-        CreateAndCheckTarget(path, (IMovable)this._movable, distance: 15.5f, dataHolder: (IMiniGameDataHoldable)this._movable);
+        CreateAndCheckTarget(path, this._movable, distance: 15.5f, dataHolder: this._movable);
     }
 
     /// <summary>
@@ -49,9 +49,9 @@ public class WalkableTargetTest : BaseTest
     /// </summary>
     private static void CheckTargetCreation(WalkableTarget target, IMovable movable, IWalkable[] path, float distance, IMiniGameDataHoldable dataHolder)
     {
-        Assert.IsNotNull((object)target);
-        Assert.IsTrue((object)target.Movable == (object)movable);
-        Assert.IsTrue((object)target.DataHolder == (object)dataHolder);
+        Assert.IsNotNull(target);
+        Assert.IsTrue(target.Movable == movable);
+        Assert.IsTrue(target.DataHolder == dataHolder);
         Assert.IsTrue(target.Path == path);
         Assert.IsTrue(Mathf.Approximately(target.Distance, distance));
         Assert.AreEqual((float)target.NextPointIndex, 0.0f);
@@ -63,33 +63,33 @@ public class WalkableTargetTest : BaseTest
     {
         IWalkable[] path = new IWalkable[]
         {
-         (IWalkable) new WalkableTargetTest.DummyWalkable(new Vector3(1f, 0.0f, 0.0f)),
-         (IWalkable) new WalkableTargetTest.DummyWalkable(new Vector3(0.0f, 2f, 0.0f))
+         new WalkableTargetTest.DummyWalkable(new Vector3(1f, 0.0f, 0.0f)),
+         new WalkableTargetTest.DummyWalkable(new Vector3(0.0f, 2f, 0.0f))
         };
-        WalkableTarget target0 = CreateAndCheckTarget(path, (IMovable)this._movable);
-        WalkableTargetTest.CheckAdvance(target0, (IMovable)this._movable, path, (IMiniGameDataHoldable)null, 0.5f, 10);
+        WalkableTarget target0 = CreateAndCheckTarget(path, this._movable);
+        WalkableTargetTest.CheckAdvance(target0, this._movable, path, null, 0.5f, 10);
         // Reset, since the previous run left the movable moved along the old path.
         this._movable.SetPosition(Vector3.zero);
         path = CreateRandomPath(1, -10f, 10f);
-        target0 = CreateAndCheckTarget(path, (IMovable)this._movable);
-        WalkableTargetTest.CheckAdvance(target0, (IMovable)this._movable, path, (IMiniGameDataHoldable)null, 0.38f, 10);
+        target0 = CreateAndCheckTarget(path, this._movable);
+        WalkableTargetTest.CheckAdvance(target0, this._movable, path, null, 0.38f, 10);
         this._movable.SetPosition(Vector3.zero);
         path = CreateRandomPath(10, -10f, 10f);
-        target0 = CreateAndCheckTarget(path, (IMovable)this._movable);
-        WalkableTargetTest.CheckAdvance(target0, (IMovable)this._movable, path, (IMiniGameDataHoldable)null, 1.3f, 120);
+        target0 = CreateAndCheckTarget(path, this._movable);
+        WalkableTargetTest.CheckAdvance(target0, this._movable, path, null, 1.3f, 120);
         this._movable.SetPosition(Vector3.zero);
         path = CreateRandomPath(10, -10f, 10f);
-        WalkableTarget target1 = CreateAndCheckTarget(path, (IMovable)this._movable);
+        WalkableTarget target1 = CreateAndCheckTarget(path, this._movable);
         // Starts mid-path; points 0 to 2 are never visited and the first segment runs from the
         // origin to point 3.
         target1.NextPointIndex = 3;
-        WalkableTargetTest.CheckAdvance(target1, (IMovable)this._movable, path, (IMiniGameDataHoldable)null, 1.3f, 100);
+        WalkableTargetTest.CheckAdvance(target1, this._movable, path, null, 1.3f, 100);
     }
 
     [Test]
     public void CharacterMovementTest()
     {
-        WalkableTargetTest.CheckCharacterMovement((Character)null, 5, 0.5f, 100);
+        WalkableTargetTest.CheckCharacterMovement(null, 5, 0.5f, 100);
     }
 
     [Test]
@@ -106,11 +106,11 @@ public class WalkableTargetTest : BaseTest
         int[] tacticalPointPath = waypointNode.GetPathToTacticalPoint(pathsCount - 1);
         int length = tacticalPointPath.Length;
         for (int index = 0; index < length; ++index)
-            walkablesList.Add((IWalkable)miniGame.GetWaypointNode(tacticalPointPath[index]));
+            walkablesList.Add(miniGame.GetWaypointNode(tacticalPointPath[index]));
         IWalkable[] walkablesArray = walkablesList.ToArray();
-        WalkableTarget target = CreateAndCheckTarget(walkablesArray, (IMovable)character, waypointNode.GetPathDistanceToTacticalPoint(pathsCount - 1), (IMiniGameDataHoldable)character);
-        Singleton<Planner>.instance.MoveToTarget(character, (ITarget)target);
-        WalkableTargetTest.CheckAdvance(target, (IMovable)character, walkablesArray, (IMiniGameDataHoldable)character, 1f, 100, true, miniGame);
+        WalkableTarget target = CreateAndCheckTarget(walkablesArray, character, waypointNode.GetPathDistanceToTacticalPoint(pathsCount - 1), character);
+        Singleton<Planner>.instance.MoveToTarget(character, target);
+        WalkableTargetTest.CheckAdvance(target, character, walkablesArray, character, 1f, 100, true, miniGame);
     }
 
     [Test]
@@ -126,10 +126,10 @@ public class WalkableTargetTest : BaseTest
         int[] tacticalPointPath = waypointNode.GetPathToTacticalPoint(pathsCount - 1);
         int length = tacticalPointPath.Length;
         for (int index = 0; index < length; ++index)
-            walkablesList.Add((IWalkable)miniGame.GetWaypointNode(tacticalPointPath[index]));
+            walkablesList.Add(miniGame.GetWaypointNode(tacticalPointPath[index]));
 
         IWalkable[] walkablesArray = walkablesList.ToArray();
-        miniGameData.Target = CreateAndCheckTarget(walkablesArray, (IMovable)character1, waypointNode.GetPathDistanceToTacticalPoint(pathsCount - 1), (IMiniGameDataHoldable)character1);
+        miniGameData.Target = CreateAndCheckTarget(walkablesArray, character1, waypointNode.GetPathDistanceToTacticalPoint(pathsCount - 1), character1);
 
         // Place the character on the start node so the first measured segment begins there.
         character1.SetPosition(waypointNode.GetWorldPosition());
@@ -173,8 +173,8 @@ public class WalkableTargetTest : BaseTest
     {
         MiniGameData miniGameData = enemy.MiniGameData;
         float deltaDist = 0.0f;
-        IWalkable prevWalkable = (IWalkable)null;
-        IWalkable nextWalkable = (IWalkable)null;
+        IWalkable prevWalkable = null;
+        IWalkable nextWalkable = null;
         int nextIndex = 0;
 
         WalkableTarget walkableTarget = (WalkableTarget)miniGameData.Target;
@@ -200,7 +200,7 @@ public class WalkableTargetTest : BaseTest
                 enemy.Position = outerTarget.Advance(ref deltaDist1);
             }
             else
-                WalkableTargetTest.CheckAdvance(walkableTarget, (IMovable)enemy, walkables, (IMiniGameDataHoldable)enemy, 0.5f * deltaDist + 1.0f / 1000.0f, 1, false, (IMiniGameRequestable)miniGame);
+                WalkableTargetTest.CheckAdvance(walkableTarget, enemy, walkables, enemy, 0.5f * deltaDist + 1.0f / 1000.0f, 1, false, (IMiniGameRequestable)miniGame);
 
             if (step % 2 == 0)
             {
@@ -247,9 +247,9 @@ public class WalkableTargetTest : BaseTest
         if (character == null)
             character = TestHelper.CreateEnemyCharacter("joker", 15, 10, 10, 10);
         IWalkable[] path = WalkableTargetTest.CreateRandomPath(pathLength, -10f, 10f);
-        WalkableTarget target = WalkableTargetTest.CreateAndCheckTarget(path, (IMovable)character);
-        Singleton<Planner>.instance.MoveToTarget(character, (ITarget)target);
-        WalkableTargetTest.CheckAdvance(target, (IMovable)character, path, (IMiniGameDataHoldable)null, 1.3f, 100, true);
+        WalkableTarget target = WalkableTargetTest.CreateAndCheckTarget(path, character);
+        Singleton<Planner>.instance.MoveToTarget(character, target);
+        WalkableTargetTest.CheckAdvance(target, character, path, null, 1.3f, 100, true);
     }
 
     private static IWalkable[] CreateRandomPath(int size, float min, float max)
@@ -258,7 +258,7 @@ public class WalkableTargetTest : BaseTest
         for (int index = 0; index < size; ++index)
         {
             Vector3 pos = new Vector3(UnityEngine.Random.Range(min, max), UnityEngine.Random.Range(min, max), UnityEngine.Random.Range(min, max));
-            walkableArray[index] = (IWalkable)new WalkableTargetTest.DummyWalkable(pos);
+            walkableArray[index] = new WalkableTargetTest.DummyWalkable(pos);
         }
         return walkableArray;
     }

@@ -29,13 +29,13 @@ public class WaypointTargetTest : BaseTest
         WaypointNode startNode = new WaypointNode();
         startNode.position = new Vector2(0.0f, 0.0f);
         // Local (x, y) maps to world (x, 0, y) through DummyPosProvider.
-        startNode.Init((IWorldPositionProvider)this._posProvider);
+        startNode.Init(this._posProvider);
         WaypointNode endNode = new WaypointNode();
         endNode.position = new Vector2(1f, 0.0f);
-        endNode.Init((IWorldPositionProvider)this._posProvider);
+        endNode.Init(this._posProvider);
         startNode.LinkWith(endNode, 1f);
         this._character.Position = this._posProvider.WorldPos(startNode.position);
-        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, (IMiniGameDataHoldable)null);
+        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, null);
         Assert.IsNotTrue(target.IsOver);
         float deltaDist = 0.0f;
         // A zero delta leaves the character on the start node.
@@ -56,17 +56,17 @@ public class WaypointTargetTest : BaseTest
     {
         WaypointNode startNode = new WaypointNode();
         startNode.position = new Vector2(0.0f, 0.0f);
-        startNode.Init((IWorldPositionProvider)this._posProvider);
+        startNode.Init(this._posProvider);
         WaypointNode middleNode = new WaypointNode();
         middleNode.position = new Vector2(1f, 0.0f);
-        middleNode.Init((IWorldPositionProvider)this._posProvider);
+        middleNode.Init(this._posProvider);
         WaypointNode endNode = new WaypointNode();
         endNode.position = new Vector2(1f, 1f);
-        endNode.Init((IWorldPositionProvider)this._posProvider);
+        endNode.Init(this._posProvider);
         startNode.LinkWith(middleNode, 1f);
         middleNode.LinkWith(endNode, 1f);
         this._character.Position = this._posProvider.WorldPos(startNode.position);
-        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, (IMiniGameDataHoldable)null);
+        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, null);
         // 1 unit reaches the middle node, and the remaining 0.5 covers half of the unit segment to
         // the end.
         float deltaDist = 1.5f;
@@ -80,17 +80,17 @@ public class WaypointTargetTest : BaseTest
     {
         WaypointNode startNode = new WaypointNode();
         startNode.position = new Vector2(0.0f, 0.0f);
-        startNode.Init((IWorldPositionProvider)this._posProvider);
+        startNode.Init(this._posProvider);
         WaypointNode middleNode = new WaypointNode();
         middleNode.position = new Vector2(1f, 0.0f);
-        middleNode.Init((IWorldPositionProvider)this._posProvider);
+        middleNode.Init(this._posProvider);
         WaypointNode endNode = new WaypointNode();
         endNode.position = new Vector2(1f, 1f);
-        endNode.Init((IWorldPositionProvider)this._posProvider);
+        endNode.Init(this._posProvider);
         startNode.LinkWith(middleNode, 1f);
         middleNode.LinkWith(endNode, 1f);
         this._character.Position = this._posProvider.WorldPos(startNode.position);
-        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, (IMiniGameDataHoldable)null);
+        WaypointTarget target = WaypointTarget.Instantiate(this._character, startNode, float.MaxValue, null);
         Assert.IsNotTrue(target.IsOver);
         float deltaDist = 1.5f;
         Vector3 expectedPos = Vector3.Lerp(this._posProvider.WorldPos(middleNode.position), this._posProvider.WorldPos(endNode.position), 0.5f);
@@ -103,11 +103,11 @@ public class WaypointTargetTest : BaseTest
     {
         WaypointNode singleNode = new WaypointNode();
         singleNode.position = new Vector2(0.0f, 0.0f);
-        singleNode.Init((IWorldPositionProvider)this._posProvider);
+        singleNode.Init(this._posProvider);
         this._character.Position = this._posProvider.WorldPos(singleNode.position);
         // A node with no links gives a target that is over at creation. Advance then returns the
         // character position and leaves deltaDist as it was.
-        WaypointTarget target = WaypointTarget.Instantiate(this._character, singleNode, float.MaxValue, (IMiniGameDataHoldable)null);
+        WaypointTarget target = WaypointTarget.Instantiate(this._character, singleNode, float.MaxValue, null);
         float deltaDist = 10f;
         float initialDeltaDist = deltaDist;
         Assert.IsTrue(target.IsOver);
@@ -127,9 +127,9 @@ public class WaypointTargetTest : BaseTest
         int length = allNodes.Length;
         IWalkable[] walkables = new IWalkable[length];
         for (int index = 0; index < length; ++index)
-            walkables[index] = (IWalkable)allNodes[index];
-        WaypointTarget target = WaypointTarget.Instantiate((IPositionProvider)character, waypointNode, float.MaxValue, (IMiniGameDataHoldable)character);
-        WalkableTargetTest.CheckMiniGameDataCharacterMovement(character, miniGame, (ITarget)target, walkables);
+            walkables[index] = allNodes[index];
+        WaypointTarget target = WaypointTarget.Instantiate(character, waypointNode, float.MaxValue, character);
+        WalkableTargetTest.CheckMiniGameDataCharacterMovement(character, miniGame, target, walkables);
     }
 
     /// <summary>
