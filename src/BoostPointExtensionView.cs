@@ -17,7 +17,7 @@ public class BoostPointExtensionView: TacticalPointBaseViewExtension
     {
         // The aura is parented without resetting its local position, so it keeps the prefab's
         // world placement.
-        _enemyBoostPointAura = (GameObject)Object.Instantiate(Preloader.LoadGameObject(SpecialModifiersCharacter.Context.enemyBoostPointAuraUri));
+        _enemyBoostPointAura = Object.Instantiate(Preloader.LoadGameObject(SpecialModifiersCharacter.Context.enemyBoostPointAuraUri));
         if (_enemyBoostPointAura != null)
         {
             _enemyBoostPointAura.transform.parent = view.transform;

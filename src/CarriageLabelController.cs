@@ -47,7 +47,7 @@ public class CarriageLabelController : MonoBehaviour
         GameObject sourceLabelPrefab = Preloader.LoadGameObject(LabelPrefabPath, false);
         if (sourceLabelPrefab != null)
         {
-            GameObject newLabel = Instantiate(sourceLabelPrefab, parent.position, parent.rotation) as GameObject;
+            GameObject newLabel = Instantiate(sourceLabelPrefab, parent.position, parent.rotation);
             newLabel.transform.parent = parent;
             labelController = newLabel.GetComponent<CarriageLabelController>();
         }
@@ -85,7 +85,7 @@ public class CarriageLabelController : MonoBehaviour
         {
             var controllerData = new CharacterLabelView();
             
-            controllerData.root = Instantiate(crewIconTemplate) as GameObject;
+            controllerData.root = Instantiate(crewIconTemplate);
             controllerData.portrait = controllerData.root.transform.GetTransformInChildren("CharacterPortrait").GetComponent<Image>();
 
             controllerData.root.transform.SetParent(crewIconTemplate.transform.parent);

@@ -29,7 +29,7 @@ public class CharacterStationSignal
 			// do nothing.
 			return;
 		}
-        var go = (GameObject)MonoBehaviour.Instantiate(_prefab);
+        var go = MonoBehaviour.Instantiate(_prefab);
         if (go != null)
         {
             _transform = go.transform;

@@ -611,12 +611,12 @@ public class CharacterView : BaseView<Character, CharacterContext>
     {
         // Markers and auras are parented to the cached transform, so InitSprites must run after
         // _cachedTransform is assigned.
-        _actorMarker = (GameObject)Instantiate(Preloader.LoadGameObject(ActorMarkerPrefabPath, false));
+        _actorMarker = Instantiate(Preloader.LoadGameObject(ActorMarkerPrefabPath, false));
         _actorMarker.transform.parent = _cachedTransform;
         _actorMarker.transform.localPosition = new Vector3(0, 0.03f, 0);
         _actorMarker.transform.localScale *= hightlightMarkerScale;
 
-        _selectionMarker = ((GameObject)Instantiate(Preloader.LoadGameObject(SelectionMarkerPrefabPath, false))).GetComponent<SelectionMarkerView>();
+        _selectionMarker = Instantiate(Preloader.LoadGameObject(SelectionMarkerPrefabPath, false)).GetComponent<SelectionMarkerView>();
         _selectionMarker.transform.parent = _cachedTransform;
         _selectionMarker.transform.localPosition = new Vector3(0, 0.05f, 0);
         _selectionMarker.transform.localScale = Vector3.one * 1.3f;
@@ -642,7 +642,7 @@ public class CharacterView : BaseView<Character, CharacterContext>
 
     private GameObject CreateAura(string uri)
     {
-        GameObject aura = (GameObject)Instantiate(Preloader.LoadGameObject(uri, false));
+        GameObject aura = Instantiate(Preloader.LoadGameObject(uri, false));
         if (aura != null)
         {
             aura.transform.parent = _cachedTransform;
@@ -671,7 +671,7 @@ public class CharacterView : BaseView<Character, CharacterContext>
     {
         Game.soundManager.PlayUISound(ESoundUI.LevelUp);
 
-        var levelBalloonObj = (GameObject) Instantiate(Preloader.LoadGameObject(LevelUpPanelPath, false), Model.Position, Quaternion.identity);
+        var levelBalloonObj = Instantiate(Preloader.LoadGameObject(LevelUpPanelPath, false), Model.Position, Quaternion.identity);
         levelBalloonObj.transform.SetParent(UIManager.instance.NUBalloonRoot);
         levelBalloonObj.transform.localScale = Vector3.one;
         

@@ -20,7 +20,7 @@ public class Clock:MonoBehaviour
 			GameObject clockPref = Resources.Load(ClockPrefPath, typeof(GameObject)) as GameObject;
 			if(clockPref == null)
 				return;
-			GameObject clock = (GameObject)Object.Instantiate(clockPref);
+			GameObject clock = Object.Instantiate(clockPref);
 			clock.transform.parent = tr;
             Vector3 pos = Vector3.zero;
             // A slight negative local z pulls the face off the root surface.

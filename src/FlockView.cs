@@ -15,7 +15,7 @@ public class FlockView : BaseView<Flock, FlockContext>
         for (int i = 0; i < model.agents.Count; ++i) {
             Flock.Agent a = model.agents[i];
 
-            var go = (GameObject) Instantiate(prefab, a.position, prefab.transform.rotation);
+            var go = Instantiate(prefab, a.position, prefab.transform.rotation);
             go.transform.parent = transform;
         }
     }

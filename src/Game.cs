@@ -355,7 +355,7 @@ public class Game
             GameObject prefab = (GameObject)Resources.Load(GameRootPrefabPath, typeof(GameObject));
             if (prefab != null)
             {
-                go = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+                go = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
                 if (go != null)
                     go.name = "GameRoot";
             }

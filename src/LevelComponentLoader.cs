@@ -85,7 +85,7 @@ public class LevelComponentLoader
                             }
                         }
 
-                        var copy = (GameObject) Object.Instantiate(go);
+                        var copy = Object.Instantiate(go);
                         // Keeps the prefab name, without the "(Clone)" suffix.
                         copy.name = go.name;
                         _loadedComponents.Add(copy);

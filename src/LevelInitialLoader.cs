@@ -33,7 +33,7 @@ public class LevelInitialLoader : MonoBehaviour
             if (UseLandscapeKind)
                 DebugBattleSceneData.AreaLandscape = landscape;
 
-            _mainObject = (GameObject)Instantiate(LevelPrefabToLoad);
+            _mainObject = Instantiate(LevelPrefabToLoad);
         }
         else
         {
@@ -44,7 +44,7 @@ public class LevelInitialLoader : MonoBehaviour
                 var go = Resources.Load<GameObject>(levelUri);
                 if (go != null)
                 {
-                    _mainObject = (GameObject) Instantiate(go);
+                    _mainObject = Instantiate(go);
                     _mainObject.name = go.name;
                 }
             }

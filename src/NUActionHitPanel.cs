@@ -16,7 +16,7 @@ public class NUActionHitPanel : MonoBehaviour
         GameObject prefab = Preloader.LoadGameObject(PrefabPath);
         if (prefab != null)
         {
-            GameObject go = (GameObject)Instantiate(prefab);
+            GameObject go = Instantiate(prefab);
             // Keeps world position while being reparented, then moves it to the origin until Set
             // positions it.
             go.transform.SetParent(UIManager.instance.NURoot, true);

@@ -307,7 +307,7 @@ public class NUActionSceneStatistic : NUDialog<NUActionSceneStatistic>
 	{
 		if (statistic.money > 0f)
 		{
-			GameObject itemGo = GameObject.Instantiate(moneyTemplate) as GameObject;
+			GameObject itemGo = GameObject.Instantiate(moneyTemplate);
 			Text moneyLbl = itemGo.transform.FindChild("Text").gameObject.GetComponent<Text>();
 			// Marauder money is added only when statistic.money is positive. Marauder money alone
 			// is never shown or paid.
@@ -331,7 +331,7 @@ public class NUActionSceneStatistic : NUDialog<NUActionSceneStatistic>
 
 	private void AddTeammate(PersonStat stat)
 	{
-		GameObject itemGo = GameObject.Instantiate(teammateTemplate) as GameObject;
+		GameObject itemGo = GameObject.Instantiate(teammateTemplate);
 		itemGo.SetActive(true);
 		itemGo.transform.SetParent(crewItems.transform);
 		itemGo.transform.localScale = Vector3.one;

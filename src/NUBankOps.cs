@@ -168,7 +168,7 @@ public class NUBankOps : NUBaseComponent
         for( int i = 0; i < count; i++ )
         {
             BankOperation op = opList[i];
-            GameObject root = Instantiate( currentOperationItemTemplate ) as GameObject;
+            GameObject root = Instantiate( currentOperationItemTemplate );
             // Rows are named by their list index, 0, 1, 2 and so on.
             root.name = i.ToString( string.Empty );
             root.transform.SetParent( currentOperationItemParentGO.transform );

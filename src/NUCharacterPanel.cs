@@ -110,7 +110,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		GameObject go = Preloader.LoadGameObject("Database/System/DialogSystem/NewGUI/NUCharacterPanel");
 		if (go != null)
 		{
-			GameObject newGO = (GameObject) Object.Instantiate(go);
+			GameObject newGO = Object.Instantiate(go);
 			newGO.transform.SetParent(UIManager.instance.NURoot, false);
 			p = newGO.GetComponent<NUCharacterPanel>();
 		}
@@ -416,7 +416,7 @@ public class NUCharacterPanel : NUBaseObject, ILocalized
 		// The clone keeps the template's parent so it lays out in the same row, and its scale is
 		// reset to one so it is not inherited.
 		var template = isOutTrained ? outTrainedTemplate : (isPassenger ? passengerMate : bigMate);
-		var go = (GameObject)Object.Instantiate(template);
+		var go = Object.Instantiate(template);
 		var t = go.transform;
 		t.SetParent(template.transform.parent);
 		t.localScale = Vector3.one;

@@ -72,7 +72,7 @@ public class NUChoosePerkDialog : NUDialog<NUChoosePerkDialog>
   /// </summary>
   private void CreateItem(int idx, IPerk perk)
   {
-    GameObject go = (GameObject)Instantiate(template);
+    GameObject go = Instantiate(template);
     go.transform.SetParent(template.transform.parent);
     go.transform.localScale = Vector3.one;
     GameObject itemGameObject = go.gameObject;

@@ -47,7 +47,7 @@ public class NUCredits : NUDialog<NUCredits>
 
     private NUCreditsRow _createRow(string left, string right)
     {
-        var newRow = (NUCreditsRow)Instantiate(rowTemplate);
+        var newRow = Instantiate(rowTemplate);
         newRow.gameObject.SetActive(true);
         newRow.transform.SetParent(rowTemplate.transform.parent);
         newRow.transform.localScale = new Vector3(1, 1, 1);

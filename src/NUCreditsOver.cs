@@ -44,7 +44,7 @@ public class NUCreditsOver : NUBaseComponent
 
     private NUCreditsRow _createRow(string left, string right)
     {
-        var newRow = (NUCreditsRow)Instantiate(rowTemplate);
+        var newRow = Instantiate(rowTemplate);
         newRow.gameObject.SetActive(true);
         newRow.transform.SetParent(rowTemplate.transform.parent);
         newRow.transform.localScale = new Vector3(1, 1, 1);

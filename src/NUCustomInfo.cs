@@ -21,7 +21,7 @@ public class NUCustomInfo : NUBaseComponent
         // Old content is removed first, so repeated Init calls never stack panels.
         rootContentPanel.DeleteAllChildren(0);
 
-        GameObject instance = Instantiate(panelTextWithIconGo) as GameObject;
+        GameObject instance = Instantiate(panelTextWithIconGo);
         Transform it = instance.transform;
         it.SetParent(rootContentPanel, false);
         var img = it.FindChild("panelIcon/icon/img").GetComponent<Image>();
@@ -33,7 +33,7 @@ public class NUCustomInfo : NUBaseComponent
         // Old buttons are only detached, not destroyed.
         rootButtomPanel.DetachChildren();
 
-        instance = Instantiate(panelButtonClose) as GameObject;
+        instance = Instantiate(panelButtonClose);
         it = instance.transform;
         it.SetParent(rootButtomPanel, false);
 

@@ -467,7 +467,7 @@ public class NUEventPanel : NUBaseComponent
         if (quest == null)
             return;
 
-        var item = (GameObject)Instantiate(itemTemplate);
+        var item = Instantiate(itemTemplate);
 
         var t = item.transform;
         t.SetParent(quest.storyLine ? upperContent.transform : lowerContent.transform);
@@ -537,7 +537,7 @@ public class NUEventPanel : NUBaseComponent
             if (phaseIndex > 0) // add OR divider
             {
                 var templ = t.FindChild(StepTemplate);
-                var tTmpl = (Transform)Instantiate(templ);
+                var tTmpl = Instantiate(templ);
                 tTmpl.SetParent(templ.transform.parent);
                 tTmpl.localScale = Vector3.one;
                 var goTmpl = tTmpl.gameObject;
@@ -549,7 +549,7 @@ public class NUEventPanel : NUBaseComponent
             foreach (var step in phase.steps)
             {
                 var templ = t.FindChild(StepTemplate);
-                var tTmpl = (Transform)Instantiate(templ);
+                var tTmpl = Instantiate(templ);
                 tTmpl.SetParent(templ.transform.parent);
                 tTmpl.localScale = Vector3.one;
                 var goTmpl = tTmpl.gameObject;
@@ -854,7 +854,7 @@ public class NUEventPanel : NUBaseComponent
 
     public void AddEvent(HistoryEvent historyEvent)
     {
-        var item = (GameObject)Instantiate(itemTemplate);
+        var item = Instantiate(itemTemplate);
         var t = item.transform;
         t.SetParent(upperContent.transform);
         t.localScale = Vector3.one;
@@ -913,7 +913,7 @@ public class NUEventPanel : NUBaseComponent
 
     void AddFee(Fee fee)
     {
-        var item = (GameObject)Instantiate(itemTemplate);
+        var item = Instantiate(itemTemplate);
         var t = item.transform;
         t.SetParent(upperContent.transform);
         t.localScale = Vector3.one;
@@ -965,7 +965,7 @@ public class NUEventPanel : NUBaseComponent
 
     void AddBankOperation(BankOperation op)
     {
-        var item = (GameObject)Instantiate(itemTemplate);
+        var item = Instantiate(itemTemplate);
         var t = item.transform;
         t.SetParent(upperContent.transform);
         t.localScale = Vector3.one;
@@ -1028,7 +1028,7 @@ public class NUEventPanel : NUBaseComponent
 
     void AddAnnouncement(AnnouncementRef a)
     {
-        var item = (GameObject)Instantiate(itemTemplate);
+        var item = Instantiate(itemTemplate);
         var t = item.transform;
         t.SetParent(upperContent.transform);
         t.localScale = Vector3.one;

@@ -60,7 +60,7 @@ public class NUInfoPanel : NUBaseObject
 	{
 		// Created from the GUI context prefab and parented under the tooltip root so it draws
 		// above other UI.
-		var go = (GameObject)UnityEngine.Object.Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefInfoPanel);
+		var go = UnityEngine.Object.Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefInfoPanel);
 		go.transform.SetParent(UIManager.instance.NUToolTipRoot, false);
 		var result = go.GetComponent<NUInfoPanel>();
 		result._transform = go.transform;

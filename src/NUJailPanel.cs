@@ -151,7 +151,7 @@ public class NUJailPanel : NUBaseComponent
             this.Prisoner = prisoner;
             this.jailPanel = jailPanel;
 
-            var go = (GameObject)Instantiate(jailPanel.prisonerTemplate);
+            var go = Instantiate(jailPanel.prisonerTemplate);
             var goTr = go.transform;
             goTr.SetParent(jailPanel.rootTr, false);
             var person = prisoner.Person;

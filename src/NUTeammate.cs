@@ -438,13 +438,13 @@ public class NUTeammate : NUBaseComponent
 
 	void AddSpace(Transform rootTr)
 	{
-		GameObject go = GameObject.Instantiate(spaceGo) as GameObject;
+		GameObject go = GameObject.Instantiate(spaceGo);
 		go.transform.SetParent(rootTr, false);
 	}
 
 	void AddAttributeItem(string caption, string value, string txtToolTip)
 	{
-		GameObject go = GameObject.Instantiate(attributeItem) as GameObject;
+		GameObject go = GameObject.Instantiate(attributeItem);
 		Transform itemTr = go.transform;
 		itemTr.SetParent(attributeRootTr, false);
 		TeammateAttributeItem item = go.GetComponent<TeammateAttributeItem>();
@@ -586,7 +586,7 @@ public class NUTeammate : NUBaseComponent
                 if (perk.IsActive)
                 {
                     ++perkCount;
-                    GameObject go = GameObject.Instantiate(perkItem) as GameObject;
+                    GameObject go = GameObject.Instantiate(perkItem);
                     go.transform.SetParent(perksRoot, false);
                     TeammatePerkItem perkItemControl = go.GetComponent<TeammatePerkItem>();
                     perkItemControl.Set(perk, index.value, _person.character);
@@ -608,7 +608,7 @@ public class NUTeammate : NUBaseComponent
 	
 	void AddPersonButtonItem(Person person, bool isSelected = false)
 	{
-		GameObject go = GameObject.Instantiate(personButtonItem) as GameObject;
+		GameObject go = GameObject.Instantiate(personButtonItem);
 		Transform itemTr = go.transform;
 		itemTr.SetParent(personTableRoot, false);
 		Image frameImage = itemTr.FindChild("imgFrame").GetComponent<Image>();

@@ -23,7 +23,7 @@ public abstract class ObjectPool<T> where T : Component, IPoolable
 
         if (obj == null || obj.gameObject == null)
         {
-            GameObject go = UnityEngine.Object.Instantiate(_template) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(_template);
             obj = go.GetComponent<T>();
         }
 
@@ -49,7 +49,7 @@ public abstract class ObjectPool<T> where T : Component, IPoolable
         if (_template != null)
             for (int i = 0; i < count; i++)
             {
-                GameObject go = UnityEngine.Object.Instantiate(_template) as GameObject;
+                GameObject go = UnityEngine.Object.Instantiate(_template);
                 T obj = go.GetComponent<T>();
                 Retain(obj);
             }

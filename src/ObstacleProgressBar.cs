@@ -24,7 +24,7 @@ public class ObstacleProgressBar : MonoBehaviour
         GameObject prefab = Preloader.LoadPrefab(PrefabPath);
         if (prefab != null)
         {
-            GameObject go = (GameObject)Instantiate(prefab);
+            GameObject go = Instantiate(prefab);
             if (go != null)
             {
                 if (parent != null)

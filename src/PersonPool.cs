@@ -134,7 +134,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
             }
             // The instance is not destroyed, because the cached arrays are read from its
             // component.
-            GameObject obj = (GameObject)UnityEngine.Object.Instantiate(prefab);
+            GameObject obj = UnityEngine.Object.Instantiate(prefab);
             SkillToCharContextHolder context = obj.gameObject.GetComponent<SkillToCharContextHolder>();
             _civilianContextCache = context.skills;
             _wantedContextCache = context.wantedSkills;
@@ -358,7 +358,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
 			Game.personPool._logError("Can't load prefab: '" + PersonPoolPrefabName + "'");
 			return holder;
 		}
-		GameObject obj = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		GameObject obj = UnityEngine.Object.Instantiate(prefab);
         holder = obj.GetComponent<PersonPoolInitialDataHolder>();
         // Options are refreshed on every call, including calls made through PersonById and
         // GenerateInitialPersonBySet.
@@ -1177,7 +1177,7 @@ public class PersonPool : IFeatureToggleObserver, ITimeMinuteUpdateable, ITimeHo
         }
         else
         {
-            GameObject obj = (GameObject)UnityEngine.Object.Instantiate(newPerson.characterContext.obj);
+            GameObject obj = UnityEngine.Object.Instantiate(newPerson.characterContext.obj);
             CharacterContext ctx = obj.GetComponent<CharacterHolder>().Context;
             var mods = newPerson.modifier = new CharacterModifiersContext(ctx);
             newPerson.modifier.isAIControlled = true;

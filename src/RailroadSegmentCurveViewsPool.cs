@@ -66,7 +66,7 @@ public class RailroadSegmentCurveViewsPool : BaseReservingPool<GameObject, Railr
   //=======================================================================================
   protected override GameObject OnClone( GameObject item, int index )
   {
-    GameObject go = (GameObject) Object.Instantiate( item, _initPosition, item.transform.rotation );
+    GameObject go = Object.Instantiate( item, _initPosition, item.transform.rotation );
     return InitObject( go, go.transform, index );
   }
 
@@ -80,7 +80,7 @@ public class RailroadSegmentCurveViewsPool : BaseReservingPool<GameObject, Railr
       _previousPrefab = Preloader.LoadGameObject( uri, false );
       _previousUri = uri;
     }
-    GameObject go = Object.Instantiate( _previousPrefab ) as GameObject;
+    GameObject go = Object.Instantiate( _previousPrefab );
     Transform transform = go.transform;
 
     transform.position = _initPosition;

@@ -135,7 +135,7 @@ public class RailroadTriggersManager : MonoBehaviour, ISavable {
         // A start trigger is a single marker at the segment start; end triggers get one per curve
         // path.
         for (int j = 0, jCount = startTrigger ? 1 : curve.CurvesCount; j < jCount; ++j) {
-            GameObject obj = (GameObject)Instantiate(_triggerTemplate, _defaultPosition, Quaternion.identity);
+            GameObject obj = Instantiate(_triggerTemplate, _defaultPosition, Quaternion.identity);
 
             RailroadConnectionTrigger trigger = obj.GetComponent<RailroadConnectionTrigger>();
             trigger.Acceptor = _acceptor;

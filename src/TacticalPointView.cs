@@ -208,7 +208,7 @@ public class TacticalPointView : BaseView<TacticalPoint, TacticalPointContext>
         {
             if (deathHpGameObject != null)
             {
-                _instantiatedDeathHpGameObject = (GameObject) Instantiate(deathHpGameObject, transform.position,
+                _instantiatedDeathHpGameObject = Instantiate(deathHpGameObject, transform.position,
                     Quaternion.LookRotation(Vector3.up));
             }
         }

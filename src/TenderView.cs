@@ -26,7 +26,7 @@ public class TenderView : BaseView<Tender, TenderContext>
         {
             // Markers face the flat camera direction and are parented to the tender's parent, not
             // to the tender.
-            GameObject go = (GameObject)Object.Instantiate(Preloader.LoadGameObject(SlotMarkerPrefabPath), slot.Position, BaseInputManager.CameraFlatForward);
+            GameObject go = Object.Instantiate(Preloader.LoadGameObject(SlotMarkerPrefabPath), slot.Position, BaseInputManager.CameraFlatForward);
             Transform marker = go.transform;
             marker.parent = transform.parent;
             var skillHolder = marker.GetComponent<SlotMarker>();

@@ -19,9 +19,9 @@ public class TrainEngineView : BaseView<TrainEngine, TrainEngineContext>
         foreach (var slot in engine.Slots)
         {
             var slotMarker =
-                ((GameObject)Instantiate(Preloader.LoadGameObject(SlotMarkerPrefabPath, false), 
-                            slot.Position, 
-                            BaseInputManager.CameraFlatForward))
+                Instantiate(Preloader.LoadGameObject(SlotMarkerPrefabPath, false),
+                            slot.Position,
+                            BaseInputManager.CameraFlatForward)
                     .transform;
 
             // Markers sit beside the engine under the same parent, not beneath it.

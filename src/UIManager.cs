@@ -151,7 +151,7 @@ public class UIManager : MonoBehaviour
         {
             if (_instance == null)
             {
-                GameObject go = GameObject.Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefUIManager) as GameObject;
+                GameObject go = GameObject.Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefUIManager);
                 go.name = "UIManager";
                 _instance = go.GetComponent<UIManager>();
             }

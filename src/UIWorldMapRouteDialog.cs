@@ -48,7 +48,7 @@ public class UIWorldMapRouteDialog : NUBaseObject
 
     public static UIWorldMapRouteDialog Create()
     {
-        var go = (GameObject)Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefUIWorldMapRouteDialog);
+        var go = Instantiate(BaseSpecialModifiers<SpecialModifiersGUI, SpecialModifiersGUIHolder, SpecialModifiersGUIContext>.Context.PrefUIWorldMapRouteDialog);
         go.transform.SetParent(UIManager.instance.NURoot, false);
 
         return go.GetComponent<UIWorldMapRouteDialog>();
@@ -334,7 +334,7 @@ public class UIWorldMapRouteDialog : NUBaseObject
         GameObject waypoint = null;
         if (_waypoint != null)
         {
-            waypoint = (GameObject)Instantiate(_waypoint);
+            waypoint = Instantiate(_waypoint);
             waypoint.SetActive(true);
 
             waypoint.transform.SetParent(_field);

@@ -116,7 +116,7 @@ public static class WorldMapSplineManager
 
         if (part1 != null)
         {
-            GameObject part = UnityEngine.Object.Instantiate(part1) as GameObject;
+            GameObject part = UnityEngine.Object.Instantiate(part1);
             part.transform.SetParent(WorldMapScene.instance.routePartsRootTr, false);
             return part;
         }

@@ -24,7 +24,7 @@ namespace MiniMap
 
             _canvasGroup = body.GetComponentInChildren<CanvasGroup>();
 
-            GameObject go = (GameObject)UnityEngine.Object.Instantiate(inContext.prefab);
+            GameObject go = UnityEngine.Object.Instantiate(inContext.prefab);
             _lensPart = go.transform;
             _lensPart.SetParent(_minimap.lens);
             // The lens copy starts off screen until the first Update moves it onto the body.

@@ -53,7 +53,7 @@ namespace MiniMap
             GameObject prefab = Preloader.LoadGameObject("Database/System/DialogSystem/NewGUI/MiniMap/NUMiniMap");
             if (prefab != null)
             {
-                GameObject asset = (GameObject)Instantiate(prefab);
+                GameObject asset = Instantiate(prefab);
                 asset.transform.SetParent(UIManager.instance.NURoot, false);
                 go = asset.GetComponent<NUMiniMap>();
             }

@@ -18,7 +18,7 @@ namespace MiniMap
         public Part(MinimapPartContext inContext, Transform inParent)
         {
             _context = inContext;
-            GameObject go = (GameObject) Object.Instantiate(inContext.prefab);
+            GameObject go = Object.Instantiate(inContext.prefab);
             body = go.transform;
             body.SetParent(inParent, false);
             body.localScale = Vector3.one;

@@ -28,7 +28,7 @@ namespace Damage.ProjectileBlocks
             {
                 // The spawned particle object has no parent, so it keeps the prefab's own rotation
                 // and does not follow this transform.
-                particles = Instantiate(viewParticle, model.Position, viewParticle.transform.rotation) as GameObject;
+                particles = Instantiate(viewParticle, model.Position, viewParticle.transform.rotation);
                 if (particles != null && particles.GetComponent<ParticleSystem>() != null)
                 {
                     AttachParticleMover(particles.gameObject);

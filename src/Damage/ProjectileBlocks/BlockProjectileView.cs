@@ -215,7 +215,7 @@ namespace Damage.ProjectileBlocks
             // to this pooled view.
             if (hitDecal != null && hit.transform.gameObject.layer == LayerMask.NameToLayer("Ground"))
             {
-                effectHitDecal = Instantiate(hitDecal, hitPos, Quaternion.identity) as GameObject;
+                effectHitDecal = Instantiate(hitDecal, hitPos, Quaternion.identity);
                 ViewObjectManager.instance.Add(effectHitDecal);
             }
 
