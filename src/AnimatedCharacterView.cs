@@ -182,9 +182,9 @@ public class AnimatedCharacterView : BaseStateVisitor
             // This applies only while riding. A rifle goes to the right hand when the angle is
             // below 0.1 and to the left otherwise. Other ranged weapons use the mirrored rule. Off
             // the train, the weapon's own default hand is used.
-            var weaponHand = (EWeaponHand)(riderLayerWeight > 0 ?
+            var weaponHand = riderLayerWeight > 0 ?
                 (_characterView.rangedWeaponView.Model.WeaponType == EWeaponType.Rifle ? (angle < 0.1f ? EWeaponHand.RightHand : EWeaponHand.LeftHand) : (angle < 0.1f ? EWeaponHand.LeftHand : EWeaponHand.RightHand)) :
-                _characterView.rangedWeaponView.defaultWeaponHand);
+                _characterView.rangedWeaponView.defaultWeaponHand;
             _characterView.SwitchWeapon(EWeapon.PrimaryWeapon, weaponHand);
         }
     }

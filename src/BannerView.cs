@@ -13,7 +13,7 @@ public class BannerView : MonoBehaviour
 	{
 		_button = new ButtonController(OnButtonClick);
 
-		BoxCollider collider = (BoxCollider)transform.GetComponent<BoxCollider>();
+		BoxCollider collider = transform.GetComponent<BoxCollider>();
 		if (collider != null)
 		{
 			collider.gameObject.layer = LayerMask.NameToLayer("Clickable");

@@ -167,7 +167,7 @@ public class BoostPointExtensionLogic : TacticalPointBaseLogicExtension, IBooste
 			int slotsCount = owner.SlotsCount;
 			for (int i = 0; i < slotsCount; i++) {
 				TacticalPointSlot otherSlot = owner.GetSlot (i);
-				if (otherSlot.Attached != null && (object)otherSlot.Attached != (object)attachable) {
+				if (otherSlot.Attached != null && otherSlot.Attached != attachable) {
 					hasOtherAttached = true;
 					break;
 				}

@@ -1974,7 +1974,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 				// Deceleration is reported only while the train is hand-braking; otherwise it is
 				// 0.
 				Deceleration = Train.userTrain.IsHandleBraking ? (_prevSpeed - Speed) / dTime : 0;
-				PrimaryState = Speed > 0 ? (BaseState)BaseState.Factory.CarriageRoll : (BaseState)BaseState.Factory.CarriageStop;
+				PrimaryState = Speed > 0 ? BaseState.Factory.CarriageRoll : BaseState.Factory.CarriageStop;
 			}
 		}
 
@@ -2616,7 +2616,7 @@ public class Carriage : Item<CarriageContext, Carriage>, IDamageableStructure, I
 				GameObject viewPrefab = Preloader.LoadGameObject(context.GetViewURI());
 				if (viewPrefab != null)
 				{
-					GameObject viewGo = GameObject.Instantiate(viewPrefab) as GameObject;
+					GameObject viewGo = GameObject.Instantiate(viewPrefab);
 					if (viewGo != null)
 					{
 						string parentName = carriage.Name;

@@ -3365,7 +3365,7 @@ public class Character : TypedModel<CharacterContext, Character>,
             CheckEffects(potion);
         }
 
-        CheckUsing((IItemable)potion);
+        CheckUsing(potion);
     }
 
     private void CheckUsing(int itemTypeUID)

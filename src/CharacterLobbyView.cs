@@ -407,7 +407,7 @@ public class CharacterLobbyView :
             // Nothing in this class resets _inConversation, so the character stays in Conversating
             // unless it is cleared elsewhere.
             _inConversation = true;
-            ((NUDialogBase) UIManager.instance.PersonDialog).Show(readyConversations);
+            UIManager.instance.PersonDialog.Show(readyConversations);
         }
     }
 

@@ -9,7 +9,7 @@ public class Credit : BankOperation
 	/// </summary>
 	public override bool CanClose => Game.player.Money >= DealFinishPayment;
 
-	public override float PreconditionMinMoney => (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).BankOpMinCreditMoney;
+	public override float PreconditionMinMoney => BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.BankOpMinCreditMoney;
 
 	public Credit()
 	{
@@ -45,7 +45,7 @@ public class Credit : BankOperation
 	{
 		get
 		{
-			SpecialModifiersEconomyContext specialModifiersEconomyContext = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext;
+			SpecialModifiersEconomyContext specialModifiersEconomyContext = BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context;
 			// An overdue loan gives a fixed attitude change. Otherwise the change grows with the
 			// interest paid.
 			return IsOverdue ? specialModifiersEconomyContext.BankOpCreditAttitudeMinus : (specialModifiersEconomyContext.BankOpProfitToAttitude * DealProfit);

@@ -6,7 +6,7 @@ public class Deposit : BankOperation
 	/// </summary>
 	public override bool CanClose => IsDealCompleted;
 
-	public override float PreconditionMinMoney => (BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context as SpecialModifiersEconomyContext).BankOpMinDepositMoney;
+	public override float PreconditionMinMoney => BaseSpecialModifiers<SpecialModifiersEconomy, SpecialModifiersEconomyHolder, SpecialModifiersEconomyContext>.Context.BankOpMinDepositMoney;
 
 	public Deposit()
 	{

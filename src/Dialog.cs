@@ -1009,7 +1009,7 @@ public class Dialog
 			else if (command == "changeattitude" && rawArgs.Length >= 2) {
 				if (_argPerson != null) {
 					// The attitude change is given in hundredths: an argument of 25 applies 0.25.
-					var dAttitude = (float)Convert.ToInt32(rawArgs[1]) / 100f;
+					var dAttitude = Convert.ToInt32(rawArgs[1]) / 100f;
 					var org = rawArgs.Length > 2 ? Game.orgManager.OrgByName(rawArgs[2]).GetRef() : _argPerson.org;
 					QuestAction.AttitudeAction(org, new PersonRef(0), dAttitude).Action(true);
 					_chat.UpdateReputation();
@@ -1081,7 +1081,7 @@ public class Dialog
 			else if (command == "addhours" && rawArgs.Length == 2) {
 				var d = Convert.ToInt32(rawArgs[1]);
 				// The argument is in hours and is converted to days: 6 becomes 0.25.
-				Game.timeLine.AddDays((float)d / 24.0f);
+				Game.timeLine.AddDays(d / 24.0f);
 			}
 			else if (command == "obtainitem" && rawArgs.Length >= 2) {
 				var itemId = System.Convert.ToInt32(rawArgs[1]);

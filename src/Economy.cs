@@ -644,7 +644,7 @@ public class Economy : IPriceProvider
             {
                 EconomyGoods good = _goodsList[i];
                 float priceVal = (float)good.BuyPrice;
-                float defaultPrice = (float) modifiersContext.GetEconomyItemContext((EEconomyGoodsType) i).basePrice;
+                float defaultPrice = modifiersContext.GetEconomyItemContext((EEconomyGoodsType) i).basePrice;
 
                 string str = string.Format(formatter, 
                     (EEconomyGoodsType)i, 

@@ -25,7 +25,7 @@ public class EngineConsumptionUpgrade : BaseCarriageUpgrade<EngineConsumptionUpg
 			ItemInfo info = new ItemInfo("Coal consumption reduction".Localize(ELCategory.Carriage));
 			// Shows the actual consumption for this carriage's mass at factor 1 with no breakage,
 			// not the raw reduction value.
-			float consumption = carriage.Engine.GetSpendedCoalKgPerMeter(carriage.Mass, 1.0f, cur.consumptionReduction, (CarriageBreakage)null);
+			float consumption = carriage.Engine.GetSpendedCoalKgPerMeter(carriage.Mass, 1.0f, cur.consumptionReduction, null);
 			string txt = UIHelper.CoalConsumptionToString(consumption, true, default, "0.00");
 			info.value = txt.SetColor(SpecialModifiersCarriage.Context.upgradeCurrentColor);
 			upgradeInfo.cost = cur.upgradeCost;

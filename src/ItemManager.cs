@@ -255,7 +255,7 @@ public class ItemManager
 			IContainerItem parent = ItemById( item.ParentId ) as IContainerItem;
 
 			if (parent != null) {
-				((IItemHoldable)parent).RemoveItem( item, DefaultConstants.InvalidItemId, false );
+				parent.RemoveItem( item, DefaultConstants.InvalidItemId, false );
 
 				// Removing a container's last child also removes the container, when it is flagged
 				// to be destroyed once empty.
@@ -1194,7 +1194,7 @@ public class ItemManager
 			// A stack larger than the remaining need is popped only in part; otherwise the whole
 			// item is removed and its full Count is subtracted.
 			if ( item.IsStackable && item.Count > quantity ) {
-				(item as IStackable).Pop( quantity );
+				item.Pop( quantity );
 				quantity = 0;
 			} else {
 				quantity -= item.Count;
@@ -1571,7 +1571,7 @@ public class ItemManager
 		if ( item.IsInContainer ) {
 			IContainerItem container = ItemById( item.ParentId ) as IContainerItem;
 			if ( container != null ) {
-				((IItemHoldable)container).RemoveItem( item, DefaultConstants.InvalidItemId, false );
+				container.RemoveItem( item, DefaultConstants.InvalidItemId, false );
 			}
 		}
 

@@ -265,7 +265,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
                             // selling 2 returns 3 to the source and moves 2.
                             if (movedItem.Count > quantity)
                             {
-                                var removedItem = ((IStackable)movedItem).Pop(quantity);
+                                var removedItem = movedItem.Pop(quantity);
                                 sourceHolder.AddItem(movedItem);
                                 movedItem = removedItem;
                             }
@@ -317,7 +317,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
                             sourceHolder.RemoveItem(movedItem);
                             if (movedItem.Count > quantity)
                             {
-                                var removedItem = ((IStackable)movedItem).Pop(quantity);
+                                var removedItem = movedItem.Pop(quantity);
                                 sourceHolder.AddItem(movedItem);
                                 movedItem = removedItem;
                             }
@@ -326,7 +326,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
                             // and the rest go to the hero chest.
                             if (destinationHolder.HolderType == EItemHolderType.Slot && movedItem.Count > 1)
                             {
-                                var removedItem = ((IStackable)movedItem).Pop(1);
+                                var removedItem = movedItem.Pop(1);
                                 Game.player.HeroChest.AddItem(movedItem);
                                 movedItem = removedItem;
                             }
@@ -361,7 +361,7 @@ public class ItemUIController : MonoBehaviour, IDragHandler, IPointerClickHandle
                     sourceHolder.RemoveItem(movedItem);
                     if (movedItem.Count > 1 && destinationHolder.HolderType == EItemHolderType.Slot)
                     {
-                        var removedItem = ((IStackable)movedItem).Pop(1);
+                        var removedItem = movedItem.Pop(1);
                         sourceHolder.AddItem(movedItem);
                         movedItem = removedItem;
                     }

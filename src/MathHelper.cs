@@ -807,7 +807,7 @@ public static class MathHelper
 		// Day 1 gives 1/daysInMonth, not 0, and the last day gives 1. Day 15 of a 30-day month
 		// gives 0.5.
 		float daysInMonth = DateTime.DaysInMonth(date.Year, date.Month);
-		float passedDays = (float)date.Day / daysInMonth;
+		float passedDays = date.Day / daysInMonth;
 		return passedDays;
 	}
 

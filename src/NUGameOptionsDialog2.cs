@@ -324,7 +324,7 @@ public class NUGameOptionsDialog2 : NUDialog<NUGameOptionsDialog2>, ILocalized
 	{
         // Reads the dropdown's current value and maps it through LanguageOrder, since the index is
         // not the enum value.
-        ELLanguage lang = (ELLanguage)LocalizationHelper.LanguageOrder[languageDropdown.value];
+        ELLanguage lang = LocalizationHelper.LanguageOrder[languageDropdown.value];
 
         LocalizationHelper.SetLanguage( lang );
 

@@ -24,11 +24,11 @@ public class NUItemChooserComponent : NUBaseComponent
 		LayoutElement layout = _layout;
 		// 64 px padding plus cells plus gaps: 5 columns of 60 with offset 4 gives 64 + 300 + 16 =
 		// 380.
-		float preferredWidth = 64f + (float)_colCount * context.itemSize.x + (float)(_colCount - 1) * context.itemOffset;
+		float preferredWidth = 64f + _colCount * context.itemSize.x + (_colCount - 1) * context.itemOffset;
 		_layout.preferredWidth = preferredWidth;
 		layout.minWidth = preferredWidth;
 		LayoutElement layout2 = _layout;
-		preferredWidth = 64f + (float)_rowCount * context.itemSize.y + (float)(_rowCount - 1) * context.itemOffset;
+		preferredWidth = 64f + _rowCount * context.itemSize.y + (_rowCount - 1) * context.itemOffset;
 		_layout.preferredHeight = preferredWidth;
 		layout2.minHeight = preferredWidth;
 		// The marks are made only on the first call, so calling Init again with other counts does

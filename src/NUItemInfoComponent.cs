@@ -255,7 +255,7 @@ public class NUItemInfoComponent : NUBaseComponent
 					{
 						// Pop takes quantity units off the stack; the remainder goes back to the
 						// market holder.
-						IItemable boughtItem = ((IStackable)item).Pop(quantity);
+						IItemable boughtItem = item.Pop(quantity);
 						holder.AddItem(item);
 						heroChest.AddItem(boughtItem);
 					}
@@ -287,7 +287,7 @@ public class NUItemInfoComponent : NUBaseComponent
 					holder.RemoveItem(item, -1, false);
 					if (item.Count > quantity)
 					{
-						IItemable soldItem = ((IStackable)item).Pop(quantity);
+						IItemable soldItem = item.Pop(quantity);
 						holder.AddItem(item);
 						inventory.AddItem(soldItem);
 					}

@@ -457,7 +457,7 @@ public class NUPlayerStuff : NUDialog<NUPlayerStuff>, ILocalized
 				go.transform.SetParent(persons, false);
 
 				Image image = go.transform.GetComponent<Image>();
-				image.sprite = person.portrait.obj as Sprite;
+				image.sprite = person.portrait.obj;
 
 				GameObject medic = go.transform.FindChild("imgTreatment").gameObject;
 				Image hpImage = go.transform.FindChild("imgHpBg/imgHp").GetComponent<Image>();

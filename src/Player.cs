@@ -779,7 +779,7 @@ public class Player
         _minDifficulty = (data.difficulties == null ? 0.2f : data.minDifficulty);
         _maxDifficulty = (data.difficulties == null ? 2.5f : data.maxDifficulty);
         _difficulty = 1f;
-        _difficultyFlags = (EHardcoreOptions)0;
+        _difficultyFlags = 0;
         foreach(Difficulty diff in _difficulties)
         {
             _difficultyFlags |= diff.flag;

@@ -771,7 +771,7 @@ public class QuestAction : ICloneable
 
                             ICallbackProvider provider = location == ECarriageLocation.Depot_Repair_Line
                                 ? Singleton<StationCarriageManager>.instance.OwnershipProvider
-                                : (ICallbackProvider) Singleton<StationCarriageManager>.instance.MarketProvider;
+                                : Singleton<StationCarriageManager>.instance.MarketProvider;
 
                             provider.AddAtPosition(carriage, 0);
                         }

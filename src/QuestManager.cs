@@ -78,10 +78,10 @@ public class QuestManager : IFeatureToggleObserver, ITimeMinuteUpdateable, ITime
     {
         quests = new Dictionary<string, Quest>();
         counters = new List<QuestHolder.InitialQuestCounter>();
-        var prefab = (GameObject)Preloader.LoadGameObject("Database/System/Quests/Quests", false);
+        var prefab = Preloader.LoadGameObject("Database/System/Quests/Quests", false);
         if (prefab == null)
             Debug.LogError("Can't load quest prefab: 'Quests");
-        var go = (GameObject)GameObject.Instantiate(prefab);
+        var go = GameObject.Instantiate(prefab);
         if (go == null)
         {
             Debug.LogError("Can't instantiate prefab: 'Quests'");

@@ -111,7 +111,7 @@ public class RailroadContext : BaseContext
                 }
                 else if (elementFromNext != null && elementFromPrevious == null)
                 {
-                    elementFromNext.SetPrevious((RailroadSegmentContext)null, i);
+                    elementFromNext.SetPrevious(null, i);
                     // Deleting the root promotes its path-0 successor.
                     if (i == 0 && toDelete == rootSegment)
                     {

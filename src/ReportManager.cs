@@ -159,7 +159,7 @@ public class ReportManager : MonoBehaviour
 		// Keeps the preview at the screen aspect and 180 high. For example, at 1920x1080 it is 320
 		// wide.
 		float ScreenshotWidth = 180.0f * ScreenshotAspectRatio * Screen.width / Screen.height;
-		const float ScreenshotHeight = (float)(1 * 180);
+		const float ScreenshotHeight = 1 * 180;
 		
 		float height = 0;
 

@@ -174,7 +174,7 @@ public class StationCarriageView : BaseView<Carriage, CarriageContext>
 				for (int i = 0; i < base.Model.Grid.Cells.Length; i++)
 				{
 					Cell cell = base.Model.Grid.Cells[i];
-					if ((cell.cellType & ECellType.OuterDrop) > (ECellType)0)
+					if ((cell.cellType & ECellType.OuterDrop) > 0)
 					{
 						UnityEngine.Debug.DrawRay(cell.Position, Vector3.up, Color.red);
 					}

@@ -26,7 +26,7 @@ public class StationCompanyContext : ICloneable
 		foreach (var item in agglomerationEffectList)
 		{
 			// The effect objects are shared with the source, not cloned.
-			context.agglomerationEffectList.Add((CompanyAgglomerationEffect)item);
+			context.agglomerationEffectList.Add(item);
 		}
 		return context;
 	}

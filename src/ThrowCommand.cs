@@ -42,8 +42,8 @@ public class ThrowCommand : BaseActionPanelCommand
 
             // Re-prepares when the visitor changed or when another throwable is selected under the
             // same visitor type.
-            if (SelectionVisitorHolder.CurrentSelectionVisitor != visitor || (
-                visitor as ThrowButtonSelectionVisitor).ThrowableItem != Throwable)
+            if (SelectionVisitorHolder.CurrentSelectionVisitor != visitor || 
+                visitor.ThrowableItem != Throwable)
             {
                 _actor.Model.PrepareThrow(Throwable);
                 ActionVisitorHolder.SetActionVisitor(ActionVisitorProvider.GetActionVisitor(_actor, this));

@@ -30,7 +30,7 @@ public class TradeStackTransaction : ITradeable, ITransaction {
 		}
 		else {
 			// The origin keeps the rest and only needs a refresh; the popped part goes on.
-			var poppedItem = ((IStackable)_moveableItem).Pop(1);
+			var poppedItem = _moveableItem.Pop(1);
 			_originHolder.UpdateContainer();
 			_destinationHolder.AddItem(poppedItem);
 		}

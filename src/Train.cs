@@ -1264,7 +1264,7 @@ public class Train : TypedModel<TrainContext, Train>, ISpeedProvider, IRailroadM
 	            carriage = Carriages[i];
 				if (carriage.MaxCrewCount <= 0) continue;
 			    foreach (var person in team) {
-			        var section = person.TrainPlace() as PersonTrainPlace;
+			        var section = person.TrainPlace();
 			        if (section != null && section.assignedCarriageUID == carriage.UID) {
 			            ++occupiedTrainPlaces;
 			        }

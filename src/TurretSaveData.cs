@@ -16,7 +16,7 @@ public class TurretSaveData : ItemSaveData {
     /// </summary>
     public TurretSaveData(Turret turret) : base(turret) {
         // A base size of 0 is treated as 1 to avoid dividing by zero.
-        var magazineSize = Mathf.FloorToInt((float)(turret.Weapon.TotalBullets / (turret.Weapon.BaseMagazineSize == 0 ? 1 : turret.Weapon.BaseMagazineSize)));
+        var magazineSize = Mathf.FloorToInt(turret.Weapon.TotalBullets / (turret.Weapon.BaseMagazineSize == 0 ? 1 : turret.Weapon.BaseMagazineSize));
         var magazineSizeOverride = turret.Weapon.MagazineSize < turret.Weapon.BaseMagazineSize ? 0 : turret.Weapon.MagazineSize;
         var totalBullets = magazineSize * turret.Weapon.BaseMagazineSize;
         weaponModifiers = new WeaponModifierContext(magazineSizeOverride, totalBullets);

@@ -646,7 +646,7 @@ public static class UIHelper {
 		StringBuilder resStr = new StringBuilder();
 		resStr.Append( ctx.name.Localize( ELCategory.Items ).SetColor( ClrHighlight ) );
 		resStr.Append( " (" );
-		resStr.Append( ( (float)ctx.mass / 1000f ).ToString( "" ) + " " + "tons/pcs".Localize( ELCategory.PhysUnits ) );
+		resStr.Append( (ctx.mass / 1000f ).ToString( "" ) + " " + "tons/pcs".Localize( ELCategory.PhysUnits ) );
 		resStr.Append( ")" );
 		resStr.Append( Environment.NewLine );
 		resStr.Append( ctx.description.Localize( ELCategory.Items ) );

@@ -21,7 +21,7 @@ public class UnstackAndReplaceTransaction : ITradeable, ITransaction {
 	}
 
 	public void Complete() {
-		var unstackedItem = ((IStackable)_leftItem).Pop(1);
+		var unstackedItem = _leftItem.Pop(1);
 		_destinationHolder.RemoveItem(_rightItem, -1);
 		_destinationHolder.AddItem(unstackedItem);
 		_originHolder.AddItem(_rightItem);

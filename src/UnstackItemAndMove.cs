@@ -30,7 +30,7 @@ public class UnstackItemAndMove : ITradeable, ITransaction {
 	}
 
 	public void Complete() {
-		var popItem = ((IStackable)_moveableItem).Pop(_itemsCount);
+		var popItem = _moveableItem.Pop(_itemsCount);
 		_originHolder.UpdateContainer();
 		_destinationHolder.AddItem(popItem);
 	}

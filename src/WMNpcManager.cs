@@ -409,7 +409,7 @@ public class WMNpcManager : ITimeDayUpdateable
         {
             if (wmNpcContextList.Count == 0)
                 continue;
-            pos.x = x + (float) (UIHelper.CurrentWidth * column++);
+            pos.x = x + UIHelper.CurrentWidth * column++;
             pos.y = y;
             wmNpcContextList.Sort(SortNpcByName);
             UIHelper.CurrentGuiStyle = GetGuiStyleByOrganization(wmNpcContextList[0].organization);

@@ -309,10 +309,10 @@ public class WorldMapScene : BaseGameScene<WorldMapScene>
                     if (onScreenPos.x < Screen.width &&
                         onScreenPos.y < Screen.height)
                     {
-                        float a = (float)onScreenPos.x;
+                        float a = onScreenPos.x;
                         // WorldToScreenPoint has y going up from the bottom, while GUI rects have
                         // y going down, so y is flipped.
-                        float b = Screen.height - (float)onScreenPos.y;
+                        float b = Screen.height - onScreenPos.y;
                         var r = new Rect(a, b, 80, 15);
                         GUI.Label(r, text.SetBold().SetColor(Color.yellow), _guiStyleNodeEmpty);
                     }

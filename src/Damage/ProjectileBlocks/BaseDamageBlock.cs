@@ -67,7 +67,7 @@ namespace Damage.ProjectileBlocks
 			{
 				// The integer Range call decides how far penetration strays from its base, and the
 				// result is clamped to 0..1.
-				return Mathf.Clamp01(BasePenetration + BasePenetration * (float)GameRandom.random.Range(-1, 1) * PenetrationDeviation);
+				return Mathf.Clamp01(BasePenetration + BasePenetration * GameRandom.random.Range(-1, 1) * PenetrationDeviation);
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace Damage.ProjectileBlocks
 		{
 			protected override BlockProjectile InternalCreateModel(BlockProjectileContext context)
 			{
-				return new BlockProjectile().InitWithContextMain(context) as BlockProjectile;
+				return new BlockProjectile().InitWithContextMain(context);
 			}
 
 			public override bool CreateViewController(BlockProjectile model, out BlockProjectileView view, out BlockProjectileController controller, bool viewEnabled = true, int index = 0, BlockProjectileContext projectileContext = null)
