@@ -52,7 +52,8 @@ public class CrewFightTests
                 fire = game.Send(i % 4 == 3 ? new[] { "run 50", "click " + Fight.Panel + "/btnReverse", where } : new[] { "run 50", where });
             StringAssert.Contains(burning, fire, "the boiler set the locomotive on fire");
             fire = game.Send("click " + Fight.Panel + "/btnBrake", "run 50", where);
-            for (int i = 0; i < 6 && fire.Contains(burning); i++)
+            // A round may order nothing (the portrait's click can leave the mercenary unselected), so up to 12 rounds.
+            for (int i = 0; i < 12 && fire.Contains(burning); i++)
                 fire = game.Send(Crew + "bigMate(Clone)#2/Icon", "run 2", "click " + Actions + "#2/button", "run 1", "click Fire_Fire_view(Clone)",
                     "run 150", where);
             StringAssert.Contains("> Fire_Fire_view(Clone): nothing", fire, "the crew put it out");
