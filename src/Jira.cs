@@ -13,7 +13,6 @@ public class Jira
 
     const string Link = "https://bugtracker.example/";
     const string Username = "bugtracker";
-    const string Password = "<PASSWORD>";
     const string ProjectKey = "IB";
 
     MemoryStream _content;
@@ -254,7 +253,8 @@ public class Jira
 
     string GetEncodedCredentials()
     {
-        var mergedCredentials = string.Format("{0}:{1}", Username, Password);
+        // The tracker account comes from BUGTRACKER_USER (else Username) and BUGTRACKER_PASSWORD; no password is kept in the code.
+        var mergedCredentials = string.Format("{0}:{1}", Environment.GetEnvironmentVariable("BUGTRACKER_USER") ?? Username, Environment.GetEnvironmentVariable("BUGTRACKER_PASSWORD"));
         byte[] byteCredentials = UTF8Encoding.UTF8.GetBytes(mergedCredentials);
         return Convert.ToBase64String(byteCredentials);
     }
