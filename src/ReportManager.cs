@@ -269,8 +269,8 @@ public class ReportManager : MonoBehaviour
 		{
 			this.Reset(); 
 			this._enabled = false;
-			// Cancel also turns off this component, so F12 no longer works until it is re-enabled.
-			this.enabled = false;
+			// Nothing was sent: the submitter is idle, so F12 opens the form again.
+			this._jira.IsProcessing = true;
 		}
 
 		// Resumes the game that Enable paused.

@@ -96,7 +96,7 @@ public class DebugToolsTests
 
 // The bug report in a fight: F12 pauses the game and opens the form, which refuses an empty report; a report typed and
 // sent reaches the tracker stand-in (started here on a free localhost port) with the screenshot and the logs; Report
-// and Cancel resume the game.
+// and Cancel resume the game, and F12 opens the form again after either.
 [TestFixture]
 public class BugReportTests
 {
@@ -138,7 +138,7 @@ public class BugReportTests
                     game.Send("run 1");
                     Thread.Sleep(100);
                 }
-                game.Send("run 100", "look", "key F12", "run 2", "look", "gui Cancel", "run 2", "look");
+                game.Send("run 100", "look", "key F12", "run 2", "look", "gui Cancel", "run 2", "look", "key F12", "run 2", "look");
                 output = game.Output;
             }
         }
@@ -185,5 +185,13 @@ public class BugReportTests
         StringAssert.DoesNotContain(Pause, DebugToolsTests.After(output, "gui Report", 2));
         StringAssert.Contains(Pause, DebugToolsTests.After(output, "key F12", 2));
         StringAssert.DoesNotContain(Pause, DebugToolsTests.After(output, "gui Cancel"));
+    }
+
+    [Test]
+    public void F12OpensTheFormAgainAfterCancel()
+    {
+        string again = DebugToolsTests.After(output, "key F12", 3);
+        StringAssert.Contains(Pause, again);
+        StringAssert.Contains("gui label: Subject:", again);
     }
 }
