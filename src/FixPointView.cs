@@ -97,10 +97,10 @@ public class FixPointView : BaseView<FixPoint, FixPointContext>
 
         if (_fixView != null)
         {
-            // The local position is set to zero before parenting, so the instance keeps its world
-            // position relative to this transform.
+            // Parented without keeping its world position, so the zeroed local position puts the
+            // instance at this transform.
             _fixView.transform.localPosition = Vector3.zero;
-            _fixView.transform.parent = transform;
+            _fixView.transform.SetParent(transform, false);
             // This rotates the parent, not the view, so that its x axis points along
             // Model.Direction.
             transform.parent.right = Model.Direction;
