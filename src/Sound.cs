@@ -36,7 +36,7 @@ public class Sound
         _volumeProvider = volumeProvider;
         // An empty clip list only warns. Play then produces no audio, because NextClip returns
         // null.
-        if (desc.sounds.Length == 0)
+        if (desc.sounds == null || desc.sounds.Length == 0)
         {
             Debug.LogWarning("There are no sound clips in SoundDesc for " + root.name);
         }
