@@ -25,10 +25,9 @@ public abstract class ObjectPool<T> where T : Component, IPoolable
         {
             GameObject go = UnityEngine.Object.Instantiate(_template);
             obj = go.GetComponent<T>();
+            obj.OnGet();
         }
 
-        // A reused object receives OnGet twice, once above and once here.
-        obj.OnGet();
         return obj;
     }
 
