@@ -180,6 +180,8 @@ public class SpriteSheetEffect
         Data data = new Data();
         data.frameInd = 0;
         data.nextTime = 0;
+        // No end time: the clip's last frame ends it, or nothing when looped.
+        data.endTime = float.MaxValue;
         data.clip = _effect.clip;
         // Seconds per frame, e.g. 25 fps gives 0.04.
         data.time = 1.0f / data.clip.frameRate;
