@@ -167,6 +167,7 @@ public class SpriteSheetEffect
         data.bottom = startPos - forward;
         data.speed = speed;
         data.clip = clip;
+        data.time = 1.0f / clip.frameRate;
         data.maxDist = (endPos - startPos).magnitude;
         data.startTime = Time.time;
         data.endTime = (data.maxDist + _effect.size.x) / speed + data.startTime;
