@@ -162,6 +162,7 @@ public class SpriteSheetEffect
     public void Play(TextureAnimation.Clip clip, Vector3 startPos, Vector3 endPos, float speed)
     {
         Data data = new Data();
+        data.forward = (endPos - startPos).normalized;
         Vector3 forward = new Vector3(-data.forward.z, data.forward.y, data.forward.x) * _effect.size.y * 0.5f;
         data.top = startPos + forward;
         data.bottom = startPos - forward;
@@ -171,7 +172,6 @@ public class SpriteSheetEffect
         data.maxDist = (endPos - startPos).magnitude;
         data.startTime = Time.time;
         data.endTime = (data.maxDist + _effect.size.x) / speed + data.startTime;
-        data.forward = (endPos - startPos).normalized;
         _pool[_count++] = data;
         _isDirty = true;
     }
