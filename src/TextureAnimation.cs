@@ -101,10 +101,14 @@ public class SpriteSheetEffect
             _pool[i] = data;
             int ind = i * 4;
             TextureAnimation.Frame f = data.clip.frames[data.frameInd];
-            _verts[ind] = data.pos + data.right * f.top - data.forward * f.left;
-            _verts[ind + 1] = data.pos + data.right * f.top + data.forward * f.right;
-            _verts[ind + 2] = data.pos - data.right * f.bottom + data.forward * f.right;
-            _verts[ind + 3] = data.pos - data.right * f.bottom - data.forward * f.left;
+            // A moving entry keeps its strip; the frame's extents place the others' quads.
+            if (data.speed <= 0)
+            {
+                _verts[ind] = data.pos + data.right * f.top - data.forward * f.left;
+                _verts[ind + 1] = data.pos + data.right * f.top + data.forward * f.right;
+                _verts[ind + 2] = data.pos - data.right * f.bottom + data.forward * f.right;
+                _verts[ind + 3] = data.pos - data.right * f.bottom - data.forward * f.left;
+            }
             _uv[ind] = f.uv[0];
             _uv[ind + 1] = f.uv[1];
             _uv[ind + 2] = f.uv[2];
