@@ -114,9 +114,9 @@ public class SpriteSheetEffect
             _uv[ind + 2] = f.uv[2];
             _uv[ind + 3] = f.uv[3];
         }
-        // Skips the mesh upload when nothing changed or no instances remain; an emptied pool keeps
-        // its last drawn triangles.
-        if (_count > 0 && _isDirty)
+        // Skips the mesh upload when nothing changed; an emptied pool clears its last drawn
+        // triangles.
+        if (_isDirty)
             UpdateMesh();
     }
 
