@@ -104,3 +104,56 @@ public class OrderedShotTests
         StringAssert.DoesNotContain("Exception", output);
     }
 }
+
+// A sprite-sheet effect as it is made from a TextureAnimation (size 2 by 1, three frames at 25 a second) and played, then
+// stepped a frame (0.05 s) at a time: each playing effect is a quad of the effect's mesh, two triangles.
+[TestFixture]
+public class SpriteSheetEffectTests
+{
+    static SpriteSheetEffect Effect(string name, bool looped, out UnityEngine.Mesh mesh)
+    {
+        TextureAnimation animation = new UnityEngine.GameObject(name).AddComponent<TextureAnimation>();
+        animation.size = new UnityEngine.Vector2(2, 1);
+        animation.clip = new TextureAnimation.Clip { frames = new[] { new TextureAnimation.Frame(), new TextureAnimation.Frame(), new TextureAnimation.Frame() }, looped = looped };
+        SpriteSheetEffect effect = new SpriteSheetEffect(animation);
+        mesh = UnityEngine.GameObject.Find("BakedEffect_" + name).GetComponent<UnityEngine.MeshFilter>().sharedMesh;
+        return effect;
+    }
+
+    static readonly int[] Quad = { 0, 1, 3, 1, 2, 3 };
+
+    [Test]
+    public void LoopedEffectKeepsPlayingAndAnEndedOneIsCleared()
+    {
+        UnityEngine.Mesh looped, once;
+        SpriteSheetEffect loopedEffect = Effect("LoopedSmoke", true, out looped);
+        SpriteSheetEffect onceEffect = Effect("OneBlast", false, out once);
+        loopedEffect.Play(UnityEngine.Vector3.zero, UnityEngine.Vector3.right, UnityEngine.Vector3.up);
+        onceEffect.Play(UnityEngine.Vector3.zero, UnityEngine.Vector3.right, UnityEngine.Vector3.up);
+        loopedEffect.Update(0.01f);
+        onceEffect.Update(0.01f);
+        CollectionAssert.AreEqual(Quad, once.triangles.Take(6).ToArray(), "the effect is drawn");
+        for (int i = 0; i < 5; i++)
+        {
+            loopedEffect.Update(0.05f);
+            onceEffect.Update(0.05f);
+        }
+        CollectionAssert.AreEqual(Quad, looped.triangles.Take(6).ToArray(), "a looped effect plays on past its first frames");
+        CollectionAssert.AreEqual(new int[6], once.triangles.Take(6).ToArray(), "an effect past its last frame is no longer drawn");
+    }
+
+    [Test]
+    public void MovingEffectIsAStripAsWideAsTheEffect()
+    {
+        UnityEngine.Mesh mesh;
+        SpriteSheetEffect effect = Effect("Trail", true, out mesh);
+        TextureAnimation.Clip clip = UnityEngine.GameObject.Find("Trail").GetComponent<TextureAnimation>().clip;
+        effect.Play(clip, UnityEngine.Vector3.zero, new UnityEngine.Vector3(10, 0, 0), 5f);
+        for (int i = 0; i < 3; i++)
+            effect.Update(0.05f);
+        UnityEngine.Vector3[] v = mesh.vertices;
+        CollectionAssert.AreEqual(Quad, mesh.triangles.Take(6).ToArray());
+        Assert.AreEqual(new UnityEngine.Vector3(0, 0, 0.5f), v[0], "the strip's top edge starts half the effect's width to the side of the start");
+        Assert.AreEqual(new UnityEngine.Vector3(0, 0, -0.5f), v[3], "its bottom edge, to the other side");
+    }
+}
