@@ -7,14 +7,14 @@ public static class ActionVisitorHolder
 	public static IActionVisitor ActionVisitor { get { return _actionVisitor; } }
 
 	/// <summary>
-	/// OnExit is called on the visitor two steps back, not on the one being replaced. The new
-	/// visitor must not be null, because OnEnter is called on it.
+	/// OnExit is called on the visitor being replaced. The new visitor must not be null, because
+	/// OnEnter is called on it.
 	/// </summary>
 	public static void SetActionVisitor(IActionVisitor actionVisitor)
 	{
+		_previousActionVisitor = _actionVisitor;
 		if (_previousActionVisitor != null)
 			_previousActionVisitor.OnExit();
-		_previousActionVisitor = _actionVisitor;
 		_actionVisitor = actionVisitor;
 		_actionVisitor.OnEnter();
 	}
@@ -28,11 +28,6 @@ public static class ActionVisitorHolder
 
 	public static void ResetToDefault()
 	{
-		// The current visitor is exited here because SetActionVisitor does not exit it.
-		if (_actionVisitor != null)
-		{
-			_actionVisitor.OnExit();
-		}
 		SetActionVisitor(_defaultActionVisitor);
 	}
 	

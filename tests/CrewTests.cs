@@ -106,4 +106,27 @@ public class CrewTests
         StringAssert.DoesNotContain("NUChoosePerkDialog(Clone)/Main/Header/Text", after);
         StringAssert.DoesNotContain("Exception", output);
     }
+
+    // The crew's order modes (the repair and heal buttons' action visitors): each one left is exited once, when it is
+    // replaced, also when a second order replaces the first without going back to the default.
+    class OrderMode : BaseActionVisitor
+    {
+        public int Entered, Exited;
+        public override IHoverVisitor HoverVisitor { get { return null; } }
+        public override void OnEnter() { Entered++; }
+        public override void OnExit() { Exited++; }
+    }
+
+    [Test]
+    public void SecondOrderExitsTheFirstOrderMode()
+    {
+        OrderMode normal = new OrderMode(), repair = new OrderMode(), heal = new OrderMode();
+        ActionVisitorHolder.SetDefaultActionVisitor(normal);
+        ActionVisitorHolder.SetActionVisitor(repair);
+        ActionVisitorHolder.SetActionVisitor(heal);
+        Assert.AreEqual(1, repair.Exited, "the repair mode is left for the heal mode");
+        Assert.AreEqual(1, normal.Exited);
+        ActionVisitorHolder.ResetToDefault();
+        Assert.AreEqual(new[] { 1, 1, 2, 1 }, new[] { repair.Exited, heal.Exited, normal.Entered, normal.Exited });
+    }
 }
