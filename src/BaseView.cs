@@ -12,7 +12,9 @@ public abstract class BaseView<TModel, TContext> : MonoBehaviour
 {
 	private TModel _model;
 
-	protected bool _isDestroyed = false;
+	// Set until InitView: a view component removed before it was bound to a model has nothing
+	// to tear down.
+	protected bool _isDestroyed = true;
 
 	public virtual void InitView(TModel model, TContext context)
 	{
@@ -41,9 +43,7 @@ public abstract class BaseView<TModel, TContext> : MonoBehaviour
 	{
 		if (!_isDestroyed)
 		{
-			_isDestroyed = true;
-			// The flag is set before Destroy, so Destroy skips UI cleanup and object destruction
-			// on Unity-driven teardown.
+			// Destroy sets the flag itself, so Unity-driven teardown also runs the UI cleanup.
 			Destroy();
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using NUnit.Framework;
+using UnityEngine;
 
 // The crew after a new game in Portland: the character dialog, firing, a skill picked, moving between train and platform,
 // the hero's chest.
@@ -128,5 +129,33 @@ public class CrewTests
         Assert.AreEqual(1, normal.Exited);
         ActionVisitorHolder.ResetToDefault();
         Assert.AreEqual(new[] { 1, 1, 2, 1 }, new[] { repair.Exited, heal.Exited, normal.Entered, normal.Exited });
+    }
+
+    // A view's teardown (its icons and markers) runs when the engine destroys its object, as when Destroy is called;
+    // a view component removed before it was bound to a model tears nothing down.
+    class MarkedContext : BaseContext { }
+    class MarkedModel : TypedModel<MarkedContext, MarkedModel>
+    {
+        protected override MarkedModel InitWithContext(MarkedContext context) { return this; }
+    }
+    class MarkedView : BaseView<MarkedModel, MarkedContext>
+    {
+        public int TornDown;
+        protected override void OnDestroyUIInternal() { TornDown++; }
+    }
+
+    [Test]
+    public void ViewDestroyedByTheEngineRemovesItsMarkers()
+    {
+        GameObject holder = new GameObject("holder"), bound = new GameObject("bound"), unbound = new GameObject("unbound");
+        bound.transform.parent = holder.transform;
+        MarkedView view = bound.AddComponent<MarkedView>(), spare = unbound.AddComponent<MarkedView>();
+        view.InitView(new MarkedModel(), new MarkedContext());
+        UnityEngine.Object.DestroyImmediate(bound);
+        UnityEngine.Object.DestroyImmediate(spare);
+        EngineLoop.RunFrame();
+        Assert.AreEqual(1, view.TornDown);
+        Assert.AreEqual(0, spare.TornDown);
+        Assert.IsTrue(unbound != null, "removing the unbound view keeps its object");
     }
 }
