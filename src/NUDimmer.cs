@@ -144,8 +144,8 @@ public class NUDimmer : MonoBehaviour
         _instance._dialogs.Remove(t);
         if (_instance._dialogs.Count == 0)
         {
-            // While fully black the dimmer stays up and fades in first; time and pinch input stay
-            // as they are in that case.
+            // While fully black the dimmer stays up and fades in first; time, pinch input and the
+            // waiting dialog are given back below all the same.
             if (_state == State.Normal)
             {
                 _instance.gameObject.SetActive(false);
@@ -153,7 +153,6 @@ public class NUDimmer : MonoBehaviour
             else if (_state == State.Black)
             {
                 _state = State.FadingIn;
-                return;
             }
 
             if (PauseGameTime && !_instance._pausedBefore)
