@@ -223,6 +223,8 @@ public class CharacterLobbyView :
                 _animator.SetBool("Move", false);
                 _rotateResult = Time.deltaTime * rotateSpeed;
                 _cachedTransform.forward = _directionTarget.Advance(ref _rotateResult);
+                // The conversation lasts as long as the dialog the click opened is shown.
+                _inConversation = UIManager.instance.PersonDialog.IsActive;
             },
             Transition = () => _inConversation
                 ? ECharacterLobbyState.Conversating
@@ -404,8 +406,7 @@ public class CharacterLobbyView :
         var readyConversations = GetComponent<Conversation>();
         if (readyConversations != null)
         {
-            // Nothing in this class resets _inConversation, so the character stays in Conversating
-            // unless it is cleared elsewhere.
+            // Cleared by the Conversating state once the dialog is closed.
             _inConversation = true;
             UIManager.instance.PersonDialog.Show(readyConversations);
         }
