@@ -935,9 +935,12 @@ public class NUQuestPanel : NUBaseObject, IEventUpdateable, ILocalized
                     }
                     
                     // Only the first unfinished step of a Sequence phase gets its waiting text
-                    // refreshed. The steps after it are not yet running.
+                    // refreshed. The steps after it are not yet running, and are skipped over.
                     if (phase.type == QuestPhase.EType.Consecutive)
+                    {
+                        phaseIndexBase += e - i;
                         break;
+                    }
                 }
             }
         }
