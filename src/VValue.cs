@@ -276,6 +276,9 @@ public abstract class VValue {
             case EType.Building:
                 res = ((VValueBuilding)this).value.ToString();
                 break;
+            case EType.CarriageLocation:
+                res = ((VValueCarriageLocation)this).value.ToString();
+                break;
             case EType.FeatureRef:
                 res = ((VValueFeatureRef)this).value.ToString();
                 break;
@@ -284,6 +287,9 @@ public abstract class VValue {
                 break;
             case EType.DialogRef:
                 res = ((VValueDialogRef)this).value.Name;
+                break;
+            case EType.SpanRef:
+                res = ((VValueSpanRef)this).value.Name(localize);
                 break;
             case EType.Actions:
                 res = ((VValueActions)this).value.ToString();
@@ -314,6 +320,9 @@ public abstract class VValue {
             case EType.PersonGroup:
                 res = ((VValuePersonGroup) this).value.ToString();
                 break;
+            case EType.DateTime:
+                res = UIHelper.DateToString(DateTime.FromBinary(((VValueDateTime) this).value));
+                break;
             
             case EType.TownDistrict:
                 res = ((VValueTownDistrict) this).value.ToString();
@@ -338,6 +347,9 @@ public abstract class VValue {
             
             case EType.Achievement:
                 res = ((VValueAchievement) this).value.ToString();
+                break;
+            case EType.GameProgress:
+                res = ((VValueGameProgress) this).value.ToString();
                 break;
             
             default:

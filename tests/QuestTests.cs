@@ -66,4 +66,19 @@ public class QuestTests
         StringAssert.Contains("/panelHeader/txtCaption: BOSTON ELECTION", output);
         StringAssert.DoesNotContain("log: Exception", output);
     }
+
+    [Test]
+    public void QuestValuesOfADateASpanACarriagePlaceAndTheGameProgressGiveTheirText()
+    {
+        VValue date = VValue.Create(VValue.EType.DateTime, "realDate");
+        ((VValueDateTime)date).value = new System.DateTime(1860, 8, 25).ToBinary();
+        // the date as the game shows it (its order follows the language and units options)
+        StringAssert.Contains("1860", date.ToString(false));
+        Assert.AreEqual("<Invalid Span>", VValue.Create(VValue.EType.SpanRef, "span").ToString(true));
+        Assert.AreEqual("Train", VValue.Create(VValue.EType.CarriageLocation, "location").ToString(false));
+        VValue progress = VValue.Create(VValue.EType.GameProgress, "gameProgress");
+        ((VValueGameProgress)progress).value = EGameProgress.CampaignWon;
+        Assert.AreEqual("CampaignWon", progress.ToString(false));
+    }
+
 }
