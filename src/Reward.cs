@@ -248,8 +248,8 @@ public class Reward
                 {
                     var visible = action.walue.ByIndex<VValueBool>(0);
                     // Text shows when the flag slot is missing or false, or once the quest is
-                    // done; quest must be non-null when the flag is true.
-                    if (visible == null || !visible.value || quest.IsDone)
+                    // done; with no quest a done-only text is not shown.
+                    if (visible == null || !visible.value || (quest != null && quest.IsDone))
                         result = '\t' + action.text.Localize();
                     break;
                 }

@@ -81,4 +81,14 @@ public class QuestTests
         Assert.AreEqual("CampaignWon", progress.ToString(false));
     }
 
+    [Test]
+    public void RewardTextShownOnlyOnceTheQuestIsDoneIsLeftOutWithNoQuest()
+    {
+        Reward thanks = new Reward { type = Reward.EType.FakeText, action = Reward.FormAction(Reward.EType.FakeText) };
+        thanks.action.text = "The council's thanks";
+        thanks.action.walue.ByIndex<VValueBool>(0).value = true;
+        Assert.IsNull(thanks.Text(null));
+        thanks.action.walue.ByIndex<VValueBool>(0).value = false;
+        Assert.AreEqual("\tThe council's thanks", thanks.Text(null));
+    }
 }
