@@ -50,8 +50,16 @@ public class EconomyEntityContext : BaseContext
         priceModifier = reference.priceModifier;
         townName = reference.townName;
         GoodsList = new EconomyGoodsContext[reference.GoodsList.Length];
-        // Array.Copy copies references, so this and the source share the goods context objects.
-        Array.Copy(reference.GoodsList, GoodsList, GoodsList.Length);
+        // Each goods context is copied, so this and the source share no goods context objects.
+        for (int i = 0; i < GoodsList.Length; i++)
+        {
+            EconomyGoodsContext goods = reference.GoodsList[i];
+            GoodsList[i] = new EconomyGoodsContext(goods.economyGoodsType)
+            {
+                id = goods.id, Contraband = goods.Contraband, QuantityIncrementRatio = goods.QuantityIncrementRatio, PriceBuy = goods.PriceBuy,
+                Quantity = goods.Quantity, PriceSellRatio = goods.PriceSellRatio, MinDeliveryAttitude = goods.MinDeliveryAttitude
+            };
+        }
     }
 
     /// <summary>

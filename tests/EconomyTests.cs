@@ -80,6 +80,18 @@ public class EconomyTests
         return new[] { value.Groups[1].Value.Trim(), time.Groups[1].Value.Trim() };
     }
 
+    // A copied economy context holds goods of its own: changing the copy's quantity leaves the source's as it was.
+    [Test]
+    public void CopiedContextKeepsItsOwnGoods()
+    {
+        var source = new EconomyEntityContext();
+        source[EEconomyGoodsType.Coal].Quantity = 5;
+        var copy = new EconomyEntityContext(source);
+        copy[EEconomyGoodsType.Coal].Quantity = 9;
+        Assert.AreEqual(5, source[EEconomyGoodsType.Coal].Quantity);
+        Assert.AreEqual(9, copy[EEconomyGoodsType.Coal].Quantity);
+    }
+
     // The README's market example: to Salem through the road fight, back to Portland and into its market.
     static string[] InPortlandMarket(params string[] lines)
     {
