@@ -11,11 +11,11 @@ public class PersonFList : FancyList<Person>
     public PersonFList(List<Person> other) : base(other) { }
     public PersonFList(PersonFList other) : base(other) { }
     /// <summary>
-    /// Returns this same instance, not a copy, so changes through the result affect the original.
+    /// Returns a new list with each person cloned, so changes through the result leave the original as it was.
     /// </summary>
     public new PersonFList Clone()
     {
-        return this;
+        return new PersonFList(this);
     }
 }
 

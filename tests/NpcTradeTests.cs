@@ -39,4 +39,15 @@ public class NpcTradeTests
         StringAssert.Contains("Left/Shop/NUTeammate/MainPanel/panelInventory/Inventory/NUPersonInventory/chest/slots/SlotItem(Clone)/count: x1", parts[1]);
         StringAssert.DoesNotContain("ButtonTrade/Text:", parts[1]);
     }
+
+    // A cloned list of persons is a list of its own: a person added to the clone is not added to the source.
+    [Test]
+    public void ClonedPersonListIsItsOwn()
+    {
+        var source = new PersonFList();
+        PersonFList clone = source.Clone();
+        clone.Add(new Person(1));
+        Assert.AreEqual(0, source.Count);
+        Assert.AreEqual(1, clone.Count);
+    }
 }
