@@ -1089,9 +1089,9 @@ public class MiniGame : TypedModel<MiniGameContext, MiniGame>, IMiniGameRequesta
                 miniGameData.TacticalPointId = targetTacticalPoint.Id;
                 miniGameData.SlotId = slot.SlotId;
 
-                // The path starts from the searcher's inited node; this indexes _allNodes directly
-                // and assumes that id is a valid node index, not -1.
-                var node = _allNodes[miniGameData.GetInitedNodeId()];
+                // The path starts from the searcher's inited node; a searcher on no node (id -1)
+                // starts from the target's own node, so it goes straight to the point.
+                var node = miniGameData.GetInitedNodeId() != -1 ? _allNodes[miniGameData.GetInitedNodeId()] : selectedNode;
                 // Paths are keyed by TacticalPointItemId (the editor id, or the item index), not
                 // by the node's own Id.
                 var targetTPNodeId = selectedNode.TacticalPointItemId;

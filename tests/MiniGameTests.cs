@@ -37,6 +37,27 @@ public class MiniGameTests
     }
 }
 
+// A searcher on no node (as a transport's rider and passenger start in the mini game) may take any tactical point: the
+// path it is given then leads straight to the point and its slot.
+[TestFixture]
+public class MiniGameSearchFromNoNodeTests : BaseTest
+{
+    [Test]
+    public void SearcherOnNoNodeGoesStraightToThePoint()
+    {
+        var nodes = new System.Collections.Generic.List<WaypointNode> {
+            new WaypointNode { position = new UnityEngine.Vector2(0f, 0f), Id = 0 }, new WaypointNode { position = new UnityEngine.Vector2(4f, 0f), Id = 1 } };
+        foreach (WaypointNode node in nodes) node.Init(new WalkableNodeTest.DummyPositionProvider());
+        nodes[0].LinkWith(nodes[1], 1f);
+        nodes[1].tacticalPointEditorContext = new WaypointEditorTacticalPoint { tacticalPointUri = "Database/System/TacticalPoints/Model/UnitTestContexts/BaseTacticalPointContextUnitTest" };
+        Character rider = TestHelper.CreateEnemyCharacter("rider");
+        MiniGame miniGame = TacticalPointInMiniGameSearchTest.CreateMinigameWithTacticalPointsCheckEnumerationInitCharacter(nodes, new[] { rider }, new NodesPathfinder());
+        rider.MiniGameData = new MiniGameData(miniGame, miniGame.Id, null);
+        Assert.AreEqual(nodes[1], miniGame.FindTacticalPointPathFillData(new NodeSearchProperties { searcher = rider }));
+        Assert.AreEqual(new IWalkable[] { nodes[1], nodes[1].TacticalPoint.GetSlot(0) }, rider.MiniGameData.Target.Path);
+    }
+}
+
 // The road bandits' chase answer (Full steam ahead!) names the courier level: its TimeLeftMission shows the time left
 // beside the distance; covered in time, the Courier Task dialog reports Task Complete and Continue goes on to Salem.
 // With the train braked the time runs out: Task Failed, and Continue takes the train to Salem a third of a day later.
