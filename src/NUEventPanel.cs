@@ -781,9 +781,12 @@ public class NUEventPanel : NUBaseComponent
                         stepText.text = quest.ApplyLocalizeDictionary(step.ToString());
                     }
                     // In a linear phase, only steps up to and including the first unmet one have
-                    // their text refreshed.
+                    // their text refreshed; j skips the rest of the phase's rows.
                     if (phase.type == QuestPhase.EType.Consecutive)
+                    {
+                        j += iend - i;
                         break; // show only first failed step in linear layout
+                    }
                 }
             }
         }
