@@ -382,11 +382,11 @@ public class Cell : ITargeted, ICoursable, IDirectionProvider, IPositionProvider
 
 	public void Occupy(Fire fire)
 	{
+		_fireId = fire.Id;
 		if (OnStateChanged != null)
 		{
 			OnStateChanged();
 		}
-		_fireId = fire.Id;
 	}
 
 	public bool IsOccupied(Fire fire)

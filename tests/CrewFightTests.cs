@@ -60,4 +60,15 @@ public class CrewFightTests
             StringAssert.DoesNotContain("Exception", game.Output);
         }
     }
+
+    // A cell that a fire takes tells its listener (the grid, which redraws its marker) when the cell is already on fire.
+    [Test]
+    public void CellIsOnFireWhenItsListenerIsTold()
+    {
+        Cell cell = new Cell(new CellContext { cellType = ECellType.Empty }, 0);
+        bool onFire = false;
+        cell.OnStateChanged = () => onFire = cell.IsOccupiedByFire();
+        cell.Occupy(Fire.Factory.Instance.CreateModelFromUri(Fire.Factory.DefaultUri));
+        Assert.IsTrue(onFire);
+    }
 }
