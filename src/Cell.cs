@@ -206,8 +206,8 @@ public class Cell : ITargeted, ICoursable, IDirectionProvider, IPositionProvider
 	/// </summary>
 	public bool CharacterCanStay(Character character)
 	{
-		// This is an exact comparison, so a cell with Disabled plus other flags passes this check.
-		if (cellType == ECellType.Disabled ||
+		// Disabled blocks the cell whatever other flags it has (a turret adds it to the cells it covers).
+		if ((cellType & ECellType.Disabled) != 0 ||
 			_fireId != -1 ||
 		    _itemId != -1 ||
 		    (_characterId != -1 && _characterId != character.Id) ||

@@ -420,6 +420,17 @@ class TurretTests : BaseTest
     }
 
     [Test]
+    public void LockedCellRefusesCharacterTest()
+    {
+        var character = TestHelper.CreateAllyCharacter("patient0", 30);
+        var cell = _carriageWithTurret.Grid[2, 1];
+        Assert.IsTrue(cell.CharacterCanStay(character));
+        // A turret locks each cell it covers by adding Disabled to the cell's own type.
+        cell.cellType |= ECellType.Disabled;
+        Assert.IsFalse(cell.CharacterCanStay(character));
+    }
+
+    [Test]
     public void TurretReturnToReloadDirectionTest()
     {
         var character = TestHelper.CreateAllyCharacter("patient0", 30);
