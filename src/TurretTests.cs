@@ -389,6 +389,7 @@ class TurretTests : BaseTest
 
         //change parameters
         var baseHardWorkSkillLevel = turret.RequiredHardworkSkillLevel;
+        var baseTurretSkillLevel = turret.RequiredTurretSkillLevel;
         // Raising both levels one above the operator's makes the turret disable itself on the next
         // Update.
         turret.RequiredHardworkSkillLevel = operatorOne.SurviveSkill.SkillLevel + 1;
@@ -400,7 +401,6 @@ class TurretTests : BaseTest
         Assert.IsTrue(!turret.OperatorsAllowed);
 
         //change parameters
-        var baseTurretSkillLevel = turret.RequiredTurretSkillLevel;
         turret.RequiredHardworkSkillLevel = baseHardWorkSkillLevel;
         // Hardwork is restored while the turret skill stays too high, so the turret remains
         // disabled.
