@@ -44,8 +44,12 @@ public class ReloadTests : BaseTest
 
         Assert.AreEqual(weapon.MagazineSize, 0);
 
-        // A 10 second step must be long enough to refill the magazine in one call.
-        character.Reload(dt, weaponID);
+        // A 10 second step must be long enough to refill the magazine in one call; with goap the
+        // planner's wait for the empty weapon (the shot-delay precondition's action) reloads it.
+        if (goap)
+            ShotDelayPrecondition.Instantiate(character, weaponID).NextAction.Run(dt);
+        else
+            character.Reload(dt, weaponID);
 
         Assert.AreEqual(weapon.MagazineSize, weapon.BaseMagazineSize);
     }
