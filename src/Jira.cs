@@ -198,23 +198,32 @@ public class Jira
     {
         _status += "GetResponseCallback";
         Debug.Log("<color=green> " + _status + "</color>");
-        var request = (HttpWebRequest)iar.AsyncState;
-        var response = (HttpWebResponse)request.EndGetResponse(iar);
-        var stream = response.GetResponseStream();
-
-        Debug.Log("<color=green>1. " + _status + "</color>");
-
-        if (stream != null)
+        try
         {
-            var reader = new StreamReader(stream);            
-            string responseString = reader.ReadToEnd();
+            var request = (HttpWebRequest)iar.AsyncState;
+            var response = (HttpWebResponse)request.EndGetResponse(iar);
+            var stream = response.GetResponseStream();
 
-            Debug.Log("<color=green>2. " + responseString + "</color>");
+            Debug.Log("<color=green>1. " + _status + "</color>");
 
-            reader.Close();
+            if (stream != null)
+            {
+                var reader = new StreamReader(stream);            
+                string responseString = reader.ReadToEnd();
 
-            Complete(responseString);
-        }        
+                Debug.Log("<color=green>2. " + responseString + "</color>");
+
+                reader.Close();
+
+                Complete(responseString);
+            }        
+        }
+        catch
+        {
+            IsProcessing = true;
+            _status += "Error #GetResponseCallback";
+            Debug.Log("<color=red> " + _status + "</color>");
+        }
     }
 
     void Complete(string r)

@@ -96,7 +96,7 @@ public class DebugToolsTests
 
 // The bug report in a fight: F12 pauses the game and opens the form, which refuses an empty report; a report typed and
 // sent reaches the tracker stand-in (started here on a free localhost port) with the screenshot and the logs; Report
-// and Cancel resume the game, and F12 opens the form again after either.
+// and Cancel resume the game, and F12 opens the form again after either, also after the tracker refused the report.
 [TestFixture]
 public class BugReportTests
 {
@@ -193,5 +193,29 @@ public class BugReportTests
         string again = DebugToolsTests.After(output, "key F12", 3);
         StringAssert.Contains(Pause, again);
         StringAssert.Contains("gui label: Subject:", again);
+    }
+
+    // A tracker that refuses the issue (here one at a path it doesn't serve: 404) leaves the submitter idle again.
+    [Test]
+    public void RefusedReportLeavesTheSubmitterIdle()
+    {
+        string url = Environment.GetEnvironmentVariable("BUGTRACKER_URL");
+        Process server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "BugTracker.dll") + "\" \"" + GameRun.NewDataDir() + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
+        try
+        {
+            string first = server.StandardOutput.ReadLine();
+            Environment.SetEnvironmentVariable("BUGTRACKER_URL", first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0] + "refused/");
+            Jira jira = new Jira();
+            jira.CreateIssue(new ReportManager.Report { subject = "Stuck wagon", description = "The wagon stops at the bridge" }, null);
+            for (Stopwatch waited = Stopwatch.StartNew(); !jira.IsProcessing && waited.Elapsed.TotalSeconds < 10;) Thread.Sleep(50);
+            Assert.IsTrue(jira.IsProcessing, "the report is still in flight");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("BUGTRACKER_URL", url);
+            server.Kill();
+            server.WaitForExit();
+            server.Dispose();
+        }
     }
 }
