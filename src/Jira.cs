@@ -140,6 +140,7 @@ public class Jira
         }
         catch
         {
+            IsProcessing = true;
             _status += "Error #223";
             Debug.Log("<color=red> " + _status + "</color>");
             
@@ -165,6 +166,7 @@ public class Jira
         }
         catch
         {
+            IsProcessing = true;
             _status += "Error #GetResponseAFCallback";
             Debug.Log("<color=red> " + _status + "</color>");                
         }
