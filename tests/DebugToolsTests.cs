@@ -107,18 +107,11 @@ public class BugReportTests
     public void Play()
     {
         issues = GameRun.NewDataDir();
-        ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "BugTracker.dll") + "\" \"" + issues + "\"")
-        {
-            RedirectStandardOutput = true,
-            UseShellExecute = false,
-        };
-        Process server = Process.Start(info);
+        Process server = StartTracker(issues);
         StringBuilder served = new StringBuilder();
         try
         {
-            string first = server.StandardOutput.ReadLine();
-            string url = first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0];
-            Environment.SetEnvironmentVariable("BUGTRACKER_URL", url);
+            Environment.SetEnvironmentVariable("BUGTRACKER_URL", TrackerUrl(server));
             // The report goes out on the game's own threads, in real time: the tracker's answers are read as they come.
             Task.Run(() => { for (string line; (line = server.StandardOutput.ReadLine()) != null;) lock (served) served.AppendLine(line); });
             const string U = "click UIManager/NURoot/";
@@ -149,6 +142,24 @@ public class BugReportTests
             tracker = Served(served);
             server.Dispose();
         }
+    }
+
+    // The tracker stand-in on a free localhost port, keeping its issues in dir.
+    static Process StartTracker(string dir)
+    {
+        ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "BugTracker.dll") + "\" \"" + dir + "\"")
+        {
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        };
+        return Process.Start(info);
+    }
+
+    // The address the tracker prints on its first line.
+    static string TrackerUrl(Process server)
+    {
+        string first = server.StandardOutput.ReadLine();
+        return first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0];
     }
 
     static string Served(StringBuilder served)
@@ -200,11 +211,10 @@ public class BugReportTests
     public void RefusedReportLeavesTheSubmitterIdle()
     {
         string url = Environment.GetEnvironmentVariable("BUGTRACKER_URL");
-        Process server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "BugTracker.dll") + "\" \"" + GameRun.NewDataDir() + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
+        Process server = StartTracker(GameRun.NewDataDir());
         try
         {
-            string first = server.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable("BUGTRACKER_URL", first.Substring(first.IndexOf("http://", StringComparison.Ordinal)).Split(',')[0] + "refused/");
+            Environment.SetEnvironmentVariable("BUGTRACKER_URL", TrackerUrl(server) + "refused/");
             Jira jira = new Jira();
             jira.CreateIssue(new ReportManager.Report { subject = "Stuck wagon", description = "The wagon stops at the bridge" }, null);
             for (Stopwatch waited = Stopwatch.StartNew(); !jira.IsProcessing && waited.Elapsed.TotalSeconds < 10;) Thread.Sleep(50);
